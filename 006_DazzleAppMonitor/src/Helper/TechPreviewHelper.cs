@@ -1,0 +1,85 @@
+using System;
+using System.Windows;
+using System.Windows.Forms;
+using Dazzle.AppMonitor.Control;
+using Dazzle.BaseClassLibrary.Cert;
+using Dazzle.Logger;
+using Dazzle.Model;
+using System.IO;
+using Microsoft.Win32;
+using System.Diagnostics;
+using AmCredential.Model;
+using Citrix.DeliveryServicesClient.ObjectModel;
+using Citrix.DeliveryServices.Clients.AuthManager;
+using Citrix.DeliveryServices.Clients.Exceptions;
+using Dazzle.BaseClassLibrary.Shims;
+using Dazzle.BaseClassLibrary;
+using Dazzle.AppMonitor.Presentation;
+
+namespace Dazzle.AppMonitor.Helper
+{
+  internal class TechPreviewHelper
+  {
+    internal static void CleaupTechPreview()
+    {
+      using (Tracer.Misc.Block("CleanupTechPreview"))
+      {
+        try
+        {
+          // Purge any TechPreview subscription.
+          using (var rooSites = Registry.CurrentUser.OpenSubKey(@"Software\Citrix\Dazzle\Sites", true))
+          {
+            if (rooSites != null)
+            {
+              var sites = rooSites.GetSubKeyNames();
+              foreach (var s in sites)
+              {
+                bool IsTechPreviewSite = false;
+
+                Tracer.Misc.Trace("Found site " + s);
+                using (var rooSite = rooSites.OpenSubKey(s))
+                {
+                  // Sites without the ConfiguredByAdministrator value are treated as preview
+                  // subscriptions and deleted.
+                  if ((string)rooSite.GetValue("ConfiguredByAdministrator", null) == null)
+                  {
+                    Tracer.Misc.Trace("Is TechPreviewSite");
+                    IsTechPreviewSite = true;
+                  }
+                }
+                if (IsTechPreviewSite)
+                {
+                  Tracer.Misc.Trace("Delete key {0}", s);
+                  // DeleteSubKey fails if the site key has subkeys; the outer catch then stops the
+                  // rest of the cleanup.
+                  rooSites.DeleteSubKey(s);
+                }
+              }
+            }
+          }
+
+          // Purge any subscription cache
+          using (var key = Registry.CurrentUser.OpenSubKey(@"Software\Citrix\Dazzle", true))
+          {
+            if (key != null)
+            {
+              // The false argument makes a missing Cred key a no-op instead of an error.
+              key.DeleteSubKey("Cred", false);
+            }
+          }
+
+          // Remove Start menu items
+          Cleanup.CleanPrograms(true);
+
+          // Remove any empty program shortcut folders
+          Cleanup.CleanEmptyDir(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "Citrix Dazzle"));
+        }
+        catch (Exception ex)
+        {
+          // Failures are logged and ignored so first run continues.
+          Tracer.Misc.UninterestingError(ex, "Exception during CleanupTechPreview");
+        }
+      }
+    }
+  }
+} 

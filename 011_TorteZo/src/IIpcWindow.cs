@@ -1,0 +1,7 @@
+namespace TorteZo
+{
+    public interface IIpcWindow
+    {
+        bool Create();
+    }
+}
