@@ -112,6 +112,11 @@ namespace Dazzle
         {
             handler.AddToHighPriorityQueue(description, action,cancelAction, true, preventDuplicates);
         }
+
+        public void AddToHighPriorityQueue(string description, Action action, bool jumpQueue)
+        {
+            handler.AddToHighPriorityQueue(description, action, null, true, false, jumpQueue);
+        }
         
         public event JobsAllFinishedDelegate JobsAllFinished;
 
@@ -281,10 +286,11 @@ namespace Dazzle
         }
 
         /// <summary>
-        /// Appends to the rear, so high-priority jobs run in FIFO order. With noDuplicates, only
-        /// the front entry is compared against the description, not the whole list.
+        /// Appends to the rear, so high-priority jobs run in FIFO order; a job that jumps the queue
+        /// goes to the front instead. With noDuplicates, only the front entry is compared against
+        /// the description, not the whole list.
         /// </summary>
-        public void AddToHighPriorityQueue(string description, Action job, Action cancelAction, bool Busy, bool noDuplicates)
+        public void AddToHighPriorityQueue(string description, Action job, Action cancelAction, bool Busy, bool noDuplicates, bool jumpQueue = false)
         {
             if (job == null) throw new ArgumentNullException("job");
 
@@ -315,8 +321,11 @@ namespace Dazzle
                     }
                 }
 
-                // add to the rear
-                highPriorityList.AddToRear(description, job, cancelAction, Busy);
+                // add to the rear (or the front)
+                if (jumpQueue)
+                    highPriorityList.AddFirst(new JobEntry { Id = description, Job = job, CancelAction = cancelAction, Busy = Busy });
+                else
+                    highPriorityList.AddToRear(description, job, cancelAction, Busy);
                 // Both branches increment and pulse, so every high-priority add wakes the worker.
                 if (highPriorityList.OnlyOneJobEntry && lowPriorityList.IsEmpty)
                 {
