@@ -75,7 +75,7 @@ namespace Shared
 
         private static PerformanceInstrumentation _instance;
 
-        public static Analytics.ICtxAnalytics _ctxAnalytics = Analytics.CtxAnalytics.GetAnalytics();
+        public static Analytics.IGalretiaAnalytics _ctxAnalytics = Analytics.CtxAnalytics.GetAnalytics();
 
         private bool isFTUFlow; // true if we receive AddAccountWindowDisplayed / AddAccountFlowStarted
 

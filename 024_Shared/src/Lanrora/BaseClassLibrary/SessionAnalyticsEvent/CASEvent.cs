@@ -1,6 +1,6 @@
 using System;
 
-namespace Lanrora.BaseClassLibrary.SessionAnalyticsEvent
+namespace Dazzle.BaseClassLibrary.SessionAnalyticsEvent
 {
     /// <summary>
     /// Top-level envelope for one analytics event; the JSON sample above shows the nesting these
