@@ -1648,9 +1648,9 @@ namespace Dazzle
             // never on.
             StoreAuthenticationTokens = ldTokenSavingValue && ConfigUtils.GetBoolValueWithSharedConfig(globalOnly, sdkPaths, "StoreAuthenticationTokens", ldTokenSavingValue);
             CtxSettings.GetSettings().Init(string.Empty);
-            SentrySupport = CtxSettings.GetSettings().IsAnalyticsEnabled(CtxSettingsConst.Analytics.Sentry) && !sentryCrashReporting.IsSentryFlagDisabled();
+            SentrySupport = CtxSettings.GetSettings().IsAnalyticsEnabled(GalretiaSettingsConst.Analytics.Sentry) && !sentryCrashReporting.IsSentryFlagDisabled();
             //ThirdPartyTelemetryDisabled - This is the reverse of google analytics as flag is for capturing third party tools and all of them are bundled together by Google Analytics
-            ThirdPartyTelemetryDisabled = !CtxSettings.GetSettings().IsAnalyticsEnabled(CtxSettingsConst.Analytics.GoogleAnalytics);
+            ThirdPartyTelemetryDisabled = !CtxSettings.GetSettings().IsAnalyticsEnabled(GalretiaSettingsConst.Analytics.GoogleAnalytics);
             HTTPFetch.Version = GALRIZOHelperObject.GetAppVersionForWindows();
             RemoteDebuggingPort = ConfigUtils.GetStringValue(localWins, "RemoteDebuggingPort", string.Empty, out fromTemp, true, true);
             ConnectionLeasingEnabled = ldFeatureFlagHelper.isConnectionLeaseEnabled() && (PwaSupport == PwaSupportCapability.Enabled);

@@ -84,8 +84,8 @@ namespace Dazzle
         /// folder.
         /// </summary>
         internal static string FindComponentPath(
-            string componentCode, string filename, string clsid, string standardPath, string ftakey,
-            bool useftaprog, string minVersion)
+            string componentCode, string filename, string clsid = null, string standardPath = null, string ftakey = null,
+            bool useftaprog = false, string minVersion = null)
         {
             string path;
             if (componentCode != null)
@@ -154,7 +154,7 @@ namespace Dazzle
                 {
                     // The first token of the open command is taken as the executable; the file is
                     // then looked for in that executable's folder.
-                    string[] tokens = Utils.Tokenize(command);
+                    var tokens = Utils.Tokenize(command);
                     command = tokens[0];
                     if (File.Exists(command))
                     {
