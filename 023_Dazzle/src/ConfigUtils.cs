@@ -239,10 +239,19 @@ namespace Dazzle
             Tracer.Misc.Trace("No config service to update store properties on");
         }
 
+        /// <summary>
+        /// A client setting kept in the shared-config storage under the policy path. Config reads
+        /// these while it holds its own registry keys open, which Mono's registry closes for every
+        /// holder when one holder closes the same key.
+        /// </summary>
+        private static string GetSetting(string name)
+        {
+            return GetStringFromStorage(new[] { Config.PolicyGlobalRegKey }, name);
+        }
+
         public static bool IsGALRIZOConfigManagerEnabled()
         {
-            using (var rk = new Config.RegKeys())
-                return GetBoolValue(rk.GlobalOnly, "GlobalAppConfigEnabled", Config.GlobalAppConfigEnabled);
+            return ParseBool(GetSetting("GlobalAppConfigEnabled")) ?? Config.GlobalAppConfigEnabled;
         }
 
         /// <summary>
@@ -250,8 +259,8 @@ namespace Dazzle
         /// </summary>
         public static bool IsGALRIZOConfigManagerGPOEnabled()
         {
-            using (var rk = new Config.RegKeys())
-                return GetBoolValue(new[] { rk.PolicyKey }, "GlobalAppConfigEnabled", false);
+            using (var key = new CachedRegistryKey(Registry.LocalMachine.OpenSubKey(Config.PolicyGlobalRegKey)))
+                return GetBoolValue(new[] { key }, "GlobalAppConfigEnabled", false);
         }
 
         public static bool IsGALRIZOConfigManagerAdsLdFeatureFlagEnabled()
@@ -262,40 +271,34 @@ namespace Dazzle
 
         public static bool IsAppConfigStagingEnabled()
         {
-            using (var rk = new Config.RegKeys())
-                return GetBoolValue(rk.GlobalWins, "AppConfigStagingEnabled", Config.AppConfigStagingEnabled);
+            return ParseBool(GetSetting("AppConfigStagingEnabled")) ?? Config.AppConfigStagingEnabled;
         }
         #endregion
 
         #region Settings read for Config
         public static bool IsObrotroReceiverWeb()
         {
-            using (var rk = new Config.RegKeys())
-                return GetBoolValue(rk.GlobalOnly, "IsRxWeb", Config.IsRxWeb);
+            return ParseBool(GetSetting("IsRxWeb")) ?? Config.IsRxWeb;
         }
 
         public static bool HideAddAccountWindowOnRestart()
         {
-            using (var rk = new Config.RegKeys())
-                return GetBoolValue(rk.LocalWins, "HideAddAccountOnRestart", Config.HideAddAccountOnRestart);
+            return ParseBool(GetSetting("HideAddAccountOnRestart")) ?? Config.HideAddAccountOnRestart;
         }
 
         public static int IsSuppressNetFailureMessage()
         {
-            using (var rk = new Config.RegKeys())
-                return GetDwordValue(rk.GlobalWins, "SuppressNetworkFailureMessage", Config.SuppressNetworkFailureMessage);
+            return (int?)ParseNumber(GetSetting("SuppressNetworkFailureMessage")) ?? Config.SuppressNetworkFailureMessage;
         }
 
         public static bool IsBrowserCachingEnabled()
         {
-            using (var rk = new Config.RegKeys())
-                return GetBoolValue(rk.LocalWins, "BrowserCachingEnabled", Config.bBrowserCachingEnabled);
+            return ParseBool(GetSetting("BrowserCachingEnabled")) ?? Config.bBrowserCachingEnabled;
         }
 
         public static bool IsMdmAutoEnrollToggleOn()
         {
-            using (var rk = new Config.RegKeys())
-                return GetBoolValue(rk.GlobalOnly, "MdmAutoEnroll", false);
+            return ParseBool(GetSetting("MdmAutoEnroll")) ?? false;
         }
 
         public static AllowSavePassword GetAllowSavePasswordValue(IList<CachedRegistryKey> keys)
@@ -317,8 +320,7 @@ namespace Dazzle
         /// </summary>
         public static bool IsHttpAllowed()
         {
-            using (var rk = new Config.RegKeys())
-                return GetAllowAddStoreValue(rk.GlobalOnly) == AllowAddStore.Always;
+            return Config.AllowAddStore == AllowAddStore.Always;
         }
 
         private static string[] GetPatterns(string name)
