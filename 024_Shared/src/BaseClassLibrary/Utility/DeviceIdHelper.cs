@@ -19,7 +19,7 @@ namespace Dazzle.BaseClassLibrary.Utility
 
         public string FetchDeviceIdJson()
         {
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(KeyPath))
+            using (RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(KeyPath))
             {
                 return key?.GetValue(ValueName) as string ?? string.Empty;
             }
@@ -27,7 +27,7 @@ namespace Dazzle.BaseClassLibrary.Utility
 
         public void StoreDeviceIdJson(string deviceIdJson)
         {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(KeyPath))
+            using (RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(KeyPath))
             {
                 key.SetValue(ValueName, deviceIdJson ?? string.Empty);
             }
