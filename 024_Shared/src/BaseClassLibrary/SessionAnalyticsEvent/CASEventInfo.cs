@@ -6,6 +6,7 @@ namespace Dazzle.BaseClassLibrary.SessionAnalyticsEvent
     public enum CASEventCode
     {
         UNDEFINED = -1,
+        LOGON = 0,
         LAUNCH = 1,
         LAUNCH_FAILURE = 2,
         CANCEL_STARTING_HDX_SESSION = 3
@@ -22,6 +23,7 @@ namespace Dazzle.BaseClassLibrary.SessionAnalyticsEvent
             Code = code;
             switch (code)
             {
+                case CASEventCode.LOGON:
                 case CASEventCode.LAUNCH:
                     Type = "Success";
                     break;
