@@ -60,8 +60,10 @@ namespace BrandingHelperUI
                 return null;
             }
             using (var stream = typeof(BrandingHelperUI).Assembly.GetManifestResourceStream(IconResource))
+            using (var icon = new Icon(stream))
+            using (var bitmap = new Bitmap(icon.ToBitmap(), width, height))
             {
-                return new Icon(stream, width, height);
+                return Icon.FromHandle(bitmap.GetHicon());
             }
         }
 
