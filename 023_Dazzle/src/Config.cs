@@ -146,6 +146,16 @@ namespace Dazzle
             Canary
         }
 
+        /// <summary>
+        /// Bits of DisableSharefile: what of the share feature is turned off.
+        /// </summary>
+        [Flags]
+        public enum DisableSharefileFlags
+        {
+            SecondGen = 1,
+            Deletion = 2
+        }
+
         private enum UpdaterChannel
         {
             Disable = 0,

@@ -67,6 +67,22 @@ namespace Tests.Core
         }
 
         [Fact]
+        public void StoresOfTheAppConfigServiceComeFromTheSharedConfig()
+        {
+            using (var reg = new RegistryValues())
+            {
+                reg.Set(Registry.CurrentUser, @"Software\Obrotro\Settings\" + Config.RegistryPolicySitesKey, "STORE0", "Sales;https://store.example/Store;on;Apps");
+                reg.Set(Registry.CurrentUser, @"Software\Obrotro\Settings\" + Config.RegistryPolicySitesKey, "STORE1", "Old;https://old.example/Store;off");
+                IConfigUtilsStub stub = new ConfigUtilsStub();
+
+                Assert.Equal("Sales;https://store.example/Store;on;Apps", stub.GetSitesFromAppConfigSvc()["Sales"]);
+                Assert.True(stub.IsActiveAppConfigStore("https://store.example:443"));
+                Assert.False(stub.IsActiveAppConfigStore("https://old.example:443"));
+                Assert.Equal(12, ConfigUtils.GALRIZOShareConfigForceSync());  // several config stores
+            }
+        }
+
+        [Fact]
         public void ShieldPolicyIsReadFromTheFileTheRegistryNames()
         {
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shield-" + System.Guid.NewGuid() + ".json");
