@@ -213,7 +213,7 @@ namespace Dazzle
             Uri wanted = new Uri(storeUrl);
             return GetSitesFromAppConfigSvc().Values.Select(v => new CommandLineStoreConfig(v)).Any(s =>
                 s.Enabled && Uri.TryCreate(s.Url, UriKind.Absolute, out Uri url) &&
-                Uri.Compare(url, wanted, UriComponents.SchemeAndServer | UriComponents.Port, UriFormat.SafeUnescaped, StringComparison.OrdinalIgnoreCase) == 0);
+                Uri.Compare(url, wanted, UriComponents.SchemeAndServer, UriFormat.SafeUnescaped, StringComparison.OrdinalIgnoreCase) == 0);
         }
 
         public static void DeleteStoreFromStorage(string storeUrl)
