@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Lanrora.ResourceProvider
+namespace Dazzle.ResourceProvider
 {
     /// <summary>
     /// Helper to enumerate a one or more bit flag set.

@@ -3,9 +3,9 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Xml;
-using Lanrora.Logger;
+using Dazzle.Logger;
 
-namespace Lanrora.ResourceProvider
+namespace Dazzle.ResourceProvider
 {
     /// <summary>
     /// Resources with image caching are resources which share an interface (icons) and implementation

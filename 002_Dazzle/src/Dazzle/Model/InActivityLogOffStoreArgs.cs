@@ -1,0 +1,9 @@
+using System;
+
+namespace Dazzle.Model
+{
+    public class InActivityLogOffStoreArgs : EventArgs
+    {
+        public string ConfigUrl { get; set; }
+    }
+}

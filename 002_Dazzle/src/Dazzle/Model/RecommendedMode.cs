@@ -1,0 +1,16 @@
+namespace Dazzle.Model
+{
+    /// <summary>
+    /// How a store recommends a resource.
+    /// </summary>
+    public enum RecommendedMode
+    {
+        None,
+        Recommended,
+        Featured,
+        Required,
+        Mandatory,
+        MandatoryNoop,
+        Noop
+    }
+}

@@ -1,0 +1,12 @@
+namespace Dazzle.Model
+{
+    /// <summary>
+    /// Whether a refresh is running.
+    /// </summary>
+    public enum RefreshInProgress
+    {
+        NotRefreshing,
+        InProgress,
+        NetworkFirstPostProvisioning
+    }
+}
