@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using Dazzle.BaseClassLibrary.Registry;
 using Newtonsoft.Json.Linq;
+using Obrotro.Workspace.Client.SDK;
 
 namespace Dazzle.Model
 {
@@ -39,6 +39,7 @@ namespace Dazzle.Model
         DateTime LastActiveTime { get; set; }
         double LastLoginTimeForCloud { get; set; }
         bool LastEnemerationWasPartial { get; }
+        bool SupportsSubscription { get; }
         bool ChangeInAuthDomainObserved { get; set; }
         bool OfflineWebStoreReady { get; set; }
         bool TryOfflineClicked { get; set; }
@@ -48,6 +49,9 @@ namespace Dazzle.Model
         string EndpointKeyId { get; set; }
         string OnlineStatus { get; set; }
         bool IsDeleting { get; }
+        string LastClSyncCycleCompletedStatus { get; set; }
+        string Lease_ToBeDownloadedInLastCLSync { get; set; }
+        string Lease_DownloadedInLastCLSync { get; set; }
         WSMigrationState WSMigrationStatus { get; set; }
         string WSMigrationUrl { get; set; }
         EventHandler OnSuccessfulStoreDiscovery { get; set; }
@@ -57,6 +61,13 @@ namespace Dazzle.Model
         void CacheResourceList(bool overrideIfAlreadyExists, IEnumerable<IResource> resources);
         void Reset(bool clearPersistentCaches);
         void Delete();
+        IProvider MergeChanges(IProvider newVersion);
+        string GetZTNAEndpointsService();
+        void SendShareFileInformation(ref STFMessage sfmsg);
+        void SendLoggedInUserInformation(ref STFMessage sfmsg);
+        void SendCemInformation(ref STFMessage sfmsg, string primaryStoreId, bool waitingUserLogin = false);
+        void FillZTNAInformation(ref SsoIPCMessage sMsg);
+        void SendSaasContextInformation(ref CBMessage sfmsg, string storeId, bool allowCredUI);
         void FlushCredentials(bool keepUsername);
         void ChangeDeliveryServiceSetForCloudStores();
         bool CheckForUpdatedDiscoveryDocument(ref string discoveryDoc, bool allowCredUi);

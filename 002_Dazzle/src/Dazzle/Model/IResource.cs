@@ -19,7 +19,7 @@ namespace Dazzle.Model
         string FriendlyName { get; }
         string Description { get; }
         OrderMarker DisplayOrder { get; set; }
-        OrderMarker ServerSideDisplayOrder { get; }
+        OrderMarker ServerSideDisplayOrder { get; set; }
         RecommendedMode Recommended { get; }
         ResourceType ResourceType { get; }
         string Keywords { get; }

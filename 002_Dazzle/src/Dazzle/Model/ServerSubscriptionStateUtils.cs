@@ -2,7 +2,7 @@ namespace Dazzle.Model
 {
     public static class ServerSubscriptionStateUtils
     {
-        public static bool IsSubscribed(ServerSubscriptionState s)
+        public static bool IsSubscribed(this ServerSubscriptionState s)
         {
             return s == ServerSubscriptionState.Subscribed || s == ServerSubscriptionState.Approved
                 || s == ServerSubscriptionState.SubscribedPendingAuthentication;
@@ -11,6 +11,15 @@ namespace Dazzle.Model
         public static bool IsApproved(ServerSubscriptionState s)
         {
             return s == ServerSubscriptionState.Approved;
+        }
+
+        /// <summary>
+        /// The store's approval workflow has an answer or a request for the resource.
+        /// </summary>
+        public static bool IsApprovedPendingDeniedOrRevoked(this ServerSubscriptionState s)
+        {
+            return s == ServerSubscriptionState.Approved || s == ServerSubscriptionState.Pending
+                || s == ServerSubscriptionState.Denied || s == ServerSubscriptionState.Revoked;
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace Dazzle.Model
             return s.HasAnyFlag(SubscriptionState.Disabled | SubscriptionState.DisabledByAdmin);
         }
 
-        public static bool IsRemovedFromProvider(SubscriptionState s)
+        public static bool IsRemovedFromProvider(this SubscriptionState s)
         {
             return s.HasAnyFlag(SubscriptionState.ForceRefresh);
         }
@@ -54,6 +54,14 @@ namespace Dazzle.Model
         public static bool IsSubscribedButNoPlugin(this SubscriptionState s)
         {
             return IsLogicallySubscribed(s) && !s.HasAnyFlag(SubscriptionState.Been_Subscribed_Local);
+        }
+
+        /// <summary>
+        /// Not carried out locally (no shortcuts or install).
+        /// </summary>
+        public static bool HasNoPlugin(this SubscriptionState s)
+        {
+            return !s.HasAnyFlag(SubscriptionState.Been_Subscribed_Local);
         }
 
         public static bool LocallyInstalled(SubscriptionState s)

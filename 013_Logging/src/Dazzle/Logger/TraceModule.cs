@@ -206,6 +206,15 @@ namespace Dazzle.Logger
             Write(kind, format, args);
         }
 
+        /// <summary>
+        /// Writes a titled XML dump (e.g. a DbDump document).
+        /// </summary>
+        public void Trace(TraceKind kind, System.Xml.XmlNode xml, string title)
+        {
+            if (IsEnabled(kind))
+                WriteLine(Name, kind, title + Environment.NewLine + (xml == null ? "" : xml.OuterXml));
+        }
+
         public void Error(string format, params object[] args)
         {
             Write(TraceKind.Error, format, args);
