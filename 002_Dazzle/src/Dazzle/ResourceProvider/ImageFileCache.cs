@@ -119,7 +119,7 @@ namespace Dazzle.ResourceProvider
         {
             // The file is always PNG, even when the key was earlier indexed from a .bmp file. The
             // map is then repointed to the new file.
-            string filename = Config.ImageCacheDir + "\\" + key + ".png";
+            string filename = Path.Combine(Config.ImageCacheDir, key + ".png");
             lock (s_cacheLock)
             {
                 if (s_cache == null)
@@ -152,7 +152,7 @@ namespace Dazzle.ResourceProvider
             // Null bytes fall back to writing the placeholder image.
             if (pngData == null)
                 return Put(key, null as Image);
-            string filename = Config.ImageCacheDir + "\\" + key + ".png";
+            string filename = Path.Combine(Config.ImageCacheDir, key + ".png");
             lock (s_cacheLock)
             {
                 if (s_cache == null)
