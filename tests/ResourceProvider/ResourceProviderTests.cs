@@ -6,7 +6,9 @@ using System.IO;
 using System.Linq;
 using Dazzle;
 using Dazzle.Logger;
+using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.Model;
+using Microsoft.Win32;
 using Dazzle.ResourceProvider;
 using Xunit;
 
@@ -117,6 +119,60 @@ namespace Tests.ResourceProvider
             again.GetDetailsFromNetworkIfNecessary(Details.Icon48 | Details.Icon32, false);
             Assert.Equal(0, again.IconFetches);
             Assert.Equal(icon48, again.ImageFile48);
+        }
+
+        [Fact]
+        public void StoreStateIsKeptInItsUserKeyAndDeleteRemovesTheStore()
+        {
+            string path = @"Software\DazzleTests\" + Guid.NewGuid().ToString("N");
+            var providers = TestProvider.State();
+            try
+            {
+                var when = new DateTime(2024, 5, 6, 7, 8, 9);
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path))
+                {
+                    var p = new TestProvider(providers.Object, "S", LiveRegistryKey.Wrap(key));
+                    p.LastRefreshTime = when;
+                    p.OfflineWebStoreReady = true;
+                    p.IsSubProviderOf = "Parent";
+                }
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(path))
+                {
+                    var again = new TestProvider(providers.Object, "S", LiveRegistryKey.Wrap(key));
+                    Assert.Equal(when, again.LastRefreshTime);
+                    Assert.True(again.OfflineWebStoreReady);
+                    Assert.Equal("Parent", again.IsSubProviderOf);
+                    Assert.True(again.MayChangeNameOrConfig);
+
+                    providers.Object.Providers.Add(again);
+                    providers.Object.Resources.Add(new TestResource(again, "a", "A"));
+                    again.Delete();
+                }
+                Assert.Empty(providers.Object.Providers);
+                Assert.Empty(providers.Object.Resources);
+                Assert.Null(Registry.CurrentUser.OpenSubKey(path));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(path, false);
+            }
+        }
+
+        [Fact]
+        public void LocalResourceShowsACopyOfItsImageAndCannotBeUnsubscribed()
+        {
+            string image = Path.Combine(_dir, "app.png");
+            File.WriteAllBytes(image, new byte[] { 1, 2, 3 });
+            var p = new TestProvider(TestProvider.State().Object, "S");
+            var local = new LocalResource(p, "S@@local", SubscriptionState.Subscribed, "Local", "", image, "7", @"Software\X",
+                "app.exe", true, false, null, null, null, false, null, 0);
+
+            Assert.Equal("7", local.DisplayOrder.Text);
+            Assert.NotEqual(image, local.ImageFile32);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(local.ImageFile32));
+            Assert.Equal(local.ImageFile32, local.ImageFile16);
+            Assert.Throws<CommsError>(() => local.Unsubscribe(false));
+            File.Delete(local.ImageFile32);
         }
 
         [Fact]

@@ -1,0 +1,10 @@
+namespace Dazzle.Model
+{
+    /// <summary>
+    /// Gives the store the user is working with.
+    /// </summary>
+    public interface IProvidersFactory
+    {
+        IProvider GetCurrentProvider();
+    }
+}
