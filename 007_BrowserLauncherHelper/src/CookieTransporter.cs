@@ -12,8 +12,8 @@ namespace BrowserLauncherHelper
 	/// </summary>
 	public class CookieTransporter : IIDPCookieTransporter
 	{
-		public ICtxWebBrowser AuthWebView { get; set; }
-		public CookieTransporter(ICtxWebBrowser webView)
+		public IGalretiaWebBrowser AuthWebView { get; set; }
+		public CookieTransporter(IGalretiaWebBrowser webView)
 		{
 			AuthWebView = webView;
 		}

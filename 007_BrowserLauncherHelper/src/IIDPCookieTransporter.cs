@@ -11,7 +11,7 @@ namespace BrowserLauncherHelper
 	/// </summary>
 	public interface IIDPCookieTransporter
 	{
-		ICtxWebBrowser AuthWebView { get; set; }
+		IGalretiaWebBrowser AuthWebView { get; set; }
 		Dictionary<String, List<Cookie>> GetWebViewCookies(List<String> domains);
 		void SetWebViewCookies(Dictionary<String, List<Cookie>> idpCookiesMap);
 	}

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Browsers;
 using Dazzle.BaseClassLibrary;
+using Dazzle.BaseClassLibrary.IO;
 using Dazzle.BaseClassLibrary.Utility;
 using Dazzle.Browsers;
 using Dazzle.Browsers.CustomEventHandler;
@@ -24,8 +25,8 @@ namespace AuthmanLite
     [ClassInterface(ClassInterfaceType.AutoDual)]
     public class AuthmanLiteController : IAuthmanLiteController
     {
-        public ICtxWebBrowser AuthmanliteMainView { get; set; }
-        public ICtxWebBrowser AuthmanliteLoginView { get; set; }
+        public IGalretiaWebBrowser AuthmanliteMainView { get; set; }
+        public IGalretiaWebBrowser AuthmanliteLoginView { get; set; }
 
         private static IAuthmanliteMainBridge amlMainBridge;
         private static AuthmanliteLoginBridge amlLoginBridge;
@@ -72,11 +73,11 @@ namespace AuthmanLite
             AuthmanLiteController.cryptography = cryptography;
         }
 
-        public AuthmanLiteController(IHostIndexControls wpfRoot, ICtxWebBrowser mainView, ICallsToJavascript mainView_comms, IBrowserEnvironment browserEnvironment)
+        public AuthmanLiteController(IHostIndexControls wpfRoot, IGalretiaWebBrowser mainView, ICallsToJavascript mainView_comms, IBrowserEnvironment browserEnvironment)
         {
             if (!isTestInstance)
             {
-                browserFactory = new CTXBrowserFactory();
+                browserFactory = new GALRETIABrowserFactory();
                 requestMap = new ConcurrentDictionary<string, IAMLRequestContext>();
                 Dispatcher = CurrentDispatcherWrapper.Instance;
                 cryptography = new Cryptography(Config.StoreAuthenticationTokens ? ProtectionMode.CurrentUser : ProtectionMode.LocalMachine);
@@ -92,7 +93,7 @@ namespace AuthmanLite
                 }
             };
 
-            AuthmanliteLoginView = browserFactory.GetBrowser(browserEnvironment: browserEnvironment, friendlyName: _friendlyName, browserOptions: browserOption);
+            AuthmanliteLoginView = browserFactory.GetBrowser(environment: browserEnvironment, name: _friendlyName, options: browserOption);
             AuthmanliteMainView = mainView;
 
             hostIndexControl = wpfRoot;

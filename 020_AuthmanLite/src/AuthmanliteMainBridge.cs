@@ -1,5 +1,6 @@
 using Dazzle;
 using Dazzle.Browsers;
+using Dazzle.BaseClassLibrary.IO;
 using Dazzle.BaseClassLibrary.Utility;
 using Dazzle.Logger;
 using Dazzle.BaseClassLibrary;

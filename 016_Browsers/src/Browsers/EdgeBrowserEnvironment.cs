@@ -151,7 +151,7 @@ namespace Browsers
 					appId = Microsoft_Edge_Canary;
 				}
 
-				var registryAddress = string.Format(@"{0}{1}{2}", "SOFTWARE\\\\Microsoft\\\\EdgeUpdate\\\\Clients", "\\", appId);
+				var registryAddress = string.Format(@"{0}{1}{2}", "SOFTWARE\\Microsoft\\EdgeUpdate\\Clients", "\\", appId);
 				// Beta and Dev are looked up under LocalMachine, Canary under CurrentUser.
 				if (Config.edgeRunTime == Config.PreferredEdgeRunTime.BETA || Config.edgeRunTime == Config.PreferredEdgeRunTime.DEV)
 				{

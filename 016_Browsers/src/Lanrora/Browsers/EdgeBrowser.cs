@@ -12,25 +12,25 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using Browsers;
-using Lanrora.BaseClassLibrary.Net;
-using Lanrora.BaseClassLibrary.Utility;
-using Lanrora.Browsers.CustomEventHandler;
-using Lanrora.Logger;
+using Dazzle.BaseClassLibrary.Net;
+using Dazzle.BaseClassLibrary.Utility;
+using Dazzle.Browsers.CustomEventHandler;
+using Dazzle.Logger;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using SentryCrashReportingHelper;
 using Shared;
 using static IENativeMethods;
-using Cookie = Lanrora.BaseClassLibrary.Net.Cookie;
+using Cookie = Dazzle.BaseClassLibrary.Net.Cookie;
 using EventManager = Shared.EventManager;
 
-namespace Lanrora.Browsers
+namespace Dazzle.Browsers
 {
     /// <summary>  
     /// This controller deals with the Edge web browser functions.          
     /// </summary>  
-    public class EdgeBrowser : ICtxWebBrowser
+    public class EdgeBrowser : IGalretiaWebBrowser
     {
         #region Members        
         private WebView2 edgeWebView;
@@ -47,6 +47,28 @@ namespace Lanrora.Browsers
 
         private bool isEdgeBrowserDisposed = false;
         #endregion
+
+        /// <summary>
+        /// Creates the WebView2 control; it joins the environment's browser process when WPF loads
+        /// it.
+        /// </summary>
+        /// <param name="options">headers, cookies and download handling for this view</param>
+        /// <param name="environment">the shared environment, an <see cref="EdgeBrowserEnvironment"/></param>
+        /// <param name="name">friendly name used in traces</param>
+        public EdgeBrowser(BrowserOptions options, IBrowserEnvironment environment, string name)
+        {
+            browserOptions = options;
+            _browserEnvironment = environment;
+            _browserFriendlyName = name;
+            edgeWebView = new WebView2();
+            edgeWebView.NavigationStarting += OnNavigationStarting;
+            edgeWebView.NavigationCompleted += OnNavigationCompleted;
+            edgeWebView.CoreWebView2InitializationCompleted += OnInitializationCompleted;
+            if (!isTestInstance)
+            {
+                Initialize((environment as EdgeBrowserEnvironment)?.webView2Environment);
+            }
+        }
 
         /// <summary>
         /// Initializes the web browser instance.
@@ -177,7 +199,7 @@ namespace Lanrora.Browsers
             
             if (LoadingStateChanged != null)
             {
-                var cefBrowserLoadingStateChangedEventArgs = new Lanrora.Browsers.CustomEventHandler.CtxLoadingStateChangedEventArgs(false);
+                var cefBrowserLoadingStateChangedEventArgs = new Dazzle.Browsers.CustomEventHandler.CtxLoadingStateChangedEventArgs(false);
                 LoadingStateChanged?.Invoke(this, cefBrowserLoadingStateChangedEventArgs);
             }
         }
