@@ -25,7 +25,7 @@ namespace WebModules
 #pragma warning restore S4024 // Disposables should be mixed within types that implement IDisposable
 #pragma warning restore CA1001 // Types that own disposable fields should be disposable
     {
-        public ICtxWebBrowser MainView { get; set; }
+        public IGalretiaWebBrowser MainView { get; set; }
         public IAuthmanLiteController Aml { get; set; }
         public IAccountConfigController AccountConfig { get; set; }
         
@@ -34,7 +34,7 @@ namespace WebModules
         private static WebModulesController _webModulesControllerInstance = null;
         private static Action? _newBrowserVersion = null;
 
-        private WebModulesController(IHostIndexControls wpfRoot, ICtxWebBrowser mainView,
+        private WebModulesController(IHostIndexControls wpfRoot, IGalretiaWebBrowser mainView,
             IAuthmanLiteController? aml, IAccountConfigController? accountConfig, Dictionary<string, string> sentryInitData)
         {
             Tracer.WebModules.Trace("Initializing Controller for WebModules...");
@@ -102,7 +102,7 @@ namespace WebModules
 
                 // The sign-in and account-setup helpers share this browser and one JavaScript
                 // bridge, so they talk to the same page.
-                ICtxWebBrowser mainView = new CTXBrowserFactory().GetBrowser(browserEnvironment, "WebModulesView", null);
+                IGalretiaWebBrowser mainView = new GALRETIABrowserFactory().GetBrowser(browserEnvironment, "WebModulesView", null);
                 ICallsToJavascript callsToJS = new CallsToJavascript(mainView);
 
                 if (Config.AuthmanLiteSupported)
@@ -131,7 +131,7 @@ namespace WebModules
         }
 
         // Controller for Automated Functional Testing
-        public static WebModulesController GetTestInstance(IHostIndexControls wpfRoot, ICtxWebBrowser mainView,
+        public static WebModulesController GetTestInstance(IHostIndexControls wpfRoot, IGalretiaWebBrowser mainView,
             IAuthmanLiteController? aml, IAccountConfigController? accountConfig, Dictionary<string, string> sentryInitData)
         {
                 // The configuration flags still decide which helpers are passed through, so tests

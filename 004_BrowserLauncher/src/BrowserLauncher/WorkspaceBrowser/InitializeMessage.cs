@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BrowserLauncher.WorkspaceBrowser;
-using Dazzle.AppProtection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

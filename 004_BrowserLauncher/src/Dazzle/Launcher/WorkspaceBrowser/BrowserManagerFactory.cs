@@ -3,7 +3,6 @@ using Dazzle.Logger;
 using Dazzle.BrowserLauncher;
 using Dazzle.Launcher.WorkspaceBrowser;
 using BrowserLauncher.WorkspaceBrowser;
-using Dazzle.AppProtection;
 
 namespace Dazzle.Launcher.WorkspaceBrowser
 {

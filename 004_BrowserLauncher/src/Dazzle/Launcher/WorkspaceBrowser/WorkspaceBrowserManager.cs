@@ -1,5 +1,4 @@
 using BrowserLauncher.WorkspaceBrowser;
-using Dazzle.AppProtection;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Utility;
 using Dazzle.BrowserLauncher;

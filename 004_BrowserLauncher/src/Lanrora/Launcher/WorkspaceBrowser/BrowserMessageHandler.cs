@@ -1,18 +1,18 @@
-using Lanrora.Logger;
+using Dazzle.Logger;
 using System;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
-using Lanrora.Model;
+using Dazzle.Model;
 using BrowserLauncher.WorkspaceBrowser;
-using Lanrora.BrowserLauncher;
+using Dazzle.BrowserLauncher;
 using System.Collections.Generic;
 using AuthmanLite;
-using Lanrora;
+using Dazzle;
 using BrowserLauncherHelper;
 using SSPUtility;
 
-namespace Lanrora.Launcher.WorkspaceBrowser
+namespace Dazzle.Launcher.WorkspaceBrowser
 {
     /// <summary>
     /// This class is responsible to verify the messages received over native messaging
@@ -54,8 +54,8 @@ namespace Lanrora.Launcher.WorkspaceBrowser
                 Tracer.Launch.Trace("Found matching provider");
                 string authUrl = null;
                 string customerId = null;
-                customerId = provider.GetProperty(Lanrora.Config.propertyCustomerId);
-                authUrl = provider.GetProperty(Lanrora.Config.propertyAuthDomain);
+                customerId = provider.GetProperty(Dazzle.Config.propertyCustomerId);
+                authUrl = provider.GetProperty(Dazzle.Config.propertyAuthDomain);
                 if (true == provider.IsCloudAccount())
                 {
                     if (!string.IsNullOrEmpty(authUrl) && !string.IsNullOrEmpty(customerId))
@@ -101,12 +101,12 @@ namespace Lanrora.Launcher.WorkspaceBrowser
         /// </summary>
         public void SetIDPCookies(SendIDPCookiesToClientMessage message)
         {
-            var cookiesForIDP = new Dictionary<String, List<Lanrora.BaseClassLibrary.Net.Cookie>>();
-            List<Lanrora.BaseClassLibrary.Net.Cookie> cookiesForSSO = new List<Lanrora.BaseClassLibrary.Net.Cookie>();
+            var cookiesForIDP = new Dictionary<String, List<Dazzle.BaseClassLibrary.Net.Cookie>>();
+            List<Dazzle.BaseClassLibrary.Net.Cookie> cookiesForSSO = new List<Dazzle.BaseClassLibrary.Net.Cookie>();
             message.Cookies.ForEach(
                 (SerializableCookie workspaceBrowserCookie) =>
                 {
-                    Lanrora.BaseClassLibrary.Net.Cookie cookieToBeSaved = new Lanrora.BaseClassLibrary.Net.Cookie();
+                    Dazzle.BaseClassLibrary.Net.Cookie cookieToBeSaved = new Dazzle.BaseClassLibrary.Net.Cookie();
                     cookieToBeSaved.Domain = workspaceBrowserCookie.Domain;
                     cookieToBeSaved.IsSession = workspaceBrowserCookie.IsSession;
                     // Session cookies carry no expiry and Expires stays at its default. Otherwise
@@ -123,7 +123,7 @@ namespace Lanrora.Launcher.WorkspaceBrowser
                     cookieToBeSaved.IsHttpOnly = workspaceBrowserCookie.HttpOnly;
                     cookieToBeSaved.Name = workspaceBrowserCookie.Name;
                     cookieToBeSaved.Path = workspaceBrowserCookie.Path;
-                    cookieToBeSaved.SameSite = Lanrora.BaseClassLibrary.Net.CookieSameSite.FromString(workspaceBrowserCookie.SameSite);
+                    cookieToBeSaved.SameSite = Dazzle.BaseClassLibrary.Net.CookieSameSite.FromString(workspaceBrowserCookie.SameSite);
                     cookieToBeSaved.IsSecure = workspaceBrowserCookie.Secure;
                     cookieToBeSaved.Value = workspaceBrowserCookie.Value;
 
@@ -144,10 +144,10 @@ namespace Lanrora.Launcher.WorkspaceBrowser
             var idpCookies = this.GetCookieTransporter().GetWebViewCookies(queryDomains);
             var cookiesForIDP = new Dictionary<String, List<SerializableCookie>>();
 
-            foreach (KeyValuePair<string, List<Lanrora.BaseClassLibrary.Net.Cookie>> idp in idpCookies)
+            foreach (KeyValuePair<string, List<Dazzle.BaseClassLibrary.Net.Cookie>> idp in idpCookies)
             {
                 List<SerializableCookie> cookiesForSSO = new List<SerializableCookie>();
-                idp.Value.ForEach((Lanrora.BaseClassLibrary.Net.Cookie cookie) =>
+                idp.Value.ForEach((Dazzle.BaseClassLibrary.Net.Cookie cookie) =>
                 {
                     var cookieForBrowserSSO = new SerializableCookie();
                     cookieForBrowserSSO.Domain = cookie.Domain;
