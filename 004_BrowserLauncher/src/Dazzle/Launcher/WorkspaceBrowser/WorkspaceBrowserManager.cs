@@ -2,7 +2,6 @@ using BrowserLauncher.WorkspaceBrowser;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Utility;
 using Dazzle.BrowserLauncher;
-using Dazzle.Launcher.LaunchLib;
 using Dazzle.Logger;
 using Dazzle.Model;
 using System;
