@@ -133,16 +133,16 @@ namespace Browsers
 					return _pathDetails;
 				}
 
-				if (Config.edgeRunTime == Config.PreferredEdgeRunTime.EVERGREEN)
+				if (Config.edgeRunTime == Config.PreferredEdgeRunTime.Default)
 				{
 					// Evergreen Webview2 runs on system's installed browser
 					return null;
 				}
-				else if (Config.edgeRunTime == Config.PreferredEdgeRunTime.BETA)
+				else if (Config.edgeRunTime == Config.PreferredEdgeRunTime.Beta)
 				{
 					appId = Microsoft_Edge_Beta;
 				}
-				else if (Config.edgeRunTime == Config.PreferredEdgeRunTime.DEV)
+				else if (Config.edgeRunTime == Config.PreferredEdgeRunTime.Dev)
 				{
 					appId = Microsoft_Edge_Dev;
 				}
@@ -153,7 +153,7 @@ namespace Browsers
 
 				var registryAddress = string.Format(@"{0}{1}{2}", "SOFTWARE\\Microsoft\\EdgeUpdate\\Clients", "\\", appId);
 				// Beta and Dev are looked up under LocalMachine, Canary under CurrentUser.
-				if (Config.edgeRunTime == Config.PreferredEdgeRunTime.BETA || Config.edgeRunTime == Config.PreferredEdgeRunTime.DEV)
+				if (Config.edgeRunTime == Config.PreferredEdgeRunTime.Beta || Config.edgeRunTime == Config.PreferredEdgeRunTime.Dev)
 				{
 					using (RegistryKey key = Registry.LocalMachine.OpenSubKey(registryAddress, false))
 					{

@@ -189,7 +189,7 @@ namespace Dazzle.Browsers
             if (!e.IsSuccess)
             {
                 Tracer.Browsers.Error("Navigation failed for Url "+UrlHandler.GetUrlForLogs(url)+" in webview " + _browserFriendlyName + " with error: " + e.WebErrorStatus.ToString());
-                SentryCrashReporting.AddBreadCrumb("Navigation failed in webview " + _browserFriendlyName, "SelfService", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.INFO);
+                SentryCrashReporting.AddBreadCrumb("Navigation failed in webview " + _browserFriendlyName, "SelfService", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.Info);
                 SentryCrashReporting.CaptureMessage("Navigation failed with error: " + e.WebErrorStatus.ToString());
             }
             else
@@ -312,7 +312,7 @@ namespace Dazzle.Browsers
             if (String.IsNullOrEmpty(message) == false)
             {
                 Tracer.Browsers.FatalError(new Exception(message), "Corewebview2 process failed exception occur.");
-                SentryCrashReporting.AddBreadCrumb("ProcessFailedException in " + _browserFriendlyName + " : " + message, "SelfService", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.INFO);
+                SentryCrashReporting.AddBreadCrumb("ProcessFailedException in " + _browserFriendlyName + " : " + message, "SelfService", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.Info);
             }
         }
 
