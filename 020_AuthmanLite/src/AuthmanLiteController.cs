@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using Browsers;
 using Dazzle.BaseClassLibrary;
-using Dazzle.BaseClassLibrary.IO;
 using Dazzle.BaseClassLibrary.Utility;
 using Dazzle.Browsers;
 using Dazzle.Browsers.CustomEventHandler;

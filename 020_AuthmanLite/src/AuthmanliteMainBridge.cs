@@ -1,6 +1,5 @@
 using Dazzle;
 using Dazzle.Browsers;
-using Dazzle.BaseClassLibrary.IO;
 using Dazzle.BaseClassLibrary.Utility;
 using Dazzle.Logger;
 using Dazzle.BaseClassLibrary;

@@ -83,6 +83,9 @@ namespace Dazzle.Model
         Uri GetAnalyticsStoreURL();
         Uri GetNgsPolicyURL();
         Uri GetSecureBrowserPolicyUrl();
+        string GetNgsCookieFromEndPoints(bool allowCredUi, string ngsEndPointUrl);
+        HashSet<string> GetIdpDomains();
+        NetworkLocation NetworkLocation { get; set; }
         string GetAuthEndpointUrl();
         string GetTokenServiceUrl();
         void SetSaasContextInformation(string authDomain, string ngsPolicyUrl, string storeId, string ssourl, string url);

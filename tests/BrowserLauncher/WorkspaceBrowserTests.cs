@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BrowserLauncherHelper;
+using Dazzle;
+using Dazzle.BrowserLauncher;
+using Dazzle.Model;
+using Microsoft.Win32;
+using Moq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Cookie = Dazzle.BaseClassLibrary.Net.Cookie;
+
+namespace Tests.BrowserLauncher
+{
+    /// <summary>
+    /// Launches through CtxBrowserHelper against the workspace browser stand-in
+    /// (stubs/WorkspaceBrowser), which logs what it receives and sends the requests it is given.
+    /// </summary>
+    [Collection("WorkspaceBrowser")]
+    public class WorkspaceBrowserTests : IDisposable
+    {
+        private const string BrowserKey = @"SOFTWARE\Obrotro\ObrotroEnterpriseBrowser";
+
+        private static readonly string BrowserPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+            "..", "..", "..", "stubs", "WorkspaceBrowser", "bin", "Debug", "ObrotroEnterpriseBrowser"));
+
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "wsb-" + Guid.NewGuid().ToString("N"));
+
+        public WorkspaceBrowserTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(BrowserKey, false);
+            Directory.Delete(_dir, true);
+        }
+
+        [Fact]
+        public void LaunchStartsTheBrowserHandshakesSendsTheStoreAndTheUrlAndAnswersItsRequests()
+        {
+            string log = Path.Combine(_dir, "received.log"), requests = Path.Combine(_dir, "requests.txt");
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(BrowserKey))
+            {
+                key.SetValue("ObrotroEnterpriseBrowserInstallPath", BrowserPath);
+                key.SetValue("ObrotroEnterpriseBrowserCmdLineArgs", "--log " + log + " --send " + requests);
+                key.SetValue("ConnectionTimeoutSecs", 10, RegistryValueKind.DWord);
+            }
+            File.WriteAllLines(requests, new[]
+            {
+                "{\"messageId\":18,\"storeUrl\":\"https://store.example/\"}",
+                "{\"messageId\":16}",
+                "{\"messageId\":9,\"domain\":\"https://idp.example\",\"cookies\":[{\"domain\":\"idp.example\",\"expirationDate\":1700000000,\"httpOnly\":true,\"name\":\"sid\",\"path\":\"/\",\"sameSite\":\"lax\",\"secure\":true,\"value\":\"v1\"}]}",
+            });
+            var provider = new Mock<IProvider>();
+            provider.Setup(p => p.ConfigURL).Returns("https://store.example/");
+            provider.Setup(p => p.UserName).Returns("user1");
+            provider.Setup(p => p.ServiceRecordId).Returns("sr1");
+            provider.Setup(p => p.IsCloudAccount()).Returns(true);
+            provider.Setup(p => p.GetProperty(Config.propertyCustomerId)).Returns("cust1");
+            provider.Setup(p => p.NetworkLocation).Returns(NetworkLocation.LOCAL);
+            var state = new Mock<IGlobalState>();
+            state.Setup(s => s.Providers).Returns(new ObservableCollection<IProvider> { provider.Object });
+            var resource = new Mock<IResource>();
+            resource.Setup(r => r.FriendlyName).Returns("Mail");
+            var received = new List<Dictionary<string, List<Cookie>>>();
+            var transporter = new Mock<IIDPCookieTransporter>();
+            transporter.Setup(t => t.SetWebViewCookies(It.IsAny<Dictionary<string, List<Cookie>>>())).Callback<Dictionary<string, List<Cookie>>>(received.Add);
+            CtxBrowserHelper.SetCookieTransporter(transporter.Object);
+
+            LaunchStatus status = CtxBrowserHelper.LaunchWithBrowser(provider.Object, state.Object, "rid1", resource.Object, "https://mail.example/", null,
+                "auth.example", "ngs-cookie", "tx-1");
+
+            Assert.Equal(LaunchStatus.LaunchedWithEnterpriseBrowser, status);
+            List<JObject> messages = WaitFor(log, m => m.Count(x => (int)x["messageId"] == 17 || (int)x["messageId"] == 19) == 2);
+            Assert.StartsWith("args: --log " + log + " --send " + requests + " --launched-from=galrizo", File.ReadLines(log).First());
+            Assert.Equal(new[] { 12, 14, 0, 1 }, messages.Select(m => (int)m["messageId"]).Take(4));
+            JObject initialize = messages[2], launch = messages[3];
+            Assert.Equal("user1", (string)initialize["username"]);
+            Assert.Equal("https://store.example/", (string)initialize["storeUrl"]);
+            Assert.Equal("cust1", (string)initialize["customerId"]);
+            Assert.Equal("ngs-cookie", (string)initialize["accessControlServiceConfig"]["NGSCookie"]);
+            Assert.Equal("auth.example", (string)initialize["accessControlServiceConfig"]["authDomain"]);
+            Assert.True((bool)initialize["isCloudAccount"]);
+            Assert.Equal(1, (int)initialize["reachabilityMode"]);
+            Assert.Equal("https://mail.example/", (string)launch["url"]);
+            Assert.Equal("Mail", (string)launch["appName"]);
+            Assert.Equal("tx-1", (string)launch["transactionId"]);
+            Assert.Equal(1, (int)messages.Single(m => (int)m["messageId"] == 19)["reachabilityMode"]);
+            Assert.False((bool)messages.Single(m => (int)m["messageId"] == 17)["AppPRunning"]);
+            SpinWait.SpinUntil(() => received.Count == 1, 5000);
+            Cookie cookie = received.Single()["https://idp.example"].Single();
+            Assert.Equal(("sid", "v1", "idp.example", true, true, false), (cookie.Name, cookie.Value, cookie.Domain, cookie.IsSecure, cookie.IsHttpOnly, cookie.IsSession));
+            Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20), cookie.Expires);
+            Assert.True(CtxBrowserHelper.IsBrowserRunning());
+
+            CtxBrowserHelper.ExitBrowser();
+
+            Assert.Equal("logoff", (string)WaitFor(log, m => m.Any(x => (int)x["messageId"] == 2)).Last()["reason"]);
+            Assert.True(SpinWait.SpinUntil(() => !CtxBrowserHelper.IsBrowserRunning(), 5000));
+        }
+
+        private static List<JObject> WaitFor(string log, Func<List<JObject>, bool> done)
+        {
+            List<JObject> messages = null;
+            SpinWait.SpinUntil(() =>
+            {
+                messages = File.Exists(log) ? File.ReadAllLines(log).Where(l => l.StartsWith("{")).Select(JObject.Parse).ToList() : new List<JObject>();
+                return done(messages);
+            }, 15000);
+            return messages;
+        }
+    }
+}
