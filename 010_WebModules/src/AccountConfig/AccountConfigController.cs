@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Dazzle;
 using Dazzle.BaseClassLibrary;
-using Dazzle.BaseClassLibrary.Shims;
 using Dazzle.Browsers;
 using Dazzle.Logger;
 using Newtonsoft.Json;
@@ -29,6 +28,12 @@ namespace AccountConfig
         /// </summary>
         public static Func<AccountConfigCallbackResponse> GetAccountDetails;
 
+        /// <summary>
+        /// Asks the receiver to add a store (url, option, window handle, request id); set by the
+        /// app, which holds the receiver. The receiver answers with WM_ConfigCRStatus.
+        /// </summary>
+        public static Func<string, int, int, string, bool> ConfigureCR;
+
         private readonly ICallsToJavascript _callsToJs;
 
         private readonly IHostIndexControls _hostIndexControl;
@@ -48,13 +53,12 @@ namespace AccountConfig
         }
 
         /// <summary>
-        /// Adds a store to the receiver with no page shown; the receiver answers with
-        /// WM_ConfigCRStatus.
+        /// Adds a store to the receiver with no page shown.
         /// </summary>
         public static bool ConfigureNewAccountWithoutUI(string configUrl, bool isDiscoveredByEmail, string sourceAddress, string configuredByAdmin = "false")
         {
             Tracer.AccountConfig.Trace("Configuring account {0} without UI (by email: {1}, source: {2}, by admin: {3})", configUrl, isDiscoveredByEmail, sourceAddress, configuredByAdmin);
-            return AppReceiver.ConfigureCR(configUrl, 0, 0, string.Empty);
+            return ConfigureCR?.Invoke(configUrl, 0, 0, string.Empty) ?? false;
         }
 
         public Dictionary<string, string> GetAccountConfigInitData()
@@ -99,7 +103,7 @@ namespace AccountConfig
         /// </summary>
         public bool configureAccount(string storeUrl, string requestId)
         {
-            return AppReceiver.ConfigureCR(storeUrl, 0, (int)_hostIndexControl.SspHandle, requestId);
+            return ConfigureCR?.Invoke(storeUrl, 0, (int)_hostIndexControl.SspHandle, requestId) ?? false;
         }
 
         public string getAccounts()

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dazzle.Analytics;
+using Analytics;
 using Dazzle.Browsers;
 using Dazzle.Logger;
 using Dazzle.Model;
