@@ -15,6 +15,7 @@ using Cookie = Dazzle.BaseClassLibrary.Net.Cookie;
 
 namespace Tests.BrowserLauncher
 {
+    [Collection("WorkspaceBrowser")]
     public class BrowserMessageHandlerTests
     {
         [Fact]

@@ -17,46 +17,60 @@ using Cookie = Dazzle.BaseClassLibrary.Net.Cookie;
 namespace Tests.BrowserLauncher
 {
     /// <summary>
-    /// Launches through CtxBrowserHelper against the workspace browser stand-in
-    /// (stubs/WorkspaceBrowser), which logs what it receives and sends the requests it is given.
+    /// CtxBrowserHelper reads the workspace browser settings once, at its first use, so they are
+    /// written before any test of the collection runs and shared by all of them.
     /// </summary>
-    [Collection("WorkspaceBrowser")]
-    public class WorkspaceBrowserTests : IDisposable
+    public class WorkspaceBrowserSettings : IDisposable
     {
         private const string BrowserKey = @"SOFTWARE\Obrotro\ObrotroEnterpriseBrowser";
 
         private static readonly string BrowserPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
             "..", "..", "..", "stubs", "WorkspaceBrowser", "bin", "Debug", "ObrotroEnterpriseBrowser"));
 
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "wsb-" + Guid.NewGuid().ToString("N"));
+        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "wsb-" + Guid.NewGuid().ToString("N"));
 
-        public WorkspaceBrowserTests()
+        public static readonly string Log = Path.Combine(Dir, "received.log"), Requests = Path.Combine(Dir, "requests.txt");
+
+        public WorkspaceBrowserSettings()
         {
-            Directory.CreateDirectory(_dir);
+            Directory.CreateDirectory(Dir);
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(BrowserKey))
+            {
+                key.SetValue("ObrotroEnterpriseBrowserInstallPath", BrowserPath);
+                key.SetValue("ObrotroEnterpriseBrowserCmdLineArgs", "--log " + Log + " --send " + Requests);
+                key.SetValue("ConnectionTimeoutSecs", 10, RegistryValueKind.DWord);
+            }
         }
 
         public void Dispose()
         {
             Registry.CurrentUser.DeleteSubKeyTree(BrowserKey, false);
-            Directory.Delete(_dir, true);
+            Directory.Delete(Dir, true);
+        }
+    }
+
+    [CollectionDefinition("WorkspaceBrowser")]
+    public class WorkspaceBrowserCollection : ICollectionFixture<WorkspaceBrowserSettings>
+    {
+    }
+
+    /// <summary>
+    /// Launches through CtxBrowserHelper against the workspace browser stand-in
+    /// (stubs/WorkspaceBrowser), which logs what it receives and sends the requests it is given.
+    /// </summary>
+    [Collection("WorkspaceBrowser")]
+    public class WorkspaceBrowserTests
+    {
+        private static readonly string Log = WorkspaceBrowserSettings.Log, Requests = WorkspaceBrowserSettings.Requests;
+
+        public WorkspaceBrowserTests()
+        {
+            File.Delete(Log);
+            File.WriteAllText(Requests, string.Empty);
         }
 
-        [Fact]
-        public void LaunchStartsTheBrowserHandshakesSendsTheStoreAndTheUrlAndAnswersItsRequests()
+        private static Mock<IProvider> Store()
         {
-            string log = Path.Combine(_dir, "received.log"), requests = Path.Combine(_dir, "requests.txt");
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(BrowserKey))
-            {
-                key.SetValue("ObrotroEnterpriseBrowserInstallPath", BrowserPath);
-                key.SetValue("ObrotroEnterpriseBrowserCmdLineArgs", "--log " + log + " --send " + requests);
-                key.SetValue("ConnectionTimeoutSecs", 10, RegistryValueKind.DWord);
-            }
-            File.WriteAllLines(requests, new[]
-            {
-                "{\"messageId\":18,\"storeUrl\":\"https://store.example/\"}",
-                "{\"messageId\":16}",
-                "{\"messageId\":9,\"domain\":\"https://idp.example\",\"cookies\":[{\"domain\":\"idp.example\",\"expirationDate\":1700000000,\"httpOnly\":true,\"name\":\"sid\",\"path\":\"/\",\"sameSite\":\"lax\",\"secure\":true,\"value\":\"v1\"}]}",
-            });
             var provider = new Mock<IProvider>();
             provider.Setup(p => p.ConfigURL).Returns("https://store.example/");
             provider.Setup(p => p.UserName).Returns("user1");
@@ -64,8 +78,33 @@ namespace Tests.BrowserLauncher
             provider.Setup(p => p.IsCloudAccount()).Returns(true);
             provider.Setup(p => p.GetProperty(Config.propertyCustomerId)).Returns("cust1");
             provider.Setup(p => p.NetworkLocation).Returns(NetworkLocation.LOCAL);
+            return provider;
+        }
+
+        private static IGlobalState State(IProvider provider)
+        {
             var state = new Mock<IGlobalState>();
-            state.Setup(s => s.Providers).Returns(new ObservableCollection<IProvider> { provider.Object });
+            state.Setup(s => s.Providers).Returns(new ObservableCollection<IProvider> { provider });
+            return state.Object;
+        }
+
+        private static void ExitAndWait()
+        {
+            CtxBrowserHelper.ExitBrowser();
+            Assert.Equal("logoff", (string)WaitFor(Log, m => m.Any(x => (int)x["messageId"] == 2)).Last()["reason"]);
+            Assert.True(SpinWait.SpinUntil(() => !CtxBrowserHelper.IsBrowserRunning(), 5000));
+        }
+
+        [Fact]
+        public void LaunchStartsTheBrowserHandshakesSendsTheStoreAndTheUrlAndAnswersItsRequests()
+        {
+            File.WriteAllLines(Requests, new[]
+            {
+                "{\"messageId\":18,\"storeUrl\":\"https://store.example/\"}",
+                "{\"messageId\":16}",
+                "{\"messageId\":9,\"domain\":\"https://idp.example\",\"cookies\":[{\"domain\":\"idp.example\",\"expirationDate\":1700000000,\"httpOnly\":true,\"name\":\"sid\",\"path\":\"/\",\"sameSite\":\"lax\",\"secure\":true,\"value\":\"v1\"}]}",
+            });
+            var provider = Store();
             var resource = new Mock<IResource>();
             resource.Setup(r => r.FriendlyName).Returns("Mail");
             var received = new List<Dictionary<string, List<Cookie>>>();
@@ -73,12 +112,12 @@ namespace Tests.BrowserLauncher
             transporter.Setup(t => t.SetWebViewCookies(It.IsAny<Dictionary<string, List<Cookie>>>())).Callback<Dictionary<string, List<Cookie>>>(received.Add);
             CtxBrowserHelper.SetCookieTransporter(transporter.Object);
 
-            LaunchStatus status = CtxBrowserHelper.LaunchWithBrowser(provider.Object, state.Object, "rid1", resource.Object, "https://mail.example/", null,
+            LaunchStatus status = CtxBrowserHelper.LaunchWithBrowser(provider.Object, State(provider.Object), "rid1", resource.Object, "https://mail.example/", null,
                 "auth.example", "ngs-cookie", "tx-1");
 
             Assert.Equal(LaunchStatus.LaunchedWithEnterpriseBrowser, status);
-            List<JObject> messages = WaitFor(log, m => m.Count(x => (int)x["messageId"] == 17 || (int)x["messageId"] == 19) == 2);
-            Assert.StartsWith("args: --log " + log + " --send " + requests + " --launched-from=galrizo", File.ReadLines(log).First());
+            List<JObject> messages = WaitFor(Log, m => m.Count(x => (int)x["messageId"] == 17 || (int)x["messageId"] == 19) == 2);
+            Assert.StartsWith("args: --log " + Log + " --send " + Requests + " --launched-from=galrizo", File.ReadLines(Log).First());
             Assert.Equal(new[] { 12, 14, 0, 1 }, messages.Select(m => (int)m["messageId"]).Take(4));
             JObject initialize = messages[2], launch = messages[3];
             Assert.Equal("user1", (string)initialize["username"]);
@@ -99,10 +138,28 @@ namespace Tests.BrowserLauncher
             Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20), cookie.Expires);
             Assert.True(CtxBrowserHelper.IsBrowserRunning());
 
-            CtxBrowserHelper.ExitBrowser();
+            ExitAndWait();
+        }
 
-            Assert.Equal("logoff", (string)WaitFor(log, m => m.Any(x => (int)x["messageId"] == 2)).Last()["reason"]);
-            Assert.True(SpinWait.SpinUntil(() => !CtxBrowserHelper.IsBrowserRunning(), 5000));
+        /// <summary>
+        /// A browser the user opens gets the active store's data over the pipe; a second open only
+        /// brings it to the front.
+        /// </summary>
+        [Fact]
+        public void StandaloneBrowserIsStartedOnceAndGetsTheStoreInStandaloneMode()
+        {
+            var provider = Store();
+
+            Assert.Equal(LaunchStatus.LaunchedWithEnterpriseBrowser, CtxBrowserHelper.LaunchBrowserInStandaloneMode());
+            Assert.True(SpinWait.SpinUntil(CtxBrowserHelper.IsBrowserRunning, 5000));
+            CtxBrowserHelper.IPCForStandAloneBrowserLaunch(provider.Object, State(provider.Object), "auth.example", "cust1");
+
+            List<JObject> messages = WaitFor(Log, m => m.Count == 3);
+            Assert.Equal(new[] { 12, 14, 0 }, messages.Select(m => (int)m["messageId"]));
+            Assert.Equal(1, (int)messages[2]["launchMode"]);
+            Assert.DoesNotContain("--launched-from", File.ReadLines(Log).First());
+            Assert.Equal(LaunchStatus.LaunchedWithAlreadyRunningEnterpriseBrowser, CtxBrowserHelper.LaunchBrowserInStandaloneMode());
+            ExitAndWait();
         }
 
         private static List<JObject> WaitFor(string log, Func<List<JObject>, bool> done)
