@@ -6,29 +6,28 @@ using Dazzle.Model;
 namespace Dazzle.BaseClassLibrary
 {
     /// <summary>
-    /// The dispatcher of the thread that first asks for <see cref="Instance"/>, the UI thread.
+    /// The dispatcher of the thread that first asks for Instance (the UI thread).
     /// </summary>
     public class CurrentDispatcherWrapper : IDispatcher
     {
-        public static CurrentDispatcherWrapper Instance { get; } = new CurrentDispatcherWrapper();
+        static CurrentDispatcherWrapper s_instance;
 
-        public Dispatcher DispatcherObject { get; } = Dispatcher.CurrentDispatcher;
-
-        public Thread Thread => DispatcherObject.Thread;
-
-        public bool CheckAccess()
+        public static CurrentDispatcherWrapper Instance
         {
-            return DispatcherObject.CheckAccess();
+            get { return s_instance ?? (s_instance = new CurrentDispatcherWrapper(Dispatcher.CurrentDispatcher)); }
         }
 
-        public void Invoke(Action action)
+        readonly Dispatcher _dispatcher;
+
+        CurrentDispatcherWrapper(Dispatcher dispatcher)
         {
-            DispatcherObject.Invoke(action);
+            _dispatcher = dispatcher;
         }
 
-        public T Invoke<T>(Func<T> func)
-        {
-            return DispatcherObject.Invoke(func);
-        }
+        public Thread Thread { get { return _dispatcher.Thread; } }
+        public Dispatcher DispatcherObject { get { return _dispatcher; } }
+        public bool CheckAccess() { return _dispatcher.CheckAccess(); }
+        public void Invoke(Action action) { _dispatcher.Invoke(action); }
+        public T Invoke<T>(Func<T> func) { return _dispatcher.Invoke(func); }
     }
 }

@@ -1,56 +1,82 @@
+using System;
 using System.Windows;
 
 namespace Dazzle.BaseClassLibrary
 {
     /// <summary>
-    /// The app window as the web modules and the sign-in library see it: grids they put their
-    /// browser views in, the view it shows and whether it is on screen.
+    /// The views the main window can show.
     /// </summary>
-    public interface IHostIndexControls
+    public enum View
     {
-        WindowVisibilityState WindowVisibilityState { get; set; }
-
-        View CurrentView { get; set; }
-
-        nint SspHandle { get; }
-
-        void InitialiseViewProperties(UIElement element, Visibility webBrowserViewVisibility = Visibility.Visible, bool isZeroSizeWindow = false);
-
-        void AddElementToGrid(UIElement element, Grids grid);
-
-        void RemoveElementFromGrid(Grids grid);
-
-        void StartTryOfflineBannerTimer();
-
-        void UpdateStoreNameAndUrl(string refUri);
-
-        void InitCLSyncController();
+        Loading,
+        Load,
+        SelfService,
+        Web,
+        SignIn,
+        SignInPage,
+        SignInPageView,
+        SignInToAccess,
+        SignedOutView,
+        AuthmanliteLoginView,
+        CustomPortal,
+        WindowExperience,
+        WaitingForEmbeddingAccess,
+        Error,
+        ErrorView,
+        FallbackError,
+        Failure,
+        SomethingWrong
     }
 
+    /// <summary>
+    /// The grids of the main window that web views and panels are put into.
+    /// </summary>
+    public enum Grids
+    {
+        WindowGrid,
+        UI,
+        Webview,
+        WebModuleGrid,
+        CustomPortalGrid,
+        AMLLoginGrid,
+        CDFAMLWebview,
+        LogonPortal
+    }
+
+    /// <summary>
+    /// How a sign-in page was left.
+    /// </summary>
+    public enum LoginPageAction
+    {
+        None,
+        AuthSuccess,
+        CloseButton,
+        TryOfflineMode
+    }
+
+    /// <summary>
+    /// Whether the main window is on screen and whether showing it should activate it.
+    /// </summary>
     public class WindowVisibilityState
     {
         public bool IsOnScreen { get; set; }
-
         public bool ShouldActivate { get; set; }
     }
 
     /// <summary>
-    /// What the app window shows.
+    /// The main window as the controllers of its embedded web views see it.
     /// </summary>
-    public enum View
+    public interface IHostIndexControls
     {
-        SelfService,
-        Loading,
-        AuthmanliteLoginView
-    }
-
-    /// <summary>
-    /// The grids of the app window that hold browser views.
-    /// </summary>
-    public enum Grids
-    {
-        UI,
-        LogonPortal,
-        CDFAMLWebview
+        View CurrentView { get; set; }
+        WindowVisibilityState WindowVisibilityState { get; set; }
+        IntPtr SspHandle { get; set; }
+        bool ShowInTaskbar { get; set; }
+        void InitialiseViewProperties(UIElement element, Visibility webBrowserViewVisibility = Visibility.Visible, bool isZeroSizeWindow = false);
+        void AddElementToGrid(UIElement element, Grids grid);
+        void RemoveElementFromGrid(Grids grid);
+        void InitCLSyncController();
+        void StartTryOfflineBannerTimer();
+        void UpdateStoreNameAndUrl(string refUri);
     }
 }
