@@ -1,9 +1,7 @@
 using BrowserLauncher.WorkspaceBrowser;
-using Dazzle.AppProtection;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Utility;
 using Dazzle.BrowserLauncher;
-using Dazzle.Launcher.LaunchLib;
 using Dazzle.Logger;
 using Dazzle.Model;
 using System;
