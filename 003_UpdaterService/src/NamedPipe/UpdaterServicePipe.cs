@@ -65,7 +65,11 @@ namespace UpdaterService.NamedPipe
                     {
                         Log.Info($"Creating named pipe server with pipe name: {UpdaterServicePipeName}");
 
-                        var server = new NamedPipeServerStream(UpdaterServicePipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Message, PipeOptions.Asynchronous, defaultBufferSize, defaultBufferSize, pipeSecurity);
+                        // Mono has neither message-mode pipes nor pipe access rules: there the pipe is a byte-mode one
+                        // without an ACL, and the JSON lines are read the same way.
+                        var server = Type.GetType("Mono.Runtime") == null
+                            ? new NamedPipeServerStream(UpdaterServicePipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Message, PipeOptions.Asynchronous, defaultBufferSize, defaultBufferSize, pipeSecurity)
+                            : new NamedPipeServerStream(UpdaterServicePipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, defaultBufferSize, defaultBufferSize);
 
                         server?.WaitForConnection();
 
