@@ -248,7 +248,7 @@ namespace TorteZo
                 {
                     if (createdNew)
                     {
-                        GalretiaAnalytics.InitAnalytics(string.Empty, string.Empty);
+                        CtxAnalytics.GetAnalytics().Init(string.Empty);
                         nativeUpdateHelper.WriteUILog("Entering into Main thread of UI.");
                         createdNew = false;
 
@@ -270,7 +270,7 @@ namespace TorteZo
                                 if (isEntryFromSystray)
                                 {
                                     //Show the Error message
-                                    ErrorDialog dialog = new ErrorDialog(ERROR_TYPE.INSTALATION_IN_PROGRESS, ERROR_DIAG_BUTTON_TYPE.DILG_OK, ERROR_DIAG_BUTTON_TYPE.DIG_OK);
+                                    ErrorDialog dialog = new ErrorDialog(ERROR_TYPE.GALRETIA_ERROR_INSTALLATION_ALREADY_RUNNING, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK);
                                     dialog.ShowDialog();
                                 }
 
@@ -296,7 +296,7 @@ namespace TorteZo
                         // check for SFPolicy publish and ask user if he wants to use policy or defaults
                         if (nativeUpdateHelper.IsShowSFPolicyPopUp())
                         {
-                            ErrorDialog policyUpdateRequest = new ErrorDialog(ERROR_TYPE.STORE_FRONT_POLICY, ERROR_DIAG_BUTTON_TYPE.DILG_YES_NO, ERROR_DIAG_BUTTON_TYPE.DIG_NO);
+                            ErrorDialog policyUpdateRequest = new ErrorDialog(ERROR_TYPE.GALRETIA_SHOW_USING_STORE_FRONT_POLICY, ERROR_DIAG_BUTTON_TYPE.NO, ERROR_DIAG_BUTTON_TYPE.YES_FOLLOW_SF);
                             DialogResult dialogResult = policyUpdateRequest.ShowDialog();
                             nativeUpdateHelper.WriteUILog("Showing the dialog for using Store Front Policy");
                             RegistryServicesEx objReg = new RegistryServicesEx(true);
@@ -342,7 +342,7 @@ namespace TorteZo
                             if (!validCmdLineParamCheck(dictCmdLineParam))
                             {
                                 // Show the UI dialog
-                                ErrorDialog dialog = new ErrorDialog(ERROR_TYPE.INVALID_PARAMTER, ERROR_DIAG_BUTTON_TYPE.DILG_OK, ERROR_DIAG_BUTTON_TYPE.DIG_OK);
+                                ErrorDialog dialog = new ErrorDialog(ERROR_TYPE.GALRETIA_ERROR_CANNOT_CREATE_COMMANDLINE, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK);
                                 dialog.ShowDialog();
                                 nativeUpdateHelper.WriteUILog("Error in validating the command line parameter");
                                 return;
@@ -379,7 +379,7 @@ namespace TorteZo
                             if (isSilentAuEnabled)
                             {
                                 UPDATE_TYPE updateType = (isEntryFromAppReceiver || isEntryFromStoreFront) ? UPDATE_TYPE.APPRECEIVER : UPDATE_TYPE.MANUAL;
-                                ISilentUpdate silentUpdate = new SilentUpdate(imp, nativeUpdateHelper, utility, new SilentAutoUpdate.SilentUpdateStatus(), updateAvailable, updateType);
+                                ISilentUpdate silentUpdate = new SilentUpdate(imp, nativeUpdateHelper, utility, new RaldaRia.SilentAutoUpdate.SilentUpdateStatus(), updateAvailable, updateType);
                                 IpcWindow window = new IpcWindow("TorteZo", "TorteZo", silentUpdate);
                                 window.Create();
                             }

@@ -59,6 +59,27 @@ namespace UpdaterServiceUtility
             public MessageFilterInfo info;
         }
 
+        /// <summary>
+        /// The native layout of one entry of the list of available updates (AVAILABLE_UPDATES of its callers).
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct AvailableUpdate
+        {
+            public int iUpdaterId;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+            public string strInstallerName;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+            public string strInstallerGuid;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            public string strVersion;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            public string strOldVersion;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+            public string strShortDescription;
+            [MarshalAs(UnmanagedType.Bool)]
+            public bool bIsInstallRequired;
+        }
+
         private struct UpdaterCheckInfo
         {
             public int updaterCheckStatus;
@@ -179,16 +200,16 @@ namespace UpdaterServiceUtility
         }
 
         /// <summary>
-        /// Fills the caller's buffer with one AVAILABLE_UPDATES per catalogue entry.
+        /// Fills the caller's buffer with one AvailableUpdate per catalogue entry.
         /// </summary>
         public static int GetAvailableUpdates(ref IntPtr updates)
         {
-            int size = Marshal.SizeOf(typeof(AVAILABLE_UPDATES));
+            int size = Marshal.SizeOf(typeof(AvailableUpdate));
             for (int i = 0; i < lastCheck.Count; i++)
             {
                 CatalogueEntry entry = lastCheck[i];
                 string installed = InstalledVersion(entry.Guid);
-                Marshal.StructureToPtr(new AVAILABLE_UPDATES
+                Marshal.StructureToPtr(new AvailableUpdate
                 {
                     iUpdaterId = entry.Id,
                     strInstallerName = entry.Name,

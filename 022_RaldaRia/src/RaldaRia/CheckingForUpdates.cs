@@ -132,7 +132,7 @@ namespace RaldaRia
                             UpdaterServiceUtility.NativeUpdaterHelper.GetAvailableUpdates(ref availableUpdates);
                             m_AvailableUpdates = new AVAILABLE_UPDATES[cnt];
 
-                            int ptr = (int)availableUpdates;
+                            IntPtr ptr = availableUpdates;
                             // Ensure the memory is not cleared up by the GC while we are 
                             // Reconstructing our managed structure, which actually points to it.
                             // Starting .NET 4, this is not necessary, because the GC is pretty clever.
@@ -143,7 +143,7 @@ namespace RaldaRia
                                 AVAILABLE_UPDATES tmp = new AVAILABLE_UPDATES();
                                 int len = Marshal.SizeOf(typeof(AVAILABLE_UPDATES));
                                 Marshal.PtrToStructure(
-                                    new IntPtr(ptr + len * i),
+                                    ptr + len * i,
                                     tmp);
                                 m_AvailableUpdates[i] = tmp;
                             }
@@ -151,7 +151,7 @@ namespace RaldaRia
                         }
                         // On a modal form, setting DialogResult closes it. ShowDialog in
                         // StartCheckingForUpdates then returns this value.
-                        this.DialogResult = (retVal == NativeHelperConstants.RETURN_FAILURE ? DialogResult.No : DialogResult.Yes);
+                        this.DialogResult = (retVal == NativeHelperConstants.RETURN_FAILURE ? DialogResult.No : DialogResult.OK);
                         break;
                     }
 
@@ -178,7 +178,7 @@ namespace RaldaRia
         {
             // Reading Handle forces window creation, so WM_COPYDATA has a target before the dialog
             // is shown.
-            BootstrapUpdaterValidation(Handle);          // Queue Work Item
+            UpdaterServiceUtility.NativeUpdaterHelper.BootstrapUpdaterValidation(Handle);          // Queue Work Item
             return ShowDialog();                        // Form close event will send the DialogResult
 
         }
@@ -256,8 +256,8 @@ namespace RaldaRia
                         // the status already recorded.
                         ThreadPool.QueueUserWorkItem((o) =>
                         {
-                            SetUpdaterCheckStatus((uint)UpdateValidationStatus((UPDATER_CHECK_STATUS)updaterCheckInfo.updaterCheckStatus, (uint)updaterCheckInfo.dwResult));
-                            SetEvent(updaterCheckInfo.hEvent);
+                            UpdaterServiceUtility.NativeUpdaterHelper.SetUpdaterCheckStatus((uint)UpdateValidationStatus((UPDATER_CHECK_STATUS)updaterCheckInfo.updaterCheckStatus, (uint)updaterCheckInfo.dwResult));
+                            UpdaterServiceUtility.NativeUpdaterHelper.SetEvent(updaterCheckInfo.hEvent);
                         });
                     }
                 }

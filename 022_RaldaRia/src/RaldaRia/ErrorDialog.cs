@@ -109,23 +109,23 @@ namespace RaldaRia
             // Error types not listed keep the designer heading text and an empty description.
             switch(ErrorType)
             {
-                case ERROR_TYPE.CTX_UPDATER_SOFTWARE_UPTODATE:
+                case ERROR_TYPE.GALRETIA_UPDATER_SOFTWARE_UPTODATE:
                     this.Heading1.Text = UpdaterResource.CTX_UPDATER_SOFTWARE_UPTODATE_HED;
                     this.textBoxDescription.Text = UpdaterResource.CTX_UPDATER_SOFTWARE_UPTODATE_MES;
                     break;
-                case ERROR_TYPE.CTX_ERROR_CHECKING_UPDATES:
+                case ERROR_TYPE.GALRETIA_ERROR_CHECKING_UPDATES:
                     this.Heading1.Text = UpdaterResource.CTX_ERROR_CHECKING_UPDATES_HED;
                     this.textBoxDescription.Text = UpdaterResource.CTX_ERROR_CHECKING_UPDATES_MES;
                     break;
-                case ERROR_TYPE.CTX_ERROR_CANNOT_CREATE_COMMANDLINE:
+                case ERROR_TYPE.GALRETIA_ERROR_CANNOT_CREATE_COMMANDLINE:
                     this.Heading1.Text = UpdaterResource.CTX_ERROR_CANNOT_CREATE_COMMANDLINE_HED;
                     this.textBoxDescription.Text = UpdaterResource.CTX_ERROR_CANNOT_CREATE_COMMANDLINE_MES;
                     break;
-                case ERROR_TYPE.CTX_ERROR_INSTALLATION_ALREADY_RUNNING:
+                case ERROR_TYPE.GALRETIA_ERROR_INSTALLATION_ALREADY_RUNNING:
                     this.Heading1.Text = UpdaterResource.CTX_ERROR_CHECKING_UPDATES_HED;
                     this.textBoxDescription.Text = UpdaterResource.CTX_ERROR_INSTALLATION_ALREADY_RUNNING;
                     break;
-                case ERROR_TYPE.CTX_SHOW_USING_STORE_FRONT_POLICY:
+                case ERROR_TYPE.GALRETIA_SHOW_USING_STORE_FRONT_POLICY:
                     this.Heading1.Text = UpdaterResource.UseStoreFrontPolicyText;
                     this.textBoxDescription.Text = UpdaterResource.UseStoreFrontPolicyDescription;
                     // increase width of window
@@ -152,7 +152,7 @@ namespace RaldaRia
                     this.FirstButton.Location = new Point(buton2_left, buton_top);
                     this.SecondButton.Location = new Point(buton_left, buton_top);
                     break;
-                case ERROR_TYPE.CTX_SERVER_NOT_REACHABLE:
+                case ERROR_TYPE.GALRETIA_SERVER_NOT_REACHABLE:
                     this.Heading1.Text = UpdaterResource.CTX_SERVER_NOT_REACHABLE_HED;
                     this.textBoxDescription.Text = UpdaterResource.CTX_SERVER_NOT_REACHABLE_DES;
                     break;

@@ -111,7 +111,7 @@ namespace RaldaRia
                             m_AvailableUpdates = new AVAILABLE_UPDATES[count];
 
                             //Parse contents of the pointer returned 
-                            Int32 Ptr = (Int32)updates;
+                            IntPtr Ptr = updates;
                             GC.KeepAlive(Ptr);
                             for (int iState = 0; iState < count; iState++)
                             {
@@ -154,12 +154,12 @@ namespace RaldaRia
                         if ((0 == m_iUpdaterCount) && (DialogResult.OK == result))
                         {
                             NativeUpdaterHelper.WriteUILog("MainPage.cs::VerifyAndCheckForUpdates( bool bIsManualUpdate, bool isCallFromSsp )::m_iUpdaterType <= 0 && bIsManualUpdate==true && (0 == m_iUpdaterType && result == DialogResult.OK)");
-                            errordiag = new ErrorDialog(ERROR_TYPE.CTX_UPDATER_SOFTWARE_UPTODATE, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK);
+                            errordiag = new ErrorDialog(ERROR_TYPE.GALRETIA_UPDATER_SOFTWARE_UPTODATE, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK);
                         }
                         else if ((0 == m_iUpdaterCount) && (DialogResult.Abort == result))
                         {
                             NativeUpdaterHelper.WriteUILog("MainPage.cs::VerifyAndCheckForUpdates: Could not establish secure connection to server to get info about available updates.");
-                            errordiag = new ErrorDialog(ERROR_TYPE.CTX_SERVER_NOT_REACHABLE, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK);
+                            errordiag = new ErrorDialog(ERROR_TYPE.GALRETIA_SERVER_NOT_REACHABLE, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK);
                         }
                         else if (DialogResult.Cancel == result)
                         {
@@ -168,7 +168,7 @@ namespace RaldaRia
                         else
                         {
                             NativeUpdaterHelper.WriteUILog("MainPage.cs::VerifyAndCheckForUpdates( bool bIsManualUpdate, bool isCallFromSsp )::m_iUpdaterType <= 0 && bIsManualUpdate==true && !(result == DialogResult.Cancel)&& !(0 == m_iUpdaterType && result == DialogResult.OK)");
-                            errordiag = new ErrorDialog(ERROR_TYPE.CTX_ERROR_CHECKING_UPDATES, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK);
+                            errordiag = new ErrorDialog(ERROR_TYPE.GALRETIA_ERROR_CHECKING_UPDATES, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK);
                         }
                         if (errordiag != null)
                         {
@@ -250,7 +250,7 @@ namespace RaldaRia
                 m_UpdateAvaialbeNotificationDialog = new UpdateAvailableNotification(this, m_AvailableUpdates, m_bIsManualUpdate);
                 m_DownloadingUpdateProgressDialog = new DownloadingUpdatesProgress(this, m_AvailableUpdates);
                 m_InstallProgressDialog = new InstallProgress(this);
-                errordiag = new ErrorDialog(ERROR_TYPE.CTX_AUTOUPDATE_SUCCESS, ERROR_DIAG_BUTTON_TYPE.OK, ERROR_DIAG_BUTTON_TYPE.NONE);
+                errordiag = new ErrorDialog(ERROR_TYPE.GALRETIA_AUTOUPDATE_SUCCESS, ERROR_DIAG_BUTTON_TYPE.OK, ERROR_DIAG_BUTTON_TYPE.NONE);
                 installationResult = new InstallationResult(this, m_AvailableUpdates, 0, 0, true);
                 m_ReadyToInstallDialog = new ReadyToInstall(this, 0, 0, "");
                 m_ReadyToInstall_WithoutapplistDialog = new ReadyToInstall_Withoutapplist(this, 0, 0);
@@ -264,7 +264,7 @@ namespace RaldaRia
                     if (true == m_bIsManualUpdate)
                     {
                         NativeUpdaterHelper.WriteUILog("MainPage.cs::VerifyAndCheckForUpdates( bool bIsManualUpdate, bool isCallFromSsp )::m_iUpdaterType <= 0 && bIsManualUpdate==true && (0 == m_iUpdaterType && result == DialogResult.OK)");
-                        errordiag = new ErrorDialog(ERROR_TYPE.CTX_UPDATER_SOFTWARE_UPTODATE, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK);
+                        errordiag = new ErrorDialog(ERROR_TYPE.GALRETIA_UPDATER_SOFTWARE_UPTODATE, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK);
                         errordiag.ShowDialog();
                     }
                     return;
@@ -547,7 +547,7 @@ namespace RaldaRia
                         if (iUpdaterToBeDownloaded == 0)
                         {
                             NativeUpdaterHelper.WriteUILog("Software is Up-to Date");
-                            errordiag = new ErrorDialog(ERROR_TYPE.CTX_UPDATER_SOFTWARE_UPTODATE, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK);
+                            errordiag = new ErrorDialog(ERROR_TYPE.GALRETIA_UPDATER_SOFTWARE_UPTODATE, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK);
                             errordiag.ShowDialog();
                             closeUpdater?.Invoke();
                             return;
@@ -673,14 +673,14 @@ namespace RaldaRia
                 var text = updaterModules.Any((AVAILABLE_UPDATES update) => (update.iUpdaterId & successfulInstall) == 0)
                     ? UpdaterResources.UpdaterResource.AdditionalSoftwareInstallFailure
                     : UpdaterResources.UpdaterResource.AdditionalSoftwareInstallSuccess;
-                var buttonAction = isRebootRequired ? ButtonAction.REBOOT : ButtonAction.OPEN_WORKSPC;
+                var buttonAction = isRebootRequired ? ButtonAction.OkOpenGalrizoReboot : ButtonAction.OkSSP;
                 var buttonText = isRebootRequired ? UpdaterResources.UpdaterResource.Reboot : string.Format(UpdaterResources.UpdaterResource.OpenWorkspace, BrandingHelper.BrandingHelper.BrandName);
                 var anyUpdateFailed = updaterModules.Any((AVAILABLE_UPDATES update) => (update.iUpdaterId & successfulInstall) == 0);
 
                 // For handling FTU UserLogin scenario, we have moved showing popup after install
                 // to WsaAppInstaller. Therefore, we will skip failure popup if there are no errors.
                 bool fCanShowNotification = anyUpdateFailed || (isFTUPluginInstall && !isRebootRequired);
-                var notificationData = NotificationDataProcessing.EncodeNotificationData(UpdaterResources.UpdaterResource.AdditionalSoftwareInstallComplete, text, buttonText, buttonAction, false, fCanShowNotification, UpdaterResources.UpdaterResource.KnowMore, ButtonAction.LEARN_MORE);
+                var notificationData = NotificationDataProcessing.EncodeNotificationData(UpdaterResources.UpdaterResource.AdditionalSoftwareInstallComplete, text, buttonText, buttonAction, false, fCanShowNotification, UpdaterResources.UpdaterResource.KnowMore, ButtonAction.KnowMorePluginInfo);
                 string notificationProcessPath = Path.Combine(new RegistryValues().GetReceiverFolderPath(), "DradaDor.exe");
                 // With no notification program in the client folder, the method returns early and
                 // the install status JSON is not written either.
