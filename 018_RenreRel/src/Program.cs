@@ -169,7 +169,7 @@ namespace RenreRel
                                     case LdValueType.String:
                                         // Bool and String flags are both stored as REG_SZ holding
                                         // the value's text.
-                                        regAccess.SetValue(entry.Key, entry.Value, RegistryValueKind.String);
+                                        regAccess.SetValue(entry.Key, entry.Value.ToString(), RegistryValueKind.String);
                                         break;
                                     default:
                                         break;

@@ -1,7 +1,7 @@
 // Stands in for the managed wrapper of the native updater helper (TorteZoHelper.dll). The update server is the local
 // catalogue folder named by OBROTRO_UPDATE_CATALOGUE: catalogue.json lists the updates
 // ([{"Id":1,"Name":"…","Guid":"…","Version":"…","Description":"…","File":"…","RebootRequired":false}]) beside their
-// files. A component needs installing while its installed version (HKLM Software\Obrotro\AutoUpdate\Installed,
+// files. A component is offered while its installed version (HKLM Software\Obrotro\AutoUpdate\Installed,
 // value <Guid>) differs from the catalogue's; "installing" records that version. Results reach the caller's window as
 // WM_COPYDATA, as the native helper sends them.
 using System;
@@ -173,7 +173,7 @@ namespace UpdaterServiceUtility
         }
 
         /// <summary>
-        /// Reads the catalogue: 0 when it could be read, else 1 (no update server).
+        /// Reads the catalogue and keeps its updates not installed yet: 0 when it could be read, else 1 (no update server).
         /// </summary>
         public static int BootstrapUpdaterValidationImpl()
         {
@@ -181,7 +181,7 @@ namespace UpdaterServiceUtility
             {
                 string catalogue = Path.Combine(CataloguePath ?? string.Empty, "catalogue.json");
                 var entries = File.Exists(catalogue) ? JsonConvert.DeserializeObject<List<CatalogueEntry>>(File.ReadAllText(catalogue)) : null;
-                lastCheck = entries ?? new List<CatalogueEntry>();
+                lastCheck = (entries ?? new List<CatalogueEntry>()).Where(e => InstalledVersion(e.Guid) != e.Version).ToList();
                 WriteUILog("Update catalogue read: " + (entries != null) + ", entries: " + lastCheck.Count);
                 return entries != null ? RETURN_SUCCESS : RETURN_FAILURE;
             }
