@@ -129,7 +129,7 @@ namespace Dazzle.Install
                 if (installables != null)
                 {
                     // The first installer that reports the resource id ends the search.
-                    app = installables.FirstOrDefault(a => a.ObrotroId == job.CtxId);
+                    app = installables.FirstOrDefault(a => a.ObrotroId == job.GalretiaId);
                     if (app != null)
                         break;
                 }

@@ -172,7 +172,7 @@ namespace Dazzle.Install
 				ObrotroId = Utils.SubStringAfterLast(key.Name, '\\'),
 				Description = "",
 				DisplayName = GetValue(key, STR_DisplayName),
-				CTX_DisplayName = GetValue(key, STR_CTX_DisplayName),
+				GALRETIA_DisplayName = GetValue(key, STR_CTX_DisplayName),
 				ShortcutTarget = GetShortcutTarget(key),
 				DisplayOrder = GetValue(key, STR_DisplayOrder),
 				RegistryKey = key.Name.Substring(Registry.CurrentUser.Name.Length + 1),

@@ -5,7 +5,6 @@ using Dazzle;
 using Dazzle.Model;
 using Dazzle.Install;
 using Dazzle.ResourceProvider;
-using DazzleConfig;
 
 
 namespace Dazzle.Install
@@ -120,9 +119,9 @@ namespace Dazzle.Install
             if (template.ClientTypes.Contains(STR_ClientType_PNAIca30) || template.ClientTypes.Contains(STR_ClientType_OnlinePNARade))
             {
                 template.LauncherProgramArgs.Add("-s");
-                template.LauncherProgramArgs.Add(ResourceUtils.ProviderIdFromRID(template.CtxId));
+                template.LauncherProgramArgs.Add(ResourceUtils.ProviderIdFromRID(template.GalretiaId));
                 template.LauncherProgramArgs.Add("-ObrotroID");
-                template.LauncherProgramArgs.Add(template.CtxId);
+                template.LauncherProgramArgs.Add(template.GalretiaId);
             }
 
             // Every handled type in the list adds its own flag and id, so a job can carry several
@@ -132,7 +131,7 @@ namespace Dazzle.Install
                 if (type == STR_ClientType_OfflineRade)
                 {
                     template.LauncherProgramArgs.Add("-offlinerade");
-                    template.LauncherProgramArgs.Add(template.CtxId);
+                    template.LauncherProgramArgs.Add(template.GalretiaId);
                     template.RegPropertiesToAdd.Add(new KeyValuePair<string, object>("RadeDeployApp", "true"));
                     template.RegPropertiesToAdd.Add(new KeyValuePair<string, object>("UpdatePackage", "true"));
                     dodownload = true;
@@ -164,7 +163,7 @@ namespace Dazzle.Install
             // Make sure the client that is required is up; we need this check here because the installers not necessarily
             // looked up just befre the launch. We need to make sure the launch will succeed thatis why.
             bool hasRade = !(string.IsNullOrEmpty (Config.ObrotroRadeProg));
-            bool hasIca = (Config.ICALaunchMethod != ICALaunchMethod.NotInstalled);
+            bool hasIca = (Config.ICALaunchMethod != ICALaunchMethod.None);
             return (clientTypes.Contains(STR_ClientType_OfflineRade) && hasRade) ||
                    (clientTypes.Contains(STR_ClientType_OnlinePNARade) && hasRade) ||
                    (clientTypes.Contains(STR_ClientType_PNAIca30) && hasIca);

@@ -2,8 +2,10 @@
 // Disconnect and logoff have nothing to act on here and answer Success. The number of active
 // sessions is the number of "*.session" files in the folder where the session-engine stand-in
 // records the sessions it runs: the folder named by the environment variable
-// DAZZLE_SESSION_ENGINE_DIR. With no such variable or folder there are no sessions.
+// DAZZLE_SESSION_ENGINE_DIR. With no such variable or folder there are no sessions. A lease launch
+// is ended by ending the session engine process that runs it.
 using System;
+using System.Diagnostics;
 using System.IO;
 
 namespace Dazzle.LaunchUtils
@@ -40,8 +42,19 @@ namespace Dazzle.LaunchUtils
             return Directory.GetFiles(folder, "*.session").Length;
         }
 
-        public static int TerminateCLLaunch(string clSessionId)
+        /// <summary>
+        /// Ends a lease launch: the session id is the process id of the session engine running it.
+        /// </summary>
+        public static int TerminateCLLaunch(long clSessionId)
         {
+            try
+            {
+                Process.GetProcessById((int)clSessionId).Kill();
+            }
+            catch (ArgumentException)
+            {
+                // the launch has already ended
+            }
             return (int)ErrorCode.Success;
         }
     }

@@ -1,0 +1,233 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Dazzle.BaseClassLibrary.Registry;
+using Dazzle.Model;
+using Microsoft.Win32;
+
+namespace Dazzle.Install.Env
+{
+    /// <summary>
+    /// Puts a resource on this machine from an installer job: its per-user uninstall entry (HKCU
+    /// ...\Uninstall\&lt;resource id&gt;, every value the job and the resource give), its Start-menu and
+    /// desktop shortcuts to the launcher, and its file types, and reads the entries back.
+    /// </summary>
+    public static class Installer
+    {
+        public const string UninstallRoot = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
+
+        public static List<InstalledAppData> InstalledApps
+        {
+            get
+            {
+                var apps = new List<InstalledAppData>();
+                using (IRegistryKey root = Registry.CurrentUser.OpenSubKey(UninstallRoot))
+                {
+                    if (root == null)
+                        return apps;
+                    foreach (string name in root.GetSubKeyNames())
+                    {
+                        var app = LoadAppFromRegKey(UninstallRoot + @"\" + name);
+                        if (app != null)
+                            apps.Add(app);
+                    }
+                }
+                return apps;
+            }
+        }
+
+        /// <summary>
+        /// Null unless the key exists and carries a ObrotroID (other products' entries are not ours).
+        /// </summary>
+        public static InstalledAppData LoadAppFromRegKey(string regkey)
+        {
+            using (IRegistryKey key = Registry.CurrentUser.OpenSubKey(regkey))
+            {
+                string id = key == null ? null : key.GetValue("ObrotroID") as string;
+                if (id == null)
+                    return null;
+                double leaseVersion;
+                double.TryParse(key.GetValue("LeaseVersion", "0").ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out leaseVersion);
+                return new InstalledAppData
+                {
+                    ObrotroId = id,
+                    RegistryKey = regkey,
+                    DisplayName = key.GetValue("DisplayName") as string,
+                    Description = key.GetValue("Description", "") as string,
+                    DisplayIcon = key.GetValue("DisplayIcon") as string,
+                    DisplayOrder = key.GetValue("DisplayOrder") as string,
+                    Keywords = key.GetValue("Keywords") as string,
+                    ShortcutTarget = key.GetValue("Shortcut", "") as string,
+                    LaunchCommandLine = key.GetValue("LaunchString") as string,
+                    ShowOnDesktop = Utils.SafeParseBool(key.GetValue("ShowOnDesktop") as string, false),
+                    ShowOnStartmenu = Utils.SafeParseBool(key.GetValue("ShowOnStartmenu") as string, false),
+                    StartmenuFolder = key.GetValue("StartmenuFolder") as string,
+                    Thumbprint = key.GetValue("Thumbprint") as string,
+                    ResourceKey = key.GetValue("ResourceKey") as string,
+                    LaunchPreference = key.GetValue("LaunchPreference") as string,
+                    LeaseSupported = Utils.SafeParseBool(key.GetValue("LeaseSupported") as string, false),
+                    LeaseType = key.GetValue("LeaseType") as string,
+                    LeaseVersion = leaseVersion,
+                    Vprefer = Utils.SafeParseBool(key.GetValue("Vprefer") as string, false),
+                    InstalledFiles = (key.GetValue("InstalledFiles") as string[]) ?? new string[0],
+                    FileTypes = (key.GetValue("FileTypes") as string[]) ?? new string[0],
+                    ProgIds = (key.GetValue("ProgIds") as string[]) ?? new string[0],
+                };
+            }
+        }
+
+        public static InstallerJob.Status Install(InstallerJob job)
+        {
+            IResource resource = job.Resource;
+            string regkey = job.AddRemoveProgramsRegistryKey ?? UninstallRoot + @"\" + job.GalretiaId.Replace('\\', '_');
+            string launchString = Utils.ToArgList(job.LauncherProgramArgs);
+            string icon = resource.ImageFile32;
+            var files = new List<string>();
+
+            // Shortcuts go in the user's Start menu (Programs, under the resource's folder) and on the desktop.
+            string startMenuShortcut = null, desktopShortcut = null;
+            if (resource.ShowOnStartmenu)
+            {
+                startMenuShortcut = Path.Combine(StartMenuProgramsDir(), resource.StartmenuFolder ?? "", resource.FriendlyName + ".lnk");
+                Shortcuts.Create(startMenuShortcut, job.LauncherProgram, launchString + " -startmenuShortcut", icon, resource.Description);
+                files.Add(startMenuShortcut);
+            }
+            if (resource.ShowOnDesktop)
+            {
+                desktopShortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), resource.FriendlyName + ".lnk");
+                Shortcuts.Create(desktopShortcut, job.LauncherProgram, launchString + " -desktopShortcut", icon, resource.Description);
+                files.Add(desktopShortcut);
+            }
+
+            var fileTypes = new List<string>();
+            var progIds = new List<string>();
+            foreach (string extension in resource.FileExtensions ?? Enumerable.Empty<string>())
+            {
+                ProgId progId = ProgId.CreateNew("Dazzle." + Utils.IdFromName(resource.FriendlyName));
+                progId.FriendlyName = resource.FriendlyName;
+                progId.InfoTip = resource.Description;
+                progId.Icon = icon;
+                progId.SetTarget(job.LauncherProgram, launchString + @" ""%1""");
+                progId.Save();
+                Associate(extension, progId.Id);
+                fileTypes.Add(extension);
+                progIds.Add(progId.Id);
+            }
+
+            using (IRegistryKey key = Registry.CurrentUser.CreateSubKey(regkey))
+            {
+                key.SetValue("ObrotroID", job.GalretiaId);
+                key.SetValue("DisplayName", resource.FriendlyName);
+                key.SetOrDeleteValue("Description", resource.Description);
+                key.SetOrDeleteValue("DisplayIcon", icon);
+                key.SetOrDeleteValue("DisplayOrder", resource.DisplayOrder == null ? null : resource.DisplayOrder.ToString());
+                key.SetOrDeleteValue("Keywords", resource.Keywords);
+                key.SetValue("Shortcut", job.LauncherProgram);
+                key.SetValue("LaunchString", launchString);
+                key.SetOrDeleteValue("StartMenuShortcut", startMenuShortcut);
+                key.SetOrDeleteValue("DesktopShortcut", desktopShortcut);
+                key.SetValue("ShowOnStartmenu", resource.ShowOnStartmenu.ToString());
+                key.SetValue("ShowOnDesktop", resource.ShowOnDesktop.ToString());
+                key.SetOrDeleteValue("StartmenuFolder", resource.StartmenuFolder);
+                key.SetOrDeleteValue("ResourceKey", resource.ResourceKey);
+                key.SetOrDeleteValue("LaunchPreference", resource.LaunchPreference);
+                key.SetValue("LeaseSupported", resource.LeaseSupported.ToString());
+                key.SetOrDeleteValue("LeaseType", resource.LeaseType);
+                key.SetValue("LeaseVersion", resource.LeaseVersion.ToString(CultureInfo.InvariantCulture));
+                key.SetValue("Vprefer", resource.VPrefer.ToString());
+                key.SetValue("InstalledFiles", files.ToArray(), RegistryValueKind.MultiString);
+                key.SetValue("FileTypes", fileTypes.ToArray(), RegistryValueKind.MultiString);
+                key.SetValue("ProgIds", progIds.ToArray(), RegistryValueKind.MultiString);
+                foreach (var property in job.RegPropertiesToAdd)
+                    key.SetValue(property.Key, property.Value);
+            }
+            if (job.regLauncherKey != null)
+            {
+                using (IRegistryKey key = Registry.CurrentUser.CreateSubKey(job.regLauncherKey))
+                    key.SetValue(job.regLauncherValue, job.LauncherProgram);
+            }
+
+            job.AddRemoveProgramsRegistryKey = regkey;
+            resource.LocalRegistryKey = regkey;
+            if (fileTypes.Count > 0)
+                InstallUtils.Debounce_NotifyShellOfUpdate();
+            return InstallerJob.Status.Succeeded;
+        }
+
+        /// <summary>
+        /// Gives the app's file types back to it after DisableFTA: its prog ids are enabled again
+        /// and become the types' default handlers.
+        /// </summary>
+        public static void EnableFTA(string regkey)
+        {
+            InstalledAppData app = regkey == null ? null : LoadAppFromRegKey(regkey);
+            if (app == null)
+                return;
+            for (int i = 0; i < app.FileTypes.Count && i < app.ProgIds.Count; i++)
+            {
+                ProgId.MarkEnabled(app.ProgIds[i]);
+                Associate(app.FileTypes[i], app.ProgIds[i]);
+            }
+            if (app.FileTypes.Count > 0)
+                InstallUtils.Debounce_NotifyShellOfUpdate();
+        }
+
+        /// <summary>
+        /// Makes the prog id the default handler of the file type; the handler it replaces is kept
+        /// in the type's backup list, which uninstall restores from.
+        /// </summary>
+        private static void Associate(string extension, string progId)
+        {
+            var fta = new DazzleFileTypeAssociation(extension);
+            var backupList = new BackupFtaList(fta.RegistryPath);
+            if (!string.IsNullOrEmpty(fta.DefaultApp) && fta.DefaultApp != progId)
+                backupList.Push(fta.DefaultApp);
+            fta.RemoveOpenWithApp(progId);
+            fta.AddOpenWithApp(progId);
+            fta.DefaultApp = progId;
+            backupList.Save();
+            fta.Save();
+        }
+
+        /// <summary>
+        /// The user's Start-menu Programs folder; where the runtime names none (Mono), the folder
+        /// Windows keeps it in under the roaming application data.
+        /// </summary>
+        public static string StartMenuProgramsDir()
+        {
+            string programs = Utils.GetCurrentUserProgramsDir();
+            return string.IsNullOrEmpty(programs)
+                ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Windows", "Start Menu", "Programs")
+                : programs;
+        }
+
+        public static bool GetRadeDeployApp_ByReg(string regkey)
+        {
+            return GetValue_ByReg(regkey, "RadeDeployApp") == "true";
+        }
+
+        public static string GetDownloadError_ByReg(string regkey)
+        {
+            return GetValue_ByReg(regkey, "DownloadError");
+        }
+
+        public static void SetSortOrder_ByReg(string regkey, string sortOrder)
+        {
+            using (IRegistryKey key = regkey == null ? null : Registry.CurrentUser.OpenSubKey(regkey, true))
+            {
+                if (key != null)
+                    key.SetValue("DisplayOrder", sortOrder);
+            }
+        }
+
+        private static string GetValue_ByReg(string regkey, string name)
+        {
+            using (IRegistryKey key = regkey == null ? null : Registry.CurrentUser.OpenSubKey(regkey))
+            {
+                return key == null ? null : key.GetValue(name) as string;
+            }
+        }
+    }
+}
