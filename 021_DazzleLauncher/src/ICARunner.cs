@@ -41,7 +41,7 @@ namespace Dazzle.Launcher
         {
             // Resume Launch Immediately.
             Tracer.ConnectionLeasing.Trace(TraceKind.Info, "Resuming the ICA Launch");
-            var result = mode.LaunchViaICAFile(store, state, resourceId, obrotroId, cmdline, icaReconnectAction, optResource, isRequestForPreLaunch, strJasonLaunchParam, isVprefer, transactionId, resourceName);
+            var result = mode.LaunchViaICAFile(store, state, resourceId, obrotroId, cmdline, icaReconnectAction, optResource, isRequestForPreLaunch, strJasonLaunchParam, isVprefer, transactionId, resourceName, new LaunchProgressUI(obrotroId), 0);
         }
 
         /// <summary>
@@ -108,11 +108,11 @@ namespace Dazzle.Launcher
         public static LaunchResult Launch(IProvider store, IGlobalState state, ILaunchMode mode, string resourceId, string obrotroId, string cmdline, Program.ReconnectAction icaReconnectAction, Action<IProvider> postCLExpired, IResource optResource, bool isRequestForPreLaunch, string jsonLaunchParam, string transactionId, bool isVprefer, ICLInfo clinfo, LaunchProgressUI launchProgressUI, uint launchId, bool cloudOffline = false, bool isIcaFileTobeSaved = false, string iconPath = null, string storeBrowseCmd = "")
         {
             // Returned unchanged if the preference matches no case.
-            LaunchResult launchResultFinal = LaunchResult.ResourceNotFound;
+            LaunchResult launchResultFinal = LaunchResult.FAILED_RESOURCE_NOT_FOUND;
 
-            if (mode.CheckForMissingSoftware() == LaunchResult.Failed)
+            if (mode.CheckForMissingSoftware() == LaunchResult.FAILED_CLIENT_NOT_FOUND)
             {
-                return LaunchResult.Failed;
+                return LaunchResult.FAILED_CLIENT_NOT_FOUND;
             }
 
             // The transaction id doubles as the correlation id in traces and lease arguments.
@@ -188,7 +188,7 @@ namespace Dazzle.Launcher
                             launchResultFinal = result;
 
                             // If the ICA Launch failed - Fallbackto CL
-                            if (result != LaunchResult.SuccessfulLaunch && LaunchResult.Cancelled != result )
+                            if (result != LaunchResult.SUCCEEDED && LaunchResult.CANCELLED != result )
                             {
                                 Tracer.ConnectionLeasing.Trace($"{gnspGuid}:Preference is IcaFallbackToLease, But ICA File Launch Failed with Error {result.ToString()}" + "Initiating Connection Lease Based Launch");
 

@@ -1,8 +1,8 @@
 using Dazzle.BaseClassLibrary;
-using Dazzle.LaunchUtils.CHelper.CHelperDataStructures;
 using Dazzle.Model;
 using System;
 using System.Collections.Generic;
+using SessionLaunchEvent = Dazzle.BaseClassLibrary.SessionLaunchEvent;
 namespace Dazzle.Launcher
 {
     public interface ILaunchMode

@@ -3,9 +3,9 @@ namespace Dazzle.Launcher
     using Dazzle.BaseClassLibrary;
     using Dazzle.BaseClassLibrary.Utility;
     using Dazzle.BaseClassLibrary.SessionAnalyticsEvent;
+    using SessionLaunchEvent = Dazzle.BaseClassLibrary.SessionLaunchEvent;
     using Dazzle.BaseClassLibrary.Shims;
     using Dazzle.BrowserLauncher;
-    using Dazzle.Configuration.Logging.Model;
     using Dazzle.CustomMessageBox;
     using Dazzle.DeliveryServicesClient;
     using Dazzle.DeliveryServicesClient.DeliveryServices;
@@ -32,11 +32,9 @@ namespace Dazzle.Launcher
     using System.Windows;
     using Microsoft.WindowsAPICodePack.Dialogs;
     using BrandingHelper;
-    using Dazzle.Model.Collectors;
     using Analytics;
     using FeatureFlagDotNetHelper;
     using AuthmanLite;
-    using InstallerLib;
 
     public static class Program
     {
@@ -51,7 +49,7 @@ namespace Dazzle.Launcher
                 this.IsCloudOffline = false;
                 this.IsIcaFileTobeSaved = false;
             }
-            public string CitrixId { get; set; }
+            public string ObrotroId { get; set; }
             public string AppCommandLine { get; set; }
             public string StrJasonLaunchParam { get; set; }
             public string TransactionId { get; set; }
@@ -150,7 +148,7 @@ namespace Dazzle.Launcher
                         state,
                         mode,
                         this.Id,
-                        launchContext.CitrixId,
+                        launchContext.ObrotroId,
                         launchContext.AppCommandLine,
                         icaReconnectAction,
                         postCLExpired,
@@ -201,8 +199,8 @@ namespace Dazzle.Launcher
                         DSWebRequest request = new DSWebRequest(new Uri(SSOUrl));
                         request.Method = HttpMethod.POST;
                         request.Content = url;
-                        request.Headers.Add("X-Citrix-GALRIZO-Caps", "clipboard_v1,printing_v1,toolbar_v1,download_v1,watermark_v1,proxytraffic_v1,keylogging_v1,screencapture_v1,upload_v1");
-                        store.SetSaasContextInformation(authDomain, store.GetNgsPolicyURL().ToString(), launchContext.CitrixId, SSOUrl.ToString(), url);
+                        request.Headers.Add("X-Obrotro-GALRIZO-Caps", "clipboard_v1,printing_v1,toolbar_v1,download_v1,watermark_v1,proxytraffic_v1,keylogging_v1,screencapture_v1,upload_v1");
+                        store.SetSaasContextInformation(authDomain, store.GetNgsPolicyURL().ToString(), launchContext.ObrotroId, SSOUrl.ToString(), url);
 
                         // Legacy authentication for cloud accounts is deprecated.
                         // Authman-lite will be used.
@@ -219,7 +217,7 @@ namespace Dazzle.Launcher
                             webService = new AuthenticatingAuthManDeliveryWebService(authManager, bawsam);
                         }
 
-                        request.Headers.Add("Citrix-TransactionId", launchContext.TransactionId);
+                        request.Headers.Add("Obrotro-TransactionId", launchContext.TransactionId);
                         response = webService.SendAndReceive(request, true, "Content SSO", store.ConfigURL, false);
 
                         if (response.Status == System.Net.HttpStatusCode.OK)
@@ -295,9 +293,9 @@ namespace Dazzle.Launcher
                     {
                         Tracer.Launch.Trace(TraceKind.AdvInfo, "PublishSafeContent is set.");
                         Dazzle.BrowserLauncher.LaunchStatus lStatus =
-                            CtxBrowserHelper.LaunchWithBrowser(store, state, launchContext.CitrixId, optResource, url, headerArray, authDomain, NgsCookie, launchContext.TransactionId);
+                            CtxBrowserHelper.LaunchWithBrowser(store, state, launchContext.ObrotroId, optResource, url, headerArray, authDomain, NgsCookie, launchContext.TransactionId);
                         SessionLaunchEvent.LaunchResult result =
-                            (lStatus == Dazzle.BrowserLauncher.LaunchStatus.FAILED_PCOIPCLIENT_NOT_FOUND) ? SessionLaunchEvent.LaunchResult.FAILED_TO_START : SessionLaunchEvent.LaunchResult.SUCCEEDED;
+                            (lStatus == Dazzle.BrowserLauncher.LaunchStatus.Failure) ? SessionLaunchEvent.LaunchResult.FAILED_TO_START : SessionLaunchEvent.LaunchResult.SUCCEEDED;
 
                         if (result != SessionLaunchEvent.LaunchResult.SUCCEEDED)
                         {
@@ -314,11 +312,11 @@ namespace Dazzle.Launcher
                         {
                             try
                             {
-                                if ((lStatus == Dazzle.BrowserLauncher.LaunchStatus.SUCCEEDED_INBROWSER) || (lStatus == Dazzle.BrowserLauncher.LaunchStatus.SUCCEEDED_INPCOIP))
+                                if ((lStatus == Dazzle.BrowserLauncher.LaunchStatus.LaunchedWithEnterpriseBrowser) || (lStatus == Dazzle.BrowserLauncher.LaunchStatus.LaunchedWithAlreadyRunningEnterpriseBrowser))
                                 {
-                                    if (optResource.CitrixBrowserResourceID != null)
+                                    if (optResource.ObrotroBrowserResourceID != null)
                                     {
-                                        IResource ceb = state.Resources.FirstOrDefault(r => r.RID.Contains(optResource.CitrixBrowserResourceID));
+                                        IResource ceb = state.Resources.FirstOrDefault(r => r.RID.Contains(optResource.ObrotroBrowserResourceID));
                                         if (ceb != null)
                                         {
                                             if (providerBase != null)
@@ -484,7 +482,7 @@ namespace Dazzle.Launcher
 
                 retcode = RegOpenKeyEx(
                     Program.HKEY_LOCAL_MACHINE,
-                    "Software\\Citrix\\UncLinks",
+                    "Software\\Obrotro\\UncLinks",
                     0,
                     (int)Reg.QueryValue | (int)Reg.WOW64_64Key,
                     out regKey);
@@ -524,7 +522,7 @@ namespace Dazzle.Launcher
 
                 retcode = RegOpenKeyEx(
                     Program.HKEY_LOCAL_MACHINE,
-                    "Software\\Citrix\\ICA Client\\Engine\\Configuration\\Advanced\\Modules\\ClientDrive",
+                    "Software\\Obrotro\\ICA Client\\Engine\\Configuration\\Advanced\\Modules\\ClientDrive",
                     0,
                     (int)Reg.QueryValue | (int)Reg.WOW64_32Key,
                     out regKey);
@@ -790,7 +788,7 @@ namespace Dazzle.Launcher
                     // This solution has problems when trying to switch the option back again. Does not affect general function though. 
                     // Entries are transferred to Explorer\FileExts\ext\UserChoice without deleting original ones.
                     // String checks in order to not setting something invalid
-                    using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"Software\Citrix\Dazzle"))
+                    using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"Software\Obrotro\Dazzle"))
                     {
                         if (rk != null)
                         {
@@ -814,11 +812,11 @@ namespace Dazzle.Launcher
             }
 		}
 
-		private static IResource MarkResourceAsLaunching(IGlobalState state, string citrixId)
+		private static IResource MarkResourceAsLaunching(IGlobalState state, string obrotroId)
 		{
-			if (state != null && citrixId != null)
+			if (state != null && obrotroId != null)
 			{
-				var result = state.GetResourceById(citrixId);
+				var result = state.GetResourceById(obrotroId);
 
 				if (result != null) result.IsLaunching = true;
 
@@ -890,15 +888,13 @@ namespace Dazzle.Launcher
 			Config.CheckForInstalledComponentsWhenNeeded();
 
 			string appCommandLine;
-			string citrixId;
+			string obrotroId;
 			string vpnLaunchHint;
 			IList<LaunchInfo> launchInfos;
 			IProvider store;
 			bool isIcaFileTobeSaved;
 
-            ICLInfo clInfo = new CLInfo(optResource.ResourceKey, optResource.LaunchPreference, optResource.LeaseSupported, optResource.LeaseType, optResource.LeaseVersion, optResource.FriendlyName);
-
-            if (!ProcessCommandLine(state, args, silent, optResource.IsFromWebCache, out appCommandLine, out launchInfos, out store, out citrixId, out vpnLaunchHint, out isIcaFileTobeSaved))
+            if (!ProcessCommandLine(state, args, silent, optResource != null && optResource.IsFromWebCache, out appCommandLine, out launchInfos, out store, out obrotroId, out vpnLaunchHint, out isIcaFileTobeSaved))
 			{
 				if (optResource != null)
 				{
@@ -912,7 +908,7 @@ namespace Dazzle.Launcher
 				store = optResource.Provider;
 			}
 
-			if (CheckAndWarnForRevokedApp(state, optResource, citrixId))
+			if (CheckAndWarnForRevokedApp(state, optResource, obrotroId))
 				return LaunchStatus.Failed;
 
 			if (appCommandLine != null)
@@ -939,8 +935,10 @@ namespace Dazzle.Launcher
 
 			if (optResource == null)
 			{
-				optResource = MarkResourceAsLaunching(state, citrixId);
+				optResource = MarkResourceAsLaunching(state, obrotroId);
 			}
+
+            ICLInfo clInfo = optResource == null ? null : new CLInfo(optResource.ResourceKey, optResource.LaunchPreference, optResource.LeaseSupported, optResource.LeaseType, optResource.LeaseVersion, optResource.FriendlyName);
 
 			bool fAbortLaunch = false;
 			SessionLaunchEvent.LaunchResult lastResult = SessionLaunchEvent.LaunchResult.FAILED_APPURL_NOTFOUND;
@@ -1058,7 +1056,7 @@ namespace Dazzle.Launcher
 						var mode = new LaunchMode();
 						var launchCtx = new LaunchContext()
 						{
-							CitrixId = citrixId,
+							ObrotroId = obrotroId,
 							AppCommandLine = appCommandLine,
 							IsCloudOffline = isCloudOffline,
 							IsIcaFileTobeSaved = isIcaFileTobeSaved,
@@ -1067,7 +1065,7 @@ namespace Dazzle.Launcher
 							Vprefer = vPrefer
 						};
 
-						using (var lpui = new LaunchProgressUI(citrixId))
+						using (var lpui = new LaunchProgressUI(obrotroId))
 						{
 							uint launchId = 0;
 							if (!launchInfo.GetType().Name.Equals("ContentLaunchInfo"))
@@ -1307,11 +1305,11 @@ namespace Dazzle.Launcher
             }
         }
 
-        private static bool CheckAndWarnForRevokedApp(IGlobalState state, IResource optResource, string citrixId)
+        private static bool CheckAndWarnForRevokedApp(IGlobalState state, IResource optResource, string obrotroId)
         {
-            if (optResource == null && state != null && citrixId != null)
+            if (optResource == null && state != null && obrotroId != null)
             {
-                optResource = state.GetResourceById(citrixId);
+                optResource = state.GetResourceById(obrotroId);
             }
 
             if (optResource != null && optResource.ServerState == ServerSubscriptionState.Revoked)
@@ -1326,14 +1324,14 @@ namespace Dazzle.Launcher
             return false;
         }
 
-		private static bool ProcessCommandLine(IGlobalState state, IList<string> args, bool silent, bool isFromWebCache, out string appCommandLine, out IList<LaunchInfo> launchOrder, out IProvider store, out string citrixId, out string vpnLaunchHint, out bool isIcaFileTobeSaved)
+		private static bool ProcessCommandLine(IGlobalState state, IList<string> args, bool silent, bool isFromWebCache, out string appCommandLine, out IList<LaunchInfo> launchOrder, out IProvider store, out string obrotroId, out string vpnLaunchHint, out bool isIcaFileTobeSaved)
 		{
 			string storeId = null;
 			launchOrder = new List<LaunchInfo>();
 
 			appCommandLine = null;
 			store = null;
-			citrixId = null;
+			obrotroId = null;
             vpnLaunchHint = null;
 			isIcaFileTobeSaved = false;
 			if (isFromWebCache)
@@ -1383,10 +1381,10 @@ namespace Dazzle.Launcher
 					i++;
 					appCommandLine = args[i];
 				}
-				else if (args[i] == "-CitrixID")
+				else if (args[i] == "-ObrotroID")
 				{
 					i++;
-					citrixId = args[i];
+					obrotroId = args[i];
 				}
 				else if (args[i] == "-cmdline")
 				{

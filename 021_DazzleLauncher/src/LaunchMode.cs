@@ -28,7 +28,7 @@ namespace Dazzle.Launcher
 			if (string.IsNullOrEmpty(clLaunchArgs["CL_CLSYNCFOLDER"]))
 			{
 				Tracer.ConnectionLeasing.Error(correlationId + ": Not doing Connection lease Launch as ClSyncfolder:" + clLaunchArgs["CL_CLSYNCFOLDER"] + " is Empty");
-				return SessionLaunchEvent.LaunchResult.Error;
+				return SessionLaunchEvent.LaunchResult.FAILED_TO_START;
 			}
 			Tracer.ConnectionLeasing.Trace(string.Concat(new string[]
 			{
@@ -57,7 +57,7 @@ namespace Dazzle.Launcher
 					}
 					else
 					{
-						if (optResource.ResourceType == ResourceType.App)
+						if (optResource.ResourceType == ResourceType.Application)
 						{
 							LaunchProgressUI.UpdateLaunchBox(launchId, CommonResource.LaunchProgressUI_OpeningApp, 0U, string.Format(CommonResource.LaunchProgressUI_Opening, clLaunchArgs["CL_DISPLAYNAME"]));
 						}
@@ -83,14 +83,14 @@ namespace Dazzle.Launcher
 			catch (Exception ex)
 			{
 				Tracer.ConnectionLeasing.CallCompletedWithError(ex, correlationId + ":Error launching Connection lease Launch");
-				return SessionLaunchEvent.LaunchResult.Error;
+				return SessionLaunchEvent.LaunchResult.FAILED_TO_START;
 			}
-			return SessionLaunchEvent.LaunchResult.Success;
+			return SessionLaunchEvent.LaunchResult.SUCCEEDED;
 		}
 
 		public SessionLaunchEvent.LaunchResult ReconnectToWorkspaceOnCLExpired(IProvider store, Action<IProvider> postCLExpired)
 		{
-			SessionLaunchEvent.LaunchResult result = SessionLaunchEvent.LaunchResult.Error;
+			SessionLaunchEvent.LaunchResult result = SessionLaunchEvent.LaunchResult.FAILED_TO_START;
 			// The expiry callback runs only when the user is not logged on to the token service.
 			// The result is always Error, because this path never launches anything.
 			if (!store.IsLoggedOnToAuthService(store.GetTokenServiceUrl()))
@@ -107,7 +107,7 @@ namespace Dazzle.Launcher
 			if (storeICAProvider == null)
 			{
 				Tracer.Launch.CallCompletedWithError("Provider is not an ICA Provider");
-				return SessionLaunchEvent.LaunchResult.Error;
+				return SessionLaunchEvent.LaunchResult.FAILED_TO_START;
 			}
 			// Launch time as whole milliseconds since 1970-01-01, e.g. 1.5 s after that moment
 			// gives "1500". It is taken before the ICA file is fetched, so it marks when the
@@ -115,7 +115,7 @@ namespace Dazzle.Launcher
 			string launchTime = string.Format("{0:0}", (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds);
 			string content;
 			string launchedFrom = string.Empty;
-			SessionLaunchEvent.LaunchResult launchResult = SessionLaunchEvent.LaunchResult.Success;
+			SessionLaunchEvent.LaunchResult launchResult = SessionLaunchEvent.LaunchResult.SUCCEEDED;
 			Analytics.ICtxAnalytics ctxAnalytics = Analytics.CtxAnalytics.GetAnalytics();
 			// This short-circuits: the pipe is tried only when a matching viewer window exists. On
 			// success the already running desktop is shown, and no ICA file is fetched and no
@@ -185,7 +185,7 @@ namespace Dazzle.Launcher
 			{
 				// The result is set before returning so that the finally block reports a Failed
 				// download event.
-				launchResult = SessionLaunchEvent.LaunchResult.Error;
+				launchResult = SessionLaunchEvent.LaunchResult.FAILED_TO_START;
 				Tracer.Launch.CallCompletedWithError(exception, "Failed to get ICA file");
 				return launchResult;
 			}
@@ -193,7 +193,7 @@ namespace Dazzle.Launcher
 			{
 				if (isStoreCASEnabled)
 				{
-					SessionLaunchEvent.EventType eventType = launchResult.Equals(SessionLaunchEvent.LaunchResult.Success) ? SessionLaunchEvent.EventType.Succeeded : SessionLaunchEvent.EventType.Failed;
+					SessionLaunchEvent.EventType eventType = launchResult.Equals(SessionLaunchEvent.LaunchResult.SUCCEEDED) ? SessionLaunchEvent.EventType.Succeeded : SessionLaunchEvent.EventType.Failed;
 					sessionLaunchAnalyticsProperties.EventType = eventType;
 					sessionLaunchAnalyticsProperties.LaunchResult = launchResult;
 					bool sendSucceeded2 = sessionLaunchCasEvent.SendIcaDownloadStatusCasEvent(sessionLaunchAnalyticsProperties);
@@ -213,7 +213,7 @@ namespace Dazzle.Launcher
 			if (launchProgressUI.Cancelled)
 			{
 				Tracer.Launch.Trace("Launch cancelled by user");
-				return SessionLaunchEvent.LaunchResult.UserCancelled;
+				return SessionLaunchEvent.LaunchResult.CANCELLED;
 			}
 			LaunchProgressUI.UpdateLaunchBox(launchId, CommonResource.LaunchProgressUI_SettingUp, 0U, CommonResource.LaunchProgressUI_CheckingDisconnectedSessions);
 			// Order depends on the prompt setting. When it is enabled, the ICA file is launched
@@ -225,7 +225,7 @@ namespace Dazzle.Launcher
 				if (launchProgressUI.Cancelled)
 				{
 					Tracer.Launch.Trace("Launch cancelled by user");
-					return SessionLaunchEvent.LaunchResult.UserCancelled;
+					return SessionLaunchEvent.LaunchResult.CANCELLED;
 				}
 				bool shouldReturn = false;
 				// This result replaces the one from LaunchAppOrDesktop.
@@ -244,7 +244,7 @@ namespace Dazzle.Launcher
 				if (launchProgressUI.Cancelled)
 				{
 					Tracer.Launch.Trace("Launch cancelled by user");
-					return SessionLaunchEvent.LaunchResult.UserCancelled;
+					return SessionLaunchEvent.LaunchResult.CANCELLED;
 				}
 				launchResult = this.LaunchAppOrDesktop(isVprefer, cmdline, isIcaFileTobeSaved, content, store, launchTime, launchedFrom, transactionId);
 			}
@@ -254,7 +254,7 @@ namespace Dazzle.Launcher
 			}
 			else
 			{
-				if (optResource.ResourceType == ResourceType.App)
+				if (optResource.ResourceType == ResourceType.Application)
 				{
 					LaunchProgressUI.UpdateLaunchBox(launchId, CommonResource.LaunchProgressUI_OpeningApp, 0U, string.Format(CommonResource.LaunchProgressUI_Opening, resourceName));
 				}
@@ -269,7 +269,7 @@ namespace Dazzle.Launcher
 
 		private SessionLaunchEvent.LaunchResult LaunchAppOrDesktop(bool isVprefer, string cmdline, bool isIcaFileTobeSaved, string icacontent, IProvider store, string launchTime, string launchedFrom, string transactionId)
 		{
-			SessionLaunchEvent.LaunchResult launchResult = SessionLaunchEvent.LaunchResult.Success;
+			SessionLaunchEvent.LaunchResult launchResult = SessionLaunchEvent.LaunchResult.SUCCEEDED;
 			// With VPrefer set, nothing is launched but the result is still Success.
 			if (isVprefer)
 			{
@@ -315,14 +315,14 @@ namespace Dazzle.Launcher
 			catch (Exception exception)
 			{
 				Tracer.Launch.CallCompletedWithError(exception, "Error launching the ICA file");
-				return SessionLaunchEvent.LaunchResult.Error;
+				return SessionLaunchEvent.LaunchResult.FAILED_TO_START;
 			}
 			return launchResult;
 		}
 
 		private SessionLaunchEvent.LaunchResult ReconnectAppOrDesktop(Program.ReconnectAction icaReconnectAction, string icacontent, IGlobalState state, bool isVprefer, IProvider store, out bool shouldReturn, Func<string, string, string, string, bool?, uint> Show = null, Action<uint, string, uint, string> UpdateLaunchBox = null)
 		{
-			SessionLaunchEvent.LaunchResult launchResult = SessionLaunchEvent.LaunchResult.Success;
+			SessionLaunchEvent.LaunchResult launchResult = SessionLaunchEvent.LaunchResult.SUCCEEDED;
 			shouldReturn = false;
 			// With no reconnect action, the result is always Success and shouldReturn stays false.
 			if (icaReconnectAction != null)
@@ -358,19 +358,19 @@ namespace Dazzle.Launcher
 					{
 						Tracer.Launch.Trace("Reconnect triggered abort");
 						shouldReturn = true;
-						launchResult = SessionLaunchEvent.LaunchResult.Error;
+						launchResult = SessionLaunchEvent.LaunchResult.FAILED_TO_START;
 					}
 					else if (reconnectStatus == ReconnectStatus.NewLaunchCanceled)
 					{
 						Tracer.Launch.Trace("Reconnect triggered abort");
 						shouldReturn = true;
 						ICALaunchUtils.ReconnectionInProgress = false;
-						launchResult = SessionLaunchEvent.LaunchResult.UserCancelled;
+						launchResult = SessionLaunchEvent.LaunchResult.CANCELLED;
 					}
 					else if (reconnectStatus == ReconnectStatus.NewLaunchExistingAppFoundHandled)
 					{
 						Tracer.Launch.Trace("Reconnect found app. abort launch but treat as success");
-						launchResult = SessionLaunchEvent.LaunchResult.Success;
+						launchResult = SessionLaunchEvent.LaunchResult.SUCCEEDED;
 					}
 					// This is a separate check from the chain above. Only NoWindow and
 					// NewLaunchCanceled clear ReconnectionInProgress.
@@ -396,11 +396,11 @@ namespace Dazzle.Launcher
 			if (launchProgressUI.Cancelled || ce.WasCancelled)
 			{
 				Tracer.Launch.Trace("Launch cancelled by user");
-				result = SessionLaunchEvent.LaunchResult.UserCancelled;
+				result = SessionLaunchEvent.LaunchResult.CANCELLED;
 			}
 			else if (ce.WasCertificateError)
 			{
-				result = SessionLaunchEvent.LaunchResult.CertificateError;
+				result = SessionLaunchEvent.LaunchResult.FAILED_X509_CERTIFICATE;
 			}
 			else if (ce.ShowAsCouldNotContactStore)
 			{
@@ -416,7 +416,7 @@ namespace Dazzle.Launcher
 			}
 			else if (ce.FailureType == ErrorType.NotFound)
 			{
-				result = SessionLaunchEvent.LaunchResult.ResourceNotFound;
+				result = SessionLaunchEvent.LaunchResult.FAILED_RESOURCE_NOT_FOUND;
 			}
 			else if (ErrorType.PolicyRestricted == ce.FailureType)
 			{
@@ -433,7 +433,7 @@ namespace Dazzle.Launcher
 			else
 			{
 				// Any failure type not mapped above becomes a generic Error.
-				result = SessionLaunchEvent.LaunchResult.Error;
+				result = SessionLaunchEvent.LaunchResult.FAILED_TO_START;
 			}
 			return result;
 		}
@@ -445,9 +445,9 @@ namespace Dazzle.Launcher
 			if (Config.ICALaunchMethod == ICALaunchMethod.StartObrotroICA || !File.Exists(Config.ObrotroICAPath))
 			{
 				Tracer.Launch.CallCompletedWithError("ICAClient not avaiable");
-				return SessionLaunchEvent.LaunchResult.MissingSoftware;
+				return SessionLaunchEvent.LaunchResult.FAILED_CLIENT_NOT_FOUND;
 			}
-			return SessionLaunchEvent.LaunchResult.Success;
+			return SessionLaunchEvent.LaunchResult.SUCCEEDED;
 		}
 
 		private void HandleLaunchBoxStatus(object sender, CLResolutionEventArgs e, uint id, string resourceName, uint progressCount)

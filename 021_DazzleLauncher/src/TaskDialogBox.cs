@@ -1,6 +1,5 @@
 using System.Threading;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Dazzle.BrandingHelper;
 using Dazzle.Logger;
 
 namespace Dazzle.Launcher
