@@ -144,7 +144,7 @@ namespace Dazzle.Install
         {
             using (var softwareClasses = Env.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\classes\", true))
             {
-                if ( softwareClasses != null )
+                if ( softwareClasses != null && softwareClasses.HasSubKey(progIdName) )
                     softwareClasses.DeleteSubKeyTree(progIdName);
             }
         }

@@ -83,21 +83,33 @@ namespace Dazzle.Install.Env
             IResource resource = job.Resource;
             string regkey = job.AddRemoveProgramsRegistryKey ?? UninstallRoot + @"\" + job.GalretiaId.Replace('\\', '_');
             string launchString = Utils.ToArgList(job.LauncherProgramArgs);
-            string icon = resource.ImageFile32;
+            // Shortcuts to the app picker start it by the registry key (the launch string is read
+            // from there), as uninstall expects when it looks for them.
+            string shortcutArgs = Config.LaunchViaRegKey && job.LauncherProgram == Config.AppPickerProg
+                ? Utils.ToArgList(new[] { "-launch", "-reg", regkey }) : launchString;
             var files = new List<string>();
+
+            // The icon is copied beside the store's files; uninstall deletes it.
+            string icon = null;
+            if (System.IO.File.Exists(resource.ImageFile32))
+            {
+                icon = Path.Combine(Config.AnthemStoreDirectory, Utils.IdFromName(job.GalretiaId) + Path.GetExtension(resource.ImageFile32));
+                System.IO.Directory.CreateDirectory(Config.AnthemStoreDirectory);
+                System.IO.File.Copy(resource.ImageFile32, icon, true);
+            }
 
             // Shortcuts go in the user's Start menu (Programs, under the resource's folder) and on the desktop.
             string startMenuShortcut = null, desktopShortcut = null;
             if (resource.ShowOnStartmenu)
             {
                 startMenuShortcut = Path.Combine(StartMenuProgramsDir(), resource.StartmenuFolder ?? "", resource.FriendlyName + ".lnk");
-                Shortcuts.Create(startMenuShortcut, job.LauncherProgram, launchString + " -startmenuShortcut", icon, resource.Description);
+                Shortcuts.Create(startMenuShortcut, job.LauncherProgram, shortcutArgs + " -startmenuShortcut", icon, resource.Description);
                 files.Add(startMenuShortcut);
             }
             if (resource.ShowOnDesktop)
             {
                 desktopShortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), resource.FriendlyName + ".lnk");
-                Shortcuts.Create(desktopShortcut, job.LauncherProgram, launchString + " -desktopShortcut", icon, resource.Description);
+                Shortcuts.Create(desktopShortcut, job.LauncherProgram, shortcutArgs + " -desktopShortcut", icon, resource.Description);
                 files.Add(desktopShortcut);
             }
 
