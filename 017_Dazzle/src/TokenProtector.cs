@@ -29,7 +29,7 @@ namespace Dazzle
             
             // The UniqueID goes into the path unchanged, so it must be a valid file name;
             // DeleteToken relies on this same path.
-            return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Obrotro\\SelfService\\" + UniqueID + ".dat";
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obrotro", "SelfService", UniqueID + ".dat");
         }
 
         /// <summary>
@@ -45,6 +45,7 @@ namespace Dazzle
                 // Encrypt returns Base64 and the raw bytes are what get written; Retrieve reverses
                 // this by re-encoding to Base64 before decrypting.
                 byte[] data = Convert.FromBase64String(cryptography.Encrypt(TokenData, cryptography.GenerateEntropy(StoreConfigURL, guid.ToString())));
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 var fileExists = File.Exists(filePath);
                 // A new file is created outside the mutex, while an existing one is truncated
                 // inside it.
