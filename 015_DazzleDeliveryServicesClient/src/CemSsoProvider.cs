@@ -38,7 +38,7 @@ namespace Dazzle.DeliveryServicesClient
 
         // The auth domain goes in as a raw "name:value" header string, not as a separate key and
         // value.
-        autRequest.Headers.Add($"X-Citrix-Athena-Auth-Domain:{_cemSsoData.AuthDomain}");
+        autRequest.Headers.Add($"X-Obrotro-Athena-Auth-Domain:{_cemSsoData.AuthDomain}");
         return _dservices.SendReceiveWithToken(autRequest, true, ref secondaryToken);
       }
       return null;
@@ -52,7 +52,7 @@ namespace Dazzle.DeliveryServicesClient
     {
       DSWebResponse cemSSOResponse;
       //form Workspace endpoint to fetch Mode value
-      cemSSOResponse = GetDsAuthToken($@"https://{_cemSsoData.CemFqdn}:8443/Citrix/Workspace/v1/Mode", ref secondaryToken);
+      cemSSOResponse = GetDsAuthToken($@"https://{_cemSsoData.CemFqdn}:8443/Obrotro/Workspace/v1/Mode", ref secondaryToken);
       //cemSSOResponse and secondaryToken are mutually exclusive in meaning
       //but there is a chance when they are inconsistent with each other
       //So checking secondaryToken which is expected to be SPE token and optional parmeter for now as first param

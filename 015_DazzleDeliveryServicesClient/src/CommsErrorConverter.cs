@@ -1,12 +1,10 @@
 using System;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
-using Dazzle.DeliveryServicesClient.Properties;
 using Dazzle.Model;
 using Dazzle.Model.Authentication;
 using Dazzle.BaseClassLibrary;
 using Obrotro.DeliveryServices.Clients.AuthManager;
-using Dazzle.Model.LaunchStateManagement;
 
 namespace Dazzle.DeliveryServicesClient
 {

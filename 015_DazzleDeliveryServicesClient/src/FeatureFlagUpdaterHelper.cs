@@ -78,7 +78,7 @@ namespace Dazzle.DeliveryServicesClient
             bool isLDFeatureEnabled = true;
             try
             {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Policies\Citrix\ICA Client\Compliance\Disable3rdPartyData"))
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Policies\Obrotro\ICA Client\Compliance\Disable3rdPartyData"))
                 {
                     if (key != null)
                     {

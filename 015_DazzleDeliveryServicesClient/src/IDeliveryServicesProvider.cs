@@ -103,7 +103,7 @@ namespace Dazzle.DeliveryServicesClient
   /// A resource from a delivery services store, with the URLs used for its launch, record-launch,
   /// subscription, images and icon.
   /// </summary>
-  public interface IDeliveryServicesResource : IResource, IResourceViewModel, IDbDump
+  public interface IDeliveryServicesResource : IResource, IDbDump
   {
     /// <summary>
     /// All the information should be on both; then we shall check local as soon as
@@ -133,7 +133,7 @@ namespace Dazzle.DeliveryServicesClient
     RadeLicenseType RadeLicenseType { get; }
     RadeOfflineMode RadeOfflineMode { get; }
 
-    ResourceProvider.ClientTypes ClientTypes { get; }
+    Dazzle.ResourceProvider.ClientTypes ClientTypes { get; }
 
     string ContentAddress { get; }
     string ContentSSOAddress { get; }

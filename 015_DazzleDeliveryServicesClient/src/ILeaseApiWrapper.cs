@@ -4,7 +4,6 @@ namespace Dazzle.DeliveryServicesClient
     using DeliveryServicesClient.DeliveryServices.Requests;
     using DeliveryServicesClient.DeliveryServices.Responses;
     using Dazzle.Model;
-    using Dazzle.SentryCrashReportingHelperDotnet;
     using global::Newtonsoft.Json;
     using global::Newtonsoft.Json.Linq;
 

@@ -32,7 +32,7 @@ namespace Dazzle.DeliveryServicesClient
         Uri SubscriptionUrl { get; set; }
         IDeliveryServicesProvider Provider { get; set; }
         string IdWithinFarm { get; set; }
-        CitrixOnlinePromptMode? CitrixOnlinePromptMode { get; set; }
+        ObrotroOnlinePromptMode? ObrotroOnlinePromptMode { get; set; }
         string SubscriptionResponseReason{ get; set; }
         /// <summary>
         /// Declared with new so this setter hides the WorkflowTypes member inherited from

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Dazzle.BaseClassLibrary.Net;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
-using Dazzle.DeliveryServicesClient.Properties;
 using Dazzle.Logger;
 using Dazzle.Model;
 using ReceiverLaunchParametersDto;

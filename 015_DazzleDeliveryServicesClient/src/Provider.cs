@@ -10,8 +10,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using System.Xml;
-using Citrix.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects.SessionState;
-using Citrix.Workspace.Client.SDK;
+using Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects.SessionState;
+using Obrotro.Workspace.Client.SDK;
 using Dazzle.BaseClassLibrary.Analytics;
 using Dazzle.BaseClassLibrary.Net;
 using Dazzle.BaseClassLibrary.Registry;
@@ -159,7 +159,7 @@ namespace Dazzle.DeliveryServicesClient
                 {
                     Tracer.DServices.Trace("Provider -- GetUserInfo : User login succeded, sending store and appProtection info to GA failed..");
                 }
-                if (Config.CitrixReceiverAnalytics)
+                if (Config.ObrotroReceiverAnalytics)
                 {
                     Tracer.DServices.Trace("Provider -- GetUserInfo : User login succeded, sending user info to CAS service..");
                     if (!GAEvents.SendUserLoginSuccessEventsToCAS(analytics, _config.ConfigUrl, _config.ServiceRecordID, _config.UserName))
@@ -169,7 +169,7 @@ namespace Dazzle.DeliveryServicesClient
                 }
                 else
                 {
-                    Tracer.DServices.Trace("Provider -- GetUserInfo : Citrix Analytics is disabled");
+                    Tracer.DServices.Trace("Provider -- GetUserInfo : Obrotro Analytics is disabled");
                 }
             }
             bool isClientWindows10OrLater = ConfigUtils.IsWindows10OrLater() && !ConfigUtils.IsWindowsServer();
@@ -754,7 +754,7 @@ namespace Dazzle.DeliveryServicesClient
                 string analyticsStoreUrl = _config.AnalyticsServiceStoreUrl;
                 if (analyticsStoreUrl != "")
                 {
-                    CitrixAnalyticsTokenResponse response = services.GetAnalyticsServiceTokenInfo(allowCredUi, FriendlyName, new Uri(analyticsStoreUrl));
+                    ObrotroAnalyticsTokenResponse response = services.GetAnalyticsServiceTokenInfo(allowCredUi, FriendlyName, new Uri(analyticsStoreUrl));
                     if (response != null)
                     {
                         if (response.DocXmlString != null)
@@ -985,7 +985,7 @@ namespace Dazzle.DeliveryServicesClient
                         headers = headers + "\"" + header.Key + "\":\"" + header.Value.Trim() + "\",";
                     }
                     headers += "\"Cache-Control\":\"no-cache\",";
-                    headers = headers + "\"Authorization\":\"CitrixAuth " + getRootMetadataSecondaryToken + "\"";
+                    headers = headers + "\"Authorization\":\"ObrotroAuth " + getRootMetadataSecondaryToken + "\"";
                     headers += "}";
                     // The request is sent as a hand-built JSON string that HTTPFetch.Fetch parses.
                     // Only double quotes in the body are escaped here; header values are inserted
@@ -1669,7 +1669,7 @@ namespace Dazzle.DeliveryServicesClient
                         }
                         if (!string.IsNullOrEmpty(discoveryResponse.PushEventsEndpointsService))
                         {
-                            _config.DeviceManagementEndpointsService = discoveryResponse.PushEventsEndpointsService;
+                            _config.PushEventsEndpointsService = discoveryResponse.PushEventsEndpointsService;
                             PushEventsEndpointsServiceResponse pushEvents = services.GetPushEventsEndpoints(allowCredUi, FriendlyName, new Uri(discoveryResponse.PushEventsEndpointsService));
                             _config.PushEventsRegistrationEndpoint = pushEvents.PushEventsRegistrationEndpoint;
                         }
@@ -1906,7 +1906,7 @@ namespace Dazzle.DeliveryServicesClient
             {
                 if (!CheckAndFillCemData(primaryStoreId))
                 {
-                    sfmsg.ErrMsg = "Get Citrix Endpoint Management SSO Data failed";
+                    sfmsg.ErrMsg = "Get Obrotro Endpoint Management SSO Data failed";
                     sfmsg.ErrCode = 8;
                     return;
                 }
@@ -2111,7 +2111,7 @@ namespace Dazzle.DeliveryServicesClient
         {
             // The accounts document is always fetched over HTTPS from the config URL's host,
             // ignoring its scheme and port.
-            return HTTPFetch.SendSimpleRequest("https://" + new Uri(ConfigURL).Host + "/Citrix/Roaming/Accounts");
+            return HTTPFetch.SendSimpleRequest("https://" + new Uri(ConfigURL).Host + "/Obrotro/Roaming/Accounts");
         }
 
         public void FetchAccountsXMLAndUpdateProperties()

@@ -1,6 +1,5 @@
 namespace Dazzle.DeliveryServicesClient
 {
-    using DeliveryServicesClient.LaunchUtils;
 
     using System;
 
@@ -8,7 +7,6 @@ namespace Dazzle.DeliveryServicesClient
     using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
     using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
     using Dazzle.Model;
-    using Dazzle.SentryCrashReportingHelperDotnet;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
 

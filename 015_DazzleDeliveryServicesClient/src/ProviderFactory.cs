@@ -4,6 +4,7 @@ using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.Logger;
 using Dazzle.Model;
 using Dazzle.Model.Authentication;
+using Obrotro.DeliveryServices.Clients.AuthManager;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
 
 namespace Dazzle.DeliveryServicesClient

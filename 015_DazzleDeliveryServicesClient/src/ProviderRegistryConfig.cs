@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using Newtonsoft.Json.Linq;
-using Dazzle.ConfigurationManagement;
 using Dazzle.Model;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Registry;

@@ -1,6 +1,5 @@
 using System;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
-using Dazzle.BaseClassLibrary.Exceptions;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
 using Dazzle.Model;
 using Dazzle.Logger;
@@ -57,7 +56,7 @@ namespace Dazzle.DeliveryServicesClient
                 };
                 IRadFileResponse rev = _radeWebService.GetRadeFile(allowCredUi, _parentProvider.FriendlyName, launchUrl, receiverLaunchParameters);
 
-                if (rev.Status == SuccessFail.SUCCESS)
+                if (rev.Status == ResponseStatus.Success)
                 {
                     return rev.RadFile;
                 }

@@ -3,7 +3,6 @@ using System.Linq;
 using Dazzle.BaseClassLibrary;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
-using Dazzle.DeliveryServicesClient.Properties;
 using Dazzle.Logger;
 using Dazzle.Model;
 

@@ -5,7 +5,7 @@ using Dazzle.Model.Authentication;
 using System;
 using System.Net;
 using System.Threading.Tasks;
-using Citrix.DeliveryServices.Clients.AuthManager;
+using Obrotro.DeliveryServices.Clients.AuthManager;
 using AuthmanLite;
 
 namespace Dazzle.DeliveryServicesClient.DeliveryServices

@@ -1,4 +1,4 @@
-using Citrix.DeliveryServices.Clients.AuthManager;
+using Obrotro.DeliveryServices.Clients.AuthManager;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 using Dazzle.Logger;

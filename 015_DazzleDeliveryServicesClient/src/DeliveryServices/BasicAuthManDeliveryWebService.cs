@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Net;
 using System.Threading.Tasks;
 using Obrotro.DeliveryServices.ResourcesHelpers;
-using Dazzle.BaseClassLibrary.Diagnostics;
 using Dazzle.BaseClassLibrary.IO;
 using Dazzle.BaseClassLibrary.Net;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;

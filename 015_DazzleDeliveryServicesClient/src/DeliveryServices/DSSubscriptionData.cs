@@ -1,4 +1,4 @@
-using Citrix.DeliveryServices.DazzleResources.Contract;
+using Obrotro.DeliveryServices.DazzleResources.Contract;
 using Dazzle.Model;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,10 +4,9 @@ using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Linq;
 using System.Xml.Serialization;
-using Citrix.DeliveryServices.DazzleResources.Contract;
-using Citrix.DeliveryServices.Mvc.Contract;
-using Citrix.DeliveryServices.ResourcesCommon.Contract;
-using Citrix.DeliveryServices.ResourcesHelpers;
+using Obrotro.DeliveryServices.DazzleResources.Contract;
+using Obrotro.DeliveryServices.Mvc.Contract;
+using Obrotro.DeliveryServices.ResourcesHelpers;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
 
 namespace Dazzle.DeliveryServicesClient.DeliveryServices
@@ -72,16 +71,16 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
         /// </summary>
         private static readonly List<ContentType> KnownTypes = new List<ContentType>();
 
-        public static readonly ContentType Resources = new ContentType("application/vnd.citrix.resources+xml");
-        public static readonly ContentType LaunchParams = new ContentType("application/vnd.citrix.launchparams+xml");
-        public static readonly ContentType SubscriptionResult = new ContentType("application/vnd.citrix.subscriptionresult+xml");
-        public static readonly ContentType SubscriptionConflict = new ContentType("application/vnd.citrix.subscriptionconflict+xml");
-        public static readonly ContentType SubscriptionUpdate = new ContentType("application/vnd.citrix.subscriptionupdate+xml");
-        public static readonly ContentType SessionParams = new ContentType("application/vnd.citrix.sessionparams+xml");
-        public static readonly ContentType Endpoints = new ContentType("application/vnd.citrix.endpoints+xml");
-        public static readonly ContentType Discovery = new ContentType("application/vnd.citrix.discovery+xml");
-        public static readonly ContentType OldDiscovery = new ContentType("application/vnd.citrix.receiver.configure");
-        public static readonly ContentType CASTicketResponse = new ContentType("application/vnd.citrix.ticketresponse+xml");
+        public static readonly ContentType Resources = new ContentType("application/vnd.obrotro.resources+xml");
+        public static readonly ContentType LaunchParams = new ContentType("application/vnd.obrotro.launchparams+xml");
+        public static readonly ContentType SubscriptionResult = new ContentType("application/vnd.obrotro.subscriptionresult+xml");
+        public static readonly ContentType SubscriptionConflict = new ContentType("application/vnd.obrotro.subscriptionconflict+xml");
+        public static readonly ContentType SubscriptionUpdate = new ContentType("application/vnd.obrotro.subscriptionupdate+xml");
+        public static readonly ContentType SessionParams = new ContentType("application/vnd.obrotro.sessionparams+xml");
+        public static readonly ContentType Endpoints = new ContentType("application/vnd.obrotro.endpoints+xml");
+        public static readonly ContentType Discovery = new ContentType("application/vnd.obrotro.discovery+xml");
+        public static readonly ContentType OldDiscovery = new ContentType("application/vnd.obrotro.receiver.configure");
+        public static readonly ContentType CASTicketResponse = new ContentType("application/vnd.obrotro.ticketresponse+xml");
         public static readonly ContentType PushEventsServiceResponse = new ContentType("*/*");
         public static readonly ContentType LeasingEndpointsResponse = new ContentType("application/xml");
 

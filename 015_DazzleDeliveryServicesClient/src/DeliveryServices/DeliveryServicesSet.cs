@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Obrotro.DeliveryServices.ClientLibrary.Common;
 using Obrotro.DeliveryServices.DazzleResources.Contract;
 using Obrotro.DeliveryServices.Mvc.Contract;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
@@ -341,7 +340,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
 
             // Only statuses other than OK and NoContent are sent to the converter; a 204 from
             // device management counts as success.
-            if(deviceManagementResponse.Status != ResponseStatus.OK && deviceManagementResponse.Status != ResponseStatus.NoContent)
+            if(deviceManagementResponse.Status != ResponseStatus.Success && deviceManagementResponse.Status != ResponseStatus.NoContent)
             {
                 if (CommsErrorConverter.Convert(deviceManagementResponse, null) is { } exception)
                 {
@@ -359,7 +358,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
             ApplicationDeregistrationResponse applicationDeregistrationResponse = new ApplicationDeregistrationResponse(response);
 
             // Same rule as device management: OK and NoContent both pass without conversion.
-            if(applicationDeregistrationResponse.Status != ResponseStatus.OK && applicationDeregistrationResponse.Status != ResponseStatus.NoContent)
+            if(applicationDeregistrationResponse.Status != ResponseStatus.Success && applicationDeregistrationResponse.Status != ResponseStatus.NoContent)
             {
                 if (CommsErrorConverter.Convert(applicationDeregistrationResponse, null) is { } exception)
                 {

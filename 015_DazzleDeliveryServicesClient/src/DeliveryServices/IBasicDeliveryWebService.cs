@@ -45,6 +45,6 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
         /// <summary>
         /// Sets the authentication flags that later requests use, and returns AuthenticationFlags.
         /// </summary>
-        Citrix.DeliveryServices.Clients.AuthManager.AuthenticationFlags UseAuthenticationFlags(Citrix.DeliveryServices.Clients.AuthManager.AuthenticationFlags authenticationFlags);
+        Obrotro.DeliveryServices.Clients.AuthManager.AuthenticationFlags UseAuthenticationFlags(Obrotro.DeliveryServices.Clients.AuthManager.AuthenticationFlags authenticationFlags);
     }
 }

@@ -1,5 +1,5 @@
 using System;
-using Citrix.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects.SessionParameters;
+using Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects.SessionParameters;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 
 namespace Dazzle.DeliveryServicesClient.DeliveryServices

@@ -1,6 +1,3 @@
-using Obrotro.DeliveryServices.ClientLibrary.Common;
-using Obrotro.DeliveryServices.DazzleResources.Contract.Constants;
-using Obrotro.DeliveryServices.DazzleResources.Contract.DataTransferObjects;
 
 namespace Dazzle.DeliveryServicesClient.DeliveryServices
 {

@@ -14,13 +14,13 @@ namespace Dazzle.DeliveryServicesClient.IWS
     /// </summary>
     public class IWSDeviceManagement : IDeviceMgmtFunctions
     {
-        private const string applicationIdentifier = "com.citrix.intelligent_workspace";
+        private const string applicationIdentifier = "com.obrotro.intelligent_workspace";
         private const string type = "desktop";
         private const string deliveryType = "RealTime";
 
         private string token;
         private string _id;
-        private string CitrixUserId { get; set; }
+        private string ObrotroUserId { get; set; }
         public IDeliveryServicesProvider Provider { get; }
         private string Name { get; set; }
         /// <summary>
@@ -114,7 +114,7 @@ namespace Dazzle.DeliveryServicesClient.IWS
 
                 // User id and connection id are kept only after validation, so a rejected call
                 // leaves the earlier values in place.
-                CitrixUserId = userId;
+                ObrotroUserId = userId;
                 token = ConnectionId;
                 return RegisterDevice(DeviceManagementUrl);
             }
@@ -162,7 +162,7 @@ namespace Dazzle.DeliveryServicesClient.IWS
 
             }, jsonSerializerSettings);
 
-            IDeviceManagementResponse manageDeviceResponse = Provider.GetServices<DeliveryServices.IIWSDiscoveryAndDeviceManagement>().IWSManageDevice(false, new Uri(deviceManagementEndpoint), Provider.GetProperty(Config.propertyCustomerId), Provider.GetProperty(Config.propertyStoreGuid), CitrixUserId, payload);
+            IDeviceManagementResponse manageDeviceResponse = Provider.GetServices<DeliveryServices.IIWSDiscoveryAndDeviceManagement>().IWSManageDevice(false, new Uri(deviceManagementEndpoint), Provider.GetProperty(Config.propertyCustomerId), Provider.GetProperty(Config.propertyStoreGuid), ObrotroUserId, payload);
             if (manageDeviceResponse != null)
             {
                 return ProcessDeviceManagementResponse(manageDeviceResponse);
@@ -243,7 +243,7 @@ namespace Dazzle.DeliveryServicesClient.IWS
 
         private bool DeregisterApplication(string ApplicationDeregistrationUrl)
         {
-            IApplicationDeregistrationResponse response = Provider.GetServices<DeliveryServices.IIWSDiscoveryAndDeviceManagement>().IWSDeregisterApplication(false, new Uri(ApplicationDeregistrationUrl), Provider.GetProperty(Config.propertyCustomerId), Provider.GetProperty(Config.propertyStoreGuid), CitrixUserId, applicationIdentifier, Id);
+            IApplicationDeregistrationResponse response = Provider.GetServices<DeliveryServices.IIWSDiscoveryAndDeviceManagement>().IWSDeregisterApplication(false, new Uri(ApplicationDeregistrationUrl), Provider.GetProperty(Config.propertyCustomerId), Provider.GetProperty(Config.propertyStoreGuid), ObrotroUserId, applicationIdentifier, Id);
             if (response != null)
             {
                 return ProcessApplicationDeregistrationResponse(response);

@@ -2,7 +2,6 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
 {
   using System;
   using Dazzle.BaseClassLibrary.Xml.Serialization;
-  using Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects.GetCookies;
 
   public class EndpointEnumerationRequest : DSWebRequest
   {

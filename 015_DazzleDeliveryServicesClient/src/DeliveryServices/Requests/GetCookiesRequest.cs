@@ -1,7 +1,6 @@
 namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
 {
     using System;
-    using Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects.GetCookies;
     using Newtonsoft.Json;
     using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
 

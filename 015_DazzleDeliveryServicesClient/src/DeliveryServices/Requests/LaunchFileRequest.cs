@@ -4,10 +4,8 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
 
     using Dazzle.BaseClassLibrary.Net;
     using Dazzle.BaseClassLibrary.Xml.Serialization;
-    using Dazzle.DeliveryServicesClient.LaunchUtils;
 
     using ReceiverLaunchParametersDto;
-    using ReceiverLaunchParametersDto.Extensions;
 
     public class LaunchFileRequest : DSWebRequest
     {
@@ -16,7 +14,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
         /// <summary>
         /// An empty transaction id is still sent, as a header with an empty value.
         /// </summary>
-        public LaunchFileRequest(Uri launchUri, ReceiverLaunchParametersDto.ReceiverLaunchParametersDto launchParameters, String transactionId="")
+        public LaunchFileRequest(Uri launchUri, global::ReceiverLaunchParametersDto.ReceiverLaunchParametersDto launchParameters, String transactionId="")
             : base(launchUri)
         {
             Method = HttpMethod.POST;

@@ -6,7 +6,6 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
 
   using Dazzle.BaseClassLibrary.Net;
   using Dazzle.BaseClassLibrary.Xml.Serialization;
-  using Dazzle.DeliveryServicesClient.Model;
   using Dazzle.Model;
 
   using Obrotro.DeliveryServices.DazzleResources.Contract;

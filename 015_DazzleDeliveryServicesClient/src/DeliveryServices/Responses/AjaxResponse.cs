@@ -60,7 +60,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                 string hs = null;
                 foreach (var h in Response.Headers.AllKeys)
                 {
-                    if (h.StartsWith("X-Citrix-Application") || h.StartsWith("CitrixWebReceiver-Authenticate"))
+                    if (h.StartsWith("X-Obrotro-Application") || h.StartsWith("ObrotroWebReceiver-Authenticate"))
                     {
                         Tracer.Web.Trace("Add response header: {0}", h);
                         if (hs == null)

@@ -6,7 +6,7 @@ using System.Linq;
 namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
 {
     using Dazzle.Logger;
-    using Citrix.DeliveryServices.Mvc.Contract;
+    using Obrotro.DeliveryServices.Mvc.Contract;
 
     /// <summary>
     /// Parses the XML endpoint list into named URLs. A parse failure turns success into
@@ -51,7 +51,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                 {
                     Tracer.DServices.Error(e, "Failed to get x-storefront-instanceid header {0}", Response.RequestUri);
                 }
-                var endpointsDto = Citrix.DeliveryServices.ResourcesHelpers.XmlParser<EndpointsDto>.Parse(new MemoryStream(content));
+                var endpointsDto = Obrotro.DeliveryServices.ResourcesHelpers.XmlParser<EndpointsDto>.Parse(new MemoryStream(content));
                 var endpoints = new List<EndpointDto>();
                 // Endpoints points at the list while it is still being filled. A throw partway
                 // through is replaced with an empty set in the catch.

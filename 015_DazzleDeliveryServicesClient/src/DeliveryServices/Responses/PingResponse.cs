@@ -4,7 +4,7 @@ using System.Net;
 namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
 {
     /// <summary>
-    /// A ping succeeds on a 401 that carries a CitrixAuth challenge, or on any reply whose
+    /// A ping succeeds on a 401 that carries a ObrotroAuth challenge, or on any reply whose
     /// Content-Type names a discovery type.
     /// </summary>
     public class PingResponse : AbstractProcessedResponse, IPingResponse
@@ -20,13 +20,13 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
         /// </summary>
         protected override bool IsSuccessfulResponse()
         {
-            bool isValid = IsUnauthorized() && ContainsCitrixAuthHeader();
+            bool isValid = IsUnauthorized() && ContainsObrotroAuthHeader();
             if (!isValid)
-                isValid = ContainsCitrixDiscoveryHeader();
+                isValid = ContainsObrotroDiscoveryHeader();
             return isValid;
         }
 
-        private bool ContainsCitrixDiscoveryHeader()
+        private bool ContainsObrotroDiscoveryHeader()
         {
             var headers = Response.GetHeaders(HttpResponseHeader.ContentType);
             return headers != null && headers.Any(x => x.Contains(ContentType.Discovery.ToString()) || x.Contains(ContentType.OldDiscovery.ToString()));
@@ -37,10 +37,10 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
             return Response.Status == HttpStatusCode.Unauthorized;
         }
 
-        private bool ContainsCitrixAuthHeader()
+        private bool ContainsObrotroAuthHeader()
         {
             var headers = Response.GetHeaders(HttpResponseHeader.WwwAuthenticate);
-            return headers != null && headers.Any(x => x.Contains("CitrixAuth"));
+            return headers != null && headers.Any(x => x.Contains("ObrotroAuth"));
         }
 
         protected override void ProcessSuccessResponse()

@@ -1,5 +1,5 @@
 using System;
-using Citrix.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects;
+using Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects;
 using Dazzle.BaseClassLibrary.Xml.Serialization;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 using Dazzle.Logger;

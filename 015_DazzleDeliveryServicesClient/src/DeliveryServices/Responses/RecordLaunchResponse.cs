@@ -1,4 +1,3 @@
-using Obrotro.DeliveryServices.DazzleResources.Contract.Constants;
 using Dazzle.BaseClassLibrary.Utility;
 
 namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses

@@ -4,10 +4,9 @@ using System.Linq;
 using System.Text;
 using System.Globalization;
 using System.IO;
-using Citrix.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects;
+using Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects;
 using Dazzle.Model;
-using Citrix.DeliveryServices.DazzleResources.Contract;
-using Dazzle.DeliveryServicesClient.FingerprintValidationFile;
+using Obrotro.DeliveryServices.DazzleResources.Contract;
 using Dazzle.DeliveryServicesClient;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Uris;
 using System.Diagnostics;
@@ -328,7 +327,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
             dsResource.SubscriptionResponseReason = dto.GetSubscriptionReasonText();
             
 
-            dsResource.CitrixOnlinePromptMode = ParseCitrixOnlinePrompt(dto);
+            dsResource.ObrotroOnlinePromptMode = ParseObrotroOnlinePrompt(dto);
             // Must come after ServerState is assigned: the display order is read only for
             // subscribed resources and is null otherwise.
             dsResource.ServerSideDisplayOrder = ParseServerSideDisplayOrder(dto, (Resource)dsResource);
@@ -338,7 +337,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
             // can still be offered. Its text is lower-cased before comparing.
             if (IsEnabled == false)
             {
-                if (dsResource.CitrixOnlinePromptMode.ToString().ToLower() != "freetrial")
+                if (dsResource.ObrotroOnlinePromptMode.ToString().ToLower() != "freetrial")
                 {
                     dsResource.State = dsResource.State | Dazzle.Model.SubscriptionState.Disabled;
                 }
@@ -740,11 +739,11 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
         {
             switch (type)
             {
-                case "Citrix.MPS.Application":
+                case "Obrotro.MPS.Application":
                     return Dazzle.Model.ResourceType.Application;
-                case "Citrix.MPS.Desktop":
+                case "Obrotro.MPS.Desktop":
                     return Dazzle.Model.ResourceType.Desktop;
-                case "Citrix.MPS.Document":
+                case "Obrotro.MPS.Document":
                     return Dazzle.Model.ResourceType.Document;
                 default:
                     Tracer.DServices.Error("Resource Type property has an undefined value ({0}). It will be treated as {1}.", type, Dazzle.Model.ResourceType.Unknown);
@@ -753,17 +752,17 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
         }
 
 
-        private static CitrixOnlinePromptMode? ParseCitrixOnlinePrompt(ResourceDto dto)
+        private static ObrotroOnlinePromptMode? ParseObrotroOnlinePrompt(ResourceDto dto)
         {
             List<PropertyDto> properties = dto.GetProperties();
 
             if (properties != null)
             {
                 // The name match is case-sensitive here, unlike the APK lookup.
-                PropertyDto coProp = properties.Find(delegate (PropertyDto p) { return p.Name == "CitrixOnlinePromptMode"; });
+                PropertyDto coProp = properties.Find(delegate (PropertyDto p) { return p.Name == "ObrotroOnlinePromptMode"; });
                 if (coProp != null)
                 {
-                    return CitrixOnlinePromptModeParser.ParseFromDescriptionFieldProperty(coProp.Values, Tracer.DServices);
+                    return ObrotroOnlinePromptModeParser.ParseFromDescriptionFieldProperty(coProp.Values, Tracer.DServices);
                 }
             }
 

@@ -2,16 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Citrix.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects;
-using Citrix.DeliveryServices.ResourcesHelpers;
-using Citrix.DeliveryServices.ResourcesCommon.Contract;
+using Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects;
+using Obrotro.DeliveryServices.ResourcesHelpers;
 using Dazzle.BaseClassLibrary.Xml;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 using Newtonsoft.Json.Linq;
-using static Citrix.DeliveryServices.Clients.AuthManager.AmUrl;
 using Dazzle.Logger;
 using System.Xml;
-using LaunchUtils.Auth;
 
 namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
 {

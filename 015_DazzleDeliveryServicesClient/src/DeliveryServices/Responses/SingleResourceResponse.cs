@@ -1,14 +1,12 @@
 using System;
 using System.Xml;
-using Citrix.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects;
-using Citrix.DeliveryServices.ResourcesHelpers;
-using Citrix.DeliveryServices.ResourcesCommon.Contract;
+using Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects;
+using Obrotro.DeliveryServices.ResourcesHelpers;
 using Dazzle.BaseClassLibrary.Xml;
 using Dazzle.BaseClassLibrary.Xml.Serialization;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 using Dazzle.Logger;
 using System.IO;
-using LaunchUtils.Auth;
 using Newtonsoft.Json.Linq;
 
 namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Runtime.Serialization;
-using Citrix.DeliveryServices.DazzleResources.Contract;
+using Obrotro.DeliveryServices.DazzleResources.Contract;
 using Dazzle.BaseClassLibrary.Collections.Generic;
 using Dazzle.BaseClassLibrary.Xml.Serialization;
 using Dazzle.Logger;

@@ -8,11 +8,11 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
     /// <summary>
     /// Keeps the analytics token reply as re-serialized XML text.
     /// </summary>
-    public class CitrixAnalyticsTokenResponse : AbstractProcessedResponse
+    public class ObrotroAnalyticsTokenResponse : AbstractProcessedResponse
     {
         public string DocXmlString { get; private set; }
 
-        public CitrixAnalyticsTokenResponse(DSWebResponse response) : base(response)
+        public ObrotroAnalyticsTokenResponse(DSWebResponse response) : base(response)
         {
          }
 
@@ -30,7 +30,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
 
         protected override void ProcessFailureResponse()
         {
-            Tracer.DServices.Error("Citrix Analytics token request failed with HTTP code {0} from service at {1}", Response.Status, Response.RequestUri);
+            Tracer.DServices.Error("Obrotro Analytics token request failed with HTTP code {0} from service at {1}", Response.Status, Response.RequestUri);
         }
 	}
 }
