@@ -44,12 +44,4 @@ namespace Dazzle.DeliveryServicesClient
             }
         }
     }
-
-    /// <summary>
-    /// Header names of the store protocol.
-    /// </summary>
-    public static class HttpConstant
-    {
-        public const string transactionId = "Obrotro-TransactionId";
-    }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.Win32;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.Logger;
@@ -244,7 +245,7 @@ namespace Dazzle.DeliveryServicesClient
                     // Offline path: success only means the helper could normalise the text, not
                     // that a server answers there.
                     actualUrl = urlHelper.NormalizeUrl(configURL);
-                    return actualUrl == null ? ValidateURLStatus.FORMAT_FAIL : ValidateURLStatus.SUCCESS;
+                    return actualUrl == null ? ValidateURLStatus.FORMAT_FAIL : ValidateURLStatus.OK;
                 }
             }
         }

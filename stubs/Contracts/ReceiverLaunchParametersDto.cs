@@ -15,7 +15,7 @@ namespace ReceiverLaunchParametersDto
         [XmlElement("clientaddress")] public string ClientAddress { get; set; }
         [XmlElement("display")] public DisplayTypeDto Display { get; set; }
         [XmlElement("deviceid")] public string DeviceId { get; set; }
-        [XmlElement("showdesktopviewer")] public bool ShowDesktopViewer { get; set; }
+        [XmlElement("showdesktopviewer")] public bool? ShowDesktopViewer { get; set; }
         [XmlElement("startifdcd")] public string StartIfdcd { get; set; }
         [XmlElement("sharefiledata")] public string ShareFileData { get; set; }
     }

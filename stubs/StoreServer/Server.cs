@@ -334,7 +334,7 @@ namespace StoreServer
                 "WinStationDriver=ICA 3.0"
             };
             ica.AddRange(desktop
-                ? new[] { "DesktopViewer-ForceFullScreenStartup=" + (parameters.Display == ReceiverLaunchParametersDto.DisplayTypeDto.Windowed ? "Off" : "On"), "ConnectionBar=" + (parameters.ShowDesktopViewer ? "1" : "0") }
+                ? new[] { "DesktopViewer-ForceFullScreenStartup=" + (parameters.Display == ReceiverLaunchParametersDto.DisplayTypeDto.Windowed ? "Off" : "On"), "ConnectionBar=" + (parameters.ShowDesktopViewer == true ? "1" : "0") }
                 : new[] { "TWIMode=On" });
             if (!string.IsNullOrEmpty(parameters.StartIfdcd))
             {

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using AuthmanLite;
 using System.Threading.Tasks;
 using System.Linq;
-using Dazzle.LaunchUtils.Workflow;
 
 namespace Dazzle.DeliveryServicesClient.DeliveryServices
 {

@@ -91,6 +91,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
         public static readonly ContentType Bmp = new ContentType("image/bmp");
         public static readonly ContentType XBmp = new ContentType("image/x-bmp");
         public static readonly ContentType Json = new ContentType("application/json");
+        public static readonly ContentType TextPlain = new ContentType("text/plain");
 
         public static readonly ContentType Apng = new ContentType("image/apng");
         public static readonly ContentType Ico = new ContentType("image/x-icon");

@@ -4,6 +4,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
 
     using Dazzle.BaseClassLibrary.Net;
     using Dazzle.BaseClassLibrary.Xml.Serialization;
+    using Dazzle.DeliveryServicesClient.LaunchUtils;
 
     using ReceiverLaunchParametersDto;
 

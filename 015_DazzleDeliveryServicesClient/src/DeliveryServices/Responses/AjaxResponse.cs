@@ -173,7 +173,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                 throw;
             }
 
-            if (Config.PwaSupport == Config.PwaSupportCapability.None)
+            if (Config.PwaSupport != Config.PwaSupportCapability.Enabled)
             {
                 return GetDataURL(file);
             }

@@ -446,7 +446,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
             }
         }
 
-        private static IComparable ParseServerSideDisplayOrder(ResourceDto dto, Resource dsResource)
+        private static OrderMarker ParseServerSideDisplayOrder(ResourceDto dto, Resource dsResource)
         {
             if (!ServerSubscriptionStateUtils.IsSubscribed(dsResource.ServerState))
             {
