@@ -45,6 +45,19 @@ namespace Dazzle.DeliveryServicesClient
             ContentSSOAddress = e.GetAttribute("contentSSOAddress");
         }
 
+        /// <summary>
+        /// Rebuilds a resource from the page's data (fromWebCache: the page's cached copy, not an
+        /// enumeration) so that it can be launched.
+        /// </summary>
+        public Resource(ResourceModel data, Provider provider, bool fromWebCache) : this()
+        {
+            this.provider = provider;
+            IdWithinFarm = data.id;
+            ImageUri.TryCreate(data.iconurl, out ImageUri icon);
+            IconUrl = icon;
+            LaunchPreference = data.clmetadata?.launchpreference ?? string.Empty;
+        }
+
         private static Uri UriAttr(XmlElement e, string name)
         {
             return Uri.TryCreate(e.GetAttribute(name), UriKind.Absolute, out Uri u) ? u : null;

@@ -99,7 +99,7 @@ namespace Obrotro.DeliveryServices.Clients.AuthManager
     public interface IAMHttpResponse
     {
         HttpStatusCode StatusCode { get; }
-        IEnumerable<string> Headers { get; }
+        IList<string> Headers { get; }
         string GetSecondaryToken { get; }
         IList<string> GetHeaderValues(HttpResponseHeader header);
         Stream GetResponseBodyStream();
@@ -240,7 +240,7 @@ namespace Obrotro.DeliveryServices.Clients.AuthManager
 
             public HttpStatusCode StatusCode { get; }
 
-            public IEnumerable<string> Headers => headers.AllKeys.SelectMany(k => headers.GetValues(k).Select(v => k + ":" + v));
+            public IList<string> Headers => headers.AllKeys.SelectMany(k => headers.GetValues(k).Select(v => k + ":" + v)).ToList();
 
             public string GetSecondaryToken => headers["X-Obrotro-SecondaryToken"] ?? "";
 
