@@ -102,6 +102,10 @@ namespace StoreServer
                 {
                     Respond(_listener.GetContext());
                 }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
                 catch (Exception ex) when (_listener.IsListening)
                 {
                     Console.WriteLine(ex.Message);
