@@ -85,6 +85,23 @@ namespace Tests.DeliveryServicesClient
             Assert.Equal("Local Store", loaded.FriendlyName);
         }
 
+        // J015-02: when the policy asks for https stores only, an http store is not added.
+        [Fact]
+        public void AddStore_OverHttp_IsRefusedWhenPolicyAsksHttpsOnly()
+        {
+            Dazzle.AllowAddStore saved = Dazzle.Config.AllowAddStore;
+            Dazzle.Config.AllowAddStore = Dazzle.AllowAddStore.HttpsOnly;
+            try
+            {
+                Assert.Null(AddStore());
+                Assert.Empty(_parent.GetSubKeyNames());
+            }
+            finally
+            {
+                Dazzle.Config.AllowAddStore = saved;
+            }
+        }
+
         // J015-03: an address where no store answers cannot be verified, and is not a crash.
         [Fact]
         public void ValidateUrl_WhereNoStoreAnswers_CantVerify()
@@ -165,6 +182,17 @@ namespace Tests.DeliveryServicesClient
             Assert.Contains("ClientName=" + Environment.MachineName, ica);
             Assert.Equal("powering-on", retry.retryReason);
             Assert.True(retry.retrySpan > TimeSpan.Zero);
+        }
+
+        // J015-12: the store's failure answer for a resource it no longer offers becomes the matching error.
+        [Fact]
+        public void LaunchFile_OfADisabledResource_IsAppRemoved()
+        {
+            Provider provider = Refreshed(out _);
+
+            var error = Assert.Throws<CommsError>(() => provider.GetICAFile(_server.BaseUrl + "/resources/v2/Reports/launch/ica", null, false, out _, false, ""));
+
+            Assert.Equal(ErrorType.AppRemoved, error.FailureType);
         }
 
         // J015-13: the session of the app just launched is found; that app is left to the launch itself.
