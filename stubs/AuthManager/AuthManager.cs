@@ -193,7 +193,8 @@ namespace Obrotro.DeliveryServices.Clients.AuthManager
                 }
                 try
                 {
-                    if (Body != null && Body.Length > 0)
+                    // An empty POST or PUT still sends its (zero) length, as servers ask for it.
+                    if (Body != null && (Body.Length > 0 || Method == "POST" || Method == "PUT"))
                         using (Stream s = req.GetRequestStream())
                             s.Write(Body, 0, Body.Length);
                     return Remember(new Response((HttpWebResponse)req.GetResponse()));

@@ -1,5 +1,5 @@
 // Stand-in for the store (delivery services) server: discovery, endpoints, resources, icons, subscriptions, launch files,
-// sessions, token validation, record launch and connection leasing, computed from the data file and the request.
+// sessions, token validation, analytics tickets, record launch and connection leasing, computed from the data file and the request.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -163,11 +163,13 @@ namespace StoreServer
                 case "GET discovery":
                     return Discovery(baseUrl);
                 case "GET endpoints":
-                    return Endpoints(("ListResources", baseUrl + "/resources/v2"), ("ListSessions", baseUrl + "/sessions/v1"));
+                    return Endpoints(("ListResources", baseUrl + "/resources/v2"), ("ListSessions", baseUrl + "/sessions/v1"), ("CasTicket", baseUrl + "/auth/casticket"));
                 case "GET auth/endpoints":
                     return Endpoints(("TokenValidationService", baseUrl + "/auth/validate/{tokenValidationServiceId}"));
                 case "GET auth/validate":
                     return Xml(_data.User, "application/xml");
+                case "POST auth/casticket":
+                    return CasTicket();
                 case "GET resources/v2" when s.Length == 2:
                     _data.Resources.Resources.ForEach(r => Decorate(r, baseUrl));
                     return Xml(_data.Resources, MediaType + "resources+xml");
@@ -350,6 +352,18 @@ namespace StoreServer
         private static LaunchResultDto LaunchError(string errorId)
         {
             return new LaunchResultDto { Status = LaunchResultDto.LaunchStatus.Failed, ResultDetail = new LaunchResultDto.Detail { Error = new LaunchResultDto.ErrorDetail { Id = errorId } } };
+        }
+
+        /// <summary>
+        /// A new ticket for the analytics service, issued to the store's user for an hour.
+        /// </summary>
+        private Reply CasTicket()
+        {
+            var ticket = new XElement("ticketresponse",
+                new XElement("ticket", Guid.NewGuid().ToString("N")),
+                new XElement("user", _data.User.UserName),
+                new XElement("expires", DateTime.UtcNow.AddHours(1).ToString("o")));
+            return new Reply(200, MediaType + "ticketresponse+xml", Encoding.UTF8.GetBytes(ticket.ToString()));
         }
 
         private Reply RecordLaunch(string id)

@@ -4,11 +4,13 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.DeliveryServicesClient;
 using Dazzle.Model;
 using Microsoft.Win32;
 using Moq;
+using Newtonsoft.Json.Linq;
 using Obrotro.DeliveryServices.Clients.AuthManager;
 using Xunit;
 
@@ -108,6 +110,41 @@ namespace Tests.DeliveryServicesClient
         {
             string notAStore = _server.BaseUrl.Replace("/Obrotro/Store", "/Other");
             Assert.Equal(ValidateURLStatus.CantVerifyURL, _factory.ValidateURLEnteredByUser(notAStore, out _, true));
+        }
+
+        // J015-04: a custom portal is an https page only; the store factory leaves its key alone.
+        [Fact]
+        public void CustomPortal_HttpsOnly_LoadedByItsOwnFactory()
+        {
+            var portals = new CustomPortalProviderFactory();
+
+            Assert.Null(portals.Create(_state.Object, _parent, "Portal", "http://portal.example/", null));
+            IProvider portal = portals.Create(_state.Object, _parent, "Portal", "https://portal.example/", null);
+            RegistryKey key = _parent.OpenSubKey(portal.ID);
+
+            Assert.Equal("https://portal.example/", portals.Load(_state.Object, key).ConfigURL);
+            Assert.Null(_factory.Load(_state.Object, key));
+        }
+
+        // J015-06: a cloud store configured from the discovery and roaming JSON and the IDP client config.
+        [Fact]
+        public void CloudStore_ConfiguredFromJson()
+        {
+            Provider provider = AddStore();
+            var discovery = new Dictionary<string, string>
+            {
+                { Dazzle.Config.discoveryDocument, "https://cloud.example/discovery" },
+                { Dazzle.Config.tokenValidationService, "https://cloud.example/validate/{tokenValidationServiceId}" },
+            };
+            var roaming = new Dictionary<string, string> { { "CUSTOMERID", "cust-1" } };
+
+            provider.UpdateProviderConfiguration(discovery, roaming, JObject.Parse("{\"idp_domains\":[\"idp.example\"],\"windows\":{\"shareIDPsessions\":true}}"));
+
+            Assert.True(provider.IsCloudAccount());
+            Assert.Equal("https://cloud.example/discovery", provider.ConfigURL);
+            Assert.Equal("https://cloud.example/validate/", provider.GetTokenValidationUrl(false));
+            Assert.Equal("cust-1", provider.GetProperty("customerId"));
+            Assert.Contains("IDP.EXAMPLE", provider.GetIdpDomains());
         }
 
         // J015-05, J015-09
@@ -222,6 +259,30 @@ namespace Tests.DeliveryServicesClient
                 Console.SetOut(console);
             }
             Assert.Contains("Launch of Editor recorded (1 so far)", output.ToString());
+        }
+
+        // J015-14: a request of the web page is passed to the store and its answer handed back as text.
+        [Fact]
+        public async Task WebPageRequest_IsPassedToTheStore()
+        {
+            Provider provider = Refreshed(out _);
+            var headers = new Dictionary<string, string> { { "Accept", "application/vnd.obrotro.resources+xml" } };
+
+            Dictionary<string, string> answer = await provider.SendAndReceiveAsync(false, new Uri(_server.BaseUrl + "/resources/v2/Editor"), headers, null, "GET", null);
+
+            Assert.Equal("True", answer["success"]);
+            Assert.Contains("Text Editor", answer["responseBody"]);
+        }
+
+        // J015-16
+        [Fact]
+        public void AnalyticsTicket_IsTheStoresTicketDocument()
+        {
+            Provider provider = Refreshed(out _);
+
+            string ticket = provider.GetAnalyticsServiceTokenInfo(false);
+
+            Assert.Contains("<user>EXAMPLE\\testuser</user>", ticket);
         }
 
         // J015-17: with leasing on for the store, its lease properties are read and cached, and call home grants leases.
