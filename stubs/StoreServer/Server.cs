@@ -169,7 +169,7 @@ namespace StoreServer
                 case "GET auth/validate":
                     return Xml(_data.User, "application/xml");
                 case "POST auth/casticket":
-                    return CasTicket();
+                    return CasTicket(baseUrl);
                 case "GET resources/v2" when s.Length == 2:
                     _data.Resources.Resources.ForEach(r => Decorate(r, baseUrl));
                     return Xml(_data.Resources, MediaType + "resources+xml");
@@ -355,14 +355,15 @@ namespace StoreServer
         }
 
         /// <summary>
-        /// A new ticket for the analytics service, issued to the store's user for an hour.
+        /// A new analytics event-hub token for the store's user, valid for a week (expiry in Unix seconds).
         /// </summary>
-        private Reply CasTicket()
+        private Reply CasTicket(string baseUrl)
         {
-            var ticket = new XElement("ticketresponse",
-                new XElement("ticket", Guid.NewGuid().ToString("N")),
+            var ticket = new XElement("ticketresponse", new XAttribute("status", "success"),
+                new XElement("eventHubEndpoint", baseUrl.Replace("http://", "sb://") + "/analytics"),
+                new XElement("eventHubToken", Guid.NewGuid().ToString("N")),
                 new XElement("user", _data.User.UserName),
-                new XElement("expires", DateTime.UtcNow.AddHours(1).ToString("o")));
+                new XElement("expiry", DateTimeOffset.UtcNow.AddDays(7).ToUnixTimeSeconds()));
             return new Reply(200, MediaType + "ticketresponse+xml", Encoding.UTF8.GetBytes(ticket.ToString()));
         }
 

@@ -282,6 +282,7 @@ namespace Tests.DeliveryServicesClient
 
             string ticket = provider.GetAnalyticsServiceTokenInfo(false);
 
+            Assert.Contains("<ticketresponse status=\"success\">", ticket);
             Assert.Contains("<user>EXAMPLE\\testuser</user>", ticket);
         }
 
