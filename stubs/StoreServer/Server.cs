@@ -1,5 +1,5 @@
 // Stand-in for the store (delivery services) server: discovery, endpoints, resources, icons, subscriptions, launch files,
-// sessions, token validation, analytics tickets, record launch and connection leasing, computed from the data file and the request.
+// sessions, token validation, analytics tickets, record launch, connection leasing and device registration, computed from the data file and the request.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -42,6 +42,7 @@ namespace StoreServer
         private readonly Dictionary<string, DateTime> _poweredOnAt = new Dictionary<string, DateTime>();
         private readonly Dictionary<string, int> _launchCounts = new Dictionary<string, int>();
         private readonly List<SessionDto> _sessions = new List<SessionDto>();
+        private readonly Dictionary<string, JObject> _devices = new Dictionary<string, JObject>();
         private readonly XmlDocument _elements = new XmlDocument();
         private HttpListener _listener;
 
@@ -158,6 +159,10 @@ namespace StoreServer
                 body = input.ToArray();
             }
 
+            if (s.Length > 0 && s[0] == "devices")
+            {
+                return Devices(request.HttpMethod, s, body, request.Headers["Obrotro-UserId"]);
+            }
             switch (route)
             {
                 case "GET discovery":
@@ -367,6 +372,44 @@ namespace StoreServer
             return new Reply(200, MediaType + "ticketresponse+xml", Encoding.UTF8.GetBytes(ticket.ToString()));
         }
 
+        /// <summary>
+        /// The workspace device registry: POST devices registers (or, with a known "id", updates) a device of the calling
+        /// user; DELETE devices/{id}/applications/{app} removes the device's registration of that application.
+        /// </summary>
+        private Reply Devices(string method, string[] s, byte[] body, string userId)
+        {
+            if (string.IsNullOrEmpty(userId))
+            {
+                return new Reply(401, "application/json", Encoding.UTF8.GetBytes("{\"detail\":\"no user\"}"));
+            }
+            if (method == "POST" && s.Length == 1)
+            {
+                JObject device = JObject.Parse(Encoding.UTF8.GetString(body));
+                string missing = new[] { "token", "type", "name", "application.applicationIdentifier" }.FirstOrDefault(p => string.IsNullOrEmpty((string)device.SelectToken(p)));
+                if (missing != null)
+                {
+                    var problem = new JObject(new JProperty("detail", "Missing property"), new JProperty("type", "validation"),
+                        new JProperty("parameters", new JArray(new JObject(new JProperty("property", missing)))));
+                    return new Reply(400, "application/json", Encoding.UTF8.GetBytes(problem.ToString()));
+                }
+                string id = (string)device["id"];
+                bool known = !string.IsNullOrEmpty(id) && _devices.ContainsKey(id);
+                id = string.IsNullOrEmpty(id) ? Guid.NewGuid().ToString() : id;
+                device["id"] = id;
+                device["userId"] = userId;
+                _devices[id] = device;
+                Console.WriteLine("Device {0} ({1}) of {2} registered", id, device["name"], userId);
+                return known ? new Reply(204, null, new byte[0]) : Json(new JObject(new JProperty("id", id)), 201);
+            }
+            if (method == "DELETE" && s.Length == 4 && s[2] == "applications"
+                && _devices.TryGetValue(s[1], out JObject registered) && (string)registered.SelectToken("application.applicationIdentifier") == s[3])
+            {
+                _devices.Remove(s[1]);
+                return new Reply(204, null, new byte[0]);
+            }
+            return NotFound;
+        }
+
         private Reply RecordLaunch(string id)
         {
             if (Find(id) == null)
@@ -426,9 +469,9 @@ namespace StoreServer
             }
         }
 
-        private static Reply Json(JObject value)
+        private static Reply Json(JObject value, int status = 200)
         {
-            return new Reply(200, "application/json", Encoding.UTF8.GetBytes(value.ToString()));
+            return new Reply(status, "application/json", Encoding.UTF8.GetBytes(value.ToString()));
         }
 
         private static Reply NotFound => new Reply(404, "text/plain", new byte[0]);

@@ -286,6 +286,20 @@ namespace Tests.DeliveryServicesClient
             Assert.Contains("<user>EXAMPLE\\testuser</user>", ticket);
         }
 
+        // J015-20: the device is registered with the id the service gives it, its app deregistered; a second
+        // deregistration finds nothing.
+        [Fact]
+        public void Device_RegisteredThenDeregistered()
+        {
+            Provider provider = AddStore();
+            var device = new Dazzle.DeliveryServicesClient.IWS.IWSDeviceManagement(provider);
+            string deregisterUrl = _server.BaseUrl + "/devices/{id}/applications/{applicationIdentifier}";
+
+            Assert.True(device.updateUserIdAndRegister("user-1", _server.BaseUrl + "/devices", "connection-1"));
+            Assert.True(device.DeregisterApplicationIfRegistered(deregisterUrl));
+            Assert.False(device.DeregisterApplicationIfRegistered(deregisterUrl));
+        }
+
         // J015-17: with leasing on for the store, its lease properties are read and cached, and call home grants leases.
         [Fact]
         public void Leasing_PropertiesAreReadAndCached_CallHomeGrantsTheLeases()
