@@ -1,5 +1,5 @@
 // Stand-in for the store (delivery services) server: discovery, endpoints, resources, icons, subscriptions, launch files,
-// sessions, token validation, analytics tickets, record launch, connection leasing and device registration, computed from the data file and the request.
+// sessions, token validation, analytics tickets, content sign-on, record launch, connection leasing and device registration, computed from the data file and the request.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -173,6 +173,8 @@ namespace StoreServer
                     return Endpoints(("TokenValidationService", baseUrl + "/auth/validate/{tokenValidationServiceId}"));
                 case "GET auth/validate":
                     return Xml(_data.User, "application/xml");
+                case "POST content/sso":
+                    return ContentSso(Encoding.UTF8.GetString(body));
                 case "POST auth/casticket":
                     return CasTicket(baseUrl);
                 case "GET resources/v2" when s.Length == 2:
@@ -408,6 +410,19 @@ namespace StoreServer
                 return new Reply(204, null, new byte[0]);
             }
             return NotFound;
+        }
+
+        /// <summary>
+        /// Content single sign-on: the posted content address comes back with a one-time ticket for the user's workspace.
+        /// </summary>
+        private Reply ContentSso(string contentUrl)
+        {
+            if (!Uri.TryCreate(contentUrl.Trim(), UriKind.Absolute, out Uri content))
+            {
+                return new Reply(400, "text/plain", Encoding.UTF8.GetBytes("not a content address"));
+            }
+            string ticketed = content.AbsoluteUri + (content.Query.Length > 0 ? "&" : "?") + "ticket=" + Guid.NewGuid().ToString("N");
+            return new Reply(200, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes(ticketed));
         }
 
         private Reply RecordLaunch(string id)

@@ -3,10 +3,14 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading.Tasks;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.DeliveryServicesClient;
+using Dazzle.DeliveryServicesClient.DeliveryServices;
+using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
+using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 using Dazzle.Model;
 using Microsoft.Win32;
 using Moq;
@@ -298,6 +302,21 @@ namespace Tests.DeliveryServicesClient
             Assert.True(device.updateUserIdAndRegister("user-1", _server.BaseUrl + "/devices", "connection-1"));
             Assert.True(device.DeregisterApplicationIfRegistered(deregisterUrl));
             Assert.False(device.DeregisterApplicationIfRegistered(deregisterUrl));
+        }
+
+        // J015-24: another part's request (021's content sign-on POST) sent over AuthManager; a body the store
+        // rejects comes back as its status, not an exception.
+        [Fact]
+        public void OtherPartsRequest_IsSentOverAuthManager()
+        {
+            var web = new AuthenticatingAuthManDeliveryWebService(AuthManager.CreateConnection(), new BasicAuthManDeliveryWebService());
+            var request = new DSWebRequest(new Uri(_server.BaseUrl + "/content/sso")) { Method = HttpMethod.POST, Content = "https://files.example/doc" };
+            var rejected = new DSWebRequest(new Uri(_server.BaseUrl + "/content/sso")) { Method = HttpMethod.POST, Content = "doc" };
+
+            DSWebResponse response = web.SendAndReceive(request, false, "Content SSO", _server.BaseUrl + "/discovery");
+
+            Assert.StartsWith("https://files.example/doc?ticket=", System.Text.Encoding.UTF8.GetString(response.Content));
+            Assert.Equal(HttpStatusCode.BadRequest, web.SendAndReceive(rejected, false, "Content SSO", _server.BaseUrl + "/discovery").Status);
         }
 
         // J015-17: with leasing on for the store, its lease properties are read and cached, and call home grants leases.
