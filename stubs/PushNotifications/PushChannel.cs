@@ -1,7 +1,7 @@
 // Stand-in for the push-channel library (a SignalR client): the connection to the workspace
 // service's hub. Here the hub is reached as a plain WebSocket (http -> ws) with the token as
-// "ObrotroAuth <token>" and the tenant headers; each text message is raised as MessageReceived,
-// and the end of the connection as SignalRConnectionclosed. The connection id is made here.
+// the caller gives it ("ObrotroAuth <token>") and the tenant headers; each text message is raised
+// as MessageReceived, and the end of the connection as SignalRConnectionclosed. The connection id is made here.
 using System;
 using System.Net.WebSockets;
 using System.Text;
@@ -25,7 +25,7 @@ namespace Dazzle.BaseClassLibrary.IWS
         public static async Task<string> ConnectAsync(string url, string token, string customerId, string storeGuid)
         {
             var ws = new ClientWebSocket();
-            ws.Options.SetRequestHeader("Authorization", "ObrotroAuth " + token);
+            ws.Options.SetRequestHeader("Authorization", token);
             ws.Options.SetRequestHeader("Obrotro-CustomerId", customerId ?? "");
             ws.Options.SetRequestHeader("Obrotro-InstanceId", storeGuid ?? "");
             await ws.ConnectAsync(new Uri(new UriBuilder(url) { Scheme = url.StartsWith("https") ? "wss" : "ws" }.Uri.AbsoluteUri), CancellationToken.None);

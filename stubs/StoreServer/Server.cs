@@ -1,5 +1,6 @@
 // Stand-in for the store (delivery services) server: discovery, endpoints, resources, icons, subscriptions, launch files,
-// sessions, token validation, analytics tickets, content sign-on, record launch, connection leasing and device registration, computed from the data file and the request.
+// sessions, token validation, analytics tickets, content sign-on, record launch, connection leasing and device registration
+// (the push hub is PushHub), computed from the data file and the request.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -43,6 +44,7 @@ namespace StoreServer
         private readonly Dictionary<string, int> _launchCounts = new Dictionary<string, int>();
         private readonly List<SessionDto> _sessions = new List<SessionDto>();
         private readonly Dictionary<string, JObject> _devices = new Dictionary<string, JObject>();
+        private readonly PushHub _hub = new PushHub();
         private readonly XmlDocument _elements = new XmlDocument();
         private HttpListener _listener;
 
@@ -86,6 +88,7 @@ namespace StoreServer
             _listener = new HttpListener();
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             _listener.Start();
+            _hub.Start();
             new Thread(Serve) { IsBackground = true }.Start();
             return port;
         }
@@ -93,6 +96,7 @@ namespace StoreServer
         public void Stop()
         {
             _listener.Close();
+            _hub.Stop();
         }
 
         private void Serve()
@@ -173,6 +177,9 @@ namespace StoreServer
                     return Endpoints(("TokenValidationService", baseUrl + "/auth/validate/{tokenValidationServiceId}"));
                 case "GET auth/validate":
                     return Xml(_data.User, "application/xml");
+                case "GET iws/endpoints":
+                    return Endpoints(("DeviceManagement", baseUrl + "/devices"), ("ApplicationDeregistration", baseUrl + "/devices/{id}/applications/{applicationIdentifier}"),
+                        ("SignalRHub", _hub.Url));
                 case "POST content/sso":
                     return ContentSso(Encoding.UTF8.GetString(body));
                 case "POST auth/casticket":
@@ -214,6 +221,7 @@ namespace StoreServer
                 new XElement("End-point", baseUrl + "/endpoints"),
                 new XElement("AuthEnd-point", baseUrl + "/auth/endpoints"),
                 new XElement("EndpointsService", new XAttribute("name", "leasingService"), baseUrl + "/leasing/endpoints"),
+                new XElement("EndpointsService", new XAttribute("name", "deviceRegistration"), baseUrl + "/iws/endpoints"),
                 new XElement(sr + "Services",
                     new XElement(sr + "Service", new XAttribute("type", "store"),
                         new XElement(sr + "SRID", _data.Srid),

@@ -7,6 +7,8 @@ using System.Net;
 using System.Reflection;
 using System.Threading.Tasks;
 using Dazzle.BaseClassLibrary.Registry;
+using Dazzle.BaseClassLibrary.IWS;
+using Dazzle.BaseClassLibrary.Shims;
 using Dazzle.DeliveryServicesClient;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
@@ -32,6 +34,7 @@ namespace Tests.DeliveryServicesClient
         readonly RegistryKey _parent;
         readonly ProviderFactory _factory = new ProviderFactory(AuthManager.CreateConnection());
         readonly Mock<IGlobalState> _state = new Mock<IGlobalState>();
+        const string Srid = "7d3f1a52-4c1e-4b8a-9a55-2f6d0c9e1b10";
 
         public StoreJobsTests()
         {
@@ -159,7 +162,7 @@ namespace Tests.DeliveryServicesClient
             string doc = null;
 
             Assert.True(provider.CheckForUpdatedDiscoveryDocument(ref doc, false));
-            Assert.Contains("7d3f1a52-4c1e-4b8a-9a55-2f6d0c9e1b10", doc);
+            Assert.Contains(Srid, doc);
             Assert.Equal(_server.BaseUrl + "/auth/validate/", provider.GetTokenValidationUrl(false));
 
             UserInfo user = provider.GetUserInfo(false);
@@ -319,12 +322,53 @@ namespace Tests.DeliveryServicesClient
             Assert.Equal(HttpStatusCode.BadRequest, web.SendAndReceive(rejected, false, "Content SSO", _server.BaseUrl + "/discovery").Status);
         }
 
+        // J015-09, J015-21, J015-20: at logon to the primary store the push channel is negotiated and opened, the
+        // device registered with its connection and the receiver told.
+        [Fact]
+        public void Logon_OpensPushAndRegistersTheDevice()
+        {
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(output));
+            Dazzle.Config.RegisteredWithReceiver = true;
+            try
+            {
+                Provider provider = AddStore();
+                string doc = null;
+                provider.CheckForUpdatedDiscoveryDocument(ref doc, false);
+                AppReceiver.ServiceRecordUpdate(doc);
+                provider.ServiceRecordId = Srid;
+                provider.OnProviderInitialized(_ => { }, Mock.Of<IDispatcher>());
+
+                provider.GetUserInfo(false);
+
+                Assert.True(WaitFor(output, "of 3f9c2b1e-8d4a-4e6b-b7c0-5a1d2e3f4a5b registered"), output.ToString());
+                Assert.Contains("Push channel of 3f9c2b1e-8d4a-4e6b-b7c0-5a1d2e3f4a5b open", output.ToString());
+                Assert.True(AppReceiver.LoggedOn);
+            }
+            finally
+            {
+                GALRIZOPushNotificationCommunication.Disconnect();
+                Console.SetOut(console);
+                Dazzle.Config.RegisteredWithReceiver = false;
+                AppReceiver.ServiceRecordRemove(Srid);
+            }
+        }
+
+        static bool WaitFor(StringWriter output, string text)
+        {
+            for (int i = 0; i < 100 && !output.ToString().Contains(text); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            return output.ToString().Contains(text);
+        }
+
         // J015-17: with leasing on for the store, its lease properties are read and cached, and call home grants leases.
         [Fact]
         public void Leasing_PropertiesAreReadAndCached_CallHomeGrantsTheLeases()
         {
-            const string srid = "7d3f1a52-4c1e-4b8a-9a55-2f6d0c9e1b10";
-            string settingsPath = "Software\\Obrotro\\Receiver\\SR\\Store\\" + srid + "\\Properties";
+            string settingsPath = "Software\\Obrotro\\Receiver\\SR\\Store\\" + Srid + "\\Properties";
             using (RegistryKey settings = Registry.CurrentUser.CreateSubKey(settingsPath))
             {
                 settings.SetValue("ConnectionLeasingEnabled", "true");
@@ -332,7 +376,7 @@ namespace Tests.DeliveryServicesClient
             try
             {
                 Provider provider = Refreshed(out _);
-                provider.ServiceRecordId = srid;
+                provider.ServiceRecordId = Srid;
                 provider.RefreshLeaseEndpoints(false);
 
                 LeasePropertiesResponseModel properties = provider.GetLeasePropertiesResponse(false, 24);
@@ -346,7 +390,7 @@ namespace Tests.DeliveryServicesClient
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree("Software\\Obrotro\\Receiver\\SR\\Store\\" + srid, false);
+                Registry.CurrentUser.DeleteSubKeyTree("Software\\Obrotro\\Receiver\\SR\\Store\\" + Srid, false);
             }
         }
     }
