@@ -133,7 +133,7 @@ namespace DazzlePlugin
                     }
                     else
                     {
-                        var record = new DazzleUsageRecord(new BaseClassLibrary.Registry.LiveRegistry());
+                        var record = new DazzleUsageRecord(new Dazzle.BaseClassLibrary.Registry.LiveRegistry());
                         // On first run with SuppressOpenOnNoApps, the picker is started with -exit
                         // only if no store is configured yet. A configured store leaves it
                         // untouched so enumeration can go on.
@@ -532,7 +532,7 @@ namespace DazzlePlugin
                     if (Config.LiveInDesktopDisconnectOnLock ||
                        (Config.SupportWorkspaceControl &&
                         (Config.WorkspaceControlReconnectMode &
-                         WorkspaceControlReconnectMode.ReconnectOnWinUnlock) > 0))
+                         WhenToReconnectEnum.WhenToReconnectOnWinUnlock) > 0))
                     {
                         RequestReconnectSessions();
                     }

@@ -25,7 +25,7 @@ namespace Dazzle.DazzlePlugin
                 AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(ConfigUtils.Resolver);
                 sentryCrashReporting = new SentryCrashReporting();
                 Settings.CtxSettings.GetSettings().Init("", 1u);
-                if (Settings.CtxSettings.GetSettings().IsAnalyticsEnabled(Settings.CtxSettingsConst.Analytics.CRASH_REPORTING))
+                if (Settings.CtxSettings.GetSettings().IsAnalyticsEnabled(Settings.GalretiaSettingsConst.Analytics.CRASH_REPORTING))
                 {
                     sentryCrashReporting.InitCrashReporting();
                 }
