@@ -276,5 +276,42 @@ namespace Tests.DazzlePlugin
             }
             Assert.Equal(new[] { "", "-exit" }, Picked(2));
         }
+    
+        /// <summary>
+        /// A store configured at install (HKCU Sites STORE0..9) keeps a first run from exiting the picker.
+        /// </summary>
+        [Fact]
+        public void StoreConfiguredAtInstallKeepsThePickerRunning()
+        {
+            Config.LaunchSelfServiceOnStartup = false;
+            Config.SuppressOpenOnNoApps = true;
+            new DazzleUsageRecord(new Dazzle.BaseClassLibrary.Registry.LiveRegistry()).IsFirstRun = true;
+            using (RegistryKey sites = Registry.CurrentUser.CreateSubKey(Config.RegistrySitesKey))
+            {
+                sites.SetValue("STORE3", "Store;http://127.0.0.1/discovery;On;");
+            }
+            using (var form = new ARForm(false))
+            {
+                form.Show();
+            }
+            Registry.CurrentUser.DeleteSubKeyTree(Config.RegistrySitesKey);
+            Assert.Empty(Picked(1, 10));
+        }
+
+        /// <summary>
+        /// A refresh interval the timer refuses (zero) falls back to the default, which is also written back.
+        /// </summary>
+        [Fact]
+        public void ZeroRefreshIntervalFallsBackToTheDefault()
+        {
+            Config.RefreshInterval = TimeSpan.Zero;
+            using (var form = new ARForm(false))
+            {
+                form.Show();
+                typeof(ARForm).GetMethod("RefreshTimerTick", Any).Invoke(form, new object[] { null, EventArgs.Empty });
+            }
+            Assert.Equal(Config.DefaultRefreshInterval, Config.RefreshInterval);
+            Assert.Equal(new[] { "-periodicpoll" }, Picked(1));
+        }
     }
 }
