@@ -206,19 +206,19 @@ namespace Tests.DazzlePlugin
         }
 
         /// <summary>
-        /// J014-08: the daily pre-launch tick starts the picker with -preLaunch when pre-launch is on.
+        /// J014-08: with pre-launch on, the pre-launch timer starts the picker with -preLaunch.
         /// </summary>
         [Fact]
         public void PreLaunchTickStartsThePicker()
         {
             FieldInfo enabled = typeof(Config).GetField("EnablePrelaunch", Any);
+            enabled.SetValue(null, true);
             using (var form = new ARForm(false))
             {
                 form.Show();
-                enabled.SetValue(null, true);
-                typeof(ARForm).GetMethod("PreLaunchTimerTick", Any).Invoke(form, new object[] { null });
+                string[] started = Picked(1);
                 enabled.SetValue(null, null);
-                Assert.Equal(new[] { "-preLaunch" }, Picked(1));
+                Assert.Equal(new[] { "-preLaunch" }, started);
             }
         }
 
