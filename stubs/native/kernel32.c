@@ -1,9 +1,12 @@
-/* Stands in for kernel32.dll: the Toolhelp32 process snapshot (pid and parent pid of each process, read from /proc). */
+/* Stands in for kernel32.dll: the Toolhelp32 process snapshot (pid and parent pid of each process, read from /proc)
+   and the private-profile (INI file) calls: GetPrivateProfileInt/String and WritePrivateProfileString, on UTF-16
+   arguments (CharSet.Unicode); '\\' in the file path becomes '/'. */
 #include <dirent.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <strings.h>
 
 typedef struct
 {
@@ -51,3 +54,119 @@ static int32_t fill(Snapshot *s, PROCESSENTRY32 *e)
 int32_t Process32First(Snapshot *s, PROCESSENTRY32 *e) { if (s) s->next = 0; return fill(s, e); }
 
 int32_t Process32Next(Snapshot *s, PROCESSENTRY32 *e) { return fill(s, e); }
+
+/* UTF-16 to UTF-8; path != 0 turns '\' into '/'. */
+static void to_utf8(const uint16_t *s, char *out, size_t size, int path)
+{
+    size_t o = 0;
+    for (; s && *s && o + 4 < size; s++) {
+        uint32_t c = *s;
+        if (c >= 0xD800 && c < 0xDC00 && s[1] >= 0xDC00 && s[1] < 0xE000) { c = 0x10000 + ((c - 0xD800) << 10) + (*++s - 0xDC00); }
+        if (path && c == '\\') c = '/';
+        if (c < 0x80) out[o++] = (char)c;
+        else if (c < 0x800) { out[o++] = (char)(0xC0 | c >> 6); out[o++] = (char)(0x80 | (c & 0x3F)); }
+        else if (c < 0x10000) { out[o++] = (char)(0xE0 | c >> 12); out[o++] = (char)(0x80 | (c >> 6 & 0x3F)); out[o++] = (char)(0x80 | (c & 0x3F)); }
+        else { out[o++] = (char)(0xF0 | c >> 18); out[o++] = (char)(0x80 | (c >> 12 & 0x3F)); out[o++] = (char)(0x80 | (c >> 6 & 0x3F)); out[o++] = (char)(0x80 | (c & 0x3F)); }
+    }
+    out[o] = 0;
+}
+
+static char *trim(char *s)
+{
+    char *e;
+    while (*s == ' ' || *s == '\t') s++;
+    e = s + strlen(s);
+    while (e > s && (e[-1] == ' ' || e[-1] == '\t' || e[-1] == '\r' || e[-1] == '\n')) *--e = 0;
+    return s;
+}
+
+/* Finds key in [section] of the file: copies its value into value[size] and returns 1, else 0. */
+static int ini_read(const char *file, const char *section, const char *key, char *value, size_t size)
+{
+    char line[4096], *l, *eq;
+    int in = 0;
+    FILE *f = fopen(file, "r");
+    if (!f) return 0;
+    while (fgets(line, sizeof line, f)) {
+        l = trim(line);
+        if (*l == '[') {
+            char *end = strchr(l, ']');
+            if (end) *end = 0;
+            in = !strcasecmp(trim(l + 1), section);
+        } else if (in && (eq = strchr(l, '='))) {
+            *eq = 0;
+            if (!strcasecmp(trim(l), key)) {
+                snprintf(value, size, "%s", trim(eq + 1));
+                fclose(f);
+                return 1;
+            }
+        }
+    }
+    fclose(f);
+    return 0;
+}
+
+uint32_t GetPrivateProfileString(const uint16_t *app, const uint16_t *key, const uint16_t *def, uint16_t *ret, uint32_t size, const uint16_t *file)
+{
+    char a[256], k[256], path[4096], value[4096];
+    uint32_t n = 0;
+    unsigned char *v = (unsigned char *)value;
+    to_utf8(app, a, sizeof a, 0); to_utf8(key, k, sizeof k, 0); to_utf8(file, path, sizeof path, 1);
+    if (!ini_read(path, a, k, value, sizeof value)) to_utf8(def, value, sizeof value, 0);
+    if (!size) return 0;
+    /* UTF-8 back to UTF-16 (characters of the basic plane), cut to size - 1 */
+    while (*v && n + 1 < size) {
+        uint32_t c = *v++;
+        if (c >= 0xE0 && v[0] && v[1]) { c = (c & 0x0F) << 12 | (v[0] & 0x3F) << 6 | (v[1] & 0x3F); v += 2; }
+        else if (c >= 0xC0 && v[0]) { c = (c & 0x1F) << 6 | (v[0] & 0x3F); v++; }
+        ret[n++] = (uint16_t)c;
+    }
+    ret[n] = 0;
+    return n;
+}
+
+uint32_t GetPrivateProfileInt(const uint16_t *app, const uint16_t *key, int32_t def, const uint16_t *file)
+{
+    char a[256], k[256], path[4096], value[4096];
+    to_utf8(app, a, sizeof a, 0); to_utf8(key, k, sizeof k, 0); to_utf8(file, path, sizeof path, 1);
+    return ini_read(path, a, k, value, sizeof value) ? (uint32_t)strtol(value, NULL, 0) : (uint32_t)def;
+}
+
+/* Sets key=value in [section], adding the section or key when missing; the file is created, its folder is not. */
+int32_t WritePrivateProfileString(const uint16_t *app, const uint16_t *key, const uint16_t *str, const uint16_t *file)
+{
+    char a[256], k[256], v[4096], path[4096], line[4096], copy[4096], *l, *eq;
+    char *out = NULL;
+    size_t len = 0;
+    int in = 0, done = 0;
+    FILE *f, *mem = open_memstream(&out, &len);
+    to_utf8(app, a, sizeof a, 0); to_utf8(key, k, sizeof k, 0); to_utf8(str, v, sizeof v, 0); to_utf8(file, path, sizeof path, 1);
+    if ((f = fopen(path, "r"))) {
+        while (fgets(line, sizeof line, f)) {
+            snprintf(copy, sizeof copy, "%s", line);
+            l = trim(copy);
+            if (*l == '[') {
+                char *end = strchr(l, ']');
+                if (in && !done) { fprintf(mem, "%s=%s\n", k, v); done = 1; }
+                if (end) *end = 0;
+                in = !strcasecmp(trim(l + 1), a);
+            } else if (in && !done && (eq = strchr(l, '='))) {
+                *eq = 0;
+                if (!strcasecmp(trim(l), k)) { fprintf(mem, "%s=%s\n", k, v); done = 1; continue; }
+            }
+            fputs(line, mem);
+            if (line[strlen(line) - 1] != '\n') fputc('\n', mem);
+        }
+        fclose(f);
+    }
+    if (!done) {
+        if (!in) fprintf(mem, "[%s]\n", a);
+        fprintf(mem, "%s=%s\n", k, v);
+    }
+    fclose(mem);
+    if (!(f = fopen(path, "w"))) { free(out); return 0; }
+    fwrite(out, 1, len, f);
+    fclose(f);
+    free(out);
+    return 1;
+}

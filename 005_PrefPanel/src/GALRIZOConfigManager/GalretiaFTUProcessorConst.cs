@@ -94,12 +94,12 @@ namespace GALRIZOConfigManager
         /**
          * GALRIZO program locations 
          */
-        public const string GALRIZORegistryLocationX64 = "Software\\Wow6432Node\\Citrix\\Install\\ICA Client";
+        public const string GALRIZORegistryLocationX64 = "Software\\Wow6432Node\\Obrotro\\Install\\ICA Client";
         /// <summary>
         /// This is the 32-bit registry path. The X64 constant above is the same path under
         /// Wow6432Node, which is where a 32-bit install is registered on 64-bit Windows.
         /// </summary>
-        public const string GALRIZORegistryLocationX86 = "Software\\Citrix\\Install\\ICA Client";
+        public const string GALRIZORegistryLocationX86 = "Software\\Obrotro\\Install\\ICA Client";
         public const string GALRIZOLaunchLocation = "InstallFolder";
 
         /**

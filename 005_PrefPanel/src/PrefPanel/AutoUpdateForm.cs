@@ -7,6 +7,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
+using UpdaterServiceUtility;
 using UpdaterServiceUtility.Models;
 
 using Microsoft.Win32;
@@ -51,7 +52,7 @@ namespace PrefPanel
     // Check for updates failure case
     private int CTX_ERROR_CHECKING_UPDATES = -1;
 
-    private Settings.ICtxSettingsStub _ctxSettingsStub = new CtxSettingsStub();
+    private Settings.IGalretiaSettingsStub _ctxSettingsStub = new CtxSettingsStub();
     private INativeUpdaterHelperStub _nativeUpdaterHelperStub = new NativeUpdaterHelperStub();
 
     public AutoUpdate()
@@ -236,7 +237,7 @@ namespace PrefPanel
     {
       this.Close();
     }
-    public void SetCtxSettingsStub(Settings.ICtxSettingsStub ctxSettingsStub)
+    public void SetCtxSettingsStub(Settings.IGalretiaSettingsStub ctxSettingsStub)
     {
       _ctxSettingsStub = ctxSettingsStub;
     }

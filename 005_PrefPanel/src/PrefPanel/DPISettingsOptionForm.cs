@@ -29,7 +29,7 @@ namespace PrefPanel
         /// Load reads through this instance, so a replacement from SetCtxSettingsStub must be in
         /// place before the form loads.
         /// </summary>
-        ICtxSettingsStub _ctxSettingsStub = new CtxSettingsStub();
+        IGalretiaSettingsStub _ctxSettingsStub = new CtxSettingsStub();
 
         public DPISettingsOptionForm()
         {
@@ -78,7 +78,7 @@ namespace PrefPanel
         /// Set the Settings Interface to use.
         /// </summary>
         /// <param name="ctxSettingsStub"></param>
-        public void SetCtxSettingsStub(ICtxSettingsStub ctxSettingsStub)
+        public void SetCtxSettingsStub(IGalretiaSettingsStub ctxSettingsStub)
         {
             _ctxSettingsStub = ctxSettingsStub;
         }
@@ -127,16 +127,16 @@ namespace PrefPanel
             {
                 //Receiver for Windows:
                 //Set Current User as below:
-                //Legacy case registry key: Setting save into HKEY_CURRENT_USER\Software\Citrix\ICA Client\DPI\DpiAware
-                //Current registry key: HKEY_CURRENT_USER\Software\Citrix\ICA Client\DPI\Enable_DPI  //Priority 3
+                //Legacy case registry key: Setting save into HKEY_CURRENT_USER\Software\Obrotro\ICA Client\DPI\DpiAware
+                //Current registry key: HKEY_CURRENT_USER\Software\Obrotro\ICA Client\DPI\Enable_DPI  //Priority 3
                 //Critical: Any logic change made here need to have concern about remove other regiestry key setting value, e.g. under Current user
 
-                key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Citrix\ICA Client\DPI", true);
+                key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\ICA Client\DPI", true);
                 // OpenSubKey returns null when the key does not exist, so the key is created on
                 // first save.
                 if (key == null)
                 {
-                    key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Citrix\ICA Client\DPI");
+                    key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Obrotro\ICA Client\DPI");
                 }
                 if (key != null)
                 {
@@ -202,9 +202,9 @@ namespace PrefPanel
             DPI showSetting_Machine = DPI.Unset;  //Lower priority than USER section. On ULB platform, show this only when USER value empty
             bool isEnableLdFeature = GALRIZOPlatformHelper.IsEnabledLdFeatureConfigManager();
 
-            //registry key: HKEY_LOCAL_MACHINE\Software\Policies\Citrix\ICA Client\DPI\Enable_DPI  //Priority 1st
+            //registry key: HKEY_LOCAL_MACHINE\Software\Policies\Obrotro\ICA Client\DPI\Enable_DPI  //Priority 1st
             Microsoft.Win32.RegistryKey key = null;
-            key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Policies\Citrix\ICA Client\DPI");
+            key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Policies\Obrotro\ICA Client\DPI");
             if (key != null)
             {
                 // Enable_DPI is read first. DpiAware is read only when Enable_DPI is absent or
@@ -226,8 +226,8 @@ namespace PrefPanel
                     showSetting_User = (val ? DPI.EnabledYes : DPI.EnabledNo);
             }
 
-            //registry key: HKEY_CURRENT_USER\Software\Citrix\ICA Client\DPI\Enable_DPI  //Priority 3rd
-            key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Citrix\ICA Client\DPI");
+            //registry key: HKEY_CURRENT_USER\Software\Obrotro\ICA Client\DPI\Enable_DPI  //Priority 3rd
+            key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\ICA Client\DPI");
             if (key != null)
             {
                 showSetting_UserApp = (DPI)uint.Parse(key.GetValue("Enable_DPI", (uint)DPI.Unset).ToString());

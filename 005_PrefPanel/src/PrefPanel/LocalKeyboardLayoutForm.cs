@@ -57,9 +57,9 @@ namespace PrefPanel
         private const uint TIME_OUT_VALUE = 1000;
         private const string TWI_LINK_CLASS_NAME = "TWI Link";
 
-        private const string GP_KBD_SUBKEY = @"Software\Policies\Citrix\Ica Client\Engine\Lockdown Profiles\All Regions\Lockdown\Virtual Channels\Keyboard";
-        private const string GP_DISABLE_KBD_SUBKEY = @"Software\Policies\Citrix\Ica Client\Engine\Lockdown Profiles\All Regions\Lockdown\GPO Disable\Keyboard";
-        private const string LANGUAGEBAR_LOCAL_SUBKEY = @"Software\Citrix\ICA Client\Engine\Configuration\Advanced\Modules\LocalIME";
+        private const string GP_KBD_SUBKEY = @"Software\Policies\Obrotro\Ica Client\Engine\Lockdown Profiles\All Regions\Lockdown\Virtual Channels\Keyboard";
+        private const string GP_DISABLE_KBD_SUBKEY = @"Software\Policies\Obrotro\Ica Client\Engine\Lockdown Profiles\All Regions\Lockdown\GPO Disable\Keyboard";
+        private const string LANGUAGEBAR_LOCAL_SUBKEY = @"Software\Obrotro\ICA Client\Engine\Configuration\Advanced\Modules\LocalIME";
         private const string LOCAL_IME_NAME = "LocalIME";
         private const string KEYBOARD_LAYOUT_NAME = "KeyboardLayout";
 

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
-using Citrix.Grid12E.UI;
-using Citrix.WinFormsControls;
+using Obrotro.Grid12E.UI;
+using Obrotro.WinFormsControls;
 using PrefPanel.Properties;
 using BrandingHelper;
 using BrandingHelperUI;
@@ -114,7 +114,7 @@ namespace PrefPanel
             InitializeComponent();
             // Under high contrast the system colors are kept, and the same check guards every
             // fixed color below.
-            if (!Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn) BackColor = Color.White;
+            if (!Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn) BackColor = Color.White;
 
             int marginRight;
             // The right margin can come from a localized resource. If it is not a valid integer,
@@ -180,10 +180,10 @@ namespace PrefPanel
             m_copyrightLink.MouseEnter += new EventHandler(linkLabel_MouseEnter);
             m_copyrightLink.MouseLeave += new EventHandler(linkLabel_MouseLeave);
             
-            if (!Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn)
+            if (!Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn)
             {
-                m_copyrightLink.LinkColor = Color.FromArgb(357770);
-                m_copyrightLink.ActiveLinkColor = Color.FromArgb(357770);
+                m_copyrightLink.LinkColor = Color.FromArgb(255, Color.FromArgb(357770));
+                m_copyrightLink.ActiveLinkColor = Color.FromArgb(255, Color.FromArgb(357770));
             }   
             m_copyrightLink.LinkBehavior = LinkBehavior.NeverUnderline;
             m_copyrightLink.Font = VersionInfoFont;
@@ -197,7 +197,7 @@ namespace PrefPanel
             // HorizontalDivider takes the right edge and the left x, so here the line runs from
             // the margin to ClientWidth minus the margin.
             System.Windows.Forms.Label line = HorizontalDivider(this.ClientRectangle.Width - marginRight, marginRight, 10);
-            if (!Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn)            
+            if (!Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn)            
                 m_TopPanel.BackColor = Color.White;
             
             // Add managed components
@@ -218,7 +218,7 @@ namespace PrefPanel
             m_MiddlePanel.Controls.Add(m_expanderLabel);  // addedmanaged component
 
             // Middle pane
-            if (!Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn)
+            if (!Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn)
                 m_MiddlePanel.BackColor = Color.White;
             m_MiddlePanel.Dock = System.Windows.Forms.DockStyle.Fill;
             m_MiddlePanel.Location = new System.Drawing.Point(0, 0);
@@ -249,7 +249,7 @@ namespace PrefPanel
             m_okButton.Enabled = false;
             m_AgPanel.SuspendLayout();
 
-            if (!Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn)            
+            if (!Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn)            
                 m_AgPanel.BackColor = Color.White;
             m_AgPanel.Controls.Add(line1);
             m_AgPanel.Controls.Add(m_AgLabel);
@@ -382,14 +382,14 @@ namespace PrefPanel
 
         void linkLabel_MouseEnter(object sender, EventArgs e)
         {
-            if (!Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn) 
-                (sender as LinkLabel).LinkColor = Color.FromArgb( 21603 );
+            if (!Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn) 
+                (sender as LinkLabel).LinkColor = Color.FromArgb(255, Color.FromArgb(21603));
         }
 
         void linkLabel_MouseLeave(object sender, EventArgs e)
         {
-            if (!Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn)
-                (sender as LinkLabel).LinkColor = Color.FromArgb( 357770 );
+            if (!Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn)
+                (sender as LinkLabel).LinkColor = Color.FromArgb(255, Color.FromArgb(357770));
         }
 
         private void advanceLink_Click(object sender, EventArgs e)
@@ -430,10 +430,10 @@ namespace PrefPanel
                             label.Click += new EventHandler(pluginLabel_Click);
                             label.MouseEnter += new EventHandler(linkLabel_MouseEnter);
                             label.MouseLeave += new EventHandler(linkLabel_MouseLeave);
-                            if (!Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn) 
+                            if (!Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn) 
                             {
-                                label.LinkColor = Color.FromArgb(357770);
-                                label.ActiveLinkColor = Color.FromArgb(357770);
+                                label.LinkColor = Color.FromArgb(255, Color.FromArgb(357770));
+                                label.ActiveLinkColor = Color.FromArgb(255, Color.FromArgb(357770));
                             }                             
                             label.Font = LabelFont;
 
@@ -775,23 +775,23 @@ namespace PrefPanel
         /// </summary>
         public static Color PanelBackCol
         {
-            get { return Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.Window : Color.FromArgb(0xFF, 0xFF, 0xFF); }
+            get { return Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.Window : Color.FromArgb(0xFF, 0xFF, 0xFF); }
         }
         public static Color LinkCol
         {
-            get { return Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.HotTrack : Color.FromArgb(0x00, 0x8C, 0xBF); }
+            get { return Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.HotTrack : Color.FromArgb(0x00, 0x8C, 0xBF); }
         }
         public static Color GenericTextHighlight
         {
-            get { return Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.HighlightText : Color.Black; }
+            get { return Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.HighlightText : Color.Black; }
         }
         public static Color GenericTextCol
         {
-            get { return Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.WindowText : Color.Black; }
+            get { return Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.WindowText : Color.Black; }
         }
         public static Color GenericTitleCol
         {
-            get { return Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.WindowText : Color.FromArgb(0x0B, 0x4A, 0x8A); }
+            get { return Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.WindowText : Color.FromArgb(0x0B, 0x4A, 0x8A); }
         }
         protected override void OnLoad(EventArgs e)
         {
@@ -809,11 +809,11 @@ namespace PrefPanel
         }
         public static Color GenericLabelColor
         {
-            get { return Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.WindowText : Color.FromArgb(0x333333); }
+            get { return Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.WindowText : Color.FromArgb(255, Color.FromArgb(0x333333)); }
         }
         public static Color GenericTitleLabelColor
         {
-            get { return Citrix.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.WindowText : Color.Red; }
+            get { return Obrotro.WinFormsControls.Accessibility.IsHighContrastModeOn ? SystemColors.WindowText : Color.Red; }
         }
         #endregion Properties
 

@@ -486,18 +486,18 @@ namespace PrefPanel.Properties {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
-        internal static string CitrixAutoUpdateurl {
+        internal static string ObrotroAutoUpdateurl {
             get {
-                return ResourceManager.GetString("CitrixAutoUpdateurl", resourceCulture);
+                return ResourceManager.GetString("ObrotroAutoUpdateurl", resourceCulture);
             }
         }
         
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
-        internal static string CitrixCEIPurl {
+        internal static string ObrotroCEIPurl {
             get {
-                return ResourceManager.GetString("CitrixCEIPurl", resourceCulture);
+                return ResourceManager.GetString("ObrotroCEIPurl", resourceCulture);
             }
         }
         
@@ -513,9 +513,9 @@ namespace PrefPanel.Properties {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
-        internal static string configchecker_citrix {
+        internal static string configchecker_obrotro {
             get {
-                return ResourceManager.GetString("configchecker_citrix", resourceCulture);
+                return ResourceManager.GetString("configchecker_obrotro", resourceCulture);
             }
         }
         
