@@ -16,7 +16,7 @@ namespace DiagnosticTool
         private const string AuxTracingKey = "AuxTracing";
         private const string AlwaysUseStubsKey = "AlwaysUseStubs";
         private const string DefaultTracingConfigurationKey = "DefaultTracingConfiguration";
-        private const string DefaultTracingConfiguration = "global all –detail";
+        private const string DefaultTracingConfiguration = "global all -detail";
 
         // For AutoUpdate
         private const string AutoUpdatePath = @"SOFTWARE\Obrotro";
