@@ -1,0 +1,329 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Moq;
+using NativeReceiverUpdaterHelper;
+using PrefPanel;
+using UpdaterServiceUtility.Models;
+using Xunit;
+
+namespace Tests.PrefPanel
+{
+    [Collection("Updaters")]
+    public class PrefPanelTests
+    {
+        private const string UserPolicy = @"Software\Obrotro\ICA Client\AutoUpdate\User Policy";
+        private const string DpiKey = @"Software\Obrotro\ICA Client\DPI";
+        private const string DpiPolicy = @"Software\Policies\Obrotro\ICA Client\DPI";
+        private const string KeyboardPolicy = @"Software\Policies\Obrotro\Ica Client\Engine\Lockdown Profiles\All Regions\Lockdown\Virtual Channels\Keyboard";
+        private const string LanguageBarKey = @"Software\Obrotro\ICA Client\Engine\Configuration\Advanced\Modules\LocalIME";
+
+        internal static T Get<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
+
+        internal static void Call(object form, string method)
+        {
+            form.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, null });
+        }
+
+        /// <summary>
+        /// Pumps messages until the condition holds (at most 20 s).
+        /// </summary>
+        internal static void Until(Func<bool> condition)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(20); !condition() && DateTime.Now < end;)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// J005-01, J005-03: the panel opens with its presenter, lists the client's settings link, and the link's menu
+        /// holds the auto-update, DPI and keyboard items; the first opens the auto-update dialog over the panel.
+        /// </summary>
+        [Fact]
+        public void PanelListsTheClientLinkWhoseMenuOpensTheDialogs()
+        {
+            using (MainView view = new MainView())
+            {
+                MainPresenter presenter = new MainPresenter(view);
+                view.Show();
+                Assert.Equal(typeof(MainPresenter).Assembly.GetName().Version.ToString(), view.versionString);
+                Assert.Single(view.Controls.Find(MainPresenter.ClientPluginStore, true));
+                Assert.Empty(presenter.PluginMenu("other", view).MenuItems);
+
+                Form opened = null;
+                Timer timer = new Timer { Interval = 200 };
+                timer.Tick += (sender, e) =>
+                {
+                    opened = Application.OpenForms.OfType<AutoUpdate>().FirstOrDefault();
+                    opened?.Close();
+                };
+                timer.Start();
+                MenuItem[] items = presenter.PluginMenu(MainPresenter.ClientPluginStore, view).MenuItems.Cast<MenuItem>().ToArray();
+                items[0].PerformClick();
+                timer.Dispose();
+                Assert.Equal(3, items.Length);
+                Assert.NotNull(opened);
+            }
+        }
+
+        /// <summary>
+        /// J005-02: the last update check becomes the update text; update errors fill the error pane.
+        /// </summary>
+        [Fact]
+        public void PanelShowsTheLastUpdateCheckAndTheErrors()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(MainPresenter.LastUpdateCheckKey))
+            {
+                key.SetValue("LastUpdateCheckTime", "2026-01-02T03:04:05");
+            }
+            using (MainView view = new MainView())
+            {
+                new MainPresenter(view);
+                view.Show();
+                Assert.EndsWith("2026-01-02T03:04:05", view.updateString);
+                view.updateInfo = new List<LogError> { new LogError { Text = "a", Message = "b" }, new LogError { Text = "c", Message = "d" } };
+                Control pane = view.Controls.Find("mastererrorpane", true).Single();
+                Assert.Equal(3, pane.Controls.Count);
+            }
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(MainPresenter.LastUpdateCheckKey))
+            {
+                key.DeleteValue("LastUpdateCheckTime");
+            }
+        }
+
+        /// <summary>
+        /// J005-04: the store's gateways fill the combo with the default selected; choosing another and OK makes it the default.
+        /// </summary>
+        [Fact]
+        public void ChosenGatewayBecomesTheDefault()
+        {
+            string store = MainPresenter.StoreKey + @"\sr1";
+            foreach (string gateway in new[] { "gw1", "gw2" })
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(store + @"\Gateways\" + gateway))
+                {
+                    key.SetValue("IsDefault", (gateway == "gw1").ToString());
+                }
+            }
+            try
+            {
+                using (MainView view = new MainView())
+                {
+                    new MainPresenter(view);
+                    view.Show();
+                    ComboBox combo = (ComboBox)view.Controls.Find("comboAg", true).Single();
+                    Button ok = (Button)view.Controls.Find("OK", true).Single();
+                    Assert.Equal("gw1", combo.SelectedItem);
+                    Assert.False(ok.Enabled);
+                    combo.SelectedItem = "gw2";
+                    ok.PerformClick();
+                }
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(store + @"\Gateways\gw2"))
+                {
+                    Assert.Equal("True", key.GetValue("IsDefault"));
+                }
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(store);
+            }
+        }
+
+        /// <summary>
+        /// J005-05: with the user in control, Save writes the choice to the user policy; an admin command-line policy
+        /// locks the choices.
+        /// </summary>
+        [Fact]
+        public void AutoUpdateSaveWritesTheUserPolicyUnlessLocked()
+        {
+            using (AutoUpdate form = new AutoUpdate())
+            {
+                form.Show();
+                Assert.NotNull(Get<PictureBox>(form, "pictureBox1").Image);
+                Get<RadioButton>(form, "radioButtonNo").Checked = true;
+                Get<Button>(form, "btnSave").PerformClick();
+            }
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(UserPolicy))
+            {
+                Assert.Equal("False", key.GetValue("Enable"));
+            }
+            var owner = new Mock<INativeUpdaterHelperStub>();
+            owner.Setup(o => o.GetAutoUpdatePolicyOwner()).Returns(AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_FILE);
+            using (AutoUpdate form = new AutoUpdate())
+            {
+                form.SetNativeUpdaterHelperStub(owner.Object);
+                form.Show();
+                Assert.False(Get<RadioButton>(form, "radioButtonYes").Enabled);
+                Assert.False(Get<Button>(form, "btnSave").Enabled);
+            }
+        }
+
+        /// <summary>
+        /// J005-06: with channels offered, the bootstrap validation answers the dialog (WM_COPYDATA), and saving another
+        /// channel stores it and starts an update check.
+        /// </summary>
+        [Fact]
+        public void ChannelValidationAnswersAndAnotherChannelIsSaved()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Obrotro\Settings\ICA Client\autoUpdate"))
+            {
+                key.SetValue("channelsConfig", "1");
+            }
+            var helper = new Mock<IAutoUpdateHelper>();
+            try
+            {
+                using (AutoUpdate form = new AutoUpdate())
+                {
+                    form.SetAutoUpdateHelper(helper.Object);
+                    form.Show();
+                    Until(() => Get<ProgressBar>(form, "progressBar1").IsDisposed);
+                    Assert.True(Get<ProgressBar>(form, "progressBar1").IsDisposed);
+                    Timer accept = new Timer { Interval = 200 };
+                    accept.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.DialogResult = DialogResult.OK);
+                    accept.Start();
+                    Get<ComboBox>(form, "updateChannelsDropdown").SelectedValue = 3;
+                    accept.Dispose();
+                    Assert.True(Get<Label>(form, "channelCautionLabel").Visible);
+                    Get<Button>(form, "btnSave").PerformClick();
+                }
+                Assert.Equal(3, AutoUpdateConfigHelper.AutoUpdateConfig().GetConfiguredAutoUpdateChannel());
+                helper.Verify(h => h.CheckForUpdatesUtil(), Times.Once());
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Obrotro\Settings\ICA Client\autoUpdate");
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(AutoUpdateConfigHelper.ChannelKey))
+                {
+                    key.DeleteValue(AutoUpdateConfigHelper.ChannelValue, false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// J005-07: "check now" asks the updater service on a machine-wide install, else runs the updater from a copy.
+        /// </summary>
+        [Fact]
+        public void CheckNowGoesToTheServiceOrToACopyOfTheUpdater()
+        {
+            var helper = new Mock<IAutoUpdateHelper>();
+            var native = new Mock<INativeUpdaterHelperStub>();
+            native.Setup(n => n.IsPreviousAdminInstall()).Returns(true);
+            using (AutoUpdate form = new AutoUpdate())
+            {
+                form.SetAutoUpdateHelper(helper.Object);
+                form.SetNativeUpdaterHelperStub(native.Object);
+                Call(form, "linkLabel_here_LinkClicked");
+                native.Setup(n => n.IsPreviousAdminInstall()).Returns(false);
+                native.Setup(n => n.CopyAUBinariesToTempLoc(It.IsAny<System.Text.StringBuilder>())).Callback<System.Text.StringBuilder>(s => s.Append("/tmp/au"));
+                Call(form, "linkLabel_here_LinkClicked");
+            }
+            helper.Verify(h => h.CheckForUpdates(), Times.Once());
+            helper.Verify(h => h.AdminCheckForUpdates("/tmp/au"), Times.Once());
+        }
+
+        /// <summary>
+        /// J005-08: Save writes the user's DPI choice; a machine policy locks the dialog and shows the policy's value.
+        /// </summary>
+        [Fact]
+        public void DpiSaveWritesTheUserValueUnlessPolicySetsIt()
+        {
+            using (DPISettingsOptionForm form = new DPISettingsOptionForm())
+            {
+                form.Show();
+                Get<RadioButton>(form, "radioButtonYes").Checked = true;
+                Get<Button>(form, "btnSave").PerformClick();
+            }
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(DpiKey))
+            {
+                Assert.Equal(1, key.GetValue("Enable_DPI"));
+            }
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(DpiPolicy))
+            {
+                key.SetValue("Enable_DPI", 2, RegistryValueKind.DWord);
+            }
+            try
+            {
+                using (DPISettingsOptionForm form = new DPISettingsOptionForm())
+                {
+                    form.Show();
+                    Assert.True(Get<RadioButton>(form, "radioButtonOSResolution").Checked);
+                    Assert.False(Get<RadioButton>(form, "radioButtonYes").Enabled);
+                }
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(DpiPolicy);
+            }
+        }
+
+        /// <summary>
+        /// J005-09: the keyboard tab reads and writes the session INI file (APPSRV.INI, [WFClient]).
+        /// </summary>
+        [Fact]
+        public void KeyboardTabReadsAndWritesTheSessionIniFile()
+        {
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ICAClient");
+            string ini = Path.Combine(folder, "APPSRV.INI");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(ini, "[Other]\nLocalIME=0\n[WFClient]\nLocalIME=1\nVersion=2\n");
+            try
+            {
+                using (LocalKeyboardLayoutForm form = new LocalKeyboardLayoutForm())
+                {
+                    form.Show();
+                    Assert.True(Get<RadioButton>(form, "keyboardRadioButtonLocalIME").Checked);
+                    Get<RadioButton>(form, "keyboardRadioButtonServerDefault").Checked = true;
+                    Get<Button>(form, "btnSave").PerformClick();
+                }
+                Assert.Equal("[Other]\nLocalIME=0\n[WFClient]\nLocalIME=0\nVersion=2\nKeyboardLayout=(Server Default)\n", File.ReadAllText(ini));
+            }
+            finally
+            {
+                File.Delete(ini);
+            }
+        }
+
+        /// <summary>
+        /// J005-10: the language-bar tab writes DisableLanguageBar for the sessions; a policy toggle removes the tab.
+        /// </summary>
+        [Fact]
+        public void LanguageBarChoiceIsSavedUnlessThePolicyTurnsItOff()
+        {
+            using (LocalKeyboardLayoutForm form = new LocalKeyboardLayoutForm())
+            {
+                form.Show();
+                Get<RadioButton>(form, "languageBarRadioButtonNo").Checked = true;
+                Get<Button>(form, "btnSave").PerformClick();
+            }
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(LanguageBarKey))
+            {
+                Assert.Equal(1, key.GetValue("DisableLanguageBar"));
+            }
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(KeyboardPolicy))
+            {
+                key.SetValue("ToggleOffLanguageBarFeature", "1");
+            }
+            try
+            {
+                using (LocalKeyboardLayoutForm form = new LocalKeyboardLayoutForm())
+                {
+                    form.Show();
+                    Assert.Single(Get<TabControl>(form, "tabKeyboardLanguageBar").TabPages);
+                }
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(KeyboardPolicy);
+            }
+        }
+    }
+}
