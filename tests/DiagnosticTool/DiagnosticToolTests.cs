@@ -57,6 +57,25 @@ namespace Tests.DiagnosticTool
         }
 
         /// <summary>
+        /// J012-02: closing the window while a trace runs asks first; Yes stops the trace.
+        /// </summary>
+        [Fact]
+        public void ClosingWhileTracingAsksAndStopsTheTrace()
+        {
+            DiagnosticToolForm form = new DiagnosticToolForm();
+            form.Show();
+            Assert.True(Tracing.Instance.StartStopLogging(null));
+            Timer answer = new Timer { Interval = 200 };
+            answer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.DialogResult = DialogResult.Yes);
+            answer.Start();
+            form.Close();
+            answer.Dispose();
+            Assert.True(form.IsDisposed);
+            Assert.DoesNotContain(Trace.Listeners.Cast<TraceListener>(), l => l.Name == "Obrotro-Receiver-Log");
+            Tracing.Instance.TraceStatus = EnumClass.TraceStatusEnum.SAVED;
+        }
+
+        /// <summary>
         /// J012-03: a component's logging switch writes its settings (the SelfService trace configuration with a plain
         /// hyphen) and reads back; a missing key reports failure.
         /// </summary>

@@ -156,6 +156,7 @@ namespace Tests.PrefPanel
             {
                 Assert.Equal("False", key.GetValue("Enable"));
             }
+            Registry.CurrentUser.DeleteSubKeyTree(UserPolicy);
             var owner = new Mock<INativeUpdaterHelperStub>();
             owner.Setup(o => o.GetAutoUpdatePolicyOwner()).Returns(AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_FILE);
             using (AutoUpdate form = new AutoUpdate())
@@ -246,6 +247,7 @@ namespace Tests.PrefPanel
             {
                 Assert.Equal(1, key.GetValue("Enable_DPI"));
             }
+            Registry.CurrentUser.DeleteSubKeyTree(DpiKey);
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(DpiPolicy))
             {
                 key.SetValue("Enable_DPI", 2, RegistryValueKind.DWord);
@@ -308,6 +310,7 @@ namespace Tests.PrefPanel
             {
                 Assert.Equal(1, key.GetValue("DisableLanguageBar"));
             }
+            Registry.CurrentUser.DeleteSubKeyTree(LanguageBarKey);
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(KeyboardPolicy))
             {
                 key.SetValue("ToggleOffLanguageBarFeature", "1");
