@@ -337,7 +337,7 @@ namespace Dazzle.Launcher
 
             Tracer.Launch.Trace(TraceKind.Error, "GetICAFileRetryLoop timed out after {0}", LaunchTimeout);
             // Timeout is reported as a timed-out credential failure marked as a user abort.
-            throw new CommsError(icastore, "Timed out") { CredType = CredentialsFailure.TimedOut, CausedByUserAbort = true };
+            throw new CommsError(icastore, "Timed out") { CredentialsProblem = CredentialsFailure.TimedOut, CausedByUserAbort = true };
         }
 
         private static string GetClSyncPath(string userGuid, string storeGuid)
