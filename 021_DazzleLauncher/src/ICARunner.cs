@@ -41,7 +41,7 @@ namespace Dazzle.Launcher
         {
             // Resume Launch Immediately.
             Tracer.ConnectionLeasing.Trace(TraceKind.Info, "Resuming the ICA Launch");
-            var result = mode.LaunchViaICAFile(store, state, resourceId, obrotroId, cmdline, icaReconnectAction, optResource, isRequestForPreLaunch, strJasonLaunchParam, isVprefer, transactionId, resourceName, new LaunchProgressUI(obrotroId), 0);
+            var result = mode.LaunchViaICAFile(store, state, resourceId, obrotroId, cmdline, icaReconnectAction, optResource, isRequestForPreLaunch, strJasonLaunchParam, isVprefer, transactionId, resourceName, new LaunchProgressUI(obrotroId), 0, false);
         }
 
         /// <summary>

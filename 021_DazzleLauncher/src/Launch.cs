@@ -31,10 +31,9 @@ namespace Dazzle.Launcher
     using System.Threading.Tasks;
     using System.Windows;
     using Microsoft.WindowsAPICodePack.Dialogs;
-    using BrandingHelper;
     using Analytics;
-    using FeatureFlagDotNetHelper;
     using AuthmanLite;
+    using Obrotro.DeliveryServices.Clients.AuthManager;
 
     public static class Program
     {

@@ -116,7 +116,7 @@ namespace Dazzle.Launcher
 			string content;
 			string launchedFrom = string.Empty;
 			SessionLaunchEvent.LaunchResult launchResult = SessionLaunchEvent.LaunchResult.SUCCEEDED;
-			Analytics.ICtxAnalytics ctxAnalytics = Analytics.CtxAnalytics.GetAnalytics();
+			Analytics.IGalretiaAnalytics ctxAnalytics = Analytics.CtxAnalytics.GetAnalytics();
 			// This short-circuits: the pipe is tried only when a matching viewer window exists. On
 			// success the already running desktop is shown, and no ICA file is fetched and no
 			// download analytics are sent.

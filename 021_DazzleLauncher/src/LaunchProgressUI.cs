@@ -8,6 +8,7 @@ using Dazzle.BaseClassLibrary.Shims;
 using Dazzle.Install;
 using Dazzle.LaunchUtils;
 using Dazzle.Logger;
+using Env = Dazzle.Install.Env;
 
 namespace Dazzle.Launcher
 {
