@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Dazzle;
+using Dazzle.BaseClassLibrary.Registry;
+using Dazzle.DeliveryServicesClient;
+using Dazzle.Launcher;
+using Dazzle.Model;
+using Microsoft.Win32;
+using Moq;
+using Obrotro.DeliveryServices.Clients.AuthManager;
+using Xunit;
+
+namespace Tests.DazzleLauncher
+{
+    /// <summary>
+    /// Launches of the store stand-in's resources by the launch switches, handed to the session-engine stand-in, which
+    /// the client finds as it finds the engine: beside the COM server registered for launch files.
+    /// </summary>
+    [Collection("Launch")]
+    public class LaunchTests : IDisposable
+    {
+        const string EngineClsid = @"CLSID\{238F6F83-B8B4-11CF-8771-00A024541EE3}";
+        readonly string engineDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        readonly string storesKey = @"Software\ObrotroTests\" + Guid.NewGuid().ToString("N");
+        readonly Mock<IGlobalState> state = new Mock<IGlobalState> { DefaultValue = DefaultValue.Mock };
+        readonly StoreServer.Server server;
+        readonly IProvider store;
+
+        public LaunchTests()
+        {
+            using (var key = Registry.ClassesRoot.CreateSubKey(EngineClsid + @"\InprocServer32"))
+                key.SetValue("", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "engine.dll"));
+            Environment.SetEnvironmentVariable("DAZZLE_SESSION_ENGINE_DIR", engineDir);
+            server = new StoreServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "store.xml"));
+            server.Start(0);
+            store = new ProviderFactory(AuthManager.CreateConnection()).Create(state.Object, LiveRegistry.Static,
+                LiveRegistry.Static.CurrentUser.CreateSubKey(storesKey), "Local Store", server.BaseUrl + "/discovery", null);
+            state.Setup(s => s.GetProviderById(store.ID)).Returns(store);
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+            Registry.ClassesRoot.DeleteSubKeyTree(EngineClsid, false);
+            Registry.CurrentUser.DeleteSubKeyTree(storesKey, false);
+            if (Directory.Exists(engineDir))
+                Directory.Delete(engineDir, true);
+        }
+
+        IResource Resource(string id)
+        {
+            return store.EnumRemoteResources(false).First(r => r.RID.EndsWith(id));
+        }
+
+        /// <summary>
+        /// The launch switches of the resource's shortcut: its launch command line after "-launch".
+        /// </summary>
+        static List<string> Switches(string launchCommandLine)
+        {
+            return Utils.Tokenize(launchCommandLine).Skip(1).ToList();
+        }
+
+        string Session(string name)
+        {
+            string file = Path.Combine(engineDir, name + ".session");
+            for (int i = 0; i < 100 && !File.Exists(file); i++)
+                Thread.Sleep(100);
+            return File.Exists(file) ? File.ReadAllText(file) : null;
+        }
+
+        // J021-01, J021-02, J021-03 (issue 9): the launch switches of a store resource get its launch file from the store;
+        // the session engine is started with it.
+        [Fact]
+        public void LaunchBySwitchesHandsTheStoresLaunchFileToTheSessionEngine()
+        {
+            IResource calculator = Resource("Calculator");
+
+            var status = Program.Launch(state.Object, Switches(calculator.LaunchCommandLine), true, calculator, null, null, null, Guid.NewGuid().ToString());
+
+            Assert.Equal(Program.LaunchStatus.Succeeded, status);
+            string session = Session("Calculator");
+            Assert.NotNull(session);
+            Assert.Contains("InitialProgram=#Calculator", session);
+            Assert.Contains("EndIFDCD=", session);
+        }
+
+        // Issue 9: a resource the store does not know fails with the store's launch error, and nothing reaches the engine.
+        [Fact]
+        public void LaunchOfAResourceTheStoreDoesNotKnowFails()
+        {
+            IResource calculator = Resource("Calculator");
+            var switches = Switches(calculator.LaunchCommandLine.Replace("/Calculator/", "/Unknown/"));
+
+            var status = Program.Launch(state.Object, switches, true, calculator, null, null, null, Guid.NewGuid().ToString());
+
+            Assert.Equal(Program.LaunchStatus.Failed, status);
+            Assert.False(Directory.Exists(engineDir) && Directory.GetFiles(engineDir).Any());
+        }
+    }
+}
