@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Dazzle;
 using Dazzle.BaseClassLibrary.Registry;
@@ -27,18 +28,22 @@ namespace Tests.DazzleLauncher
         readonly string storesKey = @"Software\ObrotroTests\" + Guid.NewGuid().ToString("N");
         readonly Mock<IGlobalState> state = new Mock<IGlobalState> { DefaultValue = DefaultValue.Mock };
         readonly StoreServer.Server server;
-        readonly IProvider store;
+        readonly Provider store;
 
         public LaunchTests()
         {
+            // The user agent is built from the entry assembly, which the test host does not have.
+            typeof(Utils).GetField("UserAgentString", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "Tests/1.0 (Release)");
             using (var key = Registry.ClassesRoot.CreateSubKey(EngineClsid + @"\InprocServer32"))
                 key.SetValue("", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "engine.dll"));
             Environment.SetEnvironmentVariable("DAZZLE_SESSION_ENGINE_DIR", engineDir);
             server = new StoreServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "store.xml"));
             server.Start(0);
-            store = new ProviderFactory(AuthManager.CreateConnection()).Create(state.Object, LiveRegistry.Static,
+            store = (Provider)new ProviderFactory(AuthManager.CreateConnection()).Create(state.Object, LiveRegistry.Static,
                 LiveRegistry.Static.CurrentUser.CreateSubKey(storesKey), "Local Store", server.BaseUrl + "/discovery", null);
             state.Setup(s => s.GetProviderById(store.ID)).Returns(store);
+            string discovery = null;
+            store.CheckForUpdatedDiscoveryDocument(ref discovery, false);
         }
 
         public void Dispose()
@@ -93,6 +98,7 @@ namespace Tests.DazzleLauncher
         {
             IResource calculator = Resource("Calculator");
             var switches = Switches(calculator.LaunchCommandLine.Replace("/Calculator/", "/Unknown/"));
+            Assert.Contains("/Unknown/", string.Join(" ", switches));
 
             var status = Program.Launch(state.Object, switches, true, calculator, null, null, null, Guid.NewGuid().ToString());
 
