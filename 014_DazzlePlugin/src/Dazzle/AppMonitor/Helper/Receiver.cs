@@ -7,6 +7,8 @@ using System.Runtime.CompilerServices;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Shims;
 
+// Built into 015; the plug-in calls RegisterMenu.
+[assembly: InternalsVisibleTo("SelfServicePlugin")]
 
 namespace Dazzle.AppMonitor.Helper
 {
