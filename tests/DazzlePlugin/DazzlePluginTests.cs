@@ -26,6 +26,7 @@ namespace Tests.DazzlePlugin
         private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
         private readonly string folder = Path.Combine(Path.GetTempPath(), "plugin-" + Guid.NewGuid().ToString("N"));
         private readonly string picked;
+        private readonly string picker = Config.AppPickerProg;
 
         public DazzlePluginTests()
         {
@@ -40,6 +41,7 @@ namespace Tests.DazzlePlugin
         public void Dispose()
         {
             Config.LaunchSelfServiceOnStartup = false;
+            Config.AppPickerProg = picker;
             Directory.Delete(folder, true);
         }
 
