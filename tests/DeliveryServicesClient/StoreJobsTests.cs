@@ -154,6 +154,25 @@ namespace Tests.DeliveryServicesClient
             Assert.Contains("IDP.EXAMPLE", provider.GetIdpDomains());
         }
 
+        // J015-07: the store's properties the receiver keeps in the registry are copied into the store's own settings.
+        [Fact]
+        public void StoreProperties_CopiedFromTheReceiverRegistry()
+        {
+            Provider provider = AddStore();
+            provider.ServiceRecordId = Srid;
+            using (RegistryKey properties = Registry.CurrentUser.CreateSubKey(Dazzle.Config.RegistryReceiverStoreKey + Srid + "\\Properties"))
+            {
+                properties.SetValue("customerId", "cust-7");
+                properties.SetValue("inactivityTimeoutInMinutes", "30");
+            }
+
+            provider.GetPropertiesFromReceiverRegistry();
+            Registry.CurrentUser.DeleteSubKeyTree(Dazzle.Config.RegistryReceiverStoreKey + Srid);
+
+            Assert.Equal("cust-7", provider.GetProperty("customerId"));
+            Assert.Equal("30", provider.GetProperty("inactivityTimeoutInMinutes"));
+        }
+
         // J015-05, J015-09
         [Fact]
         public void Discovery_FindsTheStoreEndpoints_AndTheSignedInUser()
