@@ -1,5 +1,5 @@
 // Stand-in for the store (delivery services) server: discovery, endpoints, resources, icons, subscriptions, launch files,
-// sessions, token validation, analytics tickets, content sign-on, record launch, connection leasing and device registration
+// sessions, token validation, analytics tickets, content and file-sync sign-on, record launch, connection leasing and device registration
 // (the push hub is PushHub), computed from the data file and the request.
 using System;
 using System.Collections.Generic;
@@ -140,6 +140,10 @@ namespace StoreServer
             {
                 context.Response.ContentType = reply.ContentType;
             }
+            foreach (var header in reply.Headers)
+            {
+                context.Response.Headers[header.Key] = header.Value;
+            }
             context.Response.ContentLength64 = reply.Body.Length;
             context.Response.OutputStream.Write(reply.Body, 0, reply.Body.Length);
             context.Response.Close();
@@ -180,6 +184,8 @@ namespace StoreServer
                 case "GET iws/endpoints":
                     return Endpoints(("DeviceManagement", baseUrl + "/devices"), ("ApplicationDeregistration", baseUrl + "/devices/{id}/applications/{applicationIdentifier}"),
                         ("SignalRHub", _hub.Url));
+                case "POST content/sharefile":
+                    return ShareFileSignOn(Encoding.UTF8.GetString(body));
                 case "POST content/sso":
                     return ContentSso(Encoding.UTF8.GetString(body));
                 case "POST auth/casticket":
@@ -256,6 +262,10 @@ namespace StoreServer
             {
                 resource.Icon = new LinkDto { Url = baseUrl + "/images/v1/" + hash + "/icon" };
                 resource.Image = new LinkDto { Url = baseUrl + "/images/v1/" + hash + "/image" };
+            }
+            if (resource.Keywords != null && resource.Keywords.Contains("ShareFileUI"))
+            {
+                resource.AccessOneTimeTicket = new LinkDto { Url = baseUrl + "/content/sharefile" };
             }
             resource.SubscriptionStatus = subscribed ? SubscriptionStatusDto.Subscribed : SubscriptionStatusDto.Unsubscribed;
             resource.SubscriptionData = subscribed && _subscriptionData.TryGetValue(resource.Id, out var properties) ? new SubscriptionPropertiesDto { Properties = properties } : null;
@@ -433,6 +443,22 @@ namespace StoreServer
             return new Reply(200, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes(ticketed));
         }
 
+        /// <summary>
+        /// The file-sync app's sign-on: its SSO data (as published with it) is exchanged for a one-time token, handed back
+        /// as the secondary token.
+        /// </summary>
+        private Reply ShareFileSignOn(string ssoData)
+        {
+            bool known = _data.Resources.Resources.Any(r => r.OtherElements != null && r.OtherElements
+                .Any(e => e.Name == "accessssodata" && e["ssodata"]?.InnerText == ssoData));
+            var reply = new Reply(known ? 200 : 403, "text/plain", new byte[0]);
+            if (known)
+            {
+                reply.Headers["X-Obrotro-SecondaryToken"] = Guid.NewGuid().ToString("N");
+            }
+            return reply;
+        }
+
         private Reply RecordLaunch(string id)
         {
             if (Find(id) == null)
@@ -504,6 +530,7 @@ namespace StoreServer
             public readonly int Status;
             public readonly string ContentType;
             public readonly byte[] Body;
+            public readonly Dictionary<string, string> Headers = new Dictionary<string, string>();
 
             public Reply(int status, string contentType, byte[] body)
             {

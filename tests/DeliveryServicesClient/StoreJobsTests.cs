@@ -195,7 +195,7 @@ namespace Tests.DeliveryServicesClient
         {
             Refreshed(out List<Resource> resources);
 
-            Assert.Equal(new[] { "Calculator", "Editor", "OfficeDesktop", "Spreadsheet" }, resources.Select(r => r.IdWithinFarm).OrderBy(x => x));
+            Assert.Equal(new[] { "Calculator", "Editor", "OfficeDesktop", "ShareFile", "Spreadsheet" }, resources.Select(r => r.IdWithinFarm).OrderBy(x => x));
             Assert.Equal("Text Editor", Get(resources, "Editor").FriendlyName);
             Assert.Equal(ServerSubscriptionState.Unsubscribed, Get(resources, "Spreadsheet").ServerState);
             Assert.Equal(ServerSubscriptionState.Subscribed, Get(resources, "Editor").ServerState);
@@ -381,6 +381,23 @@ namespace Tests.DeliveryServicesClient
                 System.Threading.Thread.Sleep(100);
             }
             return output.ToString().Contains(text);
+        }
+
+        // J015-19: the file-sync app's sign-on: its SSO data goes to the store, the token that comes back is handed to
+        // the pipe client with the data and the signed-in user.
+        [Fact]
+        public void FileSyncSignOn_GivesTheTokenDataAndUser()
+        {
+            Provider provider = Refreshed(out _);
+            provider.GetUserInfo(false);
+            var message = new STFMessage();
+
+            provider.SendShareFileInformation(ref message);
+
+            Assert.Equal(WfmExitCode.SUCCESS, message.ErrCode);
+            Assert.False(string.IsNullOrEmpty(message.SecondaryToken));
+            Assert.Equal("files-sso-7f3a", message.ShareFileData);
+            Assert.Equal("testuser@example.com", message.UserName);
         }
 
         // J015-17: with leasing on for the store, its lease properties are read and cached, and call home grants leases.
