@@ -1,5 +1,5 @@
 // Stand-in for the store (delivery services) server: discovery, endpoints, resources, icons, subscriptions, launch files,
-// sessions, token validation, analytics tickets, content and file-sync sign-on, record launch, connection leasing and device registration
+// sessions, token validation, web and NGS cookies, analytics tickets, content and file-sync sign-on, record launch, connection leasing and device registration
 // (the push hub is PushHub), computed from the data file and the request.
 using System;
 using System.Collections.Generic;
@@ -176,7 +176,8 @@ namespace StoreServer
                 case "GET discovery":
                     return Discovery(baseUrl);
                 case "GET endpoints":
-                    return Endpoints(("ListResources", baseUrl + "/resources/v2"), ("ListSessions", baseUrl + "/sessions/v1"), ("CasTicket", baseUrl + "/auth/casticket"));
+                    return Endpoints(("ListResources", baseUrl + "/resources/v2"), ("ListSessions", baseUrl + "/sessions/v1"), ("CasTicket", baseUrl + "/auth/casticket"),
+                        ("WebUIAuthentication", baseUrl + "/auth/cookies"), ("WebSaaSPolicy", baseUrl + "/auth/ngs"));
                 case "GET auth/endpoints":
                     return Endpoints(("TokenValidationService", baseUrl + "/auth/validate/{tokenValidationServiceId}"));
                 case "GET auth/validate":
@@ -188,6 +189,10 @@ namespace StoreServer
                     return ShareFileSignOn(Encoding.UTF8.GetString(body));
                 case "POST content/sso":
                     return ContentSso(Encoding.UTF8.GetString(body));
+                case "POST auth/cookies":
+                    return Cookie("ObrotroWebSession", "/Obrotro/Store", request.Headers["X-Obrotro-IsUsingHTTPS"] == "Yes");
+                case "GET auth/ngs":
+                    return Cookie("NGSSession", "/", false);
                 case "POST auth/casticket":
                     return CasTicket(baseUrl);
                 case "GET resources/v2" when s.Length == 2:
@@ -456,6 +461,17 @@ namespace StoreServer
             {
                 reply.Headers["X-Obrotro-SecondaryToken"] = Guid.NewGuid().ToString("N");
             }
+            return reply;
+        }
+
+        /// <summary>
+        /// A new session cookie of the web store (or of the secure-browsing policy service, "NGS..."), marked Secure when
+        /// the client says it uses HTTPS.
+        /// </summary>
+        private static Reply Cookie(string name, string path, bool secure)
+        {
+            var reply = new Reply(200, "text/plain", new byte[0]);
+            reply.Headers["Set-Cookie"] = name + "=" + Guid.NewGuid().ToString("N") + "; path=" + path + "; HttpOnly" + (secure ? "; Secure" : "");
             return reply;
         }
 

@@ -300,6 +300,16 @@ namespace Tests.DeliveryServicesClient
             Assert.Contains("Text Editor", answer["responseBody"]);
         }
 
+        // J015-15: the web store's sign-in cookies are fetched; the NGS cookie for the browser is picked out of its answer.
+        [Fact]
+        public void Cookies_WebStoreAndNgs()
+        {
+            Provider provider = Refreshed(out _);
+
+            Assert.True(provider.GetWebCookies(false));
+            Assert.StartsWith("NGSSession=", provider.GetNgsCookieFromEndPoints(false, provider.GetNgsPolicyURL().ToString()));
+        }
+
         // J015-16
         [Fact]
         public void AnalyticsTicket_IsTheStoresTicketDocument()
