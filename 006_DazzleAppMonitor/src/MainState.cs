@@ -9,13 +9,8 @@ using Dazzle.BaseClassLibrary;
 using Dazzle.Install;
 using Dazzle.Logger;
 using Dazzle.Model;
-using Win32MsgBox;
 using Dazzle.Launcher;
-using Dazzle.Environment;
-using Dazzle.Environment.DisplayMode;
-using Dazzle.Provider.BackOffice;
 using AuthmanLite;
-using Dazzle.Sharefile.API.Analytics;
 
 namespace Dazzle.AppMonitor
 {

@@ -1,5 +1,6 @@
 using Dazzle.AppMonitor.Control;
 using Dazzle.Logger;
+using Dazzle.Model;
 using IWshRuntimeLibrary;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,7 @@
 using Dazzle.AppMonitor.Control;
-using Obrotro.DeliveryServices.Domain.CacheObjects;
 using Dazzle.Logger;
 using Dazzle.Model;
 using Newtonsoft.Json.Linq;
-using SelfService.Customization;
-using SelfService.MainModal;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -12,7 +12,7 @@ namespace Dazzle.AppMonitor.CLSync
     /// </summary>
     public class CLSyncAnalyticsEvents
     {
-        public static void LogClSyncStatsGAEvent(SyncStatus status, Analytics.ICtxAnalytics instance, string endPointDeviceId, string configUrl)
+        public static void LogClSyncStatsGAEvent(SyncStatus status, Analytics.IGalretiaAnalytics instance, string endPointDeviceId, string configUrl)
         {
             SyncStatistics clSyncStats = status.syncStats;
             string action = status.syncStatus;

@@ -9,20 +9,13 @@ using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Windows;
-using ObrotroReceiver;
-using ObrotroReceiverAnalytics;
 using Obrotro.DeliveryServices.Clients.AuthManager;
 using Obrotro.Receiver.SelfService.ConfigMgr.Communication;
 using Dazzle.AppMonitor;
 using Dazzle.AppMonitor.Helper;
-using Dazzle.AppMonitor.Lease;
 using Dazzle.AppMonitor.WpfUi.Windows.EditFarms;
-using Dazzle.AppMonitor.WpfUi.Windows.DesktopLockUI;
-using Dazzle.AppMonitor.WpfUi.Windows.IncomingConnection;
 using Dazzle.BaseClassLibrary;
-using Dazzle.BaseClassLibrary.IWS;
 using Dazzle.BaseClassLibrary.Shims;
-using Dazzle.BaseClassLibrary.Win32;
 using Dazzle.BrowserLauncher;
 using Dazzle.Credentials;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
@@ -31,20 +24,11 @@ using Dazzle.Logger;
 using Dazzle.Model;
 using Dazzle.Model.Authentication;
 using Dazzle.ResourceProvider;
-using LaunchUtils.Logging;
-using Dazzle.Logger.Collector;
-using Shared.Util;
 using System.Linq;
 using AuthmanLite;
 using Newtonsoft.Json.Linq;
-using Dazzle.AppMonitor.WpfUi.Windows.Authentication;
-using Dazzle.BaseClassLibrary.Win32.Credential;
-using Dazzle.AppMonitor.WpfUi.Windows.SecurityToken;
 using System.Security;
 using System.Runtime.InteropServices;
-using Dazzle.ResourceProvider.WebResources;
-using Dazzle.BaseClassLibrary.Win32.Candella;
-using PNAClient;
 using Microsoft.Toolkit.Uwp.Notifications;
 
 namespace Dazzle.AppMonitor.Control
@@ -54,7 +38,6 @@ namespace Dazzle.AppMonitor.Control
  using System.Linq;
  using System.Text;
  using Dazzle.Model;
- using Dazzle.Config;
 
  public static partial class Controller
  {

@@ -3,13 +3,9 @@ using System.Threading;
 using System.Windows;
 using Dazzle.AppMonitor.Control;
 using Dazzle.AppMonitor.Helper;
-using Dazzle.AppMonitor.Pagination.Lazy;
-using Dazzle.AppMonitor.UIAutomation.ReceiverUIAutomationMachine;
 using BrandingHelper;
-using Dazzle.AppMonitor.WpfUi.Shortcut;
 using Dazzle.Logger;
 using Dazzle.Model;
-using PermissionsChecker.Helpers;
 using System.Windows.Threading;
 using System.Linq;
 using Dazzle.AppMonitor.WpfUi;
@@ -19,22 +15,11 @@ using System.Xml;
 using Dazzle.BaseClassLibrary.Shims;
 using Dazzle.Install;
 using Dazzle.LaunchUtils;
-using Dazzle.RegistryAccess;
-using SessionState = Dazzle.Model.SessionState;
-using Dazzle.AppMonitor.Control.States;
-using Dazzle.Widgets.HideSendButton;
 using System.Threading.Tasks;
 using Dazzle.AppMonitor.WpfUi.Web;
 using Dazzle.DeliveryServicesClient;
-using Dazzle.NGAuth;
-using Dazzle.NGAuth.Interfaces;
-using Dazzle.NGAuthWrapper;
-using Dazzle.PNAgent;
 using static Dazzle.DeliveryServicesClient.Provider;
 using Dazzle.CustomMessageBox;
-using Dazzle.WinFormsUtils;
-using AuthResult = Dazzle.NGAuthWrapper.AuthResult;
-using ProviderAccount = Dazzle.Model.ProviderAccount;
 
 namespace Dazzle.AppMonitor.Control
 {

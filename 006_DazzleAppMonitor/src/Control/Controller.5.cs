@@ -12,8 +12,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 
 using Dazzle.BaseClassLibrary;
-using Dazzle.BaseClassLibrary.IWS;
-using Dazzle.BaseClassLibrary.Storage;
 using Dazzle.BaseClassLibrary.Shims;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.BrowserLauncher;
@@ -25,10 +23,6 @@ using Dazzle.Logger;
 using Dazzle.Model;
 using Dazzle.ResourceProvider;
 using Dazzle.AppMonitor.WpfUi;
-using Dazzle.AppMonitor.WpfUi.Dialogs;
-using Dazzle.AppMonitor.WpfUi.Commands;
-using Dazzle.AppMonitor.WpfUi.ListBoxes;
-using Dazzle.AppMonitor.WpfUi.Converters;
 using Dazzle.AppMonitor.WpfUi.Windows.EditFarms;
 using Obrotro.Receiver.SelfService.ConfigMgr.Communication;
 using Dazzle.AppMonitor.WpfUi.Windows;
@@ -36,8 +30,6 @@ using Dazzle.AppMonitor.WpfUi.Web;
 using SentryCrashReportingHelper;
 using System.Diagnostics;
 using Toast = Microsoft.Toolkit.Uwp.Notifications.ToastNotificationManagerCompat;
-using SSPUtility.InstallerFunctions;
-using WebModulesController;
 using PreLaunch;
 
 namespace Dazzle.AppMonitor.Control

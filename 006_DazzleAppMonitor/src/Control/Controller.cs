@@ -13,13 +13,11 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Citrix.GroupPolicy;
-using Citrix.GroupPolicy.Accessors;
 using System.Security.Cryptography;
 using Dazzle.Logger;
 using Microsoft.Win32;
-
 using PreLaunch;
+
 
 namespace Dazzle.AppMonitor.Control {
     public static partial class Controller
@@ -595,7 +593,7 @@ namespace Dazzle.AppMonitor.Control {
             try
             {
                 RegistryKey pKeyAppV5Mode = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                pKeyAppV5Mode = pKeyAppV5Mode.OpenSubKey("SOFTWARE\\Policies\\Citrix\\AppLibrary");
+                pKeyAppV5Mode = pKeyAppV5Mode.OpenSubKey("SOFTWARE\\Policies\\Obrotro\\AppLibrary");
 
                 if (pKeyAppV5Mode != null)
                 {
@@ -638,7 +636,7 @@ namespace Dazzle.AppMonitor.Control {
             try
             {
                 rkey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                rkey = rkey.OpenSubKey("SOFTWARE\\Citrix\\Citrix Virtual Desktop Agent");
+                rkey = rkey.OpenSubKey("SOFTWARE\\Obrotro\\Obrotro Virtual Desktop Agent");
                 if (rkey != null)
                 {
                     appLauncherPath = rkey.GetValue("InstallDir")?.ToString();
@@ -649,7 +647,7 @@ namespace Dazzle.AppMonitor.Control {
                 {
                     // Falls back to the default registry view when the 64-bit view has no agent
                     // key.
-                    RegistryKey rkey64 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Citrix\\Citrix Virtual Desktop Agent");
+                    RegistryKey rkey64 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Obrotro\\Obrotro Virtual Desktop Agent");
                     if (rkey64 != null)
                     {
                         appLauncherPath = rkey64.GetValue("InstallDir")?.ToString();

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Citrix.Workspace.Client.SDK;
+using Obrotro.Workspace.Client.SDK;
 using System.Web;
 using Dazzle.BaseClassLibrary.IO.SignatureVerifier;
 
@@ -110,7 +110,7 @@ namespace Dazzle.AppMonitor.Control
                                 // The client's executable path must carry a valid signature from
                                 // either of the two accepted publishers before any token data is
                                 // read or sent.
-                                if (FileSignatureVerifier.GetFileSignatureVerifier(proc_name, SignatureVerificationEntity.Both).IsCitrixOrMicrosoftSigned())
+                                if (FileSignatureVerifier.GetFileSignatureVerifier(proc_name, SignatureVerificationEntity.Both).IsObrotroOrMicrosoftSigned())
                                 {
                                     ctxPipe.RcvData(ProcessIPCMessageFunc);
                                 }
@@ -178,8 +178,8 @@ namespace Dazzle.AppMonitor.Control
                 Dazzle.Logger.Tracer.Misc.Trace("Received message from Service plugin {0}", msg);
                 switch (msg)
                 {
-                    case "SF2SSP_CITRIX_RECEIVER_GET_TOKEN":
-                    case "CEM2SSP_CITRIX_RECEIVER_GET_TOKEN":
+                    case "SF2SSP_OBROTRO_RECEIVER_GET_TOKEN":
+                    case "CEM2SSP_OBROTRO_RECEIVER_GET_TOKEN":
                         {
                             var workspaces = Controller.getCurrentProviders();
                             SFMessage sfMsg = new SFMessage();
@@ -195,7 +195,7 @@ namespace Dazzle.AppMonitor.Control
                                     var primaryWorkspace = workspaces.Where(x => x.ServiceRecordId == primaryStoreId);
 
                                     // Refresh the app state to get the token
-                                    if (msg == "SF2SSP_CITRIX_RECEIVER_GET_TOKEN")
+                                    if (msg == "SF2SSP_OBROTRO_RECEIVER_GET_TOKEN")
                                     {
                                         // If the logged-in user has no ShareFile data yet, a web
                                         // refresh runs synchronously on this thread first, so the
@@ -219,12 +219,12 @@ namespace Dazzle.AppMonitor.Control
                                         STFMessage stfMsg = new STFMessage();
                                         switch (msg)
                                         {
-                                            case "SF2SSP_CITRIX_RECEIVER_GET_TOKEN":
-                                                sfMsg.Type = "SSP2SF_CITRIX_RECEIVER_SEND_TOKEN";
+                                            case "SF2SSP_OBROTRO_RECEIVER_GET_TOKEN":
+                                                sfMsg.Type = "SSP2SF_OBROTRO_RECEIVER_SEND_TOKEN";
                                                 currentProvider.SendShareFileInformation(ref stfMsg);
                                                 break;
-                                            case "CEM2SSP_CITRIX_RECEIVER_GET_TOKEN":
-                                                sfMsg.Type = "SSP2CEM_CITRIX_RECEIVER_SEND_TOKEN";
+                                            case "CEM2SSP_OBROTRO_RECEIVER_GET_TOKEN":
+                                                sfMsg.Type = "SSP2CEM_OBROTRO_RECEIVER_SEND_TOKEN";
                                                 currentProvider.SendCemInformation(ref stfMsg, primaryStoreId, false);
                                                 break;
                                         }
@@ -242,8 +242,8 @@ namespace Dazzle.AppMonitor.Control
                                 else
                                 {
                                     // Show error if the service is not enabled or active
-                                    sfMsg.ErrorMessage = msg == "SF2SSP_CITRIX_RECEIVER_GET_TOKEN" ? "Share file not entitle" : "Citrix Endpoint Management not entitle";
-                                    sfMsg.ErrorCode = msg == "SF2SSP_CITRIX_RECEIVER_GET_TOKEN" ? (int)SSPError.ShareFilenotconfigured : (int)SSPError.CEMNotConfigured;
+                                    sfMsg.ErrorMessage = msg == "SF2SSP_OBROTRO_RECEIVER_GET_TOKEN" ? "Share file not entitle" : "Obrotro Endpoint Management not entitle";
+                                    sfMsg.ErrorCode = msg == "SF2SSP_OBROTRO_RECEIVER_GET_TOKEN" ? (int)SSPError.ShareFilenotconfigured : (int)SSPError.CEMNotConfigured;
                                     WriteDatatoPipe(pipe, sfMsg);
                                     // Leaves the switch straight away; the break after the else
                                     // arm would do the same.
@@ -302,7 +302,7 @@ namespace Dazzle.AppMonitor.Control
                             break;
                         }
 
-                    case "SF2SSP_CITRIX_RECEIVER_REGISTER_NOTIFICATION":
+                    case "SF2SSP_OBROTRO_RECEIVER_REGISTER_NOTIFICATION":
                         {
                             // A background thread waits for the cleanup event; once it is
                             // signalled, it sends logoff to every registered pipe and closes the
@@ -390,7 +390,7 @@ namespace Dazzle.AppMonitor.Control
                             // Expected form is the command, then ';' or ':', then the store id;
                             // with no delimiter, Split gives one element and indexing [1] throws
                             // into the outer catch.
-                            if (msg.StartsWith("CB2SSP_CITRIX_RECEIVER_GET_TOKEN"))
+                            if (msg.StartsWith("CB2SSP_OBROTRO_RECEIVER_GET_TOKEN"))
                             {
                                 var storeId = msg.Split(delimiterChars)[1];
 
@@ -409,7 +409,7 @@ namespace Dazzle.AppMonitor.Control
                                 // silence.
                                 if (!workspaces.Any())
                                 {
-                                    string cbmsg = JsonConvert.SerializeObject(new CBMessage() { ErrCode = 10, ErrMsg = "Citrix Browser AAAC cookie not available", NgsCookie = null });
+                                    string cbmsg = JsonConvert.SerializeObject(new CBMessage() { ErrCode = 10, ErrMsg = "Obrotro Browser AAAC cookie not available", NgsCookie = null });
                                     WriteDatatoPipe(pipe, cbmsg);
                                 }
                             }
@@ -439,7 +439,7 @@ namespace Dazzle.AppMonitor.Control
                     // emptied, so every client must register again to hear the next event.
                     foreach (KeyValuePair<CtxServerPipe, string> entry in SsoPipeDict)
                     {
-                        if (entry.Value == "SF2SSP_CITRIX_RECEIVER_REGISTER_NOTIFICATION")
+                        if (entry.Value == "SF2SSP_OBROTRO_RECEIVER_REGISTER_NOTIFICATION")
                         {
                             SFMessage sfMsg = new SFMessage();
                             sfMsg.Type = "SSP2SF_PRIMARY_STORE_CHANGED";
@@ -466,7 +466,7 @@ namespace Dazzle.AppMonitor.Control
                 {
                     foreach (KeyValuePair<CtxServerPipe, string> entry in SsoPipeDict)
                     {
-                        if (entry.Value == "SF2SSP_CITRIX_RECEIVER_REGISTER_NOTIFICATION")
+                        if (entry.Value == "SF2SSP_OBROTRO_RECEIVER_REGISTER_NOTIFICATION")
                         {
                             SFMessage sfMsg = new SFMessage();
                             sfMsg.Type = "SSP2SF_LOGOFF_RECEIVER";
@@ -571,13 +571,13 @@ namespace Dazzle.AppMonitor.Control
                 // ShareFile and endpoint-management access depend on the store's registered
                 // product list. ZTNA access depends only on whether some matching provider exposes
                 // an endpoints service.
-                case "SF2SSP_CITRIX_RECEIVER_GET_TOKEN":
+                case "SF2SSP_OBROTRO_RECEIVER_GET_TOKEN":
                     {
                         bStoreSecondaryToken = CheckServiceEntitlement(primaryStoreId, ShareFile);
                         break;
                     }
 
-                case "CEM2SSP_CITRIX_RECEIVER_GET_TOKEN":
+                case "CEM2SSP_OBROTRO_RECEIVER_GET_TOKEN":
                     {
                         bStoreSecondaryToken = CheckServiceEntitlement(primaryStoreId, XenMobile);
                         break;
@@ -611,7 +611,7 @@ namespace Dazzle.AppMonitor.Control
              bool bStoreSecondaryToken = false;
              try
              {
-                 var storePropertyPath = String.Format(@"Software\Citrix\Receiver\SR\Store\{0}\Properties", primaryStoreId);
+                 var storePropertyPath = String.Format(@"Software\Obrotro\Receiver\SR\Store\{0}\Properties", primaryStoreId);
                  using (RegistryKey regKey1 = Registry.CurrentUser.OpenSubKey(storePropertyPath))     
                      if (regKey1 != null && regKey1.GetValue(StoreProducts).ToString().ToLower().Contains(serviceName.ToLower()))
                          bStoreSecondaryToken = true;

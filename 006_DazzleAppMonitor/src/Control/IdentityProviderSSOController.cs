@@ -14,7 +14,7 @@ namespace Dazzle.AppMonitor.Control
         /// Installs a cookie transporter for the auth web view and forwards cookie changes to the
         /// browser helper. Each instance adds another subscription to the LoginFinished event.
         /// </summary>
-        private void Initialize(ICtxWebBrowser authWebView)
+        private void Initialize(IGalretiaWebBrowser authWebView)
         {
             CtxBrowserHelper.SetCookieTransporter(new BrowserLauncherHelper.CookieTransporter(authWebView));
             this.AuthCookieChanged += new EventHandler(CtxBrowserHelper.OnIDPCookieChanged);
@@ -22,7 +22,7 @@ namespace Dazzle.AppMonitor.Control
             Tracer.Launch.Trace("IdentityProviderSSOController initialized");
         }
 
-        public IdentityProviderSSOController(ICtxWebBrowser authWebView)
+        public IdentityProviderSSOController(IGalretiaWebBrowser authWebView)
         {
             Initialize(authWebView);
         }

@@ -28,9 +28,9 @@ namespace Dazzle.AppMonitor.Helper
     ///    </summary>
     public static bool IsLocalResourceForConfigMgr(IResource application)
     {
-      // Matches installed apps by CitrixId against the resource RID; no installed match means not
+      // Matches installed apps by ObrotroId against the resource RID; no installed match means not
       // local, whatever the config says.
-      var localApp = InstallAPI.InstalledApps.FirstOrDefault(a => a.CitrixId == application.RID);
+      var localApp = InstallAPI.InstalledApps.FirstOrDefault(a => a.ObrotroId == application.RID);
 
       if (localApp == null)
         return false;

@@ -84,7 +84,7 @@ namespace Dazzle.AppMonitor.Helper
 
       string installLocation = null;
       // Read from HKLM; returns null when the client is not installed or the value is absent.
-      using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Citrix\Install\ICA Client"))
+      using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Obrotro\Install\ICA Client"))
       {
         if (key != null)
         {

@@ -2,7 +2,7 @@ namespace Dazzle.AppMonitor.Helper
 {
   public enum AccessGateway
   {
-    CitrixNetScaler,
+    ObrotroNetScaler,
     MicrosoftActiveDirectoryFederationServices,
     EntraId,
   }

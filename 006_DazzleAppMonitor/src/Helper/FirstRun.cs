@@ -234,7 +234,7 @@ namespace Dazzle.AppMonitor.Helper
     static string binaryExist(string binaryName)
     {
       // build the path to the file
-      string userDesktop = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Citrix\SelfService");
+      string userDesktop = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Obrotro\SelfService");
       string binaryPath = Path.Combine(userDesktop, binaryName);
 
 
@@ -252,7 +252,7 @@ namespace Dazzle.AppMonitor.Helper
     static string directoryExist(string lang)
     {
       // build the path to the file
-      string userDesktop = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Citrix\SelfService");
+      string userDesktop = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Obrotro\SelfService");
       string directoryPath = Path.Combine(userDesktop, lang);
 
       if (Directory.Exists(directoryPath))
@@ -284,10 +284,10 @@ namespace Dazzle.AppMonitor.Helper
           int PreviousVersionInt = -1;
           // Is a default FTA, is an upgrade, is an old version, is not a new protocol construct and 
           //  even after upgrade from the old version the client was not in default FTA mode.
-          RegistryKey r = Registry.LocalMachine.OpenSubKey(@"Software\Citrix");
+          RegistryKey r = Registry.LocalMachine.OpenSubKey(@"Software\Obrotro");
           if(r == null)
           {
-            r = Registry.CurrentUser.OpenSubKey(@"Software\Citrix");
+            r = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro");
           }
           if (r != null)
           {
@@ -311,7 +311,7 @@ namespace Dazzle.AppMonitor.Helper
             }
           }
 
-          RegistryKey ftaRefreshKey = Registry.CurrentUser.OpenSubKey(@"Software\Citrix\FtaRefresh");
+          RegistryKey ftaRefreshKey = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\FtaRefresh");
           // condition1 PreviousVersionInt < 18 is for ignoring upgrade process from very latest version.
           // condition2 FTA refresh key does not exist, it can get created again in this case by the install process
           //            thus causing the check to be unreliable.
@@ -332,7 +332,7 @@ namespace Dazzle.AppMonitor.Helper
 
             deleteBinaries();
 
-            string userDesktop = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Citrix\SelfService");
+            string userDesktop = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Obrotro\SelfService");
             InstallUtils.NotifyShellOfUpdate();
             InstallUtils.NotifyShellOfUpdateRebrand(userDesktop);
           }

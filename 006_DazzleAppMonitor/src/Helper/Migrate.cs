@@ -96,9 +96,9 @@ namespace Dazzle.AppMonitor.Helper
                   partialId = partialId.Substring(0, c1) + "." + partialId.Substring(c1 + 1);
                 }
 
-                Possibles.Add("@@Citrix.MPS.App." + partialId);
-                Possibles.Add("@@Citrix.MPS.Desktop." + partialId);
-                Possibles.Add("@@Citrix.MPS.Doc." + partialId);
+                Possibles.Add("@@Obrotro.MPS.App." + partialId);
+                Possibles.Add("@@Obrotro.MPS.Desktop." + partialId);
+                Possibles.Add("@@Obrotro.MPS.Doc." + partialId);
 
                 // Case 39 - Workaround for PNA bug of stupid farm name removed
                 bool perFormLooseMatch = (options & MigrateToNewStoresOptions.LooseFarmNameMatch) == MigrateToNewStoresOptions.LooseFarmNameMatch;
@@ -107,9 +107,9 @@ namespace Dazzle.AppMonitor.Helper
                   // Inserts a space after every "Farm", e.g. "Farm1.Word" becomes "Farm 1.Word".
                   partialId = partialId.Replace("Farm", "Farm ");
 
-                  Possibles.Add("@@Citrix.MPS.App." + partialId);
-                  Possibles.Add("@@Citrix.MPS.Desktop." + partialId);
-                  Possibles.Add("@@Citrix.MPS.Doc." + partialId);
+                  Possibles.Add("@@Obrotro.MPS.App." + partialId);
+                  Possibles.Add("@@Obrotro.MPS.Desktop." + partialId);
+                  Possibles.Add("@@Obrotro.MPS.Doc." + partialId);
                 }
               }
 

@@ -6,6 +6,7 @@ using Dazzle.BaseClassLibrary.Shims;
 using Dazzle.Credentials;
 using Dazzle.Launcher;
 using Dazzle.Logger;
+using Dazzle.Model;
 using Application = System.Windows.Forms.Application;
 
 namespace Dazzle.AppMonitor.Helper

@@ -5,10 +5,7 @@ using System.Windows;
 using Dazzle.Logger;
 using Dazzle.AppMonitor.Control;
 using Dazzle.CustomMessageBox;
-using Dazzle.SSON;
-using Dazzle.SessionAgentModule.JWS;
 using Dazzle.AppMonitor.WpfUi.Windows;
-using Dazzle.WebModulesController;
 using Obrotro.Receiver.SelfService.ConfigMgr.Common;
 using Obrotro.Receiver.SelfService.ConfigMgr.Common.WorkspaceControl;
 

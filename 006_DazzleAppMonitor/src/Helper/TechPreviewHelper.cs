@@ -2,19 +2,14 @@ using System;
 using System.Windows;
 using System.Windows.Forms;
 using Dazzle.AppMonitor.Control;
-using Dazzle.BaseClassLibrary.Cert;
 using Dazzle.Logger;
 using Dazzle.Model;
 using System.IO;
 using Microsoft.Win32;
 using System.Diagnostics;
-using AmCredential.Model;
-using Citrix.DeliveryServicesClient.ObjectModel;
-using Citrix.DeliveryServices.Clients.AuthManager;
-using Citrix.DeliveryServices.Clients.Exceptions;
+using Obrotro.DeliveryServices.Clients.AuthManager;
 using Dazzle.BaseClassLibrary.Shims;
 using Dazzle.BaseClassLibrary;
-using Dazzle.AppMonitor.Presentation;
 
 namespace Dazzle.AppMonitor.Helper
 {
@@ -27,7 +22,7 @@ namespace Dazzle.AppMonitor.Helper
         try
         {
           // Purge any TechPreview subscription.
-          using (var rooSites = Registry.CurrentUser.OpenSubKey(@"Software\Citrix\Dazzle\Sites", true))
+          using (var rooSites = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Dazzle\Sites", true))
           {
             if (rooSites != null)
             {
@@ -59,7 +54,7 @@ namespace Dazzle.AppMonitor.Helper
           }
 
           // Purge any subscription cache
-          using (var key = Registry.CurrentUser.OpenSubKey(@"Software\Citrix\Dazzle", true))
+          using (var key = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Dazzle", true))
           {
             if (key != null)
             {
@@ -72,7 +67,7 @@ namespace Dazzle.AppMonitor.Helper
           Cleanup.CleanPrograms(true);
 
           // Remove any empty program shortcut folders
-          Cleanup.CleanEmptyDir(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "Citrix Dazzle"));
+          Cleanup.CleanEmptyDir(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "Obrotro Dazzle"));
         }
         catch (Exception ex)
         {

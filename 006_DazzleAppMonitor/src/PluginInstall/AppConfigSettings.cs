@@ -1,5 +1,4 @@
 using Dazzle.Logger;
-using Dazzle.Web;
 using System;
 using System.Collections.Generic;
 using System.Linq;
