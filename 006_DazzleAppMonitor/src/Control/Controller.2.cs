@@ -406,7 +406,7 @@ namespace Dazzle.AppMonitor.Control
    // Reconnect-on-refresh is used only when workspace control is supported, the OnStoreRefresh
    // flag is set, and background refresh is off. In that case the job jumps the high-priority
    // queue and refreshes through the reconnect path instead of a plain refresh.
-   if (Config.SupportWorkspaceControl && ((Config.WorkspaceControlReconnectMode & WorkspaceControlReconnectMode.OnStoreRefresh) == WorkspaceControlReconnectMode.OnStoreRefresh) && !Config.DoBackgroundRefresh)
+   if (Config.SupportWorkspaceControl && ((Config.WorkspaceControlReconnectMode & WhenToReconnectEnum.WhenToReconnectOnRefresh) == WhenToReconnectEnum.WhenToReconnectOnRefresh) && !Config.DoBackgroundRefresh)
    {
     Action reconnectAndRefreshAction = () =>
     {

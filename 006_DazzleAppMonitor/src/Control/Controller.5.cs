@@ -317,7 +317,7 @@ namespace Dazzle.AppMonitor.Control
 			Tracer.Misc.Trace($"There are {providers.Count} providers");
 			// The Run entry exists only when there is at least one store, workspace control is on,
 			// and the reconnect-at-logon flag is set; in any other case it is removed.
-			if (providers.Count > 0 && Config.SupportWorkspaceControl && (Config.WorkspaceControlReconnectMode & WorkspaceControlReconnectMode.ReconnectAppsAtUserLogon) == WorkspaceControlReconnectMode.ReconnectAppsAtUserLogon) {
+			if (providers.Count > 0 && Config.SupportWorkspaceControl && (Config.WorkspaceControlReconnectMode & WhenToReconnectEnum.WhenToReconnectOnLogin) == WhenToReconnectEnum.WhenToReconnectOnLogin) {
 				try {
 					var rkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RunKey, true);
 					using (rkey)

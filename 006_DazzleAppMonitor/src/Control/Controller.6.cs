@@ -423,7 +423,7 @@ namespace Dazzle.AppMonitor.Control
             Tracer.Misc.Trace("Desktop Lock: Desktop available {0}", resourceToLaunch.FriendlyName);
             IList<string> tokenized = Utils.Tokenize( resourceToLaunch.LaunchCommandLine );
 
-            Dazzle.Launcher.Program.LaunchStatus status = Dazzle.Launcher.Program.LaunchStatus.Success;
+            Dazzle.Launcher.Program.LaunchStatus status = Dazzle.Launcher.Program.LaunchStatus.Succeeded;
             int retryCount = 0;
             // Tries at least once. A Failure result is retried until LiveInLaunchFailureRetries
             // attempts have been made, with a 10 second pause before each retry. With 3 retries
@@ -450,9 +450,9 @@ namespace Dazzle.AppMonitor.Control
                                          null,
                                          tranasctionId, "",false );
                 ++retryCount;
-            } while( status == Dazzle.Launcher.Program.LaunchStatus.Failure && retryCount < Config.LiveInLaunchFailureRetries );
+            } while( status == Dazzle.Launcher.Program.LaunchStatus.Failed && retryCount < Config.LiveInLaunchFailureRetries );
 
-            if( status == Dazzle.Launcher.Program.LaunchStatus.Success )
+            if( status == Dazzle.Launcher.Program.LaunchStatus.Succeeded )
             {
                 Tracer.Misc.Trace("Desktop Lock: launch succeeded");
                 using( EventWaitHandle signalEvent = new EventWaitHandle( false, EventResetMode.ManualReset, "DesktopLockWaitForEngine" ) )

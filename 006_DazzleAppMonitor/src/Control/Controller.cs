@@ -370,7 +370,7 @@ namespace Dazzle.AppMonitor.Control {
                             Action<Dazzle.Model.IProvider> logOffAction = null;
                             // Workspace-control reconnect applies only to launch-time reconnect
                             // mode, and not to resources served from the web cache.
-                            if (Config.SupportWorkspaceControl && (Config.WorkspaceControlReconnectMode & WorkspaceControlReconnectMode.OnLaunch) == WorkspaceControlReconnectMode.OnLaunch && !resource.IsFromWebCache)
+                            if (Config.SupportWorkspaceControl && (Config.WorkspaceControlReconnectMode & WhenToReconnectEnum.WhenToReconnectOnLaunch) == WhenToReconnectEnum.WhenToReconnectOnLaunch && !resource.IsFromWebCache)
                             {
                                 Dazzle.Model.IProvider reconnectedProvider = null;
 
@@ -434,7 +434,7 @@ namespace Dazzle.AppMonitor.Control {
                                 storebrowseUrl = launchAction;
                             }
 
-                            var launchStatus = Dazzle.Launcher.Program.LaunchStatus.SUCCESS;
+                            var launchStatus = Dazzle.Launcher.Program.LaunchStatus.Succeeded;
 
                             // start CEB if ICA file is for it
                             if (resource.RID != null && resource.RID.Contains("00000000-0000-0000-0000-9.Workspace.Browser"))
@@ -445,8 +445,8 @@ namespace Dazzle.AppMonitor.Control {
                                 Dazzle.BrowserLauncher.LaunchStatus ceb_launchStatus = Dazzle.BrowserLauncher.CtxBrowserHelper.LaunchBrowserInStandaloneMode();
 
                                 // record ceb launch status to server
-                                if (ceb_launchStatus == Dazzle.BrowserLauncher.LaunchStatus.SUCCESS
-                                    || ceb_launchStatus == Dazzle.BrowserLauncher.LaunchStatus.ALREADY_RUNNING)
+                                if (ceb_launchStatus == Dazzle.BrowserLauncher.LaunchStatus.LaunchedWithEnterpriseBrowser
+                                    || ceb_launchStatus == Dazzle.BrowserLauncher.LaunchStatus.LaunchedWithAlreadyRunningEnterpriseBrowser)
                                 {
                                     // The launch is recorded off the calling thread for both a new
                                     // start and an already running browser.
@@ -457,9 +457,9 @@ namespace Dazzle.AppMonitor.Control {
                                 }
 
                                 // report the launch as failed when the identity no longer validates
-                                if (ceb_launchStatus == Dazzle.BrowserLauncher.LaunchStatus.INVALID_IDENTITY)
+                                if (ceb_launchStatus == Dazzle.BrowserLauncher.LaunchStatus.Failure)
                                 {
-                                    launchStatus = Dazzle.Launcher.Program.LaunchStatus.FAIL;
+                                    launchStatus = Dazzle.Launcher.Program.LaunchStatus.Failed;
                                 }
                             }
                             else
@@ -471,12 +471,12 @@ namespace Dazzle.AppMonitor.Control {
 
                             // The remote side reports the app gone, so it is unsubscribed here
                             // without a server round trip.
-                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.RESOURCE_UNAVAILABLE)
+                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.FailedRemoveResource)
                             {
                                 UnsubscribeLocally(resource);
                             }
 
-                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.UNVERIFIED_SSPCONNECTION)
+                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.AuthProtocolError)
                             {
                                 Tracer.Launch.Trace("Auth Protocol occur. Switching to error view.");
                                 // An auth-protocol failure switches to the error view and ends
@@ -489,7 +489,7 @@ namespace Dazzle.AppMonitor.Control {
                             // A successful launch of a disabled or removed app means local state
                             // is stale, so its provider is refreshed. Otherwise only the
                             // connection status is queued at low priority.
-                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.SUCCESS && resource != null
+                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.Succeeded && resource != null
                                 && (Dazzle.Model.SubscriptionStateUtils.IsDisabled(resource.State)
                                     || Dazzle.Model.SubscriptionStateUtils.IsRemovedFromProvider(resource.State)))
                             {
@@ -503,7 +503,7 @@ namespace Dazzle.AppMonitor.Control {
 
                             // The pre-launch state is marked only on SUCCESS. Other statuses let
                             // it run again.
-                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.SUCCESS && resource != null && resource.IsPreLaunchResource)
+                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.Succeeded && resource != null && resource.IsPreLaunchResource)
                             {
                                 //setPrelaunchresource state as true when white listed app is launched
                                 Tracer.Launch.Trace("Controller::The prelaunch resource has been launched successfully");

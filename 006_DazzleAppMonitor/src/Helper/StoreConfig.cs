@@ -53,7 +53,7 @@ namespace Dazzle.AppMonitor.Helper
                 }
                 else
                 {
-                    MerchServerConfig.ProcessMerchandisingServerConfigUpdate(configStr);
+                    MerchServerConfig.ProcessMerchandisingServerConfigUpdate(configStr, true);
                 }
             }
         }
@@ -720,7 +720,8 @@ namespace Dazzle.AppMonitor.Helper
                 RefreshMode.IncludeNonNetscaler,
                 (Program.AgIgnoreCmdLine && ((Config.SelfServiceFlags & 1) != 0)) ? CredUIMode.Disallow : CredUIMode.Prompt,
                 postRefreshAction,
-                storesToRefresh);
+                storesToRefresh,
+                UserIntent.Automatic);
         }
 
         //Manually Added state of Provider should not be considered if account
