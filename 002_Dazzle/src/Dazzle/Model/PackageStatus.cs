@@ -6,6 +6,7 @@ namespace Dazzle.Model
     public enum PackageStatus
     {
         NotInstalled,
-        NeedsSync
+        NeedsSync,
+        Installed
     }
 }

@@ -1,0 +1,140 @@
+using System;
+using Dazzle.Logger;
+using Dazzle.Model;
+
+namespace Dazzle.AppMonitor.Control
+{
+    /// <summary>
+    /// Subscribes and unsubscribes resources on the background job list: with the store, and
+    /// locally (the installed shortcuts and registration). IsSelected and NeedsUninstall mark a
+    /// resource while its change is pending.
+    /// </summary>
+    public static class SubscriptionsController
+    {
+        private static IWritableGlobalState _state;
+        private static IBackgroundJobList _jobList;
+        private static WorkflowProcessor _workflowProcessor;
+
+        public static void Populate(IWritableGlobalState state, IDispatcher dispatcher, IPackageDownloader packageDownloader,
+            IBackgroundJobList jobList, WorkflowProcessor workflowProcessor)
+        {
+            _state = state;
+            _jobList = jobList;
+            _workflowProcessor = workflowProcessor;
+        }
+
+        /// <summary>
+        /// Subscribes with the store (with its workflow data, if it asks for any), installs, then
+        /// runs onComplete.
+        /// </summary>
+        public static void Subscribe(IResource resource, Action onComplete)
+        {
+            resource.SetFlag(SubscriptionState.IsSelected);
+            _jobList.AddToHighPriorityQueue("Subscribe " + resource.FriendlyName, () =>
+            {
+                try
+                {
+                    resource.Subscribe(_workflowProcessor.GetWorkflowData(resource), true);
+                    if (resource.State.IsLogicallySubscribed())
+                    {
+                        resource.Install(true, true);
+                    }
+                }
+                catch (Exception e)
+                {
+                    Tracer.Controller.Error(e, "Subscribe {0} failed", resource);
+                }
+                finally
+                {
+                    resource.ClearFlag(SubscriptionState.IsSelected);
+                }
+                onComplete?.Invoke();
+            });
+        }
+
+        /// <summary>
+        /// Unsubscribes with the store, then removes the local footprint.
+        /// </summary>
+        public static void Unsubscribe(IResource resource)
+        {
+            resource.SetFlag(SubscriptionState.NeedsUninstall);
+            _jobList.AddToHighPriorityQueue("Unsubscribe " + resource.FriendlyName, () =>
+            {
+                try
+                {
+                    resource.Unsubscribe(true);
+                    UnsubscribeLocally(resource);
+                }
+                catch (Exception e)
+                {
+                    Tracer.Controller.Error(e, "Unsubscribe {0} failed", resource);
+                }
+                finally
+                {
+                    resource.ClearFlag(SubscriptionState.NeedsUninstall);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Installs a resource the store already has subscribed, without asking the store.
+        /// </summary>
+        public static void SubscribeLocallyInBackground(IResource resource)
+        {
+            _jobList.AddToLowPriorityQueueOrReorder("Subscribe locally " + resource.FriendlyName, () =>
+            {
+                resource.MarkRequestedSubscriptionWithPlugin();
+                resource.Install(true, false);
+            });
+        }
+
+        /// <summary>
+        /// Removes the resource's local footprint and marks it not subscribed here.
+        /// </summary>
+        public static void UnsubscribeLocally(IResource resource)
+        {
+            if (resource.LocalRegistryKey != null)
+            {
+                Dazzle.Install.Uninstaller.UnInstall(new[] { resource.LocalRegistryKey });
+                resource.LocalRegistryKey = null;
+            }
+            ResourceSubscriptionStateUtils.MarkNotSubscribed(resource);
+        }
+
+        public static void UnsubscribeLocallyInBackground(IResource resource)
+        {
+            _jobList.AddToLowPriorityQueueOrReorder("Unsubscribe locally " + resource.FriendlyName, () => UnsubscribeLocally(resource));
+        }
+    }
+
+    /// <summary>
+    /// Gives the store the data its subscription workflow asks for, through the user interface.
+    /// </summary>
+    public class WorkflowProcessor
+    {
+        private readonly WorkflowUserInterface userInterface;
+
+        public WorkflowProcessor(WorkflowUserInterface userInterface)
+        {
+            this.userInterface = userInterface;
+        }
+
+        /// <summary>
+        /// No store here asks for workflow data (a request form): none is given.
+        /// </summary>
+        public ISubscriptionData GetWorkflowData(IResource resource)
+        {
+            return null;
+        }
+    }
+
+    public class WorkflowUserInterface
+    {
+        private readonly IWritableGlobalState state;
+
+        public WorkflowUserInterface(IWritableGlobalState state)
+        {
+            this.state = state;
+        }
+    }
+}
