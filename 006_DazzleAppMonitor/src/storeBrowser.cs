@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using Dazzle.AppMonitor.Control;
 using Analytics;
-using Dazzle.AppMonitor.LaunchManager;
-using Dazzle.BaseClassLibrary.Utility.ObjectGraphProcessor.VectorObjects;
 using Dazzle.BaseClassLibrary.Utility;
 using System.Linq;
 

@@ -19,7 +19,6 @@ using Dazzle.LaunchUtils;
 using Dazzle.AppMonitor.Control;
 using Dazzle.AppMonitor.Helper;
 using Image = System.Windows.Controls.Image;
-using Obrotro.Receiver.SelfService;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 namespace Dazzle.AppMonitor.WpfUi

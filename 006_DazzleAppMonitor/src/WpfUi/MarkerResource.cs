@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Dazzle.Model;
-using InstallerLibDotNet;
-using InstallerLibDotNet.Extensions;
 using Dazzle.Logger;
 
 namespace Dazzle.AppMonitor.WpfUi

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
-using Dazzle.AppMonitor.WpfUi.Converters;
 using Dazzle.Logger;
 using Dazzle.Model;
 

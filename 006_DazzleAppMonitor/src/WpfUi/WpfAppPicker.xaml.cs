@@ -14,9 +14,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Resources;
 using System.Windows.Threading;
 using AccountConfig;
-using BaseClassLibrary;
 using Browsers;
-using ObrotroReceiverAnalytics;
 using Dazzle.AppMonitor;
 using Dazzle.AppMonitor.CLSync;
 using Dazzle.AppMonitor.Control;
@@ -26,32 +24,17 @@ using Dazzle.AppMonitor.WpfUi.UserControls;
 using Dazzle.AppMonitor.WpfUi.Web;
 using Dazzle.AppMonitor.WpfUi.Windows.EditFarms;
 using Dazzle.BaseClassLibrary;
-using Dazzle.BaseClassLibrary.ReceiverControl;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.BaseClassLibrary.UserActivityMonitor;
 using Dazzle.Browsers;
 using Dazzle.DeliveryServicesClient;
 using Dazzle.Logger;
 using Dazzle.Model;
-using Dazzle.ResourceProvider.An;
-using Dazzle.ResourceProvider.FaaS.Model.Account;
-using Dazzle.ResourceProvider.Sf;
-using Dazzle.Sharefile;
-using DazzleConfig;
-using DesktopLockUI;
-using Installer;
-using LaunchUtils;
-using Microsoft.Toolkit.Uwp.Notifications;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
-using PreLaunchConfig;
-using SelfService.WPFUI.Resources;
 using SentryCrashReportingHelper;
 using SSPUtility;
-using ToastNotificationLibrary;
-using UtilityDotNet.Stubs;
 using static Dazzle.AppMonitor.Helper.NativeMethods;
-using static Installer.Installer;
 using PushNotificationController;
 
 namespace Dazzle.AppMonitor.WpfUi
@@ -297,7 +280,7 @@ namespace Dazzle.AppMonitor.WpfUi
         {
             InitializeComponent();
 
-            browserFactory = new CTXBrowserFactory();
+            browserFactory = new GALRETIABrowserFactory();
             _browserEnvironment = browserFactory.GetBrowserEnvironment();
             _browserEnvironment.Initialize();
             _browserEnvironment.onBrowserRestartRequested += OnBrowserRestartRequested;
@@ -447,7 +430,7 @@ namespace Dazzle.AppMonitor.WpfUi
             try
             {
                 //Cleaning up all Edge Runtime instance allocated to the Processs.
-                var browsers = new ICtxWebBrowser[]
+                var browsers = new IGalretiaWebBrowser[]
                     {
                         webModulesController?.Aml?.AuthmanliteLoginView,
                         WebRoot?.WebUIView,
@@ -456,7 +439,7 @@ namespace Dazzle.AppMonitor.WpfUi
                         webModulesController?.AccountConfig?.AccountConfigView,
                         customPortalController?.mainView
                     };
-                foreach (ICtxWebBrowser browser in browsers)
+                foreach (IGalretiaWebBrowser browser in browsers)
                 {
                     
                     browser?.CloseBrowser();
@@ -1344,12 +1327,12 @@ namespace Dazzle.AppMonitor.WpfUi
                 {Grids.CustomPortalGrid, CustomPortalPanel},
             };
 
-            Dictionary<Grids, ICtxWebBrowser[]> allWebview = new Dictionary<Grids, ICtxWebBrowser[]>
+            Dictionary<Grids, IGalretiaWebBrowser[]> allWebview = new Dictionary<Grids, IGalretiaWebBrowser[]>
             {
-                {Grids.AMLLoginGrid, new ICtxWebBrowser[] { webModulesController?.Aml?.AuthmanliteLoginView } },
-                {Grids.WindowGrid, new ICtxWebBrowser[]{ WebRoot?.WebUIView, WebRoot?.SignInView, WebRoot?.LoadingView } },
-                {Grids.WebModuleGrid, new ICtxWebBrowser[] { webModulesController?.AccountConfig?.AccountConfigView } },
-                {Grids.CustomPortalGrid, new ICtxWebBrowser[]{ customPortalController?.mainView } }
+                {Grids.AMLLoginGrid, new IGalretiaWebBrowser[] { webModulesController?.Aml?.AuthmanliteLoginView } },
+                {Grids.WindowGrid, new IGalretiaWebBrowser[]{ WebRoot?.WebUIView, WebRoot?.SignInView, WebRoot?.LoadingView } },
+                {Grids.WebModuleGrid, new IGalretiaWebBrowser[] { webModulesController?.AccountConfig?.AccountConfigView } },
+                {Grids.CustomPortalGrid, new IGalretiaWebBrowser[]{ customPortalController?.mainView } }
             };
 
             // Only the first browser of each grid decides which grid is in front. A grid whose

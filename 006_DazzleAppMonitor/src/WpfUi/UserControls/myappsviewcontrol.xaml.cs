@@ -1,6 +1,4 @@
-using Dazzle.AppMonitor.Clients;
 using Dazzle.AppMonitor.Control;
-using Dazzle.AppMonitor.Dialogs;
 using Dazzle.AppMonitor.WpfUi.UserControls;
 using Dazzle.AppMonitor.WpfUi.ViewModel;
 using Dazzle.AppMonitor.WpfUi.WpfUtils;
@@ -16,7 +14,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using casing = Dazzle.AppMonitor.WpfUi.WpfUtils.AutomationPropertyCasingUtils;
 
 namespace Dazzle.AppMonitor.WpfUi.UserControls
 {

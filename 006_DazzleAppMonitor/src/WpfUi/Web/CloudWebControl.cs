@@ -8,9 +8,6 @@ using System.Timers;
 using Dazzle.BaseClassLibrary;
 using Dazzle.Logger;
 using Dazzle.Model;
-using Dazzle.AppMonitor.Control.Analytics;
-using Dazzle.BaseClassLibrary.Util;
-using static Citrix.GroupPolicy.Accessors.ConfigKey.Receiver;
 
 namespace Dazzle.AppMonitor.WpfUi.Web
 {
@@ -67,6 +64,14 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             {
                 AuthenticateAndLoadWebUI(cachedResourcesAvailable);
             }
+        }
+
+        /// <summary>
+        /// Whether the store page and its browser can be set up for a quick launch of this store.
+        /// </summary>
+        public bool CanLoadAnthemdAndDazzlingMod(IProvider provider)
+        {
+            return provider != null;
         }
 
         public void OnUnloadWebPage()

@@ -11,7 +11,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Management;
-using System.Management.Automation;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Xml;
@@ -64,7 +63,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         private static readonly string SysnativePath = Environment.ExpandEnvironmentVariables(@"%SystemRoot%\Sysnative");
         private static readonly string WhitelistProgramsFolder = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)
-        ) + @"\Citrix\Whitelist Programs";
+        ) + @"\Obrotro\Whitelist Programs";
         /// <summary>
         /// This static field is set when the type is first used, and it reads DefaultIconPath.
         /// Static fields start in the order they are written, so DefaultIconPath must stay declared

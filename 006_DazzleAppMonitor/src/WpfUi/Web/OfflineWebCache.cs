@@ -9,7 +9,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
     using Dazzle.Logger;
     using Dazzle.Model;
     using Dazzle.Model.Authentication;
-    using Citrix.DeliveryServices.Clients.AuthManager;
+    using Obrotro.DeliveryServices.Clients.AuthManager;
     using System.Threading;
     using System.IO;
     

@@ -3,7 +3,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
     using Dazzle.AppMonitor.Control;
     using Dazzle.AppMonitor.Helper.EventListener;
     using Dazzle.BaseClassLibrary;
-    using Dazzle.BaseClassLibrary.Analytics.GAEvents;
+    using static Dazzle.BaseClassLibrary.Analytics.GAEvents;
     using Dazzle.Logger;
     using Dazzle.Model;
     using Dazzle.ResourceProvider;
@@ -310,6 +310,14 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         public bool CanOfflineLoadContinue(bool cachedResourcesAvailable, OfflineBannerReason reason = OfflineBannerReason.Disconnected, bool updateGoOnline = true)
         {
             return false;
+        }
+
+        /// <summary>
+        /// Whether the store page and its browser can be set up for a quick launch of this store.
+        /// </summary>
+        public bool CanLoadAnthemdAndDazzlingMod(IProvider provider)
+        {
+            return provider != null;
         }
 
         /// <summary>

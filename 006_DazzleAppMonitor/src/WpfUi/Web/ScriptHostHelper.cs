@@ -1,12 +1,7 @@
 namespace Dazzle.AppMonitor.WpfUi.Web
 {
-    using Obrotro.AuthManager;
     using Dazzle.AppMonitor.Control;
-    using Dazzle.AppMonitor.Core;
-    using Dazzle.AppMonitor.HTTP;
     using Dazzle.BaseClassLibrary;
-    using Dazzle.BaseClassLibrary.DeviceProperties;    
-    using Dazzle.DesktopLockUI;
     using Dazzle.Logger;
     using Dazzle.Model;
     using Dazzle.ResourceProvider;

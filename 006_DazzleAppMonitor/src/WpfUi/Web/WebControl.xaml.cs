@@ -20,14 +20,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Analytics;
-using Dazzle.UtilityDotNet;
 using Dazzle.LaunchUtils;
 using System.Net.NetworkInformation;
 using SentryCrashReportingHelper;
 using System.Text;
-using Dazzle.BaseClassLibrary.Utils.Utils;
 using Dazzle.AppMonitor.WpfUi.UserControls;
-using Obrotro.Receiver.SelfService.ConfigMgr.Communication;
 using Dazzle.ResourceProvider;
 using Dazzle.AppMonitor.Helper;
 using Microsoft.Win32;
@@ -121,7 +118,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         const string schamaType = "https";
         const int rowNumber = 1;
         const double widthSize = 658.0;
-        CTXBrowserFactory ViewFactory;
+        GALRETIABrowserFactory ViewFactory;
         WpfAppPicker _Window;
         bool explicitRefresh = false;
 
@@ -213,7 +210,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         #region Constructor
         public WebControl()
         {
-            ViewFactory = new CTXBrowserFactory();
+            ViewFactory = new GALRETIABrowserFactory();
             InitializeComponent();
             waitforRefreshToComplete = new ManualResetEvent(false);
             this.Loaded += new RoutedEventHandler(this.OnLoaded);
@@ -262,7 +259,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
 
         private void OnAuthProtocolError()
         {
-            if (providerWebControl?.CanOfflineLoadContinue(Provider.OfflineWebStoreReady, GAEvents.OfflineBannerReason.PRESENTER, offlineSwitchForced: true) == false)
+            if (providerWebControl?.CanOfflineLoadContinue(Provider.OfflineWebStoreReady, GAEvents.OfflineBannerReason.PRESENTER, updateGoOnline: true) == false)
             {
                 Tracer.Web.Block("Offline Load conditions are not met, switching to error page");
                 Controller.SafeWpfDispatcherInvoke(() =>
@@ -277,7 +274,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             get { return _Window; }
         }
 
-        private void SetDocHostUIHandler(ICtxWebBrowser wc)
+        private void SetDocHostUIHandler(IGalretiaWebBrowser wc)
         {
             try
             {

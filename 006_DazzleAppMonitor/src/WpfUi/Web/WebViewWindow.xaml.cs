@@ -7,7 +7,6 @@ using Dazzle.AppMonitor.WpfUi;
 using Dazzle.Browsers;
 using Dazzle.Logger;
 using Browsers;
-using AccountConfig.Store.Contract.AppMonObject;
 using System.Web;
 
 namespace Dazzle.AppMonitor.WpfUi.Web
@@ -17,7 +16,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
     /// </summary>
     public partial class WebViewWindow : Window
     {
-        private CTXBrowserFactory browserFactory;
+        private GALRETIABrowserFactory browserFactory;
         private bool popupAllowed;
 
         public WebViewWindow(IBrowserEnvironment browserEnvironment, int dwHeight, int dwWidth)
@@ -25,7 +24,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             InitializeComponent();
             Height = dwHeight;
             Width = dwWidth;
-            browserFactory = new CTXBrowserFactory();
+            browserFactory = new GALRETIABrowserFactory();
             webBrowser = browserFactory.GetBrowser(browserEnvironment, "popUpView", (BrowserOptions)null);
             BrowserGrid.Children.Add(webBrowser.GetUIElement);
             Title = AMResource.Title_Preview;
@@ -34,7 +33,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             SetWindowTitleWhenAvailable();
         }
 
-        private void OnTitleChangedEventArgs(object sender, CustomEventHandler.CtxDocumentTitleChangedEventArgs e)
+        private void OnTitleChangedEventArgs(object sender, Dazzle.Browsers.CustomEventHandler.CtxDocumentTitleChangedEventArgs e)
         {
             string _tnfoTitle = e.NewValue.ToString();
             // A blank page title falls back to the preview title, so the window never shows an

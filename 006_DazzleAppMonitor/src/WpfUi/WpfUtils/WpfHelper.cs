@@ -1,6 +1,3 @@
-using Obrotro.Console.CommonControls.Dialogs;
-using Obrotro.Console.CommonControls.Windows.Controls;
-using Obrotro.Console.CommonControls.Windows.Styles;
 using Dazzle.AppMonitor.Control;
 using Dazzle.AppMonitor.WpfUi.Web;
 using Dazzle.AppMonitor.WpfUi.Windows;

@@ -33,7 +33,8 @@ namespace Dazzle.BaseClassLibrary.Analytics
             ClickedTry,
             UserCancelled,
             AuthDomainChange,
-            PRESENTER
+            PRESENTER,
+            Disconnected
         }
 
         public const string CATEGORY_STORE = "store";
