@@ -11,6 +11,8 @@ namespace Dazzle.AppMonitor.WpfUi
     /// </summary>
     public class MarkerResource : ResourceProvider.ResourceBase, IComparable<MarkerResource>, IMarker
     {
+        public IMarker Marker { get; set; }
+
         public MarkerResource(string text)
         {
             FriendlyName = text;

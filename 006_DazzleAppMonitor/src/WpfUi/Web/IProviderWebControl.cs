@@ -59,6 +59,15 @@ namespace Dazzle.AppMonitor.WpfUi.Web
     }
 
     /// <summary>
+    /// The user's answer to the downloads-in-progress warning.
+    /// </summary>
+    public enum CancelOptions
+    {
+        Cancel,
+        CloseWindow
+    }
+
+    /// <summary>
     /// The callbacks the store page reaches through window.external.
     /// </summary>
     public interface IWebUICallbacks
