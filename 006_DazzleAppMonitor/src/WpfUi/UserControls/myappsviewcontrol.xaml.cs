@@ -28,6 +28,22 @@ namespace Dazzle.AppMonitor.WpfUi.UserControls
             }
         }
 
+        /// <summary>
+        /// The picker's view model, which the control gets as its data context.
+        /// </summary>
+        public RuntimeViewModel ViewModel
+        {
+            get { return DataContext as RuntimeViewModel; }
+        }
+
+        /// <summary>
+        /// Drops a data context set on the control itself, so it takes the picker's.
+        /// </summary>
+        private void ClearDesignTimeData()
+        {
+            ClearValue(DataContextProperty);
+        }
+
         public MyAppsViewControl()
             : base()
         {

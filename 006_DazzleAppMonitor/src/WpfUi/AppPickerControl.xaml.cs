@@ -1,0 +1,39 @@
+using System;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace Dazzle.AppMonitor.WpfUi
+{
+    /// <summary>
+    /// The native picker: search box, search results, My Apps and the canvases the flying icons
+    /// cross.
+    /// </summary>
+    public partial class AppPickerControl : UserControl, IDisposable
+    {
+        public AppPickerControl()
+        {
+            InitializeComponent();
+        }
+
+        public RuntimeViewModel ViewModel
+        {
+            get { return DataContext as RuntimeViewModel; }
+            set { DataContext = value; }
+        }
+
+        public void setGreenBubbleBackground()
+        {
+            LayoutRoot.Background = (Brush)Resources["GreenBubbleBackground"];
+        }
+
+        public void setX1Background()
+        {
+            LayoutRoot.Background = (Brush)Resources["X1Background"];
+        }
+
+        public void Dispose()
+        {
+            DataContext = null;
+        }
+    }
+}
