@@ -12,7 +12,6 @@ using Dazzle.Model;
 using Dazzle.ResourceProvider;
 using Microsoft.Win32;
 using System.Xml;
-using Obrotro.Receiver.SelfService.ConfigMgr.Common.MerchandisingServer;
 using Dazzle.AppMonitor.WpfUi.Windows;
 
 namespace Dazzle.AppMonitor.Helper

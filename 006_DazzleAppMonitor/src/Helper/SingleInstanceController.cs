@@ -6,8 +6,6 @@ using Dazzle.Logger;
 using Dazzle.AppMonitor.Control;
 using Dazzle.CustomMessageBox;
 using Dazzle.AppMonitor.WpfUi.Windows;
-using Obrotro.Receiver.SelfService.ConfigMgr.Common;
-using Obrotro.Receiver.SelfService.ConfigMgr.Common.WorkspaceControl;
 
 namespace Dazzle.AppMonitor.Helper
 {
