@@ -261,7 +261,7 @@ namespace Dazzle.AppMonitor
             {
                 // Only the first run always syncs; later ones need at least one refreshed provider
                 // that succeeded, and a null list means all state providers are checked.
-                if (!haveRunSync || (providersRefreshed ?? Controller.State.Providers).Any(p => p.LastRefreshStatus == LastRefreshStatus.Success))
+                if (!haveRunSync || (providersRefreshed ?? Controller.State.Providers).Any(p => p.LastRefreshStatus == LastRefreshStatus.LastOK))
                 {
                     // Do a sync check for any resources available for update to be backward compatible...
                     haveRunSync = true;
@@ -324,7 +324,7 @@ namespace Dazzle.AppMonitor
                         ShowDialogs(UserRequestedWindow.None, removed, updatesAvail, approveAvail, denyAvail);
                     }
                 }
-                else if (MainState.CurrentUiState == UIState.StateIdle)
+                else if (MainState.CurrentUiState == UIState.Idle)
                 {
                     // Otherwise put up the bubble if appropriate
                     if (!Config.DontWarnOfRemovedResources)
@@ -371,7 +371,7 @@ namespace Dazzle.AppMonitor
                     // Else silently force uninstall.
                     else if (Config.SilentlyUninstallRemovedResources)
                     {
-                        Controller.SetUIState(UIState.StateShowingApps);
+                        Controller.SetUIState(UIState.OpenAppPicker);
                         ShowDialogs(UserRequestedWindow.None);
                     }
                 }
@@ -395,7 +395,7 @@ namespace Dazzle.AppMonitor
         /// </summary>
         private void RefreshTimerTick(object sender, EventArgs e)
         {
-            if (!Config.DualPlugin && MainState.CurrentUiState == UIState.StateIdle)
+            if (!Config.DualPlugin && MainState.CurrentUiState == UIState.Idle)
             {
                 if (Config.DisablePoll)
                 {
@@ -414,7 +414,7 @@ namespace Dazzle.AppMonitor
             // If clicked on updates bubble, take the user's response as indicating interest in upgrading, so open the updates dialog
             if (MainState.CurrentUiState == UIState.StateShowingBubble)
             {
-                Controller.SetUIState(UIState.StateShowingApps);
+                Controller.SetUIState(UIState.OpenAppPicker);
                 // Clicking the bubble opens the dialogs at once and snoozes further bubbles for
                 // BubbleSuppressPeriod.
                 Suppress = DateTime.Now + Config.BubbleSuppressPeriod;
@@ -495,7 +495,7 @@ namespace Dazzle.AppMonitor
 
             if (MainState.CurrentUiState != UIState.StateShowingWorkspace && MainState.CurrentUiState != UIState.ConfigLiveInDesktop)
             {
-               Controller.SetUIState(UIState.StateShowingApps);
+               Controller.SetUIState(UIState.OpenAppPicker);
             }
 
             try
@@ -507,8 +507,8 @@ namespace Dazzle.AppMonitor
                     bool noStores = ShowNoStoresMessage(userRequestedAppPicker, true);
                     if (noStores)
                     {
-                        if (MainState.CurrentUiState == UIState.StateShowingApps)
-                            Controller.SetUIState(UIState.StateIdle);
+                        if (MainState.CurrentUiState == UIState.OpenAppPicker)
+                            Controller.SetUIState(UIState.Idle);
                         return;
                     }
                     // Dialogs show only for background or workspace triggers; an explicit picker
@@ -519,27 +519,27 @@ namespace Dazzle.AppMonitor
                         // and state goes back to idle if it is still ShowingApps.
                         if (ShowRemoveDeletedOrRevokedApps(deletedOrRevokedResources))
                         {
-                            if (MainState.CurrentUiState == UIState.StateShowingApps)
-                                Controller.SetUIState(UIState.StateIdle);
+                            if (MainState.CurrentUiState == UIState.OpenAppPicker)
+                                Controller.SetUIState(UIState.Idle);
                             return;
                         }
                         if (Config.ShowApprovedAppDialog && ShowApprovedApps(userRequestedAppPicker, newlyApproved))
                         {
-                            if (MainState.CurrentUiState == UIState.StateShowingApps)
-                                Controller.SetUIState(UIState.StateIdle);
+                            if (MainState.CurrentUiState == UIState.OpenAppPicker)
+                                Controller.SetUIState(UIState.Idle);
                             return;
                         }
                         if (Config.ShowDeniedAppDialog && ShowDeniedApps(userRequestedAppPicker, newlyDenied))
                         {
-                            if (MainState.CurrentUiState == UIState.StateShowingApps)
-                                Controller.SetUIState(UIState.StateIdle);
+                            if (MainState.CurrentUiState == UIState.OpenAppPicker)
+                                Controller.SetUIState(UIState.Idle);
                             return;
                         }
                         if (Config.ShowUpdatedAppDialog && ShowUpdatedApps(userRequestedAppPicker, updatedResources))
                         {
                             // If updates being stashed, we need to restore the state at this point
-                            if (MainState.CurrentUiState == UIState.StateShowingApps)
-                                Controller.SetUIState(UIState.StateIdle);
+                            if (MainState.CurrentUiState == UIState.OpenAppPicker)
+                                Controller.SetUIState(UIState.Idle);
                             return;
                         }
                     }
@@ -558,11 +558,11 @@ namespace Dazzle.AppMonitor
                         // Do the right thing if the user asks for the app picker, and don't close until the user tells us to
                         ShowAppPickerWindow(userRequestedAppPicker);
                     }
-                    else if (MainState.CurrentUiState == UIState.StateShowingApps && userRequestedAppPicker == UserRequestedWindow.None)
+                    else if (MainState.CurrentUiState == UIState.OpenAppPicker && userRequestedAppPicker == UserRequestedWindow.None)
                     {
                         // If we're doing this for no user request, we should now get out of the showing apps state
                         // Note that the only time the state would be showing apps is if we didn't open the picker.
-                        Controller.SetUIState(UIState.StateIdle);
+                        Controller.SetUIState(UIState.Idle);
                     }
                 }
                 else
@@ -954,7 +954,7 @@ namespace Dazzle.AppMonitor
             }
             // State is set to idle before the window shows, so visibility handlers see a
             // consistent state.
-            Controller.SetUIState(UIState.StateIdle);
+            Controller.SetUIState(UIState.Idle);
             ResourcePicker.SetWindowVisibility(windowState);
             ResourcePicker.Show();
         }
@@ -1028,7 +1028,7 @@ namespace Dazzle.AppMonitor
             if (Controller.State != null)
             {
                 Controller.State.MainWindow = null;
-                Controller.SetUIState(UIState.StateIdle);                                     
+                Controller.SetUIState(UIState.Idle);                                     
             }
                   
             DisposeResourcePicker();
@@ -1045,7 +1045,7 @@ namespace Dazzle.AppMonitor
         {
             if (MainState.CurrentUiState == UIState.StateShowingBubble)
             {
-                Controller.SetUIState(UIState.StateIdle);
+                Controller.SetUIState(UIState.Idle);
                 Suppress = DateTime.Now + Config.BubbleSuppressPeriod; // Ensure we don't open it up again straight away
             }
         }
@@ -1238,7 +1238,7 @@ namespace Dazzle.AppMonitor
                             Suppress = DateTime.MinValue;       // Remove the suppression flag since we want to display the message immediately
                             if (MainState.CurrentUiState == UIState.StateShowingBubble)
                             {
-                                Controller.SetUIState(UIState.StateShowingApps);
+                                Controller.SetUIState(UIState.OpenAppPicker);
                                 ShowDialogs(UserRequestedWindow.None);
                             }
                             break;
@@ -1246,7 +1246,7 @@ namespace Dazzle.AppMonitor
                         case param_suppress:
                             Suppress = DateTime.Now + Config.BubbleSuppressPeriod;
                             // Change the state variable now it's safe to do so
-                            Controller.SetUIState(UIState.StateIdle);
+                            Controller.SetUIState(UIState.Idle);
                             break;
 
                         default:
@@ -1522,7 +1522,7 @@ namespace Dazzle.AppMonitor
                             Controller.State.DialogsVisible == 0 &&
                             !MainState.SecondaryDialogOpen &&
                             !AuthmanLite.AuthmanLiteController.IsAMLWindowOpen &&
-                            (Controller.State.CurrentUiState == UIState.StateIdle ||
+                            (Controller.State.CurrentUiState == UIState.Idle ||
                             Controller.State.CurrentUiState == UIState.StateShowingWorkspace) || Controller.State.CurrentUiState == UIState.ConfigLiveInDesktop)
                         {
                             if (Config.DisablePoll)
@@ -1915,7 +1915,7 @@ namespace Dazzle.AppMonitor
 
         public void LogOff()
         {
-            Controller.InitiateLogOff(userInitiated: true, transaction: Guid.NewGuid().ToString());
+            Controller.InitiateLogOff(promptUser: true, callbackId: Guid.NewGuid().ToString());
         }
 
         private static void LaunchApp(string[] args)

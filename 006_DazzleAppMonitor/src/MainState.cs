@@ -7,6 +7,7 @@ using System.Xml;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.BaseClassLibrary;
 using Dazzle.Install;
+using Env = Dazzle.Install.Env;
 using Dazzle.Logger;
 using Dazzle.Model;
 using Dazzle.Launcher;
@@ -190,7 +191,7 @@ namespace Dazzle.AppMonitor
                         // With && binding tighter than ||, a resource is listed when it is locally
                         // subscribed, or when the server state is anything but Unknown or
                         // RecommendedButNotSubscribed.
-                        if (resource.State != SubscriptionState.Unsubscribed
+                        if (resource.State != SubscriptionState.None
                             || resource.ServerState != ServerSubscriptionState.Unknown
                             && resource.ServerState != ServerSubscriptionState.RecommendedButNotSubscribed)
                         {
@@ -437,7 +438,7 @@ namespace Dazzle.AppMonitor
                         yield return resource;
                     }
                     else if (resource.SupportsServerSideSubscription
-                        && resource.Provider.LastRefreshStatus == LastRefreshStatus.Successful
+                        && resource.Provider.LastRefreshStatus == LastRefreshStatus.LastOK
                         && resource.ServerState != ServerSubscriptionState.Revoked)
                     {
                         if (resource.IsStateOutOfSync() == true)

@@ -101,6 +101,20 @@ namespace Microsoft.Toolkit.Uwp.Notifications
             {
             }
         }
+
+        /// <summary>
+        /// The program's shown toasts: Clear removes its toast file.
+        /// </summary>
+        public static ToastNotificationHistoryCompat History { get; } = new ToastNotificationHistoryCompat();
+    }
+
+    public class ToastNotificationHistoryCompat
+    {
+        public void Clear()
+        {
+            string program = Assembly.GetEntryAssembly()?.Location;
+            File.Delete(Path.Combine(Path.GetTempPath(), "Toasts", Path.GetFileNameWithoutExtension(program ?? "toast") + ".toast"));
+        }
     }
 
     public class ToastContentBuilder

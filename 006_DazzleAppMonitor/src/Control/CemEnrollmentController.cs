@@ -103,7 +103,7 @@ namespace Dazzle.AppMonitor.Control
                     var userConfirmed = _dialogProvider.ShowConfirmationDialog(_autoEnrollHelper.TermsOfUseUri);
                     if (userConfirmed)
                     {
-                        CtxAnalytics.GetAnalytics().LogEvent(CtxAnalyticsConst.CATEGORY_GALRIZO_USAGE, CtxAnalyticsConst.ACTION_GALRIZO_AUTO_ENROLL_USAGE, CtxAnalyticsConst.LABEL_USER_CHOOSE_ENROLL, 1.0);
+                        CtxAnalytics.GetAnalytics().LogEvent(CtxAnalyticsConst.CATEGORY_GALRIZO_USAGE, CtxAnalyticsConst.ACTION_GALRIZO_AUTO_ENROLL_USAGE, CtxAnalyticsConst.LABEL_USER_CHOOSE_ENROLL, 1);
                         Tracer.Misc.Trace("Enrolling Windows 10 to CEM.");
 
                         _autoEnrollHelper.EnrollWithMdmManagement();

@@ -16,6 +16,7 @@ using Dazzle.AppMonitor.Helper;
 using Dazzle.AppMonitor.WpfUi.Windows.EditFarms;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Shims;
+using Dazzle.BaseClassLibrary.IWS;
 using Dazzle.BrowserLauncher;
 using Dazzle.Credentials;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
@@ -530,7 +531,7 @@ namespace Dazzle.AppMonitor.Control
   {
    // A resource counts as stale only if it has a provider that is enabled and whose last refresh
    // did not end in Success. This includes NotStarted.
-   return resource.Provider != null && resource.Provider.Enabled && resource.Provider.LastRefreshStatus != LastRefreshStatus.Success;
+   return resource.Provider != null && resource.Provider.Enabled && resource.Provider.LastRefreshStatus != LastRefreshStatus.LastOK;
   }
 
   private static void Thread_DoReconnectSessions(CredUIMode credUI)
@@ -539,7 +540,7 @@ namespace Dazzle.AppMonitor.Control
    {
     try
     {
-     ReconnectProvidersSessions(credUI == CredUIMode.Prompt || ((credUI == CredUIMode.IfAppPickerIsOpen) && State.IsAppPickerOpen), UserIntent.Login);
+     ReconnectProvidersSessions(credUI == CredUIMode.Prompt || ((credUI == CredUIMode.IfAppPickerIsOpen) && State.IsAppPickerOpen), UserIntent.Logon);
     }
     catch (Exception ex)
     {
@@ -761,7 +762,7 @@ namespace Dazzle.AppMonitor.Control
     // finishing by resetting all the provider's gui states
     foreach (IProvider thisProvider in State.Providers)
     {
-     thisProvider.LastRefreshStatus = LastRefreshStatus.NotStarted;
+     thisProvider.LastRefreshStatus = LastRefreshStatus.Unknown;
 
      if (thisProvider is ProviderBase)
      {
@@ -822,7 +823,7 @@ namespace Dazzle.AppMonitor.Control
     }
     using (Tracer.Misc.Block("Clear State - remove catagories"))
     {
-     p.LastRefreshStatus = LastRefreshStatus.NotStarted;
+     p.LastRefreshStatus = LastRefreshStatus.Unknown;
      // removing Categories gets the app removed from the UI
      List<string> categories = new List<string>(p.Categories);
      foreach (string cat in categories)

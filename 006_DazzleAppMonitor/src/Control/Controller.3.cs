@@ -265,7 +265,7 @@ namespace Dazzle.AppMonitor.Control
                     // Only at start-up is a store in migration (Active or a later status)
                     // redirected to another provider, chosen by
                     // GetProviderToSwitchForMigrationStore.
-                    if (isGALRIZOStarted == true && p.WSMigrationStatus >= WSMigrationStatus.Active)
+                    if (isGALRIZOStarted == true && p.WSMigrationStatus >= WSMigrationState.Active)
                     {
                         p = GetProviderToSwitchForMigrationStore(p);
                     }
@@ -318,7 +318,7 @@ namespace Dazzle.AppMonitor.Control
                         // on.
                         if (Config.ConfigMgrSupportEnabled && Install.InstallAPI.IsInstalledOnlyByConfigMgr(appShortcut))
                         {
-                            state = SubscriptionState.NotSubscribed;
+                            state = SubscriptionState.None;
                         }
 
                         LocalResource mergedResource = new LocalResource(provider, appShortcut.ObrotroId, state,
@@ -426,7 +426,7 @@ namespace Dazzle.AppMonitor.Control
                 {
                     if (Utils.IsDemoResource(demo, r.RID))
                     {
-                        if (r.State == SubscriptionState.NotSubscribed)
+                        if (r.State == SubscriptionState.None)
                         {
                             // A positive match becomes match if it was test or already match; any
                             // other state becomes nomatch.
@@ -439,7 +439,7 @@ namespace Dazzle.AppMonitor.Control
                     }
                     else if (demo.FirstOrDefault(d => (d.StartsWith("-@@") && r.RID.EndsWith(d.Substring(1), StringComparison.OrdinalIgnoreCase)) || d.Equals("-" + r.RID, StringComparison.OrdinalIgnoreCase)) != null) // ignore the header and match on /string/ or match whole RID (without -)
                     {
-                        if (r.State == SubscriptionState.NotSubscribed)
+                        if (r.State == SubscriptionState.None)
                         {
                             // A negative match turns test into negative and any other state into
                             // nomatch.
@@ -471,7 +471,7 @@ namespace Dazzle.AppMonitor.Control
                     IProvider provider = State.CurrentProvider;
                     provider?.ReconnectUserSessions(allowCredUI: allowCredUI, internalName: null,
                                                     LaunchProgressUI.CreateAndShow, LaunchProgressUI.UpdateLaunchBox,
-                                                    isDesktopsOnly: true);
+                                                    isBackgroundSilentLaunch: true);
                 }
                 else
                 {
@@ -488,12 +488,12 @@ namespace Dazzle.AppMonitor.Control
                                     try
                                     {
                                         ReconnectStatus reconnectStatus = provider.ReconnectUserSessions(allowCredUI: allowCredUI, internalName: null, 
-                                            LaunchProgressUI.CreateAndShow, LaunchProgressUI.UpdateLaunchBox, isDesktopsOnly: false);
+                                            LaunchProgressUI.CreateAndShow, LaunchProgressUI.UpdateLaunchBox, isBackgroundSilentLaunch: false);
                                         // Providers that failed authentication or that the user
                                         // cancelled are not refreshed afterwards. Nothing is
                                         // collected unless refreshAfterwards is set.
                                         if (refreshAfterwards && reconnectStatus != ReconnectStatus.AuthenticationError
-                                            && reconnectStatus != ReconnectStatus.CancelledByUser)
+                                            && reconnectStatus != ReconnectStatus.UserCancelled)
                                         {
                                             providersReconnected.Add(provider);
                                         }
@@ -562,7 +562,7 @@ namespace Dazzle.AppMonitor.Control
                 }
 
                 // If the status is not NotInTail, ultimately returning from Launch API.
-                return provider.ReconnectUserSessions(allowCredUI: true, internalName: internalName, Show, UpdateLaunchBox, isDesktopsOnly: false);
+                return provider.ReconnectUserSessions(allowCredUI: true, internalName: internalName, Show, UpdateLaunchBox, isBackgroundSilentLaunch: false);
             }
         }
 
@@ -600,10 +600,10 @@ namespace Dazzle.AppMonitor.Control
                                 try
                                 {
                                     ReconnectStatus reconnectStatus = provider.ReconnectUserSessions(allowCredUI: false, internalName: null, 
-                                        LaunchProgressUI.CreateAndShow, LaunchProgressUI.UpdateLaunchBox, isDesktopsOnly: false);
+                                        LaunchProgressUI.CreateAndShow, LaunchProgressUI.UpdateLaunchBox, isBackgroundSilentLaunch: false);
                                     // A cancel or auth failure stops reconnecting the rest, yet
                                     // the method still returns Success.
-                                    if (reconnectStatus == ReconnectStatus.CancelledByUser || reconnectStatus == ReconnectStatus.AuthenticationError)
+                                    if (reconnectStatus == ReconnectStatus.UserCancelled || reconnectStatus == ReconnectStatus.AuthenticationError)
                                     {
                                         break;
                                     }
@@ -615,7 +615,7 @@ namespace Dazzle.AppMonitor.Control
                             }
                         }
                     }
-                    return ReconnectStatus.Success;
+                    return ReconnectStatus.Reconnected;
                 }
                 catch (Exception e)
                 {

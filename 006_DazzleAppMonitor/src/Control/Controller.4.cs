@@ -163,7 +163,7 @@ namespace Dazzle.AppMonitor.Control
             Uri siteUri = new Uri(provider.ConfigURL);
             string siteUrlPort = siteUri.Port == 80 || siteUri.Port == 443 ? siteUri.Scheme + "://" + siteUri.Host : siteUri.Scheme + "://" + siteUri.Host + ":" + siteUri.Port;
             Tracer.Controller.Trace("Send the request to receiver to request account data for url: {0}", siteUrlPort);
-            ReceiverWrapper.ConfigureCR(siteUrlPort, 4098, 0, "");
+            Receiver.ConfigureCR(siteUrlPort, 4098, 0, "");
           }
 
           if (provider is Dazzle.DeliveryServicesClient.Provider && provider.IsCloudAccount() != true)
@@ -317,7 +317,7 @@ namespace Dazzle.AppMonitor.Control
                        + ", intent : "
                        + intent.ToString(),
                    "SelfService",
-                   SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.Information
+                   SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.Info
                );
             
 
@@ -513,10 +513,10 @@ namespace Dazzle.AppMonitor.Control
         {
           using (Tracer.Misc.Block("DEMOMODE"))
           {
-            ApplyDemoWorkflow(Config.DemoWorkflowResources, ServerSubscriptionState.PENDING, ServerSubscriptionState.SUBSCRIBED, ServerSubscriptionState.STARTABLE, ServerSubscriptionState.NONE);
-            ApplyDemoWorkflow(Config.DemoWorkflowRequired, ServerSubscriptionState.SUBSCRIBED, ServerSubscriptionState.PENDING, ServerSubscriptionState.STARTABLE, ServerSubscriptionState.UNSUBSCRIBED);
-            ApplyDemoWorkflow(Config.DemoWorkflowApproved, ServerSubscriptionState.STARTABLE, ServerSubscriptionState.STARTABLE, ServerSubscriptionState.SUBSCRIBED, ServerSubscriptionState.UNSUBSCRIBED);
-            ApplyDemoWorkflow(Config.DemoWorkflowPending, ServerSubscriptionState.STARTABLE, ServerSubscriptionState.STARTABLE, ServerSubscriptionState.PENDING, ServerSubscriptionState.UNSUBSCRIBED);
+            ApplyDemoWorkflow(Config.DemoWorkflowResources, ServerSubscriptionState.Pending, ServerSubscriptionState.Subscribed, ServerSubscriptionState.Startable, ServerSubscriptionState.Unknown);
+            ApplyDemoWorkflow(Config.DemoWorkflowRequired, ServerSubscriptionState.Subscribed, ServerSubscriptionState.Pending, ServerSubscriptionState.Startable, ServerSubscriptionState.Unsubscribed);
+            ApplyDemoWorkflow(Config.DemoWorkflowApproved, ServerSubscriptionState.Startable, ServerSubscriptionState.Startable, ServerSubscriptionState.Subscribed, ServerSubscriptionState.Unsubscribed);
+            ApplyDemoWorkflow(Config.DemoWorkflowPending, ServerSubscriptionState.Startable, ServerSubscriptionState.Startable, ServerSubscriptionState.Pending, ServerSubscriptionState.Unsubscribed);
           }
         }
 
@@ -655,7 +655,7 @@ namespace Dazzle.AppMonitor.Control
       {
         if (provider.Enabled)
         {
-          if (provider.LastRefreshStatus == LastRefreshStatus.Success)
+          if (provider.LastRefreshStatus == LastRefreshStatus.LastOK)
           {
             atleastOneProviderSucceded = true;
           }
@@ -772,7 +772,7 @@ namespace Dazzle.AppMonitor.Control
           {
             // Only fully successful enumerations are cached, so a partial or failed list never
             // replaces an earlier cache file.
-            if (current.LastRefreshStatus == LastRefreshStatus.Success)
+            if (current.LastRefreshStatus == LastRefreshStatus.LastOK)
             {
               WriteToCacheFile(OverrideIfAlreadyExist, current);
             }

@@ -13,11 +13,13 @@ using Newtonsoft.Json;
 
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Shims;
+using Dazzle.BaseClassLibrary.IWS;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.BrowserLauncher;
 using Dazzle.CustomMessageBox;
 using Dazzle.Install;
 using Dazzle.Install.Env;
+using Env = Dazzle.Install.Env;
 using Dazzle.LaunchUtils;
 using Dazzle.Logger;
 using Dazzle.Model;
@@ -53,7 +55,7 @@ namespace Dazzle.AppMonitor.Control
 
 						// Only a provider whose last refresh succeeded is cached, so a failed or
 						// partial refresh never overwrites a good cache.
-						if(p.LastRefreshStatus != LastRefreshStatus.Ok)
+						if(p.LastRefreshStatus != LastRefreshStatus.LastOK)
 						{
 							return;
 						}

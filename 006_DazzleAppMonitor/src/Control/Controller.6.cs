@@ -16,6 +16,7 @@ using Dazzle.AppMonitor.WpfUi.Windows.EditFarms;
 using Dazzle.AppMonitor.Helper;
 using System.Windows.Interop;
 using Dazzle.BaseClassLibrary.Shims;
+using Dazzle.BaseClassLibrary.IWS;
 using PreLaunch;
 using Shared;
 using Microsoft.Toolkit.Uwp.Notifications;
@@ -174,7 +175,7 @@ namespace Dazzle.AppMonitor.Control
                                                                // state after the reset.
                                                                if( prov.LastRefreshStatus == LastRefreshStatus.Unknown )
                                                                {
-                                                                    prov.LastRefreshStatus = LastRefreshStatus.RefreshFailed;
+                                                                    prov.LastRefreshStatus = LastRefreshStatus.Failed;
                                                                }
 
                                                                prov.Reset( false );
@@ -286,7 +287,7 @@ namespace Dazzle.AppMonitor.Control
                 // reset.
                 if (provider.LastRefreshStatus == LastRefreshStatus.Unknown)
                 {
-                    provider.LastRefreshStatus = LastRefreshStatus.RefreshFailed;
+                    provider.LastRefreshStatus = LastRefreshStatus.Failed;
                 }
 
                 provider.Reset(false);
@@ -391,7 +392,7 @@ namespace Dazzle.AppMonitor.Control
             Tracer.Misc.Trace( "Desktop Lock: Launching liveindesktop" );
             foreach( IResource res in State.Resources )
             {
-                if( res.ResourceType == ResourceType.Desktop )
+                if( res.ResourceType == Dazzle.Model.ResourceType.Desktop )
                 {
                     desktopOnlyResources.Add( res );
                 }

@@ -203,7 +203,7 @@ namespace Dazzle.AppMonitor.Control {
                                         if (providers != null)
                                         {
                                             RefreshInCurrentThread(Dazzle.Model.RefreshMode.Full, true, null, providers,
-                                             Dazzle.Model.UserIntent.InBackground);
+                                             Dazzle.Model.UserIntent.Background);
                                             RefreshUserName(resource.Provider);
                                             Dazzle.ResourceProvider.ResourceUtils.ClearLaunchAfterDelay(resource, State.Dispatcher.DispatcherObject, TimeSpan.FromSeconds(2));
                                             resource = State.Resources.FirstOrDefault(r => r.RID == resourceRid);

@@ -38,7 +38,7 @@ namespace Dazzle.AppMonitor.Control
         {
             Tracer.ConnectionLeasing.Trace($"{nameof(LeaseWorkflowHelper)}::{nameof(StartClSync)} Enter");
             // Once logged in - we should start the sync immediately (if CLSync is not running already)
-            if (provider is Provider store && store.GetUserInfo() != null && !String.IsNullOrEmpty(store.EndpointKeyId))
+            if (provider is Provider store && store.GetUserInfo(false) != null && !String.IsNullOrEmpty(store.EndpointKeyId))
             {
                 Tracer.ConnectionLeasing.Trace("Starting the Connection Lease Sync");
                 // The controller is created lazily on the UI thread. If creation fails, or the

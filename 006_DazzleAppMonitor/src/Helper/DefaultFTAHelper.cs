@@ -7,6 +7,9 @@ using Microsoft.Win32;
 using Dazzle.AppMonitor.Control;
 using Dazzle.BaseClassLibrary;
 using Dazzle.Install.Env;
+using Registry = Microsoft.Win32.Registry;
+using File = System.IO.File;
+using Directory = System.IO.Directory;
 using Dazzle.Logger;
 using Dazzle.Model;
 using Dazzle.CustomMessageBox;
@@ -126,7 +129,7 @@ namespace Dazzle.AppMonitor.Helper
           // Only resources from providers that refreshed successfully contribute extensions, so
           // stale lists do not add associations.
           if (resource.Provider != null &&
-            resource.Provider.LastRefreshStatus == LastRefreshStatus.Success)
+            resource.Provider.LastRefreshStatus == LastRefreshStatus.LastOK)
           {
             var resFileExtensions = resource.FileExtensions;
             if (resFileExtensions != null)
@@ -144,7 +147,7 @@ namespace Dazzle.AppMonitor.Helper
         bool Is_Any_Provider_In_Error = false;
         foreach (var p in State.Providers)
         {
-          if (p.LastRefreshStatus != LastRefreshStatus.Success)
+          if (p.LastRefreshStatus != LastRefreshStatus.LastOK)
           {
             Is_Any_Provider_In_Error = true;
             break;

@@ -6,6 +6,9 @@ using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.Install;
 using Dazzle.Install.Env;
+using Registry = Microsoft.Win32.Registry;
+using File = System.IO.File;
+using Directory = System.IO.Directory;
 using Dazzle.Logger;
 using Microsoft.Win32;
 

@@ -552,7 +552,7 @@ namespace Dazzle.AppMonitor.Helper
                         {
                             if (!(preExistingStores[i] is CustomPortalProvider))
                             {
-                                if (preExistingStores[i].StoreConfigurationStatus != StoreConfigurationStatus.configPending)
+                                if (preExistingStores[i].StoreConfigurationStatus != StoreConfigurationStatus.Pending)
                                 {
                                     Tracer.Receiver.Trace("No match for previous store SRID={0} URL={1}. Delete it", preExistingStores[i].ServiceRecordId, preExistingStores[i].ConfigURL);
                                     DeleteStore(preExistingStores[i]);
@@ -610,7 +610,7 @@ namespace Dazzle.AppMonitor.Helper
                         {
                             Tracer.Misc.Trace("No account to refresh currently : allStoresAfterUpdate is empty. ");
                             Config.CurrentAccount = null;
-                            Controller.ChangeProvider();
+                            Controller.ChangeProvider(null);
                         }
 
                         if (storesToRefresh.Count > 0)
@@ -685,7 +685,7 @@ namespace Dazzle.AppMonitor.Helper
                 //In this case we were unable to find the appropriate provider that may be present in store1 registry so do a fallback .. pick the one in configInititiated state
                 //so that the provider will be refreshed and will show up
                 //which will allow to show the store when user tries launching the app.
-                var providerThatMayBeInInit = allProviders.FirstOrDefault(q => q.Enabled && q.StoreConfigurationStatus == StoreConfigurationStatus.configInitiated);
+                var providerThatMayBeInInit = allProviders.FirstOrDefault(q => q.Enabled && q.StoreConfigurationStatus == StoreConfigurationStatus.Initiated);
                 if (providerThatMayBeInInit != null && !providerThatMayBeInInit.ServiceRecordId.Contains(Config.dummySRID) && storesToRefresh.Any(p => p.ServiceRecordId == providerThatMayBeInInit.ServiceRecordId))
                 {
                     selectedProvider = storesToRefresh.FirstOrDefault(p => p.ServiceRecordId == providerThatMayBeInInit.ServiceRecordId);
@@ -835,13 +835,13 @@ namespace Dazzle.AppMonitor.Helper
             if (Config.ConfigAccountFromSelfService)
             {
                 Tracer.Misc.Trace("New FTU Flag Enabled check for configInit Providers");
-                var selectedProvider = providers.FirstOrDefault(q => q.Enabled && q.StoreConfigurationStatus == StoreConfigurationStatus.configInitiated);
+                var selectedProvider = providers.FirstOrDefault(q => q.Enabled && q.StoreConfigurationStatus == StoreConfigurationStatus.Initiated);
                 if (selectedProvider == null)
                 {
                     Tracer.Misc.Trace("No store with configInitiated found");
                     // When every known provider is still configPending, the first enabled store is
                     // taken.
-                    if (Controller.State.Providers.Where(p => p.StoreConfigurationStatus != StoreConfigurationStatus.configPending).Count() == 0)
+                    if (Controller.State.Providers.Where(p => p.StoreConfigurationStatus != StoreConfigurationStatus.Pending).Count() == 0)
                     {
                         selectedProvider = providers.FirstOrDefault(q => q.Enabled);
                         Tracer.Receiver.Trace("all stores have config pending, picking the first store : " + selectedProvider?.ConfigURL);
@@ -903,7 +903,7 @@ namespace Dazzle.AppMonitor.Helper
 
         private static void ResizeAndShowLoadWindow()
         {
-            WpfAppPicker.LoadIntermediateWindow.ResizeToFitOnScreen(false);
+            WPFWindowsUtilHelper.ResizeToFitOnScreen(WpfAppPicker.LoadIntermediateWindow, false);
             WpfAppPicker.LoadIntermediateWindow.Show();
             WpfAppPicker.LoadIntermediateWindow.Activate();
             WpfAppPicker.LoadIntermediateWindow.LoadState = LoadUIState.Shown;
@@ -1019,7 +1019,7 @@ namespace Dazzle.AppMonitor.Helper
 
                 // In provisioning scenarios, don't update store with IDs and configURL from admin template.
                 // IDs in ADM template are correct, the configURL in admin template has been altered by WPPS.
-                if (!Config.ConfigAccountFromSelfService || storeToUpdate.StoreConfigurationStatus == StoreConfigurationStatus.configInitiated || (storeToUpdate is CustomPortalProvider))
+                if (!Config.ConfigAccountFromSelfService || storeToUpdate.StoreConfigurationStatus == StoreConfigurationStatus.Initiated || (storeToUpdate is CustomPortalProvider))
                 {
                     var fullPathFTUUrl = FetchFullPathFtuUrl(updatedStoreInfo.ServiceRecordID);
                     var ftuurl = FetchFtuUrl(updatedStoreInfo.ServiceRecordID);

@@ -38,7 +38,7 @@ namespace Dazzle.AppMonitor.Helper
         
         // Subscribed, force-installed, on-desktop, or any approval state (pending, denied,
         // revoked, approved) qualifies; anything else is hidden.
-        if (resource.State.HasAnyFlag(SubscriptionState.IsSubscribed | SubscriptionState.ForceInstall | SubscriptionState.OnDesktop)
+        if (resource.State.HasAnyFlag(SubscriptionState.Subscribed | SubscriptionState.ForceInstall | SubscriptionState.OnDesktop)
           || resource.ServerState.IsApprovedPendingDeniedOrRevoked())
         {
           if (resource.IsPreLaunchResource)

@@ -78,6 +78,11 @@ namespace Settings
         ValueTuple<int, String> GetString(UInt32 category, String path, String name);
 
         /// <summary>
+        /// Get the string with the name and path from the one storage readFromGpo names
+        /// </summary>
+        (int err, String value) GetString(UInt32 firstFlagMask, String path, String name, UInt32 readFromGpo);
+
+        /// <summary>
         /// Sets a string in settings with the given path and name
         /// </summary>
         /// <param name="category"></param>

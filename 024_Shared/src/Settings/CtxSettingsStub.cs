@@ -68,6 +68,15 @@ namespace Settings
             return value == null ? (GalretiaSettingsConst.NOT_FOUND, null) : (GalretiaSettingsConst.SUCCESS, value.ToString());
         }
 
+        public (int err, String value) GetString(UInt32 firstFlagMask, String path, String name, UInt32 readFromGpo)
+        {
+            using (RegistryKey key = CtxSettings.OpenStorage(readFromGpo, path, false))
+            {
+                object value = key?.GetValue(name);
+                return value == null ? (GalretiaSettingsConst.NOT_FOUND, null) : (GalretiaSettingsConst.SUCCESS, value.ToString());
+            }
+        }
+
         public Int32 SetString(UInt32 storage, UInt32 category, String path, String name, String value)
         {
             return Write(storage, path, key => key.SetValue(name, value, RegistryValueKind.String));

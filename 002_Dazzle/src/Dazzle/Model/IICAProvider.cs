@@ -26,5 +26,6 @@ namespace Dazzle.Model
         bool IsPassthroughClient { get; }
         string PublishedAppName { get; }
         bool IsAppLaunchAllowed(string appName);
+        bool IsConnectionToResourceAllowed(IResource resource);
     }
 }

@@ -48,6 +48,8 @@ namespace Dazzle.Model
         string IsSubProviderOf { get; set; }
         string EndpointKeyId { get; set; }
         string OnlineStatus { get; set; }
+        string Lease_LastLeaseSyncStatus { get; set; }
+        EventHandler<InActivityLogOffStoreArgs> InactivityLogOffOnStartCompleted { get; set; }
         bool IsDeleting { get; }
         string LastClSyncCycleCompletedStatus { get; set; }
         string Lease_ToBeDownloadedInLastCLSync { get; set; }
@@ -94,7 +96,7 @@ namespace Dazzle.Model
         CallHomeResponseState GetCallHomeResponse(bool allowCredUi, string jsonPayload, int minimumFrequencyInMinutes, bool isSilentLogin = false);
         LeasePropertiesResponseModel GetLeasePropertiesResponse(bool allowCredUi, int minimumFrequencyInHours, bool cachedOnly = false);
         void RefreshLeaseEndpoints(bool allowCredUi);
-        ReconnectStatus ReconnectUserSessions(bool allowCredUi, string appToLookFor,
+        ReconnectStatus ReconnectUserSessions(bool allowCredUI, string internalName,
             Func<string, string, string, string, bool?, uint> Show = null,
             Action<uint, string, uint, string> UpdateLaunchBox = null, bool isBackgroundSilentLaunch = false);
         bool DisconnectAllUserSessions();

@@ -61,6 +61,7 @@ namespace Dazzle.Model
         void Subscribe(ISubscriptionData workflowData, bool allowCredUi);
         void Unsubscribe(bool allowCredUi);
         InstallerJob.Status Install(bool isInitialSubscribe, bool allowCredUI);
+        void SetServerDisplayOrder(bool allowCredUi);
         void MergeFromNewerVersion(IResource newVersion);
     }
 }

@@ -28,6 +28,7 @@ namespace Dazzle.Model
         new string LoggedOnUser { get; set; }
         new bool EditStoreDialogClosed { get; set; }
         new bool IsFTUFlowInProgress { get; set; }
+        System.Windows.Window MainWindow { get; set; }
         void StartOverrideAllowUIPrompts();
         void StopOverrideAllowUIPrompts();
     }

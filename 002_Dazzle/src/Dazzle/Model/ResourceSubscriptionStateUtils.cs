@@ -21,6 +21,14 @@ namespace Dazzle.Model
         }
 
         /// <summary>
+        /// Ends a pending subscribe or unsubscribe.
+        /// </summary>
+        public static void MarkNotAddingOrRemoving(this IResource r)
+        {
+            ClearFlag(r, SubscriptionState.IsSelected | SubscriptionState.NeedsUninstall);
+        }
+
+        /// <summary>
         /// Notes that the subscription is being carried out locally.
         /// </summary>
         public static void MarkRequestedSubscriptionWithPlugin(this IResource r)

@@ -28,7 +28,7 @@ namespace Dazzle.Model
         /// <summary>
         /// True while a subscription or an unsubscription is in progress.
         /// </summary>
-        public static bool IsATranssitionState(SubscriptionState s)
+        public static bool IsATranssitionState(this SubscriptionState s)
         {
             return s.HasAnyFlag(SubscriptionState.IsSelected | SubscriptionState.NeedsUninstall);
         }

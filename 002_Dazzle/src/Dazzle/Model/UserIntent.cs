@@ -41,4 +41,32 @@ namespace Dazzle.Model
         ImplicitQuickDeploySessionLaunch,
         AppEnumeration
     }
+    public static class UserIntentUtils
+    {
+        /// <summary>
+        /// Whether the user is waiting on the operation (so errors are shown to them).
+        /// </summary>
+        public static bool IsForeground(UserIntent intent)
+        {
+            switch (intent)
+            {
+                case UserIntent.Manual:
+                case UserIntent.Explicit:
+                case UserIntent.ExplicitShowUI:
+                case UserIntent.UserInitiated:
+                case UserIntent.DirectUserInteracted:
+                case UserIntent.Logon:
+                case UserIntent.LogOnScreen:
+                case UserIntent.AddAccount:
+                case UserIntent.EnableStore:
+                case UserIntent.ConfigStoreSelfService:
+                case UserIntent.Refresh:
+                case UserIntent.Launch:
+                case UserIntent.AppLaunch:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+    }
 }

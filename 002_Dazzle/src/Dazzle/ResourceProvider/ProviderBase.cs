@@ -700,6 +700,7 @@ namespace Dazzle.ResourceProvider
             Action actionOnNetwork,
             UserIntent intent)
         {
+            networkMode = networkMode.Source();
             using (TraceModule.Block(TraceKind.Verbose, "RefreshResources provider={0} net={1} cred={2}",
                 this, networkMode, allowCredUi))
             {

@@ -132,6 +132,14 @@ namespace Dazzle.ResourceProvider
 
         public abstract InstallerJob.Status Install(bool isInitialSubscribe, bool allowCredUI);
 
+        /// <summary>
+        /// The display order the user chose becomes the one the store keeps.
+        /// </summary>
+        public virtual void SetServerDisplayOrder(bool allowCredUi)
+        {
+            ServerSideDisplayOrder = DisplayOrder;
+        }
+
         #endregion
 
         #region IResource
