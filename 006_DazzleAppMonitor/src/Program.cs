@@ -50,11 +50,7 @@ namespace Dazzle.AppMonitor
                 AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(ConfigUtils.Resolver);
                 sentryCrashReporting = new SentryCrashReporting();
                 Settings.CtxSettings.GetSettings().Init("", 1u);
-<<<<<<< Updated upstream
-                if (Settings.CtxSettings.GetSettings().IsAnalyticsEnabled(Settings.CtxSettingsConst.Analytics.CRASH_REPORTING))
-=======
                 if (Settings.CtxSettings.GetSettings().IsAnalyticsEnabled(Settings.GalretiaSettingsConst.Analytics.CRASH_REPORTING))
->>>>>>> Stashed changes
                 {
                     sentryCrashReporting.InitCrashReporting();
                 }
