@@ -202,6 +202,11 @@ namespace Dazzle.Install
             }
         }
 
+        internal List<string> ProgIdsStartingWith(string prefix)
+        {
+            return OpenWithList.Where(p => p.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)).ToList();
+        }
+
         internal bool HasDazzleApps()
         {
             bool hasDazzleApps = false;

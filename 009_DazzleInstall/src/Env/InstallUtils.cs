@@ -114,6 +114,26 @@ namespace Dazzle.Install.Env
             Shortcuts.Create(Path.Combine(Installer.StartMenuProgramsDir(), folder, name + ".lnk"), target, arguments, icon, description);
         }
 
+        /// <summary>
+        /// Deletes the store's folder of Start-menu shortcuts.
+        /// </summary>
+        public static void DeleteStartMenuShortcutDirectory(string name)
+        {
+            string path = Path.Combine(Installer.StartMenuProgramsDir(), name);
+            if (System.IO.Directory.Exists(path))
+                System.IO.Directory.Delete(path, true);
+        }
+
+        /// <summary>
+        /// Deletes the store's folder of desktop shortcuts.
+        /// </summary>
+        public static void DeleteDesktopShortcutDirectory(string name)
+        {
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), name);
+            if (System.IO.Directory.Exists(path))
+                System.IO.Directory.Delete(path, true);
+        }
+
         public static void DeleteStartMenuShortcut(string relativePath)
         {
             string path = Path.Combine(Installer.StartMenuProgramsDir(), relativePath + ".lnk");

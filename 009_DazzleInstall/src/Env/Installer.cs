@@ -14,7 +14,7 @@ namespace Dazzle.Install.Env
     /// ...\Uninstall\&lt;resource id&gt;, every value the job and the resource give), its Start-menu and
     /// desktop shortcuts to the launcher, and its file types, and reads the entries back.
     /// </summary>
-    public static class Installer
+    public class Installer
     {
         public const string UninstallRoot = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
 
@@ -166,6 +166,15 @@ namespace Dazzle.Install.Env
             if (fileTypes.Count > 0)
                 InstallUtils.Debounce_NotifyShellOfUpdate();
             return InstallerJob.Status.Succeeded;
+        }
+
+        /// <summary>
+        /// Removes the file type's prog ids that start with the prefix, restoring the handler they
+        /// replaced.
+        /// </summary>
+        public void RemoveFileTypeAssociationByPrefix(string fta, string prefix)
+        {
+            Uninstaller.RemoveFileTypeAssociation(fta, new DazzleFileTypeAssociation(fta).ProgIdsStartingWith(prefix));
         }
 
         /// <summary>
