@@ -18,6 +18,7 @@ using Dazzle.LaunchUtils;
 using System.Threading.Tasks;
 using Dazzle.AppMonitor.WpfUi.Web;
 using Dazzle.DeliveryServicesClient;
+using Dazzle.PNAgent;
 using static Dazzle.DeliveryServicesClient.Provider;
 using Dazzle.CustomMessageBox;
 
