@@ -153,16 +153,13 @@ namespace Dazzle.AppMonitor
 
         private static string[] RestOfList(IList<string> args, int from)
         {
-            // The array is sized to the full list, not the remainder, so slots past the copied
-            // items stay null except the last.
-            string[] result = new string[args.Count];
+            // The arguments from 'from' on, then "storebrowse".
+            string[] result = new string[args.Count - from + 1];
             for (int i = from; i < args.Count; i++)
             {
                 result[i - from] = args[i];
             }
-            // Overwrites the final slot; when from is 0 this replaces the last copied argument
-            // with "storebrowse".
-            result[args.Count - 1] = "storebrowse";
+            result[result.Length - 1] = "storebrowse";
             return result;
         }
     }

@@ -25,7 +25,7 @@ namespace Dazzle
         /// <param name="property">A reference to the property.</param>
         /// <param name="value">The new value.</param>
         /// <param name="propertyName">The name of the property.</param>
-        protected void SetProperty<T>(ref T property, T value, string propertyName)
+        protected void SetProperty<T>(ref T property, T value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             // object.Equals treats two nulls as equal and uses value equality, so assigning an
             // equal value raises no notification.

@@ -13,5 +13,35 @@ namespace SSPUtility
         {
             return ServiceDoesNotExist;
         }
+
+        public enum EntryProtectAction
+        {
+            Enable,
+            Disable
+        }
+
+        /// <summary>
+        /// The app filtering the service was last asked for; cleared with the local policies.
+        /// </summary>
+        public static EntryProtectAction AppFiltering { get; private set; } = EntryProtectAction.Disable;
+
+        public static void ConfigureAppFiltering(EntryProtectAction action)
+        {
+            AppFiltering = action;
+        }
+
+        public static void ClearLocalAppProtectionPolicies()
+        {
+            AppFiltering = EntryProtectAction.Disable;
+        }
+
+        /// <summary>
+        /// Applies the stores' App Protection policies by starting the service; the error code of
+        /// the start is returned.
+        /// </summary>
+        public static int Configure()
+        {
+            return StartAppProtectionSrv();
+        }
     }
 }

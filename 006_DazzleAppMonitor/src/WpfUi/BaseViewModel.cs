@@ -341,7 +341,7 @@ namespace Dazzle.AppMonitor.WpfUi
         /// </summary>
         public void ShowAppPicker()
         {
-            Controller.SetUIState(UIState.AppPicker);
+            Controller.SetUIState(UIState.OpenAppPicker);
 
             Controller.Refresh(RefreshMode.Passive, CredUIMode.UserOnDemand, this.UserShowAPOnComplete, UserIntent.FirstRun);
 
@@ -460,7 +460,7 @@ namespace Dazzle.AppMonitor.WpfUi
 
         public void Reconnect()
         {
-            Controller.ReconnectProvidersSessions(true);
+            Controller.ReconnectProvidersSessions(true, UserIntent.Manual);
         }
 
         public void Disconnect()
@@ -655,7 +655,7 @@ namespace Dazzle.AppMonitor.WpfUi
             DummyProgressInfo.Singleton.PropertyChanged += DummyProgressInfo_PropertyChanged;          
             NewlyAdded.CollectionChanged += NewlyAdded_CollectionChanged;
 
-            AllowAddRemoveStores = Config.AllowAddStore;
+            AllowAddRemoveStores = Config.AllowAddStore != Dazzle.AllowAddStore.Never;
 
         }
 

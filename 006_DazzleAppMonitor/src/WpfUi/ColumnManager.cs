@@ -26,7 +26,7 @@ namespace Dazzle.AppMonitor.WpfUi
                 // Passing true for handledEventsToo still delivers drag deltas that the header
                 // thumb has already marked as handled.
                 lv.AddHandler(Thumb.DragDeltaEvent, new DragDeltaEventHandler(OnColumnResize), true);
-                lv.AddHandler(Control.PreviewMouseDoubleClickEvent, new System.Windows.Input.MouseButtonEventHandler((s, e) =>
+                lv.AddHandler(System.Windows.Controls.Control.PreviewMouseDoubleClickEvent, new System.Windows.Input.MouseButtonEventHandler((s, e) =>
                 {
                     // disable double click on thumb
                     if (XAMLUtils.GetAncestor((DependencyObject)e.OriginalSource, typeof(Thumb), lv) != null)

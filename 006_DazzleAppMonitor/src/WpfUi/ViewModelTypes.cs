@@ -32,6 +32,17 @@ namespace Dazzle.AppMonitor.WpfUi
     }
 
     /// <summary>
+    /// Bits of Config.SelfServiceFlags.
+    /// </summary>
+    public static class SSInit
+    {
+        /// <summary>
+        /// One process serves the user for the whole session: closing the picker only hides it.
+        /// </summary>
+        public const int FSingleInstanceProcess = 8;
+    }
+
+    /// <summary>
     /// A store as the native picker lists it.
     /// </summary>
     public interface IUiProvider

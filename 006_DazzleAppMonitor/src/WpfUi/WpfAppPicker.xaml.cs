@@ -207,7 +207,7 @@ namespace Dazzle.AppMonitor.WpfUi
         {
             get
             {
-                switch (Config.ReadDynamicString("Software\\Obrotro\\Dazzle", "PreservedWindowState", Config.RegOrder.UserOnly, "Normal"))
+                switch (Config.ReadDynamicString("Software\\Obrotro\\Dazzle", "PreservedWindowState", Config.RegOrder.HKCU_ONLY, "Normal"))
                 {
                     case "Minimized":
                         return WindowState.Minimized;
@@ -451,6 +451,37 @@ namespace Dazzle.AppMonitor.WpfUi
             }
         }
 
+        /// <summary>
+        /// Sets up the web modules (sign-in and account configuration) when they are in use.
+        /// </summary>
+        private void InitializeWebModule()
+        {
+            if (Config.InitializeWebModules && webModulesController == null)
+            {
+                webModulesController = WebModules.WebModulesController.GetInstance(this, _browserEnvironment);
+            }
+        }
+
+        /// <summary>
+        /// Closes every browser view and drops the controllers built on them, so that
+        /// ResetBrowserControllers builds them again on the restarted browser.
+        /// </summary>
+        private void DisposeBrowserControllers()
+        {
+            CloseBrowsers();
+            if (webModulesController != null)
+            {
+                WebModules.WebModulesController.CloseWebModuleInstances();
+                webModulesController = null;
+            }
+            if (WebRoot != null)
+            {
+                RemoveElementFromGrid(Grids.WindowGrid);
+                WebRoot = null;
+            }
+            customPortalController = null;
+        }
+
         internal void SwitchToLoadingPage(object sender, EventArgs eventArgs)
         {
             Tracer.UI.Trace("Switching to Loading Page");
@@ -463,7 +494,7 @@ namespace Dazzle.AppMonitor.WpfUi
             if (WebRoot != null)
             {
                 Tracer.Misc.Trace("Try Again clicked, webroot is not null, will be reloaded");
-                Controller.State.CurrentProvider.LastRefreshStatus = LastRefreshStatus.NotRefreshed;
+                Controller.State.CurrentProvider.LastRefreshStatus = LastRefreshStatus.Unknown;
                 // For non-cloud stores that are set to show the sign-in page on logoff, the retry
                 // is marked as an explicit logon.
                 if (!WebRoot.isCloudAccount() && Config.ShowSignInPageOnLogOff)
@@ -552,7 +583,7 @@ namespace Dazzle.AppMonitor.WpfUi
                 Tracer.UI.Trace($"OnScreen property has to be changed from {_windowVisibilityState?.IsOnScreen} to {isWindowOnScreen}");
                 if (isWindowOnScreen)
                 {
-                    WpfUtils.WPFWindowsUtilHelper.ResizeToFitOnScreen(this, resizeToMaxSize: true);
+                    WpfUtils.WPFWindowsUtilHelper.ResizeToFitOnScreen(this, positionAtScreenCenter: true);
                     // The state saved when the window was moved off screen is put back, for
                     // example a window that was Maximized before hiding comes back Maximized.
                     WindowState = preservedWindowState;
@@ -656,11 +687,11 @@ namespace Dazzle.AppMonitor.WpfUi
                 // pending, so it is started again below.
                 if (StoreConfigurationStatus.Initiated == provider.StoreConfigurationStatus)
                 {
-                    provider.StoreConfigurationStatus = StoreConfigurationStatus.PendingConfiguration;
+                    provider.StoreConfigurationStatus = StoreConfigurationStatus.Pending;
                     Tracer.UI.Trace("ConfigureAllPendingStores,  FTU is initiated but not done, reset it");
                 }
 
-                if (StoreConfigurationStatus.PendingConfiguration == provider.StoreConfigurationStatus)
+                if (StoreConfigurationStatus.Pending == provider.StoreConfigurationStatus)
                 {
                     AccountConfig.AccountConfigController.ConfigureNewAccountWithoutUI(provider.ConfigURL, provider.IsDiscoveredByEmail, provider.SourceAddress, "false");
                     provider.StoreConfigurationStatus = StoreConfigurationStatus.Initiated;
@@ -768,7 +799,7 @@ namespace Dazzle.AppMonitor.WpfUi
 
             // The UI is not loaded when not in self-service mode. It is also not loaded when the
             // app picker state is active and no custom portal is enabled.
-            if (!Config.SelfServiceMode || (Controller.State.CurrentUiState == UIState.AppPicker) && !Config.CustomPortalEnabled)
+            if (!Config.SelfServiceMode || (Controller.State.CurrentUiState == UIState.OpenAppPicker) && !Config.CustomPortalEnabled)
             {
                 return;
             }
@@ -778,7 +809,7 @@ namespace Dazzle.AppMonitor.WpfUi
             SentryCrashReporting.AddBreadCrumb(currentProvider == null ? $"ShowWebOrNativeStoreUI: Provider is null" : $"ShowWebOrNativeStoreUI: Provider Name: {currentProvider.ID} Provider Type : {currentProvider.StoreType.ToString()}", "SelfService");
             // A current store still pending configuration is configured first. The Loading view
             // stays until discovery succeeds, and then the UI loads.
-            if (currentProvider != null && currentProvider.StoreConfigurationStatus == StoreConfigurationStatus.PendingConfiguration && currentProvider.Enabled)
+            if (currentProvider != null && currentProvider.StoreConfigurationStatus == StoreConfigurationStatus.Pending && currentProvider.Enabled)
             {
                 AccountConfig.AccountConfigController.ConfigureNewAccountWithoutUI(currentProvider.ConfigURL, currentProvider.IsDiscoveredByEmail, currentProvider.SourceAddress, currentProvider.ConfiguredByAdministator);
                 currentProvider.StoreConfigurationStatus = StoreConfigurationStatus.Initiated;
@@ -795,7 +826,7 @@ namespace Dazzle.AppMonitor.WpfUi
                 // Loading for one of them to finish configuring.
                 if (Controller.State.Providers.Where(p => !Controller.IsProviderMarkedforDeletion(p) && p.Enabled).Count() > 0)
                 {
-                    if (Controller.State.Providers.Where(p => p.StoreConfigurationStatus == StoreConfigurationStatus.Configured && !Controller.IsProviderMarkedforDeletion(p)).Count() == 0)
+                    if (Controller.State.Providers.Where(p => p.StoreConfigurationStatus == StoreConfigurationStatus.Complete && !Controller.IsProviderMarkedforDeletion(p)).Count() == 0)
                     {
                         Tracer.Misc.Trace("there are providers pending discovery and current provider being switched to is null, sowe wait for the provider to be configured and then switch to that");
                         CurrentView = View.Loading;
@@ -829,7 +860,7 @@ namespace Dazzle.AppMonitor.WpfUi
             {
                 shouldLoadNativeUI = true;
             }
-            else if (Config.PwaSupport == Config.PwaSupportCapability.DISABLED)
+            else if (Config.PwaSupport == Config.PwaSupportCapability.DisabledInReg)
             {
                 shouldLoadNativeUI = false;
             }
@@ -893,7 +924,7 @@ namespace Dazzle.AppMonitor.WpfUi
             {
                 if (WindowVisibilityState.IsOnScreen == true)
                 {
-                    WpfUtils.WPFWindowsUtilHelper.ResizeToFitOnScreen(this, resizeToMaxSize: false);
+                    WpfUtils.WPFWindowsUtilHelper.ResizeToFitOnScreen(this, positionAtScreenCenter: false);
                 }
             }
 
@@ -1245,7 +1276,7 @@ namespace Dazzle.AppMonitor.WpfUi
 
             // Unless deletion on the share feature is turned off, WebRoot may veto the close, for
             // example to finish pending work.
-            if ((Config.DisableSharefile & Config.FEnumGALRIZOShareDisableActions.DELETION) != Config.FEnumGALRIZOShareDisableActions.DELETION)
+            if (((Config.DisableSharefileFlags)Config.DisableSharefile & Config.DisableSharefileFlags.Deletion) != Config.DisableSharefileFlags.Deletion)
             {
                 if (WebRoot != null)
                 {
@@ -1278,7 +1309,7 @@ namespace Dazzle.AppMonitor.WpfUi
         {
             if (WebRoot != null && WebRoot.isCloudAccount())
             {
-                Controller.State.CurrentProvider.LastRefreshStatus = LastRefreshStatus.NotRefreshed;
+                Controller.State.CurrentProvider.LastRefreshStatus = LastRefreshStatus.Unknown;
                 Controller.SafeWpfDispatcherInvoke(() =>
                 {
                     WebRoot.SwitchToUI();
@@ -1507,7 +1538,7 @@ namespace Dazzle.AppMonitor.WpfUi
             if (!Config.SelfServiceMode || Config.HideSSPLaunch)
             {
                 WindowVisibilityState = new WindowVisibilityState() { IsOnScreen = onscreenProperty };
-                Controller.SetUIState(UIState.AppPicker);
+                Controller.SetUIState(UIState.OpenAppPicker);
             }
         }
 

@@ -118,7 +118,7 @@ namespace Dazzle.AppMonitor.WpfUi
             }
         }
 
-        public static IEnumerable<DependencyObject> GetChildrenByType(DependencyObject parent, Type type)
+        public static IEnumerable<DependencyObject> GetChildrenByType(this DependencyObject parent, Type type)
         {
             foreach ( var child in EnumerateVisualChildren(parent))
             {

@@ -43,6 +43,7 @@ namespace Dazzle.Model
         bool ChangeInAuthDomainObserved { get; set; }
         bool OfflineWebStoreReady { get; set; }
         bool TryOfflineClicked { get; set; }
+        bool IsTryOfflineVisible { get; set; }
         bool IsPreviousLogoutExplicit { get; set; }
         DateTime Lease_LastCallHomeTime { get; set; }
         string IsSubProviderOf { get; set; }
@@ -74,6 +75,7 @@ namespace Dazzle.Model
         void UpdateProviderConfiguration(IDictionary<string, string> discoveryJson, IDictionary<string, string> roamingAccountsJson, JToken idpClientConfig);
         void NotifyAboutAuthDomainChange(bool isAuthDomainChanged = true);
         bool? IsCloudAccount();
+        bool isPrimaryStore();
         string GetProperty(string name);
         UserInfo GetUserInfo(bool allowCredUi);
         bool GetWebCookies(bool allowCredUi);

@@ -1,7 +1,7 @@
 namespace Dazzle.Model
 {
     /// <summary>
-    /// Where a provider's resource list comes from in a refresh: both (network once, then memory), network, disk cache (falling back to network), disk cache only, or memory only (None).
+    /// Where a provider's resource list comes from in a refresh: both (network once, then memory), network, disk cache (falling back to network), disk cache only, or memory only (None); then the kinds of refresh the controller runs.
     /// </summary>
     public enum RefreshMode
     {
@@ -9,6 +9,39 @@ namespace Dazzle.Model
         Local,
         Cached,
         Network,
-        Both
+        Both,
+        // What the controller's refresh is asked to do (006): whole or partial refresh, its trigger and its UI.
+        All,
+        Background,
+        CacheMode,
+        CheckStaleness,
+        Diagnostic,
+        Explicit,
+        ForceAll,
+        ForegroundNetworkSSOPolicyCheck,
+        Full,
+        FullRefreshWithUI,
+        GroupsOnly,
+        IncludeNonNetscaler,
+        LocalOnly,
+        LocalWithSync,
+        NetworkFirstAfterProvisioning,
+        NetworkReloadProviders,
+        NetworkSSOPolicyCheck,
+        NoAccountRefresh,
+        NoModeSet,
+        Offline,
+        OneNetworkLoad,
+        OnlyWeb,
+        Ordering,
+        Passive,
+        Prefs,
+        PreviousStates,
+        ProviderOnly,
+        RefreshAll,
+        SingleSoft,
+        SubscriptionsOnly,
+        TwoNetworkLoadsRandomOrder,
+        UpdateSyncManager
     }
 }

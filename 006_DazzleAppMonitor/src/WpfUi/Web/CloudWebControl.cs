@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Threading;
 using Dazzle.AppMonitor.Control;
 using Dazzle.BaseClassLibrary.Analytics;
+using Analytics;
 using System.Timers;
 using Dazzle.BaseClassLibrary;
 using Dazzle.Logger;
@@ -185,7 +186,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             bool explicitRefresh)
         {
             //cachedResources Refresh was completed, WebUI doesn't need to be reloaded.
-            if (webWindowReady && Provider.LastRefreshStatus == LastRefreshStatus.Success && (webUIOutOfSync || explicitRefresh))
+            if (webWindowReady && Provider.LastRefreshStatus == LastRefreshStatus.LastOK && (webUIOutOfSync || explicitRefresh))
             {
                 // A null list means every provider was refreshed.
                 if (providersRefreshed == null || providersRefreshed.Contains(Provider))
@@ -193,7 +194,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                     if (webUIOutOfSync)
                     {
                         Tracer.DServices.Trace("OnRefreshComplete : Setting DoBackgroundRefresh true");
-                        Dazzle.Model.Config.DoBackgroundRefresh = true;
+                        Config.DoBackgroundRefresh = true;
                     }
 
                     // Only clears the local copy; the caller's value is unchanged.
@@ -206,7 +207,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
 
             // A staleness check does not fetch new content, so the cache file is only rewritten
             // after a real refresh.
-            if (Provider.LastRefreshStatus == LastRefreshStatus.Success && mode != RefreshMode.CheckStaleness)
+            if (Provider.LastRefreshStatus == LastRefreshStatus.LastOK && mode != RefreshMode.CheckStaleness)
             {
                 web.NoteWebUIInSyncWithNativeRefresh();
                 Controller.CacheCurrentProviderResource(true);
@@ -390,7 +391,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 {
                     // Offline mode only checks staleness and never prompts, because no server can
                     // be reached.
-                    Controller.RefreshSomeProviders(RefreshMode.CheckStaleness, CredUIMode.DoNotPrompt, continueAction, allDaaS, UserIntent.InternalOperation);
+                    Controller.RefreshSomeProviders(RefreshMode.CheckStaleness, CredUIMode.NoPrompt, continueAction, allDaaS, UserIntent.InternalOperation);
                 }
                 else
                 {

@@ -261,11 +261,11 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             // catalog. Everything else must be signed on its own.
             if (IsOsInstalledApp(filePath))
             {
-                return SignatureVerifier.WinTrust.VerifyCatalogSignature(filePath);
+                return Dazzle.BaseClassLibrary.IO.SignatureVerifier.WinTrust.VerifyCatalogSignature(filePath);
             }
             else
             {
-                return SignatureVerifier.WinTrust.VerifyEmbeddedSignature(filePath);
+                return Dazzle.BaseClassLibrary.IO.SignatureVerifier.WinTrust.VerifyEmbeddedSignature(filePath);
             }
         }
 

@@ -173,11 +173,11 @@ namespace Dazzle.AppMonitor.WpfUi.Web
 
             if (err.WasCancelled)
             {
-                return Dazzle.Model.StatusStrings.Cancelled;
+                return StatusStrings.Cancelled;
             }
             else
             {
-                return Dazzle.Model.StatusStrings.Failure;
+                return StatusStrings.Failure;
             }
         }
 
@@ -196,7 +196,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 Controller.SafeWpfDispatcherInvoke(() => { this.web.CurrentView = View.Failure; });
             }
 
-            return Dazzle.Model.StatusStrings.Failure;
+            return StatusStrings.Failure;
         }
 
         /// <summary>
@@ -210,7 +210,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         {
             // if the refresh succeeded and we aren't up to date, reload the UI
             if (webWindowReady
-            && Provider.LastRefreshStatus == LastRefreshStatus.Success
+            && Provider.LastRefreshStatus == LastRefreshStatus.LastOK
             && ((webUIOutOfSync) || explicitRefresh))
             {
                 // A null list counts as every provider refreshed.
@@ -231,11 +231,11 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             }
             // After any successful non-offline refresh, the native resources are written back into
             // the offline cache so the web UI matches them.
-            if (Provider.LastRefreshStatus == LastRefreshStatus.Success && mode != RefreshMode.Offline)
+            if (Provider.LastRefreshStatus == LastRefreshStatus.LastOK && mode != RefreshMode.Offline)
             {
                 // we write to the local web offline cache as the resources can be changed by the native refresh 
                 this.web.NoteWebUIInSyncWithNativeRefresh();
-                AppMonitor.Control.Controller.CacheCurrentProviderResource(syncDirectlyWithoutQueueing: true);
+                AppMonitor.Control.Controller.CacheCurrentProviderResource(true);
                 Tracer.DServices.Trace("Completed caching the resource for provider {0}.", Provider.ID.ToString());
             }
             else if (!explicitRefresh)
@@ -243,11 +243,11 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 // This branch is only reached when the first condition failed, so status Success
                 // here implies an Offline refresh; with mode == ProviderOnly also required, the
                 // branch cannot run.
-                if (webUIOutOfSync && Provider.LastRefreshStatus == LastRefreshStatus.Success && mode == RefreshMode.ProviderOnly)
+                if (webUIOutOfSync && Provider.LastRefreshStatus == LastRefreshStatus.LastOK && mode == RefreshMode.ProviderOnly)
                 {
                     // we write to the local web offline cache as the resources can be changed by the native refresh 
                     this.web.NoteWebUIInSyncWithNativeRefresh();
-                    AppMonitor.Control.Controller.CacheCurrentProviderResource(syncDirectlyWithoutQueueing: true);
+                    AppMonitor.Control.Controller.CacheCurrentProviderResource(true);
                     Tracer.DServices.Trace("Completed caching the resource for provider {0}.", Provider.ID.ToString());
                 }
             }
@@ -345,19 +345,19 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 if (offline)
                 {
                     refreshMode = RefreshMode.Offline;
-                    credUIMode = CredUIMode.Never;
+                    credUIMode = CredUIMode.NoPrompt;
                     userIntent = UserIntent.ExplicitShowUI;
                 }
                 else if (Config.ShowSignInPageOnLogOff)
                 {
                     refreshMode = RefreshMode.FullRefreshWithUI;
-                    credUIMode = CredUIMode.Always;
+                    credUIMode = CredUIMode.AlwaysPrompt;
                     userIntent = UserIntent.LogOnScreen;
                 }
                 else
                 {
                     refreshMode = RefreshMode.ProviderOnly;
-                    credUIMode = CredUIMode.Always;
+                    credUIMode = CredUIMode.AlwaysPrompt;
                     userIntent = UserIntent.ExplicitShowUI;
                 }
                 Controller.RefreshSomeProviders(refreshMode, credUIMode, continueAction, listOfProvidersToRefresh, userIntent);
@@ -410,7 +410,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                     }
 
                     // can trigger CacheWebSite (borks UI if something goes wrong!)
-                    this.PageUri = this.OfflineCache.LoadWebSite(OfflineWebCache.CacheMode.Cached);
+                    this.PageUri = this.OfflineCache.LoadWebSite(OfflineWebCache.CacheMode.Cached, false);
                 }
 
                 // The fragment tells the page it is hosted natively; the trnative variant is used

@@ -863,7 +863,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
 
             // The legacy mode returns a data URL for the cached icon. Other modes return a file
             // URI for the stashed icon. Either returns null when no icon is cached.
-            if (Config.PwaSupport == Config.PwaSupportCapability.legacy)
+            if (Config.PwaSupport != Config.PwaSupportCapability.Enabled)
             {
                 if (!ScriptHostHelper.IsFileCached(id, ".png"))
                 {
@@ -1158,7 +1158,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             //we've just been asked by webui to return app states, we need an up to the moment version of SERVERSTATE() 
             Tracer.Web.Trace("Queue LocalSync");
             // A local sync is queued first, so the resource states read below are current.
-            Controller.QueueLocalSync();
+            Controller.QueueLocalSync(null);
 
             BackgroundJobList.Instance.AddToHighPriorityQueue("getInstalledApps",
                 () =>
@@ -1252,7 +1252,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         {
             Tracer.UI.Trace($"{DateTime.UtcNow.ToString("HH:mm:ss:fff")}: Sign_In_Button_Clicked");
             Tracer.UI.Trace("Calling do_tryagain(); resetting lastrefreshstatus");
-            Controller.State.CurrentProvider.LastRefreshStatus = LastRefreshStatus.NotSet;
+            Controller.State.CurrentProvider.LastRefreshStatus = LastRefreshStatus.Unknown;
             Controller.SafeWpfDispatcherInvoke(() =>
             {
                 web.SwitchToUI();
@@ -1352,7 +1352,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             Config.DoBackgroundRefresh = true;
             
             var result = CtxBrowserHelper.LaunchBrowserInStandaloneMode();
-            if (result == LaunchStatus.Success || result == LaunchStatus.AlreadyRunning)
+            if (result == LaunchStatus.LaunchedWithEnterpriseBrowser || result == LaunchStatus.LaunchedWithAlreadyRunningEnterpriseBrowser)
             {
                 // Throws when Params is not JSON or lacks "resourceID". Neither exception is
                 // caught here, so no completion is sent.

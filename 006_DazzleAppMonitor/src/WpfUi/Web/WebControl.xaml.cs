@@ -132,6 +132,15 @@ namespace Dazzle.AppMonitor.WpfUi.Web
 
         public bool SwitchtoUIOnFastConnectLogin { get; set; }
 
+        /// <summary>
+        /// The store page's view, and the sign-in and loading views beside it.
+        /// </summary>
+        public IGalretiaWebBrowser WebUIView { get; set; }
+
+        public IGalretiaWebBrowser SignInView { get; set; }
+
+        public IGalretiaWebBrowser LoadingView { get; set; }
+
         public OfflineWebCache OfflineCache { get; set; }
 
         public bool IsWebRefreshInProgress
@@ -324,7 +333,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 if (SignInView != null)
                 {
                     ICallsToJavascript c = new CallsToJavascript(SignInView);
-                    signinViewBridge = new ScriptHost(this, c);
+                    signinViewBridge = new ScriptHost(this, c, null);
                     SignInView.SetJavaScriptObjectRepository(signinViewBridge, "external", false);
                 }
 
@@ -408,7 +417,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 {
                     statusCode = HttpStatusCode.ServiceUnavailable;
                 }
-                else if (exceptionDetail?.FailureType == ErrorType.TimeOut)
+                else if (exceptionDetail?.FailureType == ErrorType.RequestTimeout)
                 {
                     statusCode = HttpStatusCode.RequestTimeout;
                 }
@@ -476,7 +485,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                         Tracer.Web.Error($"Failed to queue Ajax ServiceUnavailable for Url: {requestUri.AbsoluteUri}");
                         OnFailure(callbackid, HttpStatusCode.ServiceUnavailable);
                     }
-                    else if (ce.FailureType == ErrorType.TimeOut)
+                    else if (ce.FailureType == ErrorType.RequestTimeout)
                     {
                         Tracer.Web.Error($"Failed to queue Ajax RequestTimeout for Url: {requestUri.AbsoluteUri}");
                         OnFailure(callbackid, HttpStatusCode.RequestTimeout);
@@ -500,6 +509,11 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             {
                 WebUIView.LoadedEvent(Web_Loaded);
             }
+        }
+
+        private void Web_Loaded(object sender, RoutedEventArgs e)
+        {
+            WebUIView.LoadURL("about:blank");
         }
 
         /// <summary>
@@ -1219,7 +1233,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             if (SwitchtoUIOnFastConnectLogin)
             {
                 SwitchtoUIOnFastConnectLogin = false;
-                if ((Controller.State.CurrentProvider != null) && (Controller.State.CurrentProvider.LastRefreshStatus == LastRefreshStatus.Success))
+                if ((Controller.State.CurrentProvider != null) && (Controller.State.CurrentProvider.LastRefreshStatus == LastRefreshStatus.LastOK))
                 {
                     SwitchToUIAction = () => Controller.SafeWpfDispatcherInvoke(SwitchToUI);
                 }
@@ -1470,7 +1484,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             else
             {
                 Tracer.Web.Trace("ReloadWebPage CommsError exception assuming offline and loading UI..");
-                throw new CommsError(Provider, @"User has cancelled auth prompt", CredentialsFailure.Cancelled);
+                throw new CommsError(Provider, @"User has cancelled auth prompt", CredentialsFailure.UserCancelled);
             }
         }
 

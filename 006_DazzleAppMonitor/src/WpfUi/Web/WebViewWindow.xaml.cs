@@ -18,6 +18,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
     {
         private GALRETIABrowserFactory browserFactory;
         private bool popupAllowed;
+        public IGalretiaWebBrowser webBrowser;
 
         public WebViewWindow(IBrowserEnvironment browserEnvironment, int dwHeight, int dwWidth)
         {

@@ -9,9 +9,9 @@ using System.Windows.Media;
 
 namespace Dazzle.AppMonitor.WpfUi.WpfUtils
 {
-    public class WPFWindowsUtilHelper
+    public static class WPFWindowsUtilHelper
     {
-        public static void ResizeToFitOnScreen(Window window, bool positionAtScreenCenter = false)
+        public static void ResizeToFitOnScreen(this Window window, bool positionAtScreenCenter = false)
         {
             try
             {

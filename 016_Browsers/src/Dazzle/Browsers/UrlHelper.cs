@@ -38,6 +38,23 @@ namespace Dazzle.Browsers
         }
 
         /// <summary>
+        /// Whether a page may navigate to an address of this scheme: web addresses and
+        /// endpoint-analysis requests.
+        /// </summary>
+        public static bool IsUrlAllowedForNavigation(SchemeReturnValues scheme)
+        {
+            return scheme == SchemeReturnValues.SCHEME_HTTP || scheme == SchemeReturnValues.SCHEME_WHITELISTED_EPA;
+        }
+
+        /// <summary>
+        /// Whether a pop-up window may open this address: web addresses only.
+        /// </summary>
+        public static bool IsUrlAllowedForPopUp(string url)
+        {
+            return ValidateUrlScheme(url) == SchemeReturnValues.SCHEME_HTTP;
+        }
+
+        /// <summary>
         /// Opens an http or https address in the system browser; false for any other address.
         /// </summary>
         public static bool OpenUrlUsingProcessStart(string url)

@@ -6,7 +6,8 @@ namespace Dazzle.BaseClassLibrary.UserActivityMonitor
 {
     /// <summary>
     /// Tells when the user touches keyboard or mouse: the system's last-input time is read once a
-    /// second and the handler is called whenever it has moved on. An inactive monitor calls nothing.
+    /// second, from Start to Stop, and the handler is called whenever it has moved on. A monitor
+    /// made inactive never starts.
     /// </summary>
     public class UserActivityMonitor
     {
@@ -21,13 +22,19 @@ namespace Dazzle.BaseClassLibrary.UserActivityMonitor
         private static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
 
         private readonly EventHandler _onActivity;
+        private readonly bool _active;
         private Timer _timer;
         private uint _lastInput;
 
         public UserActivityMonitor(EventHandler onActivity, bool active)
         {
             _onActivity = onActivity;
-            if (active)
+            _active = active;
+        }
+
+        public void Start()
+        {
+            if (_active && _timer == null)
             {
                 _timer = new Timer(Poll, null, 1000, 1000);
             }

@@ -75,7 +75,7 @@ namespace Dazzle.AppMonitor.WpfUi.Windows.EditFarms
             parent = mainform;
 
             // Add and Remove are hidden only when adding stores is configured as No.
-            AllowAddRemoveStores = (Config.AllowAddStore != Config.ConfigAllowed.No);
+            AllowAddRemoveStores = (Config.AllowAddStore != Dazzle.AllowAddStore.Never);
 
             SelectFirstItem();
         }
@@ -256,7 +256,7 @@ namespace Dazzle.AppMonitor.WpfUi.Windows.EditFarms
                             // Update the flag so that the subscription controller knows to subscribe them
                             foreach (Resource resource in associatedResources)
                             {
-                                ResourceSubscriptionStateUtils.ClearFlag(resource, SubscriptionState.ResourceSubscriptionStateProviderDisabled);
+                                ResourceSubscriptionStateUtils.ClearFlag(resource, SubscriptionState.Disabled);
 
                                 InstallAPI.EnableFTA(resource);
                             }
@@ -301,7 +301,7 @@ namespace Dazzle.AppMonitor.WpfUi.Windows.EditFarms
 
                                 foreach (var resource in associatedResources)
                                 {
-                                    ResourceSubscriptionStateUtils.SetFlag(resource, SubscriptionState.ResourceSubscriptionStateProviderDisabled);
+                                    ResourceSubscriptionStateUtils.SetFlag(resource, SubscriptionState.Disabled);
 
                                     InstallAPI.DisableFTA(resource);
                                     SubscriptionsController.UnsubscribeLocallyInBackground(resource);
