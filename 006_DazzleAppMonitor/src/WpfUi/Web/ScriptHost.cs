@@ -1149,7 +1149,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                         {
                             var providers = new List<IProvider>(new IProvider[] { Controller.State.CurrentProvider });
 
-                            Controller.RefreshInCurrentThread(RefreshMode.Ordering, true, null, providers);
+                            Controller.RefreshInCurrentThread(RefreshMode.Ordering, true, null, providers, UserIntent.Automatic);
                             Controller.RefreshUserName(Controller.State.CurrentProvider);
                         });
                 }

@@ -1850,8 +1850,8 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 explicitRefresh = true;
                 Controller.RefreshSomeProviders(
                    mode: RefreshMode.Explicit,
-                   credUIMode: CredUIMode.Explicit,
-                   urlList: null,
+                   allowCredUI: CredUIMode.Explicit,
+                   onComplete: null,
                    providers: new IProvider[] { Provider },
                    intent: UserIntent.Explicit);
             }
