@@ -15,7 +15,18 @@ namespace IWshRuntimeLibrary
         }
     }
 
-    public class WshShortcut
+    /// <summary>
+    /// The shortcut interface callers cast CreateShortcut's result to.
+    /// </summary>
+    public interface IWshShortcut
+    {
+        string TargetPath { get; set; }
+        string Arguments { get; set; }
+        string IconLocation { get; set; }
+        void Save();
+    }
+
+    public class WshShortcut : IWshShortcut
     {
         public WshShortcut(string fullName)
         {
