@@ -4,20 +4,21 @@ using Dazzle.Logger;
 namespace Dazzle.AppMonitor
 {
     /// <summary>
-    /// Writes what a store-browse switch asked for to a file.
+    /// Writes the store-browse answers (resources, stores) as JSON files.
     /// </summary>
     internal static class WriteToFile
     {
         /// <summary>
-        /// Writes the details to outputPath, or to defaultFile when no path was given.
+        /// Writes the details to fileName in the given folder, or in the user's store folder when
+        /// no folder is given.
         /// </summary>
-        public static void WriteDetailsToFile(string outputPath, string details, string defaultFile)
+        public static void WriteDetailsToFile(string outputPath, string details, string fileName)
         {
-            string path = string.IsNullOrEmpty(outputPath) ? defaultFile : outputPath;
-            Tracer.StoreBrowse.Trace("Writing details to {0}", path);
-            string folder = Path.GetDirectoryName(Path.GetFullPath(path));
+            string folder = string.IsNullOrEmpty(outputPath) ? Config.AnthemStoreDirectory : outputPath;
             Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, fileName);
             File.WriteAllText(path, details ?? string.Empty);
+            Tracer.StoreBrowse.Trace("StoreBrowse: details written to " + path);
         }
     }
 }
