@@ -1,3 +1,6 @@
+using Dazzle.BaseClassLibrary.Registry;
+using Dazzle.Logger;
+using Dazzle.Model;
 using Dazzle.ResourceProvider;
 
 namespace Dazzle.PNAgent
@@ -8,6 +11,10 @@ namespace Dazzle.PNAgent
     /// </summary>
     public abstract class PNAgentClient : ProviderBase
     {
+        protected PNAgentClient(IGlobalState mstate, IRegistryKey key, TraceModule tracer) : base(mstate, key, tracer)
+        {
+        }
+
         /// <summary>
         /// Sends a PNAgent request of the given type with the given POST body and returns the
         /// site's answer.
