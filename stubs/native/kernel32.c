@@ -1,12 +1,17 @@
 /* Stands in for kernel32.dll: the Toolhelp32 process snapshot (pid and parent pid of each process, read from /proc)
    and the private-profile (INI file) calls: GetPrivateProfileInt/String and WritePrivateProfileString, on UTF-16
-   arguments (CharSet.Unicode); '\\' in the file path becomes '/'. */
+   arguments (CharSet.Unicode); '\\' in the file path becomes '/'. For SelfService: named events (CreateEvent,
+   SetEvent; a named event that is set is the file $TMPDIR/kernel32-events/<name>, so other processes can see it),
+   and a process's image path (OpenProcess, QueryFullProcessImageName: /proc/<pid>/exe). CloseHandle frees what
+   these return. */
 #include <dirent.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <unistd.h>
+#include <sys/stat.h>
 
 typedef struct
 {
@@ -168,5 +173,97 @@ int32_t WritePrivateProfileString(const uint16_t *app, const uint16_t *key, cons
     fwrite(out, 1, len, f);
     fclose(f);
     free(out);
+    return 1;
+}
+
+typedef struct { uint32_t magic; int manual, set; char name[512]; } Event;
+typedef struct { uint32_t magic; int pid; } ProcessHandle;
+#define EVENT_MAGIC 0x45564e54u
+#define PROCESS_MAGIC 0x50524f43u
+
+int32_t SetEvent(Event *e);
+
+static void event_path(const char *name, char *path, size_t size)
+{
+    const char *tmp = getenv("TMPDIR");
+    char safe[512];
+    size_t i;
+    for (i = 0; name[i] && i < sizeof safe - 1; i++)
+        safe[i] = (name[i] == '\\' || name[i] == '/') ? '_' : name[i];
+    safe[i] = 0;
+    snprintf(path, size, "%s/kernel32-events/%s", tmp && *tmp ? tmp : "/tmp", safe);
+}
+
+void *CreateEventW(void *attributes, int32_t manualReset, int32_t initialState, const uint16_t *name)
+{
+    Event *e = calloc(1, sizeof(Event));
+    (void)attributes;
+    e->magic = EVENT_MAGIC;
+    e->manual = manualReset;
+    if (name)
+        to_utf8(name, e->name, sizeof e->name, 0);
+    if (initialState)
+        SetEvent(e);
+    return e;
+}
+
+int32_t SetEvent(Event *e)
+{
+    char path[1100], dir[1100];
+    FILE *f;
+    if (!e || e->magic != EVENT_MAGIC)
+        return 0;
+    e->set = 1;
+    if (!e->name[0])
+        return 1;
+    event_path(e->name, path, sizeof path);
+    snprintf(dir, sizeof dir, "%s", path);
+    *strrchr(dir, '/') = 0;
+    mkdir(dir, 0777);
+    if (!(f = fopen(path, "w")))
+        return 0;
+    fclose(f);
+    return 1;
+}
+
+void *OpenProcess(uint32_t desiredAccess, int32_t inherit, uint32_t pid)
+{
+    char path[64];
+    ProcessHandle *p;
+    (void)desiredAccess; (void)inherit;
+    snprintf(path, sizeof path, "/proc/%u", pid);
+    if (access(path, F_OK) != 0)
+        return NULL;
+    p = calloc(1, sizeof(ProcessHandle));
+    p->magic = PROCESS_MAGIC;
+    p->pid = (int)pid;
+    return p;
+}
+
+int32_t QueryFullProcessImageNameW(ProcessHandle *p, uint32_t flags, uint16_t *name, uint32_t *size)
+{
+    char path[64], target[4096];
+    ssize_t n;
+    uint32_t i;
+    (void)flags;
+    if (!p || p->magic != PROCESS_MAGIC || !size)
+        return 0;
+    snprintf(path, sizeof path, "/proc/%d/exe", p->pid);
+    if ((n = readlink(path, target, sizeof target - 1)) < 0 || (uint32_t)n >= *size)
+        return 0;
+    for (i = 0; i < (uint32_t)n; i++)
+        name[i] = (unsigned char)target[i];
+    name[n] = 0;
+    *size = (uint32_t)n;
+    return 1;
+}
+
+int32_t CloseHandle(void *handle)
+{
+    uint32_t magic = handle ? *(uint32_t *)handle : 0;
+    if (magic != EVENT_MAGIC && magic != PROCESS_MAGIC)
+        return 0;
+    *(uint32_t *)handle = 0;
+    free(handle);
     return 1;
 }
