@@ -15,6 +15,8 @@ using Dazzle.ResourceProvider;
 using Obrotro.DeliveryServices.Clients.AuthManager;
 using SentryCrashReportingHelper;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace Dazzle.AppMonitor
 {
     /// <summary>

@@ -195,9 +195,9 @@ namespace Dazzle.AppMonitor.Helper
 
             string progName = null;
             progName = getProgName(resExtension);
-            // Only progids created by this app get a default icon; progName is null if the
-            // extension key has no default value.
-            if (progName.Contains("DazzleDefaultFTA"))
+            // Only progids created by this app get a default icon; an extension key with no
+            // default value has no progid.
+            if (progName != null && progName.Contains("DazzleDefaultFTA"))
             {
               // bug fix for not having an icon for the program if one didn't exist
               createSubKeyDefaultIcon(progName, resExtension, filePath);

@@ -1,11 +1,39 @@
-// Stands in for the WPF assembly PresentationFramework, which Mono does not have: the WPF types the program's classes name (in
-// fields, bases and signatures), without members beyond their constructors, so those classes load. A WPF window
-// or control still cannot be made or shown here.
+// Stands in for the WPF assembly PresentationFramework, which Mono does not have: the WPF types named in the signatures, fields and
+// bases of the program's classes (listed from SelfService and the libraries it loads), with their constructors and no
+// other members, so those classes load. A WPF window or control still cannot be made or shown here.
 [assembly: System.Reflection.AssemblyVersion("4.0.0.0")]
 
+namespace MS.Internal.Controls {
+public interface IGeneratorHost { }
+}
+namespace System.Windows.Controls {
+public class Border : global::System.Windows.Controls.Decorator {
+  public Border() { }
+}
+}
+namespace System.Windows.Controls {
+public class Button : global::System.Windows.Controls.Primitives.ButtonBase {
+  public Button() { }
+}
+}
+namespace System.Windows.Controls {
+public class Canvas : global::System.Windows.Controls.Panel {
+  public Canvas() { }
+}
+}
+namespace System.Windows.Controls {
+public class CheckBox : global::System.Windows.Controls.Primitives.ToggleButton {
+  public CheckBox() { }
+}
+}
 namespace System.Windows.Controls {
 public class ContentControl : global::System.Windows.Controls.Control {
   public ContentControl() { }
+}
+}
+namespace System.Windows.Controls {
+public class ContextMenuEventArgs : global::System.Windows.RoutedEventArgs {
+  public ContextMenuEventArgs() { }
 }
 }
 namespace System.Windows.Controls {
@@ -14,8 +42,48 @@ public class Control : global::System.Windows.FrameworkElement {
 }
 }
 namespace System.Windows.Controls {
+public class ControlTemplate : global::System.Windows.FrameworkTemplate {
+  public ControlTemplate() { }
+}
+}
+namespace System.Windows.Controls {
+public class Decorator : global::System.Windows.FrameworkElement {
+  public Decorator() { }
+}
+}
+namespace System.Windows.Controls {
+public class Expander : global::System.Windows.Controls.HeaderedContentControl {
+  public Expander() { }
+}
+}
+namespace System.Windows.Controls {
 public class Grid : global::System.Windows.Controls.Panel {
   public Grid() { }
+}
+}
+namespace System.Windows.Controls {
+public class GridViewColumn : global::System.Windows.DependencyObject {
+  public GridViewColumn() { }
+}
+}
+namespace System.Windows.Controls {
+public class HeaderedContentControl : global::System.Windows.Controls.ContentControl {
+  public HeaderedContentControl() { }
+}
+}
+namespace System.Windows.Controls {
+public class HeaderedItemsControl : global::System.Windows.Controls.ItemsControl {
+  public HeaderedItemsControl() { }
+}
+}
+namespace System.Windows.Controls {
+public class Image : global::System.Windows.FrameworkElement {
+  public Image() { }
+}
+}
+namespace System.Windows.Controls {
+public class ItemsControl : global::System.Windows.Controls.Control {
+  public ItemsControl() { }
 }
 }
 namespace System.Windows.Controls {
@@ -24,8 +92,137 @@ public class Label : global::System.Windows.Controls.ContentControl {
 }
 }
 namespace System.Windows.Controls {
+public class ListBox : global::System.Windows.Controls.Primitives.Selector {
+  public ListBox() { }
+}
+}
+namespace System.Windows.Controls {
+public class ListView : global::System.Windows.Controls.ListBox {
+  public ListView() { }
+}
+}
+namespace System.Windows.Controls {
+public class Menu : global::System.Windows.Controls.Primitives.MenuBase {
+  public Menu() { }
+}
+}
+namespace System.Windows.Controls {
+public class MenuItem : global::System.Windows.Controls.HeaderedItemsControl {
+  public MenuItem() { }
+}
+}
+namespace System.Windows.Controls {
 public abstract class Panel : global::System.Windows.FrameworkElement {
   public Panel() { }
+}
+}
+namespace System.Windows.Controls.Primitives {
+public abstract class ButtonBase : global::System.Windows.Controls.ContentControl {
+  public ButtonBase() { }
+}
+}
+namespace System.Windows.Controls.Primitives {
+public class DragDeltaEventArgs : global::System.Windows.RoutedEventArgs {
+  public DragDeltaEventArgs() { }
+}
+}
+namespace System.Windows.Controls.Primitives {
+public interface IContainItemStorage { }
+}
+namespace System.Windows.Controls.Primitives {
+public interface IHierarchicalVirtualizationAndScrollInfo { }
+}
+namespace System.Windows.Controls.Primitives {
+public interface IScrollInfo { }
+}
+namespace System.Windows.Controls.Primitives {
+public class ItemsChangedEventArgs : global::System.EventArgs {
+  public ItemsChangedEventArgs() { }
+}
+}
+namespace System.Windows.Controls.Primitives {
+public abstract class MenuBase : global::System.Windows.Controls.ItemsControl {
+  public MenuBase() { }
+}
+}
+namespace System.Windows.Controls.Primitives {
+public abstract class RangeBase : global::System.Windows.Controls.Control {
+  public RangeBase() { }
+}
+}
+namespace System.Windows.Controls.Primitives {
+public abstract class Selector : global::System.Windows.Controls.ItemsControl {
+  public Selector() { }
+}
+}
+namespace System.Windows.Controls.Primitives {
+public abstract class TextBoxBase : global::System.Windows.Controls.Control {
+  public TextBoxBase() { }
+}
+}
+namespace System.Windows.Controls.Primitives {
+public class ToggleButton : global::System.Windows.Controls.Primitives.ButtonBase {
+  public ToggleButton() { }
+}
+}
+namespace System.Windows.Controls {
+public class ProgressBar : global::System.Windows.Controls.Primitives.RangeBase {
+  public ProgressBar() { }
+}
+}
+namespace System.Windows.Controls {
+public class ScrollChangedEventArgs : global::System.Windows.RoutedEventArgs {
+  public ScrollChangedEventArgs() { }
+}
+}
+namespace System.Windows.Controls {
+public class ScrollViewer : global::System.Windows.Controls.ContentControl {
+  public ScrollViewer() { }
+}
+}
+namespace System.Windows.Controls {
+public class SelectionChangedEventArgs : global::System.Windows.RoutedEventArgs {
+  public SelectionChangedEventArgs() { }
+}
+}
+namespace System.Windows.Controls {
+public class Separator : global::System.Windows.Controls.Control {
+  public Separator() { }
+}
+}
+namespace System.Windows.Controls {
+public class TextBlock : global::System.Windows.FrameworkElement {
+  public TextBlock() { }
+}
+}
+namespace System.Windows.Controls {
+public class TextBox : global::System.Windows.Controls.Primitives.TextBoxBase {
+  public TextBox() { }
+}
+}
+namespace System.Windows.Controls {
+public class ToolBar : global::System.Windows.Controls.HeaderedItemsControl {
+  public ToolBar() { }
+}
+}
+namespace System.Windows.Controls {
+public class ToolBarTray : global::System.Windows.FrameworkElement {
+  public ToolBarTray() { }
+}
+}
+namespace System.Windows.Controls {
+public class ToolTip : global::System.Windows.Controls.ContentControl {
+  public ToolTip() { }
+}
+}
+namespace System.Windows.Controls {
+public class TreeView : global::System.Windows.Controls.ItemsControl {
+  public TreeView() { }
+}
+}
+namespace System.Windows.Controls {
+public class TreeViewItem : global::System.Windows.Controls.HeaderedItemsControl {
+  public TreeViewItem() { }
 }
 }
 namespace System.Windows.Controls {
@@ -33,16 +230,156 @@ public class UserControl : global::System.Windows.Controls.ContentControl {
   public UserControl() { }
 }
 }
+namespace System.Windows.Controls {
+public abstract class VirtualizingPanel : global::System.Windows.Controls.Panel {
+  public VirtualizingPanel() { }
+}
+}
+namespace System.Windows.Controls {
+public class WebBrowser : global::System.Windows.Interop.ActiveXHost {
+  public WebBrowser() { }
+}
+}
+namespace System.Windows.Data {
+public class CompositeCollection {
+  public CompositeCollection() { }
+}
+}
+namespace System.Windows.Data {
+public interface IMultiValueConverter { }
+}
+namespace System.Windows.Data {
+public interface IValueConverter { }
+}
+namespace System.Windows.Documents {
+public abstract class Adorner : global::System.Windows.FrameworkElement {
+  public Adorner() { }
+}
+}
+namespace System.Windows.Documents {
+public class AdornerLayer : global::System.Windows.FrameworkElement {
+  public AdornerLayer() { }
+}
+}
+namespace System.Windows.Documents {
+public class Hyperlink : global::System.Windows.Documents.Span {
+  public Hyperlink() { }
+}
+}
+namespace System.Windows.Documents {
+public abstract class Inline : global::System.Windows.Documents.TextElement {
+  public Inline() { }
+}
+}
+namespace System.Windows.Documents {
+public class Span : global::System.Windows.Documents.Inline {
+  public Span() { }
+}
+}
+namespace System.Windows.Documents {
+public abstract class TextElement : global::System.Windows.FrameworkContentElement {
+  public TextElement() { }
+}
+}
+namespace System.Windows {
+public class FrameworkContentElement : global::System.Windows.ContentElement {
+  public FrameworkContentElement() { }
+}
+}
 namespace System.Windows {
 public class FrameworkElement : global::System.Windows.UIElement {
   public FrameworkElement() { }
 }
 }
+namespace System.Windows {
+public abstract class FrameworkTemplate : global::System.Windows.Threading.DispatcherObject {
+  public FrameworkTemplate() { }
+}
+}
+namespace System.Windows {
+public interface IFrameworkInputElement { }
+}
+namespace System.Windows.Interop {
+public class ActiveXHost : global::System.Windows.Interop.HwndHost {
+  public ActiveXHost() { }
+}
+}
+namespace System.Windows.Interop {
+public abstract class HwndHost : global::System.Windows.FrameworkElement {
+  public HwndHost() { }
+}
+}
+namespace System.Windows {
+public interface IWindowService { }
+}
+namespace System.Windows.Markup {
+public interface IHaveResources { }
+}
 namespace System.Windows.Markup {
 public interface IStyleConnector { }
+}
+namespace System.Windows.Media.Animation {
+public abstract class Storyboard : global::System.Windows.Media.Animation.ParallelTimeline {
+  public Storyboard() { }
+}
+}
+namespace System.Windows {
+public enum MessageBoxButton : int { OK = unchecked((int)0), OKCancel = unchecked((int)1), YesNoCancel = unchecked((int)3), YesNo = unchecked((int)4), }
+}
+namespace System.Windows {
+public enum MessageBoxImage : int { None = unchecked((int)0), Hand = unchecked((int)16), Question = unchecked((int)32), Exclamation = unchecked((int)48), Asterisk = unchecked((int)64), Stop = unchecked((int)16), Error = unchecked((int)16), Warning = unchecked((int)48), Information = unchecked((int)64), }
+}
+namespace System.Windows {
+public enum MessageBoxResult : int { None = unchecked((int)0), OK = unchecked((int)1), Cancel = unchecked((int)2), Yes = unchecked((int)6), No = unchecked((int)7), }
+}
+namespace System.Windows.Navigation {
+public delegate void NavigatedEventHandler(object sender, object e);
+}
+namespace System.Windows.Navigation {
+public class NavigatingCancelEventArgs : global::System.ComponentModel.CancelEventArgs {
+  public NavigatingCancelEventArgs() { }
+}
+}
+namespace System.Windows.Navigation {
+public class NavigationEventArgs : global::System.EventArgs {
+  public NavigationEventArgs() { }
+}
+}
+namespace System.Windows.Navigation {
+public class RequestNavigateEventArgs : global::System.Windows.RoutedEventArgs {
+  public RequestNavigateEventArgs() { }
+}
+}
+namespace System.Windows.Shapes {
+public class Ellipse : global::System.Windows.Shapes.Shape {
+  public Ellipse() { }
+}
+}
+namespace System.Windows.Shapes {
+public class Path : global::System.Windows.Shapes.Shape {
+  public Path() { }
+}
+}
+namespace System.Windows.Shapes {
+public abstract class Shape : global::System.Windows.FrameworkElement {
+  public Shape() { }
+}
+}
+namespace System.Windows {
+public class SizeChangedEventArgs : global::System.Windows.RoutedEventArgs {
+  public SizeChangedEventArgs() { }
+}
+}
+namespace System.Windows {
+public class Style : global::System.Windows.Threading.DispatcherObject {
+  public Style() { }
+}
 }
 namespace System.Windows {
 public class Window : global::System.Windows.Controls.ContentControl {
   public Window() { }
 }
+}
+namespace System.Windows {
+public enum WindowState : int { Normal = unchecked((int)0), Minimized = unchecked((int)1), Maximized = unchecked((int)2), }
 }

@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Dazzle;
+using Dazzle.AppMonitor;
+using Dazzle.AppMonitor.Control;
+using Dazzle.AppMonitor.Helper;
+using Dazzle.DeliveryServicesClient;
+using Dazzle.Model;
+using Dazzle.ResourceProvider;
+using Microsoft.Win32;
+using Moq;
+using Obrotro.DeliveryServices.Clients.AuthManager;
+using Xunit;
+
+namespace Tests.AppMonitor
+{
+    /// <summary>
+    /// The controller's stores: added to and loaded from the registry, refreshed from the store server stand-in
+    /// (stubs/StoreServer, on a free port of 127.0.0.1), and configured from a receiver's service record.
+    /// </summary>
+    [Collection("AppMonitor")]
+    public class StoreTests : IDisposable
+    {
+        readonly StoreServer.Server _server;
+
+        public StoreTests()
+        {
+            // The user agent is built from the entry assembly, which the test host does not have.
+            typeof(Utils).GetField("UserAgentString", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "Tests/1.0");
+            _server = new StoreServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "store.xml"));
+            _server.Start(0);
+            Registry.CurrentUser.DeleteSubKeyTree(Config.RegistrySitesKey, false);
+            if (ProviderFactory.Static == null)
+            {
+                ProviderFactory.InitStaticReference(AuthManager.CreateConnection());
+                ResourceUtils.ProviderFactories.Add(ProviderFactory.Static);
+            }
+            // Work the dispatcher would run on the UI thread runs at once here.
+            var dispatcher = new Mock<IDispatcher>();
+            dispatcher.Setup(d => d.Thread).Returns(new Thread(() => { }));
+            dispatcher.Setup(d => d.Invoke(It.IsAny<Action>())).Callback<Action>(a => a());
+            Controller.PopulateController(new MainState(), dispatcher.Object, PackageDownloaderStatic.New_PackageDownloader(), BackgroundJobList.Instance);
+        }
+
+        public void Dispose()
+        {
+            _server.Stop();
+            Registry.CurrentUser.DeleteSubKeyTree(Config.RegistrySitesKey, false);
+        }
+
+        string StoreUrl
+        {
+            get { return _server.BaseUrl + "/discovery"; }
+        }
+
+        // J006-37, J006-33, J006-34: an added store is kept in the registry, read back from it, and its
+        // resources come from the store.
+        [Fact]
+        public void AddedStore_IsLoadedFromTheRegistry_AndItsResourcesComeFromTheStore()
+        {
+            Assert.NotNull(Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false));
+            Controller.State.Providers.Clear();
+
+            Controller.RefreshProviderList();
+            IProvider store = Assert.Single(Controller.State.Providers);
+            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
+
+            Assert.Equal(StoreUrl, store.ConfigURL);
+            Assert.Contains(Controller.State.Resources, r => r.Provider == store);
+        }
+
+        // J006-42: the receiver's service record adds the store it names, with the record's id. (The
+        // first-use loading window that follows is WPF and is not shown here.)
+        [Fact]
+        public void ServiceRecord_AddsTheStoreItNames()
+        {
+            string record = "<Services xmlns=\"http://www.obrotro.com/ServiceRecord\"><Service type=\"store\"><SRID>sr-1</SRID>"
+                + "<Name>Record Store</Name><Address>" + StoreUrl + "</Address></Service></Services>";
+
+            StoreConfig.ProcessConfigUpdate(record, null);
+
+            for (int i = 0; i < 100 && !Controller.State.Providers.Any(p => p.ServiceRecordId == "sr-1"); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Contains(Controller.State.Providers, p => p.ServiceRecordId == "sr-1" && p.ConfigURL == StoreUrl);
+        }
+    }
+}
