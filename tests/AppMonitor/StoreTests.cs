@@ -72,6 +72,28 @@ namespace Tests.AppMonitor
             Assert.Contains(Controller.State.Resources, r => r.Provider == store);
         }
 
+        // J006-23: the store-browse switch -e writes the store's resources as JSON to the file it names.
+        [Fact]
+        public void StoreBrowseEnumerate_WritesTheStoresResourcesToTheFile()
+        {
+            Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
+            string file = Path.Combine(Path.GetTempPath(), "resources-" + Guid.NewGuid().ToString("N") + ".json");
+            try
+            {
+                Assert.Null(Program.ProcessCommandLine(new[] { "-e", StoreUrl, file }));
+
+                StoreResourceDetails written = Newtonsoft.Json.JsonConvert.DeserializeObject<StoreResourceDetails>(File.ReadAllText(file));
+                Assert.Equal(StoreUrl, written.StoreUrl);
+                Assert.Equal(Controller.State.Resources.Count, written.resourceList.Count);
+                Assert.NotEmpty(written.resourceList);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         // J006-42: the receiver's service record adds the store it names, with the record's id. (The
         // first-use loading window that follows is WPF and is not shown here.)
         [Fact]
