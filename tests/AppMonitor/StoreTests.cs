@@ -72,25 +72,26 @@ namespace Tests.AppMonitor
             Assert.Contains(Controller.State.Resources, r => r.Provider == store);
         }
 
-        // J006-23: the store-browse switch -e writes the store's resources as JSON to the file it names.
+        // J006-23: the store-browse switch -e writes the store's resources as JSON into the folder it names.
         [Fact]
         public void StoreBrowseEnumerate_WritesTheStoresResourcesToTheFile()
         {
             Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
             Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
-            string file = Path.Combine(Path.GetTempPath(), "resources-" + Guid.NewGuid().ToString("N") + ".json");
+            string folder = Path.Combine(Path.GetTempPath(), "resources-" + Guid.NewGuid().ToString("N"));
             try
             {
-                Assert.Null(Program.ProcessCommandLine(new[] { "-e", StoreUrl, file }));
+                Assert.Null(Program.ProcessCommandLine(new[] { "-e", StoreUrl, folder }));
 
-                StoreResourceDetails written = Newtonsoft.Json.JsonConvert.DeserializeObject<StoreResourceDetails>(File.ReadAllText(file));
+                string json = File.ReadAllText(Path.Combine(folder, Config.JsonResourceFile));
+                StoreResourceDetails written = Newtonsoft.Json.JsonConvert.DeserializeObject<StoreResourceDetails>(json);
                 Assert.Equal(StoreUrl, written.StoreUrl);
                 Assert.Equal(Controller.State.Resources.Count, written.resourceList.Count);
                 Assert.NotEmpty(written.resourceList);
             }
             finally
             {
-                File.Delete(file);
+                Directory.Delete(folder, true);
             }
         }
 
