@@ -39,6 +39,13 @@ namespace PushNotificationController
 
     public class InactivityToastHandler : IInactivityToastHandler
     {
+        public static InactivityToastHandler Instance { get; } = new InactivityToastHandler();
+
+        /// <summary>
+        /// Told the store host when the user answers an inactivity toast.
+        /// </summary>
+        public Action<string> OnInactivityHandler { get; set; }
+
         public static readonly HashSet<string> Shown = new HashSet<string>();
 
         public void ClearInactivityToastHistory(string host, string storeName)
