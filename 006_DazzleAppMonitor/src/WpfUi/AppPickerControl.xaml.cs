@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Animation;
 
 namespace Dazzle.AppMonitor.WpfUi
 {
@@ -13,6 +14,8 @@ namespace Dazzle.AppMonitor.WpfUi
         public AppPickerControl()
         {
             InitializeComponent();
+            // The fade is begun without a containing element, so its target is set here.
+            Storyboard.SetTarget(((Storyboard)Resources["FadeInIconsView"]).Children[0], UserControl);
         }
 
         public RuntimeViewModel ViewModel
