@@ -1,7 +1,9 @@
 namespace Dazzle.Model
 {
     /// <summary>
-    /// Where a provider's resource list comes from in a refresh: both (network once, then memory), network, disk cache (falling back to network), disk cache only, or memory only (None); then the kinds of refresh the controller runs.
+    /// Where a provider's resource list comes from in a refresh: both (network once, then memory), network, disk cache (falling back to network), disk cache only, or memory only (None).
+    /// The other values are the refresh kinds the program asks for; a provider reads each from the source
+    /// RefreshModeUtils.Source gives.
     /// </summary>
     public enum RefreshMode
     {
@@ -10,38 +12,71 @@ namespace Dazzle.Model
         Cached,
         Network,
         Both,
-        // What the controller's refresh is asked to do (006): whole or partial refresh, its trigger and its UI.
-        All,
-        Background,
+        NoModeSet,
         CacheMode,
-        CheckStaleness,
-        Diagnostic,
-        Explicit,
-        ForceAll,
-        ForegroundNetworkSSOPolicyCheck,
-        Full,
-        FullRefreshWithUI,
-        GroupsOnly,
-        IncludeNonNetscaler,
         LocalOnly,
         LocalWithSync,
-        NetworkFirstAfterProvisioning,
-        NetworkReloadProviders,
-        NetworkSSOPolicyCheck,
-        NoAccountRefresh,
-        NoModeSet,
         Offline,
-        OneNetworkLoad,
-        OnlyWeb,
-        Ordering,
-        Passive,
-        Prefs,
-        PreviousStates,
-        ProviderOnly,
+        All,
+        Full,
         RefreshAll,
-        SingleSoft,
-        SubscriptionsOnly,
+        ForceAll,
+        FullRefreshWithUI,
+        OneNetworkLoad,
         TwoNetworkLoadsRandomOrder,
-        UpdateSyncManager
+        NetworkReloadProviders,
+        NetworkFirstAfterProvisioning,
+        NetworkSSOPolicyCheck,
+        ForegroundNetworkSSOPolicyCheck,
+        IncludeNonNetscaler,
+        NoAccountRefresh,
+        OnlyWeb,
+        SingleSoft,
+        GroupsOnly,
+        Prefs,
+        Background,
+        Explicit,
+        Diagnostic,
+        CheckStaleness,
+        UpdateSyncManager,
+        SubscriptionsOnly,
+        ProviderOnly,
+        Ordering,
+        PreviousStates,
+        Passive
+    }
+
+    public static class RefreshModeUtils
+    {
+        /// <summary>
+        /// The source of a refresh kind: no mode reads memory only; the cache modes the disk cache (with or
+        /// without falling back to the network); the offline and local-only kinds the disk cache only; the
+        /// passive, ordering and state-only kinds memory; every other kind the network.
+        /// </summary>
+        public static RefreshMode Source(this RefreshMode mode)
+        {
+            switch (mode)
+            {
+                case RefreshMode.None:
+                case RefreshMode.Local:
+                case RefreshMode.Cached:
+                case RefreshMode.Network:
+                case RefreshMode.Both:
+                    return mode;
+                case RefreshMode.NoModeSet:
+                case RefreshMode.Passive:
+                case RefreshMode.Ordering:
+                case RefreshMode.PreviousStates:
+                    return RefreshMode.None;
+                case RefreshMode.CacheMode:
+                case RefreshMode.LocalWithSync:
+                    return RefreshMode.Cached;
+                case RefreshMode.LocalOnly:
+                case RefreshMode.Offline:
+                    return RefreshMode.Local;
+                default:
+                    return RefreshMode.Network;
+            }
+        }
     }
 }
