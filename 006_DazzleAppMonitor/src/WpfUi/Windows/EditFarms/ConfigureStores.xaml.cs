@@ -3,6 +3,7 @@ using Dazzle.AppMonitor.Helper;
 using Dazzle.AppMonitor.WpfUi.Windows.ResourceMessageBox;
 using Dazzle.BrowserLauncher;
 using Dazzle.CustomMessageBox;
+using Dazzle.DeliveryServicesClient;
 using Dazzle.Install;
 using Dazzle.Logger;
 using Dazzle.Model;
