@@ -6,8 +6,8 @@ using Dazzle.ResourceProvider;
 namespace Dazzle.PNAgent
 {
     /// <summary>
-    /// A store reached through the older agent protocol (its site answers agent requests for the
-    /// page). No provider factory in this program makes one.
+    /// A store on a legacy PNAgent site. The page's PNA requests are passed to it as they are.
+    /// No PNAgent store type is built in this tree.
     /// </summary>
     public abstract class PNAgentClient : ProviderBase
     {
@@ -16,8 +16,9 @@ namespace Dazzle.PNAgent
         }
 
         /// <summary>
-        /// Sends one agent request of the type with the body; the site's answer.
+        /// Sends a PNAgent request of the given type with the given POST body and returns the
+        /// site's answer.
         /// </summary>
-        public abstract string DoRequest(string requestType, string requestBody, bool allowAuthUi);
+        public abstract string DoRequest(string requestType, string requestBody, bool allowAuthUI);
     }
 }
