@@ -6,8 +6,8 @@ using System.Windows;
 namespace Dazzle.AppMonitor.WpfUi.Windows.EditFarms
 {
     /// <summary>
-    /// Edits the name, description and address of one store of the Accounts dialog. The name must
-    /// stay non-empty and unique among the stores.
+    /// Edits the name and description of one store of the Accounts dialog. The name must stay
+    /// non-empty and unique among the stores.
     /// </summary>
     public partial class EditStore : Window
     {
@@ -29,7 +29,7 @@ namespace Dazzle.AppMonitor.WpfUi.Windows.EditFarms
 
         public string StoreDescription { get { return DescriptionTextBox.Text; } }
 
-        public string ConfigUrl { get { return ConfigUrlTextBox.Text.Trim(); } }
+        public string ConfigUrl { get { return ConfigUrlTextBox.Text; } }
 
         private void OK_Click(object sender, RoutedEventArgs e)
         {
