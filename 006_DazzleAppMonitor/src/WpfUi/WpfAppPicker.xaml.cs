@@ -1617,13 +1617,12 @@ namespace Dazzle.AppMonitor.WpfUi
         
         public void StopTryOfflineBannerTimer()
         {
-            // The timer is disposed but the field keeps its reference. Calling
-            // StartTryOfflineBannerTimer afterwards would reuse the disposed timer.
             if (tryOfflineModeBannerTimer != null)
             {
                 tryOfflineModeBannerTimer.Stop();
                 tryOfflineModeBannerTimer.Tick -= new EventHandler(TryOfflineBannerTimer_Tick);
                 tryOfflineModeBannerTimer.Dispose();
+                tryOfflineModeBannerTimer = null;
             }
         }
 

@@ -80,7 +80,7 @@ namespace Dazzle.AppMonitor.WpfUi.UserControls
             ProgressBar.Value = 0;
             // The icon comes from the file association of the extension, so the file does not need
             // to exist yet.
-            FileImage.Source = LoadIconFromExtension("." + strFileExtension);
+            FileImage.Source = LoadIconFromExtension(strFileExtension);
         }
 
         public void DownloadCompleted(AsyncCompletedEventArgs e)

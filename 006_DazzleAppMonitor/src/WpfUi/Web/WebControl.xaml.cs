@@ -1736,7 +1736,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 }
             }
 
-            WebUIView._Visibility = ((value == View.Load || value == View.Error) ? Visibility.Visible : Visibility.Collapsed);
+            WebUIView._Visibility = ((value == View.Load || value == View.Web || value == View.Error) ? Visibility.Visible : Visibility.Collapsed);
             _CurrentView = value;
         }
 
