@@ -1283,6 +1283,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         //Args should get as call back function
         public void openWindow(string url, string JSParams, string callbackId)
         {
+            WpfHelper.callsToJs = callsToJs;
             WpfHelper.OpenWindow(url, JSParams, callbackId, web.BrowserEnvironment, web?.WpfAppPickerWindow);
         }
         //Args (null, String: Window UUID)

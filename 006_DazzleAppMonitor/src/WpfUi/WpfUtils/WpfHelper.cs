@@ -12,7 +12,7 @@ namespace Dazzle.AppMonitor.WpfUi.WpfUtils
 {
     public class WpfHelper
     {
-        protected static ICallsToJavascript callsToJs;
+        internal static ICallsToJavascript callsToJs;
         protected static bool refreshing = true;
 
         private const int DEFAULT_DIMENSION = 500;
