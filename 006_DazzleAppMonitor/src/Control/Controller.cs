@@ -13,13 +13,11 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Citrix.GroupPolicy;
-using Citrix.GroupPolicy.Accessors;
 using System.Security.Cryptography;
 using Dazzle.Logger;
 using Microsoft.Win32;
-
 using PreLaunch;
+
 
 namespace Dazzle.AppMonitor.Control {
     public static partial class Controller
@@ -205,7 +203,7 @@ namespace Dazzle.AppMonitor.Control {
                                         if (providers != null)
                                         {
                                             RefreshInCurrentThread(Dazzle.Model.RefreshMode.Full, true, null, providers,
-                                             Dazzle.Model.UserIntent.InBackground);
+                                             Dazzle.Model.UserIntent.Background);
                                             RefreshUserName(resource.Provider);
                                             Dazzle.ResourceProvider.ResourceUtils.ClearLaunchAfterDelay(resource, State.Dispatcher.DispatcherObject, TimeSpan.FromSeconds(2));
                                             resource = State.Resources.FirstOrDefault(r => r.RID == resourceRid);
@@ -372,7 +370,7 @@ namespace Dazzle.AppMonitor.Control {
                             Action<Dazzle.Model.IProvider> logOffAction = null;
                             // Workspace-control reconnect applies only to launch-time reconnect
                             // mode, and not to resources served from the web cache.
-                            if (Config.SupportWorkspaceControl && (Config.WorkspaceControlReconnectMode & WorkspaceControlReconnectMode.OnLaunch) == WorkspaceControlReconnectMode.OnLaunch && !resource.IsFromWebCache)
+                            if (Config.SupportWorkspaceControl && (Config.WorkspaceControlReconnectMode & WhenToReconnectEnum.WhenToReconnectOnLaunch) == WhenToReconnectEnum.WhenToReconnectOnLaunch && !resource.IsFromWebCache)
                             {
                                 Dazzle.Model.IProvider reconnectedProvider = null;
 
@@ -436,7 +434,7 @@ namespace Dazzle.AppMonitor.Control {
                                 storebrowseUrl = launchAction;
                             }
 
-                            var launchStatus = Dazzle.Launcher.Program.LaunchStatus.SUCCESS;
+                            var launchStatus = Dazzle.Launcher.Program.LaunchStatus.Succeeded;
 
                             // start CEB if ICA file is for it
                             if (resource.RID != null && resource.RID.Contains("00000000-0000-0000-0000-9.Workspace.Browser"))
@@ -447,8 +445,8 @@ namespace Dazzle.AppMonitor.Control {
                                 Dazzle.BrowserLauncher.LaunchStatus ceb_launchStatus = Dazzle.BrowserLauncher.CtxBrowserHelper.LaunchBrowserInStandaloneMode();
 
                                 // record ceb launch status to server
-                                if (ceb_launchStatus == Dazzle.BrowserLauncher.LaunchStatus.SUCCESS
-                                    || ceb_launchStatus == Dazzle.BrowserLauncher.LaunchStatus.ALREADY_RUNNING)
+                                if (ceb_launchStatus == Dazzle.BrowserLauncher.LaunchStatus.LaunchedWithEnterpriseBrowser
+                                    || ceb_launchStatus == Dazzle.BrowserLauncher.LaunchStatus.LaunchedWithAlreadyRunningEnterpriseBrowser)
                                 {
                                     // The launch is recorded off the calling thread for both a new
                                     // start and an already running browser.
@@ -459,9 +457,9 @@ namespace Dazzle.AppMonitor.Control {
                                 }
 
                                 // report the launch as failed when the identity no longer validates
-                                if (ceb_launchStatus == Dazzle.BrowserLauncher.LaunchStatus.INVALID_IDENTITY)
+                                if (ceb_launchStatus == Dazzle.BrowserLauncher.LaunchStatus.Failure)
                                 {
-                                    launchStatus = Dazzle.Launcher.Program.LaunchStatus.FAIL;
+                                    launchStatus = Dazzle.Launcher.Program.LaunchStatus.Failed;
                                 }
                             }
                             else
@@ -473,12 +471,12 @@ namespace Dazzle.AppMonitor.Control {
 
                             // The remote side reports the app gone, so it is unsubscribed here
                             // without a server round trip.
-                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.RESOURCE_UNAVAILABLE)
+                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.FailedRemoveResource)
                             {
                                 UnsubscribeLocally(resource);
                             }
 
-                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.UNVERIFIED_SSPCONNECTION)
+                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.AuthProtocolError)
                             {
                                 Tracer.Launch.Trace("Auth Protocol occur. Switching to error view.");
                                 // An auth-protocol failure switches to the error view and ends
@@ -491,7 +489,7 @@ namespace Dazzle.AppMonitor.Control {
                             // A successful launch of a disabled or removed app means local state
                             // is stale, so its provider is refreshed. Otherwise only the
                             // connection status is queued at low priority.
-                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.SUCCESS && resource != null
+                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.Succeeded && resource != null
                                 && (Dazzle.Model.SubscriptionStateUtils.IsDisabled(resource.State)
                                     || Dazzle.Model.SubscriptionStateUtils.IsRemovedFromProvider(resource.State)))
                             {
@@ -505,7 +503,7 @@ namespace Dazzle.AppMonitor.Control {
 
                             // The pre-launch state is marked only on SUCCESS. Other statuses let
                             // it run again.
-                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.SUCCESS && resource != null && resource.IsPreLaunchResource)
+                            if (launchStatus == Dazzle.Launcher.Program.LaunchStatus.Succeeded && resource != null && resource.IsPreLaunchResource)
                             {
                                 //setPrelaunchresource state as true when white listed app is launched
                                 Tracer.Launch.Trace("Controller::The prelaunch resource has been launched successfully");
@@ -595,7 +593,7 @@ namespace Dazzle.AppMonitor.Control {
             try
             {
                 RegistryKey pKeyAppV5Mode = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                pKeyAppV5Mode = pKeyAppV5Mode.OpenSubKey("SOFTWARE\\Policies\\Citrix\\AppLibrary");
+                pKeyAppV5Mode = pKeyAppV5Mode.OpenSubKey("SOFTWARE\\Policies\\Obrotro\\AppLibrary");
 
                 if (pKeyAppV5Mode != null)
                 {
@@ -638,7 +636,7 @@ namespace Dazzle.AppMonitor.Control {
             try
             {
                 rkey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                rkey = rkey.OpenSubKey("SOFTWARE\\Citrix\\Citrix Virtual Desktop Agent");
+                rkey = rkey.OpenSubKey("SOFTWARE\\Obrotro\\Obrotro Virtual Desktop Agent");
                 if (rkey != null)
                 {
                     appLauncherPath = rkey.GetValue("InstallDir")?.ToString();
@@ -649,7 +647,7 @@ namespace Dazzle.AppMonitor.Control {
                 {
                     // Falls back to the default registry view when the 64-bit view has no agent
                     // key.
-                    RegistryKey rkey64 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Citrix\\Citrix Virtual Desktop Agent");
+                    RegistryKey rkey64 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Obrotro\\Obrotro Virtual Desktop Agent");
                     if (rkey64 != null)
                     {
                         appLauncherPath = rkey64.GetValue("InstallDir")?.ToString();

@@ -3,6 +3,7 @@ using Dazzle.AppMonitor.Helper;
 using Dazzle.AppMonitor.WpfUi.Windows.ResourceMessageBox;
 using Dazzle.BrowserLauncher;
 using Dazzle.CustomMessageBox;
+using Dazzle.DeliveryServicesClient;
 using Dazzle.Install;
 using Dazzle.Logger;
 using Dazzle.Model;
@@ -75,7 +76,7 @@ namespace Dazzle.AppMonitor.WpfUi.Windows.EditFarms
             parent = mainform;
 
             // Add and Remove are hidden only when adding stores is configured as No.
-            AllowAddRemoveStores = (Config.AllowAddStore != Config.ConfigAllowed.No);
+            AllowAddRemoveStores = (Config.AllowAddStore != Dazzle.AllowAddStore.Never);
 
             SelectFirstItem();
         }
@@ -256,7 +257,7 @@ namespace Dazzle.AppMonitor.WpfUi.Windows.EditFarms
                             // Update the flag so that the subscription controller knows to subscribe them
                             foreach (Resource resource in associatedResources)
                             {
-                                ResourceSubscriptionStateUtils.ClearFlag(resource, SubscriptionState.ResourceSubscriptionStateProviderDisabled);
+                                ResourceSubscriptionStateUtils.ClearFlag(resource, SubscriptionState.Disabled);
 
                                 InstallAPI.EnableFTA(resource);
                             }
@@ -301,7 +302,7 @@ namespace Dazzle.AppMonitor.WpfUi.Windows.EditFarms
 
                                 foreach (var resource in associatedResources)
                                 {
-                                    ResourceSubscriptionStateUtils.SetFlag(resource, SubscriptionState.ResourceSubscriptionStateProviderDisabled);
+                                    ResourceSubscriptionStateUtils.SetFlag(resource, SubscriptionState.Disabled);
 
                                     InstallAPI.DisableFTA(resource);
                                     SubscriptionsController.UnsubscribeLocallyInBackground(resource);
