@@ -55,11 +55,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     public class TaskDialog
     {
         /// <summary>
-        /// Any machine with a display can show the dialog.
+        /// The dialog is a WinForms form, which every platform this runs on can show.
         /// </summary>
         public static bool IsPlatformSupported
         {
-            get { return SystemInformation.UserInteractive; }
+            get { return true; }
         }
 
         public TaskDialogStandardIcon Icon { get; set; }
