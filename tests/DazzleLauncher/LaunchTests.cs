@@ -92,6 +92,22 @@ namespace Tests.DazzleLauncher
             Assert.Contains("EndIFDCD=", session);
         }
 
+        // J021-04: the open sessions are offered for reconnect before the new launch; a reconnect that cancels the new
+        // launch stops it before the engine is started.
+        [Fact]
+        public void ReconnectThatCancelsTheNewLaunchStopsIt()
+        {
+            IResource calculator = Resource("Calculator");
+            string offered = null;
+            Program.ReconnectAction reconnect = (s, name, show, update) => { offered = name; return ReconnectStatus.NewLaunchCanceled; };
+
+            var status = Program.Launch(state.Object, Switches(calculator.LaunchCommandLine), true, calculator, reconnect, null, null, Guid.NewGuid().ToString());
+
+            Assert.Equal("Calculator", offered);
+            Assert.Equal(Program.LaunchStatus.Failed, status);
+            Assert.False(Directory.Exists(engineDir));
+        }
+
         // Issue 9: a resource the store does not know fails with the store's launch error, and nothing reaches the engine.
         [Fact]
         public void LaunchOfAResourceTheStoreDoesNotKnowFails()
