@@ -31,18 +31,26 @@ namespace Tests.DazzleInstall
             return job;
         }
 
-        // Issue 9: installing a resource writes its uninstall entry, Start-menu shortcut and file type; uninstalling removes
-        // them and gives the file type back to its earlier handler.
-        [Fact]
-        public void InstallWritesEntryShortcutAndFileTypeAndUninstallRemovesThem()
-        {
-            string id = Guid.NewGuid().ToString("N");
-            string extension = ".t" + id.Substring(0, 8);
-            using (var fta = Registry.CurrentUser.CreateSubKey(@"Software\Classes\" + extension))
-                fta.SetValue("", "Earlier.Handler");
-            var resource = Resource("store1\\" + id, "Tests" + id, extension);
+        readonly string id = Guid.NewGuid().ToString("N");
+        string Extension { get { return ".t" + id.Substring(0, 8); } }
 
+        /// <summary>
+        /// Installs a resource with one file type, which had a handler before.
+        /// </summary>
+        Mock<IResource> Install()
+        {
+            using (var fta = Registry.CurrentUser.CreateSubKey(@"Software\Classes\" + Extension))
+                fta.SetValue("", "Earlier.Handler");
+            var resource = Resource("store1\\" + id, "Tests" + id, Extension);
             Assert.Equal(InstallerJob.Status.Succeeded, InstallAPI.Install(Job(resource.Object)));
+            return resource;
+        }
+
+        // Issue 9: installing a resource writes its uninstall entry, Start-menu shortcut and file type.
+        [Fact]
+        public void InstallWritesEntryShortcutAndFileType()
+        {
+            var resource = Install();
 
             string regkey = resource.Object.LocalRegistryKey;
             Assert.Equal(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\store1_" + id, regkey);
@@ -53,17 +61,29 @@ namespace Tests.DazzleInstall
             string shortcut = Assert.Single(app.InstalledFiles);
             Assert.Contains("Arguments=-launch -reg " + regkey + " -startmenuShortcut", File.ReadAllText(shortcut));
             string progId = Assert.Single(app.ProgIds);
-            Assert.Equal(progId, Registry.CurrentUser.OpenSubKey(@"Software\Classes\" + extension).GetValue(""));
+            Assert.Equal(progId, Registry.CurrentUser.OpenSubKey(@"Software\Classes\" + Extension).GetValue(""));
             Assert.Contains("-cmdline \"%1\"", (string)Registry.CurrentUser.OpenSubKey(@"Software\Classes\" + progId + @"\shell\open\command").GetValue(""));
+            InstallAPI.Uninstall(resource.Object);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\" + Extension);
+            Directory.Delete(Path.GetDirectoryName(shortcut));
+        }
+
+        // Issue 9: uninstalling removes the entry, the shortcut and the prog id, and gives the file type back to its
+        // earlier handler.
+        [Fact]
+        public void UninstallRemovesEntryShortcutAndFileType()
+        {
+            var resource = Install();
+            InstalledAppData app = InstallAPI.LoadAppFromRegKey(resource.Object.LocalRegistryKey);
 
             Assert.True(InstallAPI.Uninstall(resource.Object));
 
-            Assert.Null(Registry.CurrentUser.OpenSubKey(regkey));
-            Assert.False(File.Exists(shortcut));
-            Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Classes\" + progId));
-            Assert.Equal("Earlier.Handler", Registry.CurrentUser.OpenSubKey(@"Software\Classes\" + extension).GetValue(""));
-            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\" + extension);
-            Directory.Delete(Path.GetDirectoryName(shortcut));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(app.RegistryKey));
+            Assert.False(File.Exists(app.InstalledFiles[0]));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Classes\" + app.ProgIds[0]));
+            Assert.Equal("Earlier.Handler", Registry.CurrentUser.OpenSubKey(@"Software\Classes\" + Extension).GetValue(""));
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\" + Extension);
+            Directory.Delete(Path.GetDirectoryName(app.InstalledFiles[0]));
         }
 
         // A client type no installer takes leaves the job untried and writes nothing.
