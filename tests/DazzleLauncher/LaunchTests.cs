@@ -108,6 +108,28 @@ namespace Tests.DazzleLauncher
             Assert.False(Directory.Exists(engineDir));
         }
 
+        // J021-02: a resource that prefers its launch file and falls back to its lease is launched from the lease when the
+        // store refuses the file: the session engine gets the lease launch arguments.
+        [Fact]
+        public void FailedFileLaunchFallsBackToTheLease()
+        {
+            IResource editor = Resource("Editor");
+            store.StoreGuid = Guid.NewGuid().ToString();
+            store.GetUserInfo(false);
+            string leases = Path.Combine(ConfigUtils.GetConnectionLeaseRootFolder(), store.StoreGuid, store.UserGuid);
+            Directory.CreateDirectory(leases);
+
+            var status = Program.Launch(state.Object, Switches(editor.LaunchCommandLine.Replace("/Editor/", "/Unknown/")), true, editor, null, null, null, Guid.NewGuid().ToString());
+
+            Assert.Equal(Program.LaunchStatus.Succeeded, status);
+            for (int i = 0; i < 100 && !(Directory.Exists(engineDir) && Directory.GetFiles(engineDir).Any()); i++)
+                Thread.Sleep(100);
+            string session = File.ReadAllText(Directory.GetFiles(engineDir).Single());
+            Assert.StartsWith("-lease ", session);
+            Assert.Contains("\"CL_RESOURCEKEY\":\"editor-0001\"", session);
+            Directory.Delete(leases);
+        }
+
         // Issue 9: a resource the store does not know fails with the store's launch error, and nothing reaches the engine.
         [Fact]
         public void LaunchOfAResourceTheStoreDoesNotKnowFails()
