@@ -92,6 +92,19 @@ namespace Tests.DazzleLauncher
             Assert.Contains("EndIFDCD=", session);
         }
 
+        // J021-03: while the store powers the desktop on it answers "retry"; the launch waits as asked and then gets the
+        // desktop's launch file.
+        [Fact]
+        public void DesktopLaunchWaitsWhileTheStorePowersItOn()
+        {
+            IResource desktop = Resource("OfficeDesktop");
+
+            var status = Program.Launch(state.Object, Switches(desktop.LaunchCommandLine), true, desktop, null, null, null, Guid.NewGuid().ToString());
+
+            Assert.Equal(Program.LaunchStatus.Succeeded, status);
+            Assert.Contains("DesktopViewer-ForceFullScreenStartup=", Session("Office Desktop"));
+        }
+
         // J021-04: the open sessions are offered for reconnect before the new launch; a reconnect that cancels the new
         // launch stops it before the engine is started.
         [Fact]
