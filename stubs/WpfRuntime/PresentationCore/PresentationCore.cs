@@ -1,6 +1,7 @@
 // Stands in for the WPF assembly PresentationCore, which Mono does not have: the WPF types named in the signatures, fields and
-// bases of the program's classes (listed from SelfService and the libraries it loads), with their constructors and no
-// other members, so those classes load. A WPF window or control still cannot be made or shown here.
+// bases of the program's classes (listed from SelfService and the libraries it loads), with their constructors, plus the
+// members the program's methods call, so those classes load and run (plain: properties keep what is set, the rest does
+// nothing and returns defaults). Nothing is drawn: a WPF window or control is never shown here.
 [assembly: System.Reflection.AssemblyVersion("4.0.0.0")]
 
 namespace System.Windows {
@@ -23,11 +24,13 @@ public interface IInputElement { }
 namespace System.Windows.Input {
 public class CanExecuteRoutedEventArgs : global::System.Windows.RoutedEventArgs {
   public CanExecuteRoutedEventArgs() { }
+  public bool CanExecute { get; set; }
 }
 }
 namespace System.Windows.Input {
 public class ExecutedRoutedEventArgs : global::System.Windows.RoutedEventArgs {
   public ExecutedRoutedEventArgs() { }
+  public object Parameter { get; set; }
 }
 }
 namespace System.Windows.Input {
@@ -68,6 +71,7 @@ public class MouseWheelEventArgs : global::System.Windows.Input.MouseEventArgs {
 namespace System.Windows.Input {
 public class RoutedCommand {
   public RoutedCommand() { }
+  public global::System.Windows.Input.InputGestureCollection InputGestures { get; } = new global::System.Windows.Input.InputGestureCollection();
 }
 }
 namespace System.Windows.Markup {
@@ -189,8 +193,44 @@ public delegate void RoutedEventHandler(object sender, object e);
 namespace System.Windows {
 public class UIElement : global::System.Windows.Media.Visual {
   public UIElement() { }
+  public bool Focus() { return false; }
+  public event global::System.Windows.DependencyPropertyChangedEventHandler IsVisibleChanged;
+  public global::System.Windows.Visibility Visibility { get; set; }
+  public global::System.Windows.Input.CommandBindingCollection CommandBindings { get; } = new global::System.Windows.Input.CommandBindingCollection();
 }
 }
 namespace System.Windows {
 public enum Visibility : byte { Visible = unchecked((byte)0), Hidden = unchecked((byte)1), Collapsed = unchecked((byte)2), }
+}
+namespace System.Windows.Input {
+public abstract class InputGesture { }
+public class KeyGesture : InputGesture {
+  public KeyGesture(global::System.Windows.Input.Key key, global::System.Windows.Input.ModifierKeys modifiers) { }
+}
+public sealed class InputGestureCollection : global::System.Collections.Generic.List<InputGesture> {
+  public new int Add(InputGesture gesture) { base.Add(gesture); return Count - 1; }
+}
+public delegate void ExecutedRoutedEventHandler(object sender, global::System.Windows.Input.ExecutedRoutedEventArgs e);
+public delegate void CanExecuteRoutedEventHandler(object sender, global::System.Windows.Input.CanExecuteRoutedEventArgs e);
+public class CommandBinding {
+  public CommandBinding(global::System.Windows.Input.ICommand command, ExecutedRoutedEventHandler executed) { }
+  public event ExecutedRoutedEventHandler Executed;
+  public event CanExecuteRoutedEventHandler CanExecute;
+}
+public sealed class CommandBindingCollection : global::System.Collections.Generic.List<CommandBinding> {
+  public new int Add(CommandBinding binding) { base.Add(binding); return Count - 1; }
+}
+}
+namespace System.Windows.Interop {
+public enum RenderMode : int { Default = 0, SoftwareOnly = 1, }
+}
+namespace System.Windows.Media {
+public static class RenderOptions {
+  public static global::System.Windows.Interop.RenderMode ProcessRenderMode { get; set; }
+}
+}
+namespace System.Windows {
+public class UIPropertyMetadata : global::System.Windows.PropertyMetadata {
+  public UIPropertyMetadata(object defaultValue) : base(defaultValue) { }
+}
 }

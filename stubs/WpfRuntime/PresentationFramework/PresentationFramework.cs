@@ -1,6 +1,8 @@
 // Stands in for the WPF assembly PresentationFramework, which Mono does not have: the WPF types named in the signatures, fields and
-// bases of the program's classes (listed from SelfService and the libraries it loads), with their constructors and no
-// other members, so those classes load. A WPF window or control still cannot be made or shown here.
+// bases of the program's classes (listed from SelfService and the libraries it loads), with their constructors, plus the
+// members the program's methods call, so those classes load and run. Plain stand-in: properties keep what is set, Show/Hide/
+// Activate do nothing, ShowDialog returns the DialogResult (null), Close raises Closed, MessageBox.Show returns the default result.
+// Nothing is drawn: a WPF window or control is never shown here.
 [assembly: System.Reflection.AssemblyVersion("4.0.0.0")]
 
 namespace MS.Internal.Controls {
@@ -29,6 +31,7 @@ public class CheckBox : global::System.Windows.Controls.Primitives.ToggleButton 
 namespace System.Windows.Controls {
 public class ContentControl : global::System.Windows.Controls.Control {
   public ContentControl() { }
+  public object Content { get; set; }
 }
 }
 namespace System.Windows.Controls {
@@ -114,11 +117,13 @@ public class MenuItem : global::System.Windows.Controls.HeaderedItemsControl {
 namespace System.Windows.Controls {
 public abstract class Panel : global::System.Windows.FrameworkElement {
   public Panel() { }
+  public global::System.Windows.Controls.UIElementCollection Children { get; } = new global::System.Windows.Controls.UIElementCollection();
 }
 }
 namespace System.Windows.Controls.Primitives {
 public abstract class ButtonBase : global::System.Windows.Controls.ContentControl {
   public ButtonBase() { }
+  public event global::System.Windows.RoutedEventHandler Click;
 }
 }
 namespace System.Windows.Controls.Primitives {
@@ -264,6 +269,7 @@ public class AdornerLayer : global::System.Windows.FrameworkElement {
 namespace System.Windows.Documents {
 public class Hyperlink : global::System.Windows.Documents.Span {
   public Hyperlink() { }
+  public event global::System.Windows.RoutedEventHandler Click;
 }
 }
 namespace System.Windows.Documents {
@@ -289,6 +295,13 @@ public class FrameworkContentElement : global::System.Windows.ContentElement {
 namespace System.Windows {
 public class FrameworkElement : global::System.Windows.UIElement {
   public FrameworkElement() { }
+  public bool IsLoaded { get; set; }
+  public double Width { get; set; }
+  public double Height { get; set; }
+  public double MinWidth { get; set; }
+  public object DataContext { get; set; }
+  public string Name { get; set; }
+  public event global::System.Windows.RoutedEventHandler Loaded;
 }
 }
 namespace System.Windows {
@@ -298,6 +311,13 @@ public abstract class FrameworkTemplate : global::System.Windows.Threading.Dispa
 }
 namespace System.Windows {
 public interface IFrameworkInputElement { }
+}
+namespace System.Windows.Interop {
+public sealed class WindowInteropHelper {
+  public WindowInteropHelper(global::System.Windows.Window window) { }
+  public global::System.IntPtr Handle { get { return global::System.IntPtr.Zero; } }
+  public global::System.IntPtr Owner { get; set; }
+}
 }
 namespace System.Windows.Interop {
 public class ActiveXHost : global::System.Windows.Interop.HwndHost {
@@ -316,7 +336,9 @@ namespace System.Windows.Markup {
 public interface IHaveResources { }
 }
 namespace System.Windows.Markup {
-public interface IStyleConnector { }
+public interface IStyleConnector {
+  void Connect(int connectionId, object target);
+}
 }
 namespace System.Windows.Media.Animation {
 public abstract class Storyboard : global::System.Windows.Media.Animation.ParallelTimeline {
@@ -378,8 +400,45 @@ public class Style : global::System.Windows.Threading.DispatcherObject {
 namespace System.Windows {
 public class Window : global::System.Windows.Controls.ContentControl {
   public Window() { }
+  public double Left { get; set; }
+  public double Top { get; set; }
+  public global::System.Windows.WindowState WindowState { get; set; }
+  public global::System.Windows.WindowStartupLocation WindowStartupLocation { get; set; }
+  public bool? DialogResult { get; set; }
+  public event global::System.EventHandler Closed;
+  public event global::System.ComponentModel.CancelEventHandler Closing;
+  public global::System.Windows.WindowStyle WindowStyle { get; set; }
+  public bool ShowInTaskbar { get; set; }
+  protected virtual void OnDeactivated(global::System.EventArgs e) { }
+  protected virtual void OnClosing(global::System.ComponentModel.CancelEventArgs e) { }
+  public void Show() { }
+  public void Hide() { }
+  public bool Activate() { return false; }
+  public bool? ShowDialog() { return DialogResult; }
+  public void Close() { Closed?.Invoke(this, global::System.EventArgs.Empty); }
 }
 }
 namespace System.Windows {
+public enum WindowStyle : int { None = 0, SingleBorderWindow = 1, ThreeDBorderWindow = 2, ToolWindow = 3, }
+}
+namespace System.Windows {
+public class Application : global::System.Windows.Threading.DispatcherObject {
+  public static void LoadComponent(object component, global::System.Uri resourceLocator) { }
+}
+}
+namespace System.Windows {
+public enum WindowStartupLocation : int { Manual = 0, CenterScreen = 1, CenterOwner = 2, }
+}
+namespace System.Windows {
 public enum WindowState : int { Normal = unchecked((int)0), Minimized = unchecked((int)1), Maximized = unchecked((int)2), }
+}
+namespace System.Windows.Controls {
+public class UIElementCollection : global::System.Collections.Generic.List<global::System.Windows.UIElement> {
+  public new int Add(global::System.Windows.UIElement element) { base.Add(element); return Count - 1; }
+}
+}
+namespace System.Windows {
+public sealed class MessageBox {
+  public static global::System.Windows.MessageBoxResult Show(string messageBoxText, string caption, global::System.Windows.MessageBoxButton button, global::System.Windows.MessageBoxImage icon) { return global::System.Windows.MessageBoxResult.None; }
+}
 }
