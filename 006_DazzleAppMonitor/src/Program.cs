@@ -92,6 +92,7 @@ namespace Dazzle.AppMonitor
             CustomPortalProviderFactory.InitStaticReference();
             ResourceUtils.ProviderFactories.Add(ProviderFactory.Static);
             ResourceUtils.ProviderFactories.Add(CustomPortalProviderFactory.Static);
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Controller.Load(authManagerConnection);
 
             CommandLine commandLine = ProcessCommandLine(args) ?? new CommandLine(CommandLineAction.ShowAppPicker);

@@ -196,6 +196,9 @@ public class UIElement : global::System.Windows.Media.Visual {
   public bool Focus() { return false; }
   public event global::System.Windows.DependencyPropertyChangedEventHandler IsVisibleChanged;
   public global::System.Windows.Visibility Visibility { get; set; }
+  public static readonly global::System.Windows.DependencyProperty VisibilityProperty = global::System.Windows.DependencyProperty.Register("Visibility", typeof(global::System.Windows.Visibility), typeof(UIElement));
+  public double Opacity { get; set; } = 1;
+  public bool AllowDrop { get; set; }
   public global::System.Windows.Input.CommandBindingCollection CommandBindings { get; } = new global::System.Windows.Input.CommandBindingCollection();
 }
 }
@@ -232,5 +235,28 @@ public static class RenderOptions {
 namespace System.Windows {
 public class UIPropertyMetadata : global::System.Windows.PropertyMetadata {
   public UIPropertyMetadata(object defaultValue) : base(defaultValue) { }
+}
+}
+namespace System.Windows {
+public abstract class PresentationSource : global::System.Windows.Threading.DispatcherObject {
+  public static PresentationSource FromVisual(global::System.Windows.Media.Visual visual) { return null; }
+  public global::System.Windows.Media.CompositionTarget CompositionTarget { get { return null; } }
+}
+}
+namespace System.Windows.Media {
+public abstract class CompositionTarget : global::System.Windows.Threading.DispatcherObject {
+  public global::System.Windows.Media.Matrix TransformFromDevice { get { return global::System.Windows.Media.Matrix.Identity; } }
+  public global::System.Windows.Media.Matrix TransformToDevice { get { return global::System.Windows.Media.Matrix.Identity; } }
+}
+}
+namespace System.Windows.Media.Imaging {
+public abstract class BitmapSource : global::System.Windows.Media.ImageSource { }
+public class BitmapSizeOptions {
+  public static BitmapSizeOptions FromEmptyOptions() { return new BitmapSizeOptions(); }
+}
+}
+namespace System.Windows.Interop {
+public static class Imaging {
+  public static global::System.Windows.Media.Imaging.BitmapSource CreateBitmapSourceFromHIcon(global::System.IntPtr icon, global::System.Windows.Int32Rect sourceRect, global::System.Windows.Media.Imaging.BitmapSizeOptions sizeOptions) { return null; }
 }
 }

@@ -62,6 +62,7 @@ public class Expander : global::System.Windows.Controls.HeaderedContentControl {
 namespace System.Windows.Controls {
 public class Grid : global::System.Windows.Controls.Panel {
   public Grid() { }
+  public static readonly global::System.Windows.DependencyProperty RowSpanProperty = global::System.Windows.DependencyProperty.RegisterAttached("RowSpan", typeof(int), typeof(Grid));
 }
 }
 namespace System.Windows.Controls {
@@ -117,6 +118,7 @@ public class MenuItem : global::System.Windows.Controls.HeaderedItemsControl {
 namespace System.Windows.Controls {
 public abstract class Panel : global::System.Windows.FrameworkElement {
   public Panel() { }
+  public static void SetZIndex(global::System.Windows.UIElement element, int value) { }
   public global::System.Windows.Controls.UIElementCollection Children { get; } = new global::System.Windows.Controls.UIElementCollection();
 }
 }
@@ -296,9 +298,12 @@ namespace System.Windows {
 public class FrameworkElement : global::System.Windows.UIElement {
   public FrameworkElement() { }
   public bool IsLoaded { get; set; }
-  public double Width { get; set; }
-  public double Height { get; set; }
+  public double Width { get; set; } = double.NaN;
+  public double Height { get; set; } = double.NaN;
   public double MinWidth { get; set; }
+  public static readonly global::System.Windows.DependencyProperty WidthProperty = global::System.Windows.DependencyProperty.Register("Width", typeof(double), typeof(FrameworkElement));
+  public static readonly global::System.Windows.DependencyProperty HeightProperty = global::System.Windows.DependencyProperty.Register("Height", typeof(double), typeof(FrameworkElement));
+  public static readonly global::System.Windows.DependencyProperty MinWidthProperty = global::System.Windows.DependencyProperty.Register("MinWidth", typeof(double), typeof(FrameworkElement));
   public object DataContext { get; set; }
   public string Name { get; set; }
   public event global::System.Windows.RoutedEventHandler Loaded;
@@ -400,8 +405,8 @@ public class Style : global::System.Windows.Threading.DispatcherObject {
 namespace System.Windows {
 public class Window : global::System.Windows.Controls.ContentControl {
   public Window() { }
-  public double Left { get; set; }
-  public double Top { get; set; }
+  public double Left { get; set; } = double.NaN;
+  public double Top { get; set; } = double.NaN;
   public global::System.Windows.WindowState WindowState { get; set; }
   public global::System.Windows.WindowStartupLocation WindowStartupLocation { get; set; }
   public bool? DialogResult { get; set; }
@@ -409,6 +414,7 @@ public class Window : global::System.Windows.Controls.ContentControl {
   public event global::System.ComponentModel.CancelEventHandler Closing;
   public global::System.Windows.WindowStyle WindowStyle { get; set; }
   public bool ShowInTaskbar { get; set; }
+  public global::System.Windows.Media.ImageSource Icon { get; set; }
   protected virtual void OnDeactivated(global::System.EventArgs e) { }
   protected virtual void OnClosing(global::System.ComponentModel.CancelEventArgs e) { }
   public void Show() { }
@@ -440,5 +446,11 @@ public class UIElementCollection : global::System.Collections.Generic.List<globa
 namespace System.Windows {
 public sealed class MessageBox {
   public static global::System.Windows.MessageBoxResult Show(string messageBoxText, string caption, global::System.Windows.MessageBoxButton button, global::System.Windows.MessageBoxImage icon) { return global::System.Windows.MessageBoxResult.None; }
+}
+}
+namespace System.Windows {
+public static class SystemParameters {
+  public static double MinimumHorizontalDragDistance { get { return 0; } }
+  public static double MinimumVerticalDragDistance { get { return 0; } }
 }
 }

@@ -6,7 +6,9 @@ using Dazzle.Model;
 namespace Dazzle.BaseClassLibrary
 {
     /// <summary>
-    /// The dispatcher of the thread that first asks for Instance (the UI thread).
+    /// The dispatcher of the thread that first asks for Instance (the UI thread). Work from other threads goes to
+    /// that thread through its synchronization context (the WinForms loop's, installed by the program before the
+    /// controller loads), which also runs where the WPF dispatcher is not pumped (Mono).
     /// </summary>
     public class CurrentDispatcherWrapper : IDispatcher
     {
@@ -18,6 +20,7 @@ namespace Dazzle.BaseClassLibrary
         }
 
         readonly Dispatcher _dispatcher;
+        readonly SynchronizationContext _context = SynchronizationContext.Current;
 
         CurrentDispatcherWrapper(Dispatcher dispatcher)
         {
@@ -27,7 +30,21 @@ namespace Dazzle.BaseClassLibrary
         public Thread Thread { get { return _dispatcher.Thread; } }
         public Dispatcher DispatcherObject { get { return _dispatcher; } }
         public bool CheckAccess() { return _dispatcher.CheckAccess(); }
-        public void Invoke(Action action) { _dispatcher.Invoke(action); }
-        public T Invoke<T>(Func<T> func) { return _dispatcher.Invoke(func); }
+        public void Invoke(Action action)
+        {
+            if (CheckAccess())
+                action();
+            else if (_context == null)
+                _dispatcher.Invoke(DispatcherPriority.Normal, action);
+            else
+                _context.Send(_ => action(), null);
+        }
+
+        public T Invoke<T>(Func<T> func)
+        {
+            T result = default(T);
+            Invoke(() => { result = func(); });
+            return result;
+        }
     }
 }
