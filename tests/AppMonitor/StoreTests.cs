@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Dazzle;
 using Dazzle.AppMonitor;
 using Dazzle.AppMonitor.Control;
@@ -43,6 +44,9 @@ namespace Tests.AppMonitor
             dispatcher.Setup(d => d.Thread).Returns(new Thread(() => { }));
             dispatcher.Setup(d => d.Invoke(It.IsAny<Action>())).Callback<Action>(a => a());
             Controller.PopulateController(new MainState(), dispatcher.Object, PackageDownloaderStatic.New_PackageDownloader(), BackgroundJobList.Instance);
+            // Load's part the tests need: the store client's connection, and the loaded state callers wait for.
+            typeof(Controller).GetField("authManagerConnection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, AuthManager.CreateConnection());
+            Controller.LoadedEvent.Set();
         }
 
         public void Dispose()
@@ -93,6 +97,37 @@ namespace Tests.AppMonitor
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        // J006-36: a resource the user subscribes to is subscribed with the store, then installed here.
+        [Fact]
+        public void Subscribe_SubscribesWithTheStore()
+        {
+            Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
+            IResource resource = Controller.State.Resources.First(r => !r.State.IsLogicallySubscribed());
+
+            Controller.Subscribe(resource);
+
+            for (int i = 0; i < 100 && resource.State.HasAnyFlag(SubscriptionState.IsSelected); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.True(resource.State.IsLogicallySubscribed());
+            Assert.Equal(ServerSubscriptionState.Subscribed, resource.ServerState);
+        }
+
+        // J006-22: the store-browse switch -d deletes the store configured with the URL, from the state and the registry.
+        [Fact]
+        public void StoreBrowseDelete_RemovesTheStore()
+        {
+            Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+            Controller.deleteProviderTaskCompletionSource = new TaskCompletionSource<bool>();
+
+            Assert.Null(Program.ProcessCommandLine(new[] { "-d", StoreUrl }));
+
+            Assert.True(Controller.deleteProviderTaskCompletionSource.Task.Wait(30000));
+            Assert.Empty(ResourceUtils.GetProviders(Controller.State, true, true));
         }
 
         // J006-42: the receiver's service record adds the store it names, with the record's id. (The
