@@ -1,5 +1,6 @@
 // Stand-in for the store (delivery services) server: discovery, endpoints, resources, icons, subscriptions, launch files,
-// sessions, token validation, record launch and connection leasing, computed from the data file and the request.
+// sessions, token validation, web and NGS cookies, analytics tickets, content and file-sync sign-on, record launch, connection leasing and device registration
+// (the push hub is PushHub), computed from the data file and the request.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -42,6 +43,8 @@ namespace StoreServer
         private readonly Dictionary<string, DateTime> _poweredOnAt = new Dictionary<string, DateTime>();
         private readonly Dictionary<string, int> _launchCounts = new Dictionary<string, int>();
         private readonly List<SessionDto> _sessions = new List<SessionDto>();
+        private readonly Dictionary<string, JObject> _devices = new Dictionary<string, JObject>();
+        private readonly PushHub _hub = new PushHub();
         private readonly XmlDocument _elements = new XmlDocument();
         private HttpListener _listener;
 
@@ -85,6 +88,7 @@ namespace StoreServer
             _listener = new HttpListener();
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             _listener.Start();
+            _hub.Start();
             new Thread(Serve) { IsBackground = true }.Start();
             return port;
         }
@@ -92,6 +96,7 @@ namespace StoreServer
         public void Stop()
         {
             _listener.Close();
+            _hub.Stop();
         }
 
         private void Serve()
@@ -135,6 +140,10 @@ namespace StoreServer
             {
                 context.Response.ContentType = reply.ContentType;
             }
+            foreach (var header in reply.Headers)
+            {
+                context.Response.Headers[header.Key] = header.Value;
+            }
             context.Response.ContentLength64 = reply.Body.Length;
             context.Response.OutputStream.Write(reply.Body, 0, reply.Body.Length);
             context.Response.Close();
@@ -158,16 +167,34 @@ namespace StoreServer
                 body = input.ToArray();
             }
 
+            if (s.Length > 0 && s[0] == "devices")
+            {
+                return Devices(request.HttpMethod, s, body, request.Headers["Obrotro-UserId"]);
+            }
             switch (route)
             {
                 case "GET discovery":
                     return Discovery(baseUrl);
                 case "GET endpoints":
-                    return Endpoints(("ListResources", baseUrl + "/resources/v2"), ("ListSessions", baseUrl + "/sessions/v1"));
+                    return Endpoints(("ListResources", baseUrl + "/resources/v2"), ("ListSessions", baseUrl + "/sessions/v1"), ("CasTicket", baseUrl + "/auth/casticket"),
+                        ("WebUIAuthentication", baseUrl + "/auth/cookies"), ("WebSaaSPolicy", baseUrl + "/auth/ngs"));
                 case "GET auth/endpoints":
                     return Endpoints(("TokenValidationService", baseUrl + "/auth/validate/{tokenValidationServiceId}"));
                 case "GET auth/validate":
                     return Xml(_data.User, "application/xml");
+                case "GET iws/endpoints":
+                    return Endpoints(("DeviceManagement", baseUrl + "/devices"), ("ApplicationDeregistration", baseUrl + "/devices/{id}/applications/{applicationIdentifier}"),
+                        ("SignalRHub", _hub.Url));
+                case "POST content/sharefile":
+                    return ShareFileSignOn(Encoding.UTF8.GetString(body));
+                case "POST content/sso":
+                    return ContentSso(Encoding.UTF8.GetString(body));
+                case "POST auth/cookies":
+                    return Cookie("ObrotroWebSession", "/Obrotro/Store", request.Headers["X-Obrotro-IsUsingHTTPS"] == "Yes");
+                case "GET auth/ngs":
+                    return Cookie("NGSSession", "/", false);
+                case "POST auth/casticket":
+                    return CasTicket(baseUrl);
                 case "GET resources/v2" when s.Length == 2:
                     _data.Resources.Resources.ForEach(r => Decorate(r, baseUrl));
                     return Xml(_data.Resources, MediaType + "resources+xml");
@@ -205,6 +232,7 @@ namespace StoreServer
                 new XElement("End-point", baseUrl + "/endpoints"),
                 new XElement("AuthEnd-point", baseUrl + "/auth/endpoints"),
                 new XElement("EndpointsService", new XAttribute("name", "leasingService"), baseUrl + "/leasing/endpoints"),
+                new XElement("EndpointsService", new XAttribute("name", "deviceRegistration"), baseUrl + "/iws/endpoints"),
                 new XElement(sr + "Services",
                     new XElement(sr + "Service", new XAttribute("type", "store"),
                         new XElement(sr + "SRID", _data.Srid),
@@ -239,6 +267,10 @@ namespace StoreServer
             {
                 resource.Icon = new LinkDto { Url = baseUrl + "/images/v1/" + hash + "/icon" };
                 resource.Image = new LinkDto { Url = baseUrl + "/images/v1/" + hash + "/image" };
+            }
+            if (resource.Keywords != null && resource.Keywords.Contains("ShareFileUI"))
+            {
+                resource.AccessOneTimeTicket = new LinkDto { Url = baseUrl + "/content/sharefile" };
             }
             resource.SubscriptionStatus = subscribed ? SubscriptionStatusDto.Subscribed : SubscriptionStatusDto.Unsubscribed;
             resource.SubscriptionData = subscribed && _subscriptionData.TryGetValue(resource.Id, out var properties) ? new SubscriptionPropertiesDto { Properties = properties } : null;
@@ -352,6 +384,97 @@ namespace StoreServer
             return new LaunchResultDto { Status = LaunchResultDto.LaunchStatus.Failed, ResultDetail = new LaunchResultDto.Detail { Error = new LaunchResultDto.ErrorDetail { Id = errorId } } };
         }
 
+        /// <summary>
+        /// A new analytics event-hub token for the store's user, valid for a week (expiry in Unix seconds).
+        /// </summary>
+        private Reply CasTicket(string baseUrl)
+        {
+            var ticket = new XElement("ticketresponse", new XAttribute("status", "success"),
+                new XElement("eventHubEndpoint", baseUrl.Replace("http://", "sb://") + "/analytics"),
+                new XElement("eventHubToken", Guid.NewGuid().ToString("N")),
+                new XElement("user", _data.User.UserName),
+                new XElement("expiry", DateTimeOffset.UtcNow.AddDays(7).ToUnixTimeSeconds()));
+            return new Reply(200, MediaType + "ticketresponse+xml", Encoding.UTF8.GetBytes(ticket.ToString()));
+        }
+
+        /// <summary>
+        /// The workspace device registry: POST devices registers (or, with a known "id", updates) a device of the calling
+        /// user; DELETE devices/{id}/applications/{app} removes the device's registration of that application.
+        /// </summary>
+        private Reply Devices(string method, string[] s, byte[] body, string userId)
+        {
+            if (string.IsNullOrEmpty(userId))
+            {
+                return new Reply(401, "application/json", Encoding.UTF8.GetBytes("{\"detail\":\"no user\"}"));
+            }
+            if (method == "POST" && s.Length == 1)
+            {
+                JObject device = JObject.Parse(Encoding.UTF8.GetString(body));
+                string missing = new[] { "token", "type", "name", "application.applicationIdentifier" }.FirstOrDefault(p => string.IsNullOrEmpty((string)device.SelectToken(p)));
+                if (missing != null)
+                {
+                    var problem = new JObject(new JProperty("detail", "Missing property"), new JProperty("type", "validation"),
+                        new JProperty("parameters", new JArray(new JObject(new JProperty("property", missing)))));
+                    return new Reply(400, "application/json", Encoding.UTF8.GetBytes(problem.ToString()));
+                }
+                string id = (string)device["id"];
+                bool known = !string.IsNullOrEmpty(id) && _devices.ContainsKey(id);
+                id = string.IsNullOrEmpty(id) ? Guid.NewGuid().ToString() : id;
+                device["id"] = id;
+                device["userId"] = userId;
+                _devices[id] = device;
+                Console.WriteLine("Device {0} ({1}) of {2} registered", id, device["name"], userId);
+                return known ? new Reply(204, null, new byte[0]) : Json(new JObject(new JProperty("id", id)), 201);
+            }
+            if (method == "DELETE" && s.Length == 4 && s[2] == "applications"
+                && _devices.TryGetValue(s[1], out JObject registered) && (string)registered.SelectToken("application.applicationIdentifier") == s[3])
+            {
+                _devices.Remove(s[1]);
+                return new Reply(204, null, new byte[0]);
+            }
+            return NotFound;
+        }
+
+        /// <summary>
+        /// Content single sign-on: the posted content address comes back with a one-time ticket for the user's workspace.
+        /// </summary>
+        private Reply ContentSso(string contentUrl)
+        {
+            if (!Uri.TryCreate(contentUrl.Trim(), UriKind.Absolute, out Uri content))
+            {
+                return new Reply(400, "text/plain", Encoding.UTF8.GetBytes("not a content address"));
+            }
+            string ticketed = content.AbsoluteUri + (content.Query.Length > 0 ? "&" : "?") + "ticket=" + Guid.NewGuid().ToString("N");
+            return new Reply(200, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes(ticketed));
+        }
+
+        /// <summary>
+        /// The file-sync app's sign-on: its SSO data (as published with it) is exchanged for a one-time token, handed back
+        /// as the secondary token.
+        /// </summary>
+        private Reply ShareFileSignOn(string ssoData)
+        {
+            bool known = _data.Resources.Resources.Any(r => r.OtherElements != null && r.OtherElements
+                .Any(e => e.Name == "accessssodata" && e["ssodata"]?.InnerText == ssoData));
+            var reply = new Reply(known ? 200 : 403, "text/plain", new byte[0]);
+            if (known)
+            {
+                reply.Headers["X-Obrotro-SecondaryToken"] = Guid.NewGuid().ToString("N");
+            }
+            return reply;
+        }
+
+        /// <summary>
+        /// A new session cookie of the web store (or of the secure-browsing policy service, "NGS..."), marked Secure when
+        /// the client says it uses HTTPS.
+        /// </summary>
+        private static Reply Cookie(string name, string path, bool secure)
+        {
+            var reply = new Reply(200, "text/plain", new byte[0]);
+            reply.Headers["Set-Cookie"] = name + "=" + Guid.NewGuid().ToString("N") + "; path=" + path + "; HttpOnly" + (secure ? "; Secure" : "");
+            return reply;
+        }
+
         private Reply RecordLaunch(string id)
         {
             if (Find(id) == null)
@@ -411,9 +534,9 @@ namespace StoreServer
             }
         }
 
-        private static Reply Json(JObject value)
+        private static Reply Json(JObject value, int status = 200)
         {
-            return new Reply(200, "application/json", Encoding.UTF8.GetBytes(value.ToString()));
+            return new Reply(status, "application/json", Encoding.UTF8.GetBytes(value.ToString()));
         }
 
         private static Reply NotFound => new Reply(404, "text/plain", new byte[0]);
@@ -423,6 +546,7 @@ namespace StoreServer
             public readonly int Status;
             public readonly string ContentType;
             public readonly byte[] Body;
+            public readonly Dictionary<string, string> Headers = new Dictionary<string, string>();
 
             public Reply(int status, string contentType, byte[] body)
             {

@@ -3,12 +3,20 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Threading.Tasks;
 using Dazzle.BaseClassLibrary.Registry;
+using Dazzle.BaseClassLibrary.IWS;
+using Dazzle.BaseClassLibrary.Shims;
 using Dazzle.DeliveryServicesClient;
+using Dazzle.DeliveryServicesClient.DeliveryServices;
+using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
+using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 using Dazzle.Model;
 using Microsoft.Win32;
 using Moq;
+using Newtonsoft.Json.Linq;
 using Obrotro.DeliveryServices.Clients.AuthManager;
 using Xunit;
 
@@ -26,6 +34,7 @@ namespace Tests.DeliveryServicesClient
         readonly RegistryKey _parent;
         readonly ProviderFactory _factory = new ProviderFactory(AuthManager.CreateConnection());
         readonly Mock<IGlobalState> _state = new Mock<IGlobalState>();
+        const string Srid = "7d3f1a52-4c1e-4b8a-9a55-2f6d0c9e1b10";
 
         public StoreJobsTests()
         {
@@ -110,6 +119,60 @@ namespace Tests.DeliveryServicesClient
             Assert.Equal(ValidateURLStatus.CantVerifyURL, _factory.ValidateURLEnteredByUser(notAStore, out _, true));
         }
 
+        // J015-04: a custom portal is an https page only; the store factory leaves its key alone.
+        [Fact]
+        public void CustomPortal_HttpsOnly_LoadedByItsOwnFactory()
+        {
+            var portals = new CustomPortalProviderFactory();
+
+            Assert.Null(portals.Create(_state.Object, _parent, "Portal", "http://portal.example/", null));
+            IProvider portal = portals.Create(_state.Object, _parent, "Portal", "https://portal.example/", null);
+            RegistryKey key = _parent.OpenSubKey(portal.ID);
+
+            Assert.Equal("https://portal.example/", portals.Load(_state.Object, key).ConfigURL);
+            Assert.Null(_factory.Load(_state.Object, key));
+        }
+
+        // J015-06: a cloud store configured from the discovery and roaming JSON and the IDP client config.
+        [Fact]
+        public void CloudStore_ConfiguredFromJson()
+        {
+            Provider provider = AddStore();
+            var discovery = new Dictionary<string, string>
+            {
+                { Dazzle.Config.discoveryDocument, "https://cloud.example/discovery" },
+                { Dazzle.Config.tokenValidationService, "https://cloud.example/validate/{tokenValidationServiceId}" },
+            };
+            var roaming = new Dictionary<string, string> { { "CUSTOMERID", "cust-1" } };
+
+            provider.UpdateProviderConfiguration(discovery, roaming, JObject.Parse("{\"idp_domains\":[\"idp.example\"],\"windows\":{\"shareIDPsessions\":true}}"));
+
+            Assert.True(provider.IsCloudAccount());
+            Assert.Equal("https://cloud.example/discovery", provider.ConfigURL);
+            Assert.Equal("https://cloud.example/validate/", provider.GetTokenValidationUrl(false));
+            Assert.Equal("cust-1", provider.GetProperty("customerId"));
+            Assert.Contains("IDP.EXAMPLE", provider.GetIdpDomains());
+        }
+
+        // J015-07: the store's properties the receiver keeps in the registry are copied into the store's own settings.
+        [Fact]
+        public void StoreProperties_CopiedFromTheReceiverRegistry()
+        {
+            Provider provider = AddStore();
+            provider.ServiceRecordId = Srid;
+            using (RegistryKey properties = Registry.CurrentUser.CreateSubKey(Dazzle.Config.RegistryReceiverStoreKey + Srid + "\\Properties"))
+            {
+                properties.SetValue("customerId", "cust-7");
+                properties.SetValue("inactivityTimeoutInMinutes", "30");
+            }
+
+            provider.GetPropertiesFromReceiverRegistry();
+            Registry.CurrentUser.DeleteSubKeyTree(Dazzle.Config.RegistryReceiverStoreKey + Srid);
+
+            Assert.Equal("cust-7", provider.GetProperty("customerId"));
+            Assert.Equal("30", provider.GetProperty("inactivityTimeoutInMinutes"));
+        }
+
         // J015-05, J015-09
         [Fact]
         public void Discovery_FindsTheStoreEndpoints_AndTheSignedInUser()
@@ -118,7 +181,7 @@ namespace Tests.DeliveryServicesClient
             string doc = null;
 
             Assert.True(provider.CheckForUpdatedDiscoveryDocument(ref doc, false));
-            Assert.Contains("7d3f1a52-4c1e-4b8a-9a55-2f6d0c9e1b10", doc);
+            Assert.Contains(Srid, doc);
             Assert.Equal(_server.BaseUrl + "/auth/validate/", provider.GetTokenValidationUrl(false));
 
             UserInfo user = provider.GetUserInfo(false);
@@ -132,7 +195,7 @@ namespace Tests.DeliveryServicesClient
         {
             Refreshed(out List<Resource> resources);
 
-            Assert.Equal(new[] { "Calculator", "Editor", "OfficeDesktop", "Spreadsheet" }, resources.Select(r => r.IdWithinFarm).OrderBy(x => x));
+            Assert.Equal(new[] { "Calculator", "Editor", "OfficeDesktop", "ShareFile", "Spreadsheet" }, resources.Select(r => r.IdWithinFarm).OrderBy(x => x));
             Assert.Equal("Text Editor", Get(resources, "Editor").FriendlyName);
             Assert.Equal(ServerSubscriptionState.Unsubscribed, Get(resources, "Spreadsheet").ServerState);
             Assert.Equal(ServerSubscriptionState.Subscribed, Get(resources, "Editor").ServerState);
@@ -224,12 +287,134 @@ namespace Tests.DeliveryServicesClient
             Assert.Contains("Launch of Editor recorded (1 so far)", output.ToString());
         }
 
+        // J015-14: a request of the web page is passed to the store and its answer handed back as text.
+        [Fact]
+        public async Task WebPageRequest_IsPassedToTheStore()
+        {
+            Provider provider = Refreshed(out _);
+            var headers = new Dictionary<string, string> { { "Accept", "application/vnd.obrotro.resources+xml" } };
+
+            Dictionary<string, string> answer = await provider.SendAndReceiveAsync(false, new Uri(_server.BaseUrl + "/resources/v2/Editor"), headers, null, "GET", null);
+
+            Assert.Equal("True", answer["success"]);
+            Assert.Contains("Text Editor", answer["responseBody"]);
+        }
+
+        // J015-15: the web store's sign-in cookies are fetched; the NGS cookie for the browser is picked out of its answer.
+        [Fact]
+        public void Cookies_WebStoreAndNgs()
+        {
+            Provider provider = Refreshed(out _);
+
+            Assert.True(provider.GetWebCookies(false));
+            Assert.StartsWith("NGSSession=", provider.GetNgsCookieFromEndPoints(false, provider.GetNgsPolicyURL().ToString()));
+        }
+
+        // J015-16
+        [Fact]
+        public void AnalyticsTicket_IsTheStoresTicketDocument()
+        {
+            Provider provider = Refreshed(out _);
+
+            string ticket = provider.GetAnalyticsServiceTokenInfo(false);
+
+            Assert.Contains("<ticketresponse status=\"success\">", ticket);
+            Assert.Contains("<user>EXAMPLE\\testuser</user>", ticket);
+        }
+
+        // J015-20: the device is registered with the id the service gives it, its app deregistered; a second
+        // deregistration finds nothing.
+        [Fact]
+        public void Device_RegisteredThenDeregistered()
+        {
+            Provider provider = AddStore();
+            var device = new Dazzle.DeliveryServicesClient.IWS.IWSDeviceManagement(provider);
+            string deregisterUrl = _server.BaseUrl + "/devices/{id}/applications/{applicationIdentifier}";
+
+            Assert.True(device.updateUserIdAndRegister("user-1", _server.BaseUrl + "/devices", "connection-1"));
+            Assert.True(device.DeregisterApplicationIfRegistered(deregisterUrl));
+            Assert.False(device.DeregisterApplicationIfRegistered(deregisterUrl));
+        }
+
+        // J015-24: another part's request (021's content sign-on POST) sent over AuthManager; a body the store
+        // rejects comes back as its status, not an exception.
+        [Fact]
+        public void OtherPartsRequest_IsSentOverAuthManager()
+        {
+            var web = new AuthenticatingAuthManDeliveryWebService(AuthManager.CreateConnection(), new BasicAuthManDeliveryWebService());
+            var request = new DSWebRequest(new Uri(_server.BaseUrl + "/content/sso")) { Method = HttpMethod.POST, Content = "https://files.example/doc" };
+            var rejected = new DSWebRequest(new Uri(_server.BaseUrl + "/content/sso")) { Method = HttpMethod.POST, Content = "doc" };
+
+            DSWebResponse response = web.SendAndReceive(request, false, "Content SSO", _server.BaseUrl + "/discovery");
+
+            Assert.StartsWith("https://files.example/doc?ticket=", System.Text.Encoding.UTF8.GetString(response.Content));
+            Assert.Equal(HttpStatusCode.BadRequest, web.SendAndReceive(rejected, false, "Content SSO", _server.BaseUrl + "/discovery").Status);
+        }
+
+        // J015-09, J015-21, J015-20: at logon to the primary store the push channel is negotiated and opened, the
+        // device registered with its connection and the receiver told.
+        [Fact]
+        public void Logon_OpensPushAndRegistersTheDevice()
+        {
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(output));
+            Dazzle.Config.RegisteredWithReceiver = true;
+            try
+            {
+                Provider provider = AddStore();
+                string doc = null;
+                provider.CheckForUpdatedDiscoveryDocument(ref doc, false);
+                AppReceiver.ServiceRecordUpdate(doc);
+                provider.ServiceRecordId = Srid;
+                provider.OnProviderInitialized(_ => { }, Mock.Of<IDispatcher>());
+
+                provider.GetUserInfo(false);
+
+                Assert.True(WaitFor(output, "of 3f9c2b1e-8d4a-4e6b-b7c0-5a1d2e3f4a5b registered"), output.ToString());
+                Assert.Contains("Push channel of 3f9c2b1e-8d4a-4e6b-b7c0-5a1d2e3f4a5b open", output.ToString());
+                Assert.True(AppReceiver.LoggedOn);
+            }
+            finally
+            {
+                GALRIZOPushNotificationCommunication.Disconnect();
+                Console.SetOut(console);
+                Dazzle.Config.RegisteredWithReceiver = false;
+                AppReceiver.ServiceRecordRemove(Srid);
+            }
+        }
+
+        static bool WaitFor(StringWriter output, string text)
+        {
+            for (int i = 0; i < 100 && !output.ToString().Contains(text); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            return output.ToString().Contains(text);
+        }
+
+        // J015-19: the file-sync app's sign-on: its SSO data goes to the store, the token that comes back is handed to
+        // the pipe client with the data and the signed-in user.
+        [Fact]
+        public void FileSyncSignOn_GivesTheTokenDataAndUser()
+        {
+            Provider provider = Refreshed(out _);
+            provider.GetUserInfo(false);
+            var message = new STFMessage();
+
+            provider.SendShareFileInformation(ref message);
+
+            Assert.Equal(WfmExitCode.SUCCESS, message.ErrCode);
+            Assert.False(string.IsNullOrEmpty(message.SecondaryToken));
+            Assert.Equal("files-sso-7f3a", message.ShareFileData);
+            Assert.Equal("testuser@example.com", message.UserName);
+        }
+
         // J015-17: with leasing on for the store, its lease properties are read and cached, and call home grants leases.
         [Fact]
         public void Leasing_PropertiesAreReadAndCached_CallHomeGrantsTheLeases()
         {
-            const string srid = "7d3f1a52-4c1e-4b8a-9a55-2f6d0c9e1b10";
-            string settingsPath = "Software\\Obrotro\\Receiver\\SR\\Store\\" + srid + "\\Properties";
+            string settingsPath = "Software\\Obrotro\\Receiver\\SR\\Store\\" + Srid + "\\Properties";
             using (RegistryKey settings = Registry.CurrentUser.CreateSubKey(settingsPath))
             {
                 settings.SetValue("ConnectionLeasingEnabled", "true");
@@ -237,7 +422,7 @@ namespace Tests.DeliveryServicesClient
             try
             {
                 Provider provider = Refreshed(out _);
-                provider.ServiceRecordId = srid;
+                provider.ServiceRecordId = Srid;
                 provider.RefreshLeaseEndpoints(false);
 
                 LeasePropertiesResponseModel properties = provider.GetLeasePropertiesResponse(false, 24);
@@ -251,7 +436,7 @@ namespace Tests.DeliveryServicesClient
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree("Software\\Obrotro\\Receiver\\SR\\Store\\" + srid, false);
+                Registry.CurrentUser.DeleteSubKeyTree("Software\\Obrotro\\Receiver\\SR\\Store\\" + Srid, false);
             }
         }
     }
