@@ -74,6 +74,15 @@ namespace Dazzle.AppMonitor
             Utils.SetThreadCulture();
             TraceModule.Init(Config.AnthemTraceDirectory, "selfservice.conf", "SelfService", args, Config.AutoTrace ? Config.DefaultTracingConfiguration : null);
             Tracer.Misc.Trace("SelfService starting: {0}", string.Join(" ", args));
+            int aoLog = Dazzle.BaseClassLibrary.AoLogProxy.AoLog.CtxAoLogStart();
+            if (aoLog == 0)
+            {
+                aoLog = Dazzle.BaseClassLibrary.AoLogProxy.AoLog.CtxAoLogEnableProvider(TraceModule.AOLTraceProviderGuid);
+            }
+            if (aoLog != 0)
+            {
+                Tracer.Misc.Trace("AoLog start failed with Error {0,8:X8}", aoLog);
+            }
 
             singleInstance = new SingleInstanceController();
             if (!singleInstance.IsFirstInstance)
@@ -106,6 +115,7 @@ namespace Dazzle.AppMonitor
             Tracer.Misc.Trace("Application.Run returned");
 
             Unload();
+            Dazzle.BaseClassLibrary.AoLogProxy.AoLog.CtxAoLogStop();
             if (Watchdog.ForcedRestart)
             {
                 Tracer.Misc.Trace("Restarting after the watchdog stopped the program");
