@@ -1282,9 +1282,7 @@ namespace Dazzle.AppMonitor
                     Tracer.Misc.Trace("Got event - WM_UpdateConfig");
                     if (Config.RegisteredWithReceiver)
                     {
-                        // The string pointer is rebuilt from the low 32 bits of LParam, so a
-                        // sender's address above 4 GB would be truncated in a 64-bit process.
-                        IntPtr ptrStoreUpdateData = new IntPtr(m.LParam.ToInt32());
+                        IntPtr ptrStoreUpdateData = m.LParam;
                         string storeData = Marshal.PtrToStringUni(ptrStoreUpdateData);
                         if (!String.IsNullOrEmpty(storeData))
                         {
@@ -1321,9 +1319,7 @@ namespace Dazzle.AppMonitor
                 else if (m.Msg == WM_AccountInfo)
                 {
                     Tracer.Misc.Trace($"Got WindowMessage Receiver.WM_AccountInfo");
-                    // As with WM_UpdateConfig, only the low 32 bits of LParam are used as the
-                    // string address.
-                    IntPtr ptraccinfo = new IntPtr(m.LParam.ToInt32());
+                    IntPtr ptraccinfo = m.LParam;
                     string accinfo = Marshal.PtrToStringUni(ptraccinfo);
                     if (Config.ConfigAccountFromSelfService) //send account info to configwizard front end to process
                     {
@@ -1339,8 +1335,8 @@ namespace Dazzle.AppMonitor
                 }
                 else if (m.Msg == WM_CertCommonName)
                 {
-                    Tracer.Misc.Trace($"Got WindowMessage Receiver.WM_CertCommonName - {m.LParam.ToInt32()}");
-                    AccountConfigController.certCommonName = Marshal.PtrToStringUni(new IntPtr(m.LParam.ToInt32()));
+                    Tracer.Misc.Trace($"Got WindowMessage Receiver.WM_CertCommonName - {m.LParam}");
+                    AccountConfigController.certCommonName = Marshal.PtrToStringUni(m.LParam);
                     Tracer.Misc.Trace("Certificate name= ", AccountConfigController.certCommonName);
                 }
                 else if (m.Msg == WM_DESTROY)

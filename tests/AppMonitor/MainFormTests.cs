@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+using Dazzle;
+using Dazzle.AppMonitor;
+using Dazzle.AppMonitor.Control;
+using Dazzle.AppMonitor.Helper;
+using Dazzle.DeliveryServicesClient;
+using Dazzle.Model;
+using Dazzle.ResourceProvider;
+using Microsoft.Win32;
+using Moq;
+using Obrotro.DeliveryServices.Clients.AuthManager;
+using Xunit;
+
+namespace Tests.AppMonitor
+{
+    /// <summary>
+    /// The hidden main window as the program starts it: its command handling (the switches given at start) and its
+    /// handler of the receiver's window messages, with a store on the store server stand-in.
+    /// </summary>
+    [Collection("AppMonitor")]
+    public class MainFormTests : IDisposable
+    {
+        readonly StoreServer.Server _server;
+        readonly MainForm _form;
+
+        public MainFormTests()
+        {
+            typeof(Utils).GetField("UserAgentString", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "Tests/1.0");
+            _server = new StoreServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "store.xml"));
+            _server.Start(0);
+            Registry.CurrentUser.DeleteSubKeyTree(Config.RegistrySitesKey, false);
+            if (ProviderFactory.Static == null)
+            {
+                ProviderFactory.InitStaticReference(AuthManager.CreateConnection());
+                ResourceUtils.ProviderFactories.Add(ProviderFactory.Static);
+            }
+            var dispatcher = new Mock<IDispatcher>();
+            dispatcher.Setup(d => d.Thread).Returns(new Thread(() => { }));
+            dispatcher.Setup(d => d.Invoke(It.IsAny<Action>())).Callback<Action>(a => a());
+            Controller.PopulateController(new MainState(), dispatcher.Object, PackageDownloaderStatic.New_PackageDownloader(), BackgroundJobList.Instance);
+            typeof(Controller).GetField("authManagerConnection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, AuthManager.CreateConnection());
+            Controller.LoadedEvent.Set();
+            _form = new MainForm(new CommandLine(CommandLineAction.None));
+        }
+
+        public void Dispose()
+        {
+            _form.Dispose();
+            _server.Stop();
+            Registry.CurrentUser.DeleteSubKeyTree(Config.RegistrySitesKey, false);
+        }
+
+        void Send(int msg, IntPtr lParam)
+        {
+            object[] args = { Message.Create(_form.Handle, msg, IntPtr.Zero, lParam) };
+            typeof(MainForm).GetMethod("DefWndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_form, args);
+        }
+
+        bool OwnTrayIconShown
+        {
+            get { return ((NotifyIcon)typeof(MainForm).GetField("notifyIcon1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form)).Visible; }
+        }
+
+        // J006-09: -ipoll given at start refreshes the stores from the store.
+        [Fact]
+        public void InteractivePoll_RefreshesTheStoresResources()
+        {
+            Controller.AddNewProvider("Local Store", _server.BaseUrl + "/discovery", null, true, "False", "", "", false, false);
+            Controller.RefreshProviderList();
+
+            typeof(MainForm).GetMethod("ProcessCommandLine", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_form, new object[] { Program.ProcessCommandLine(new[] { "-ipoll" }) });
+
+            for (int i = 0; i < 100 && Controller.State.Resources.Count == 0; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Contains(Controller.State.Resources, r => r.Provider == Controller.State.Providers.Single());
+        }
+
+        // J006-26: the receiver's exit shows the own tray icon; its quick-launch start hides it again; a snoozed balloon
+        // waits the suppress period.
+        [Fact]
+        public void ReceiverExitAndQuickLaunch_SwitchTheOwnTrayIcon_AndBalloonSnoozes()
+        {
+            Send(1127, IntPtr.Zero);
+            Assert.True(OwnTrayIconShown);
+            Send(1128, IntPtr.Zero);
+            Assert.False(OwnTrayIconShown);
+
+            Send(1126, IntPtr.Zero);
+            Assert.True((DateTime)typeof(MainForm).GetField("Suppress", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form) > DateTime.Now);
+        }
+
+        // J006-27: the certificate common name the receiver sends (a string in the sender's memory) is kept for the
+        // account configuration.
+        [Fact]
+        public void CertificateCommonNameFromTheReceiver_IsKept()
+        {
+            IntPtr name = Marshal.StringToHGlobalUni("store.example.test");
+            try
+            {
+                Send(1139, name);
+                Assert.Equal("store.example.test", AccountConfig.AccountConfigController.certCommonName);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(name);
+            }
+        }
+    }
+}
