@@ -44,7 +44,9 @@ namespace Tests.AppMonitor
             dispatcher.Setup(d => d.Thread).Returns(new Thread(() => { }));
             dispatcher.Setup(d => d.Invoke(It.IsAny<Action>())).Callback<Action>(a => a());
             Controller.PopulateController(new MainState(), dispatcher.Object, PackageDownloaderStatic.New_PackageDownloader(), BackgroundJobList.Instance);
-            typeof(Controller).GetField("authManagerConnection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, AuthManager.CreateConnection());
+            IAuthManagerConnection connection = AuthManager.CreateConnection();
+            typeof(Controller).GetField("authManagerConnection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, connection);
+            typeof(Controller).GetField("_connStatusMonitor", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ConnectionStatusMonitor(connection, (IWritableGlobalState)Controller.State));
             Controller.LoadedEvent.Set();
             _form = new MainForm(new CommandLine(CommandLineAction.None));
         }
@@ -62,6 +64,11 @@ namespace Tests.AppMonitor
             typeof(MainForm).GetMethod("DefWndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_form, args);
         }
 
+        void Run(params string[] args)
+        {
+            typeof(MainForm).GetMethod("ProcessCommandLine", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_form, new object[] { Program.ProcessCommandLine(args) });
+        }
+
         bool OwnTrayIconShown
         {
             get { return ((NotifyIcon)typeof(MainForm).GetField("notifyIcon1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form)).Visible; }
@@ -74,13 +81,32 @@ namespace Tests.AppMonitor
             Controller.AddNewProvider("Local Store", _server.BaseUrl + "/discovery", null, true, "False", "", "", false, false);
             Controller.RefreshProviderList();
 
-            typeof(MainForm).GetMethod("ProcessCommandLine", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_form, new object[] { Program.ProcessCommandLine(new[] { "-ipoll" }) });
+            Run("-ipoll");
 
             for (int i = 0; i < 100 && Controller.State.Resources.Count == 0; i++)
             {
                 Thread.Sleep(100);
             }
             Assert.Contains(Controller.State.Resources, r => r.Provider == Controller.State.Providers.Single());
+        }
+
+        // J006-11: -logoff given at start logs off the stores and then asks for the sign-in page.
+        [Fact]
+        public void Logoff_LogsOffTheStores_ThenAsksForSignIn()
+        {
+            var signIn = new ManualResetEventSlim();
+            Action onSignIn = () => signIn.Set();
+            Controller.ShowSignIn += onSignIn;
+            try
+            {
+                Run("-logoff");
+
+                Assert.True(signIn.Wait(10000));
+            }
+            finally
+            {
+                Controller.ShowSignIn -= onSignIn;
+            }
         }
 
         // J006-26: the receiver's exit shows the own tray icon; its quick-launch start hides it again; a snoozed balloon
