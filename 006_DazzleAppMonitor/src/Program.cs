@@ -104,7 +104,7 @@ namespace Dazzle.AppMonitor
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Controller.Load(authManagerConnection);
 
-            CommandLine commandLine = ProcessCommandLine(args) ?? new CommandLine(CommandLineAction.ShowAppPicker);
+            CommandLine commandLine = ProcessCommandLine(args) ?? new CommandLine(args.Length == 0 ? CommandLineAction.ShowAppPicker : CommandLineAction.None);
 
             SSOController.StartSSOPipeListner();
             SSOController.SubscribeToLogoff(new WebControlShareFileLogoffEventListener());
