@@ -51,7 +51,11 @@ namespace SessionEngine
                 return 0;
             }
             Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, string.Join("_", name.Split(Path.GetInvalidFileNameChars())) + ".session"), record);
+            // Written aside and then moved in, so that a reader never sees half a record.
+            string session = Path.Combine(folder, string.Join("_", name.Split(Path.GetInvalidFileNameChars())) + ".session");
+            File.WriteAllText(session + ".part", record);
+            File.Delete(session);
+            File.Move(session + ".part", session);
             return 0;
         }
     }

@@ -135,9 +135,9 @@ namespace Tests.DazzleLauncher
             var status = Program.Launch(state.Object, Switches(editor.LaunchCommandLine.Replace("/Editor/", "/Unknown/")), true, editor, null, null, null, Guid.NewGuid().ToString());
 
             Assert.Equal(Program.LaunchStatus.Succeeded, status);
-            for (int i = 0; i < 100 && !(Directory.Exists(engineDir) && Directory.GetFiles(engineDir).Any()); i++)
+            for (int i = 0; i < 100 && !(Directory.Exists(engineDir) && Directory.GetFiles(engineDir, "*.session").Any()); i++)
                 Thread.Sleep(100);
-            string session = File.ReadAllText(Directory.GetFiles(engineDir).Single());
+            string session = File.ReadAllText(Directory.GetFiles(engineDir, "*.session").Single());
             Assert.StartsWith("-lease ", session);
             Assert.Contains("\"CL_RESOURCEKEY\":\"editor-0001\"", session);
             Directory.Delete(leases);
