@@ -105,6 +105,29 @@ namespace Tests.DazzleLauncher
             Assert.Contains("DesktopViewer-ForceFullScreenStartup=", Session("Office Desktop"));
         }
 
+        // J021-01: "-isIcaFileTobeSaved" only saves the launch file, in the folder given after "-cmdline"; nothing is started.
+        [Fact]
+        public void LaunchFileToBeSavedIsWrittenToTheFolderAndNotStarted()
+        {
+            IResource calculator = Resource("Calculator");
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var switches = Switches(calculator.LaunchCommandLine);
+            switches.Add(folder);
+            switches.Add("-isIcaFileTobeSaved");
+            // As on Windows 8 and later: no file-type check of the command line (its registry calls are Windows-only).
+            bool ftaCheck = Config.EnableFTACheckOnFirstUse;
+            Config.EnableFTACheckOnFirstUse = false;
+
+            var status = Program.Launch(state.Object, switches, true, calculator, null, null, null, Guid.NewGuid().ToString());
+            Config.EnableFTACheckOnFirstUse = ftaCheck;
+
+            Assert.Equal(Program.LaunchStatus.Succeeded, status);
+            Assert.Contains("InitialProgram=#Calculator", File.ReadAllText(Directory.GetFiles(folder, "*.ica").Single()));
+            Assert.False(Directory.Exists(engineDir));
+            Directory.Delete(folder, true);
+        }
+
         // J021-04: the open sessions are offered for reconnect before the new launch; a reconnect that cancels the new
         // launch stops it before the engine is started.
         [Fact]
