@@ -14,6 +14,7 @@ using Dazzle.DeliveryServicesClient.DeliveryServices;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 using Dazzle.Model;
+using Dazzle.ResourceProvider;
 using Microsoft.Win32;
 using Moq;
 using Newtonsoft.Json.Linq;
@@ -230,6 +231,20 @@ namespace Tests.DeliveryServicesClient
             provider.Subscribe(editor, null, false);
 
             Assert.Equal(ServerSubscriptionState.Subscribed, editor.ServerState);
+        }
+
+        // J015-11: the display order saved on the store comes back when the one resource is refreshed.
+        [Fact]
+        public void DisplayOrder_SavedOnTheStore_ReadBackOnRefresh()
+        {
+            Provider provider = Refreshed(out List<Resource> resources);
+            Resource editor = Get(resources, "Editor");
+            editor.DisplayOrder = new OrderMarker("m");
+
+            provider.SetServerDisplayOrder(editor, false);
+            provider.RefreshResource(editor, false);
+
+            Assert.Equal("m", editor.ServerSideDisplayOrder.ToString());
         }
 
         // J015-12: an app gets its launch file; a desktop that is still powering on gives a retry.
