@@ -9,20 +9,14 @@ using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Windows;
-using ObrotroReceiver;
-using ObrotroReceiverAnalytics;
 using Obrotro.DeliveryServices.Clients.AuthManager;
 using Obrotro.Receiver.SelfService.ConfigMgr.Communication;
 using Dazzle.AppMonitor;
 using Dazzle.AppMonitor.Helper;
-using Dazzle.AppMonitor.Lease;
 using Dazzle.AppMonitor.WpfUi.Windows.EditFarms;
-using Dazzle.AppMonitor.WpfUi.Windows.DesktopLockUI;
-using Dazzle.AppMonitor.WpfUi.Windows.IncomingConnection;
 using Dazzle.BaseClassLibrary;
-using Dazzle.BaseClassLibrary.IWS;
 using Dazzle.BaseClassLibrary.Shims;
-using Dazzle.BaseClassLibrary.Win32;
+using Dazzle.BaseClassLibrary.IWS;
 using Dazzle.BrowserLauncher;
 using Dazzle.Credentials;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
@@ -31,20 +25,11 @@ using Dazzle.Logger;
 using Dazzle.Model;
 using Dazzle.Model.Authentication;
 using Dazzle.ResourceProvider;
-using LaunchUtils.Logging;
-using Dazzle.Logger.Collector;
-using Shared.Util;
 using System.Linq;
 using AuthmanLite;
 using Newtonsoft.Json.Linq;
-using Dazzle.AppMonitor.WpfUi.Windows.Authentication;
-using Dazzle.BaseClassLibrary.Win32.Credential;
-using Dazzle.AppMonitor.WpfUi.Windows.SecurityToken;
 using System.Security;
 using System.Runtime.InteropServices;
-using Dazzle.ResourceProvider.WebResources;
-using Dazzle.BaseClassLibrary.Win32.Candella;
-using PNAClient;
 using Microsoft.Toolkit.Uwp.Notifications;
 
 namespace Dazzle.AppMonitor.Control
@@ -54,7 +39,6 @@ namespace Dazzle.AppMonitor.Control
  using System.Linq;
  using System.Text;
  using Dazzle.Model;
- using Dazzle.Config;
 
  public static partial class Controller
  {
@@ -423,7 +407,7 @@ namespace Dazzle.AppMonitor.Control
    // Reconnect-on-refresh is used only when workspace control is supported, the OnStoreRefresh
    // flag is set, and background refresh is off. In that case the job jumps the high-priority
    // queue and refreshes through the reconnect path instead of a plain refresh.
-   if (Config.SupportWorkspaceControl && ((Config.WorkspaceControlReconnectMode & WorkspaceControlReconnectMode.OnStoreRefresh) == WorkspaceControlReconnectMode.OnStoreRefresh) && !Config.DoBackgroundRefresh)
+   if (Config.SupportWorkspaceControl && ((Config.WorkspaceControlReconnectMode & WhenToReconnectEnum.WhenToReconnectOnRefresh) == WhenToReconnectEnum.WhenToReconnectOnRefresh) && !Config.DoBackgroundRefresh)
    {
     Action reconnectAndRefreshAction = () =>
     {
@@ -547,7 +531,7 @@ namespace Dazzle.AppMonitor.Control
   {
    // A resource counts as stale only if it has a provider that is enabled and whose last refresh
    // did not end in Success. This includes NotStarted.
-   return resource.Provider != null && resource.Provider.Enabled && resource.Provider.LastRefreshStatus != LastRefreshStatus.Success;
+   return resource.Provider != null && resource.Provider.Enabled && resource.Provider.LastRefreshStatus != LastRefreshStatus.LastOK;
   }
 
   private static void Thread_DoReconnectSessions(CredUIMode credUI)
@@ -556,7 +540,7 @@ namespace Dazzle.AppMonitor.Control
    {
     try
     {
-     ReconnectProvidersSessions(credUI == CredUIMode.Prompt || ((credUI == CredUIMode.IfAppPickerIsOpen) && State.IsAppPickerOpen), UserIntent.Login);
+     ReconnectProvidersSessions(credUI == CredUIMode.Prompt || ((credUI == CredUIMode.IfAppPickerIsOpen) && State.IsAppPickerOpen), UserIntent.Logon);
     }
     catch (Exception ex)
     {
@@ -778,7 +762,7 @@ namespace Dazzle.AppMonitor.Control
     // finishing by resetting all the provider's gui states
     foreach (IProvider thisProvider in State.Providers)
     {
-     thisProvider.LastRefreshStatus = LastRefreshStatus.NotStarted;
+     thisProvider.LastRefreshStatus = LastRefreshStatus.Unknown;
 
      if (thisProvider is ProviderBase)
      {
@@ -839,7 +823,7 @@ namespace Dazzle.AppMonitor.Control
     }
     using (Tracer.Misc.Block("Clear State - remove catagories"))
     {
-     p.LastRefreshStatus = LastRefreshStatus.NotStarted;
+     p.LastRefreshStatus = LastRefreshStatus.Unknown;
      // removing Categories gets the app removed from the UI
      List<string> categories = new List<string>(p.Categories);
      foreach (string cat in categories)

@@ -12,23 +12,19 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 
 using Dazzle.BaseClassLibrary;
-using Dazzle.BaseClassLibrary.IWS;
-using Dazzle.BaseClassLibrary.Storage;
 using Dazzle.BaseClassLibrary.Shims;
+using Dazzle.BaseClassLibrary.IWS;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.BrowserLauncher;
 using Dazzle.CustomMessageBox;
 using Dazzle.Install;
 using Dazzle.Install.Env;
+using Env = Dazzle.Install.Env;
 using Dazzle.LaunchUtils;
 using Dazzle.Logger;
 using Dazzle.Model;
 using Dazzle.ResourceProvider;
 using Dazzle.AppMonitor.WpfUi;
-using Dazzle.AppMonitor.WpfUi.Dialogs;
-using Dazzle.AppMonitor.WpfUi.Commands;
-using Dazzle.AppMonitor.WpfUi.ListBoxes;
-using Dazzle.AppMonitor.WpfUi.Converters;
 using Dazzle.AppMonitor.WpfUi.Windows.EditFarms;
 using Obrotro.Receiver.SelfService.ConfigMgr.Communication;
 using Dazzle.AppMonitor.WpfUi.Windows;
@@ -36,8 +32,6 @@ using Dazzle.AppMonitor.WpfUi.Web;
 using SentryCrashReportingHelper;
 using System.Diagnostics;
 using Toast = Microsoft.Toolkit.Uwp.Notifications.ToastNotificationManagerCompat;
-using SSPUtility.InstallerFunctions;
-using WebModulesController;
 using PreLaunch;
 
 namespace Dazzle.AppMonitor.Control
@@ -61,7 +55,7 @@ namespace Dazzle.AppMonitor.Control
 
 						// Only a provider whose last refresh succeeded is cached, so a failed or
 						// partial refresh never overwrites a good cache.
-						if(p.LastRefreshStatus != LastRefreshStatus.Ok)
+						if(p.LastRefreshStatus != LastRefreshStatus.LastOK)
 						{
 							return;
 						}
@@ -325,7 +319,7 @@ namespace Dazzle.AppMonitor.Control
 			Tracer.Misc.Trace($"There are {providers.Count} providers");
 			// The Run entry exists only when there is at least one store, workspace control is on,
 			// and the reconnect-at-logon flag is set; in any other case it is removed.
-			if (providers.Count > 0 && Config.SupportWorkspaceControl && (Config.WorkspaceControlReconnectMode & WorkspaceControlReconnectMode.ReconnectAppsAtUserLogon) == WorkspaceControlReconnectMode.ReconnectAppsAtUserLogon) {
+			if (providers.Count > 0 && Config.SupportWorkspaceControl && (Config.WorkspaceControlReconnectMode & WhenToReconnectEnum.WhenToReconnectOnLogin) == WhenToReconnectEnum.WhenToReconnectOnLogin) {
 				try {
 					var rkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RunKey, true);
 					using (rkey)

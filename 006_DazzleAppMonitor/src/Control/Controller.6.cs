@@ -5,35 +5,27 @@ using System.Linq;
 using System.Windows;
 using System.Reflection;
 using Dazzle;
-using Dazzle.BaseClassLibrary.IWS;
 using Dazzle.Logger;
 using Dazzle.Credentials;
 using Dazzle.Launcher;
 using Dazzle.Model;
-using Dazzle.ConfigMgr.Configuration;
 using Dazzle.ResourceProvider;
 using Dazzle.BaseClassLibrary;
-using Dazzle.SSONotifier;
 using Dazzle.LaunchUtils;
 using Dazzle.AppMonitor.WpfUi.Windows.EditFarms;
 using Dazzle.AppMonitor.Helper;
-using Dazzle.AppMonitor.Control.JumpTasks;
-using Dazzle.Model.Config;
 using System.Windows.Interop;
 using Dazzle.BaseClassLibrary.Shims;
-using DazzleLauncher;
-using PreLaunchConfig;
-using ResourceProvider;
+using Dazzle.BaseClassLibrary.IWS;
+using PreLaunch;
 using Shared;
 using Microsoft.Toolkit.Uwp.Notifications;
 using System.Web;
 using Dazzle.DeliveryServicesClient;
 using Dazzle.CustomMessageBox;
 using System.Collections.ObjectModel;
-using Dazzle.DeliveryServicesClient.Model;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using Dazzle.AppMonitor.Calls;
 using System.Runtime.InteropServices;
 using Dazzle.Browsers;
 using SentryCrashReportingHelper;
@@ -183,7 +175,7 @@ namespace Dazzle.AppMonitor.Control
                                                                // state after the reset.
                                                                if( prov.LastRefreshStatus == LastRefreshStatus.Unknown )
                                                                {
-                                                                    prov.LastRefreshStatus = LastRefreshStatus.RefreshFailed;
+                                                                    prov.LastRefreshStatus = LastRefreshStatus.Failed;
                                                                }
 
                                                                prov.Reset( false );
@@ -295,7 +287,7 @@ namespace Dazzle.AppMonitor.Control
                 // reset.
                 if (provider.LastRefreshStatus == LastRefreshStatus.Unknown)
                 {
-                    provider.LastRefreshStatus = LastRefreshStatus.RefreshFailed;
+                    provider.LastRefreshStatus = LastRefreshStatus.Failed;
                 }
 
                 provider.Reset(false);
@@ -400,7 +392,7 @@ namespace Dazzle.AppMonitor.Control
             Tracer.Misc.Trace( "Desktop Lock: Launching liveindesktop" );
             foreach( IResource res in State.Resources )
             {
-                if( res.ResourceType == ResourceType.Desktop )
+                if( res.ResourceType == Dazzle.Model.ResourceType.Desktop )
                 {
                     desktopOnlyResources.Add( res );
                 }
@@ -432,7 +424,7 @@ namespace Dazzle.AppMonitor.Control
             Tracer.Misc.Trace("Desktop Lock: Desktop available {0}", resourceToLaunch.FriendlyName);
             IList<string> tokenized = Utils.Tokenize( resourceToLaunch.LaunchCommandLine );
 
-            Dazzle.Launcher.Program.LaunchStatus status = Dazzle.Launcher.Program.LaunchStatus.Success;
+            Dazzle.Launcher.Program.LaunchStatus status = Dazzle.Launcher.Program.LaunchStatus.Succeeded;
             int retryCount = 0;
             // Tries at least once. A Failure result is retried until LiveInLaunchFailureRetries
             // attempts have been made, with a 10 second pause before each retry. With 3 retries
@@ -459,9 +451,9 @@ namespace Dazzle.AppMonitor.Control
                                          null,
                                          tranasctionId, "",false );
                 ++retryCount;
-            } while( status == Dazzle.Launcher.Program.LaunchStatus.Failure && retryCount < Config.LiveInLaunchFailureRetries );
+            } while( status == Dazzle.Launcher.Program.LaunchStatus.Failed && retryCount < Config.LiveInLaunchFailureRetries );
 
-            if( status == Dazzle.Launcher.Program.LaunchStatus.Success )
+            if( status == Dazzle.Launcher.Program.LaunchStatus.Succeeded )
             {
                 Tracer.Misc.Trace("Desktop Lock: launch succeeded");
                 using( EventWaitHandle signalEvent = new EventWaitHandle( false, EventResetMode.ManualReset, "DesktopLockWaitForEngine" ) )

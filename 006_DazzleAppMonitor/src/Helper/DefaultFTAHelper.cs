@@ -7,6 +7,9 @@ using Microsoft.Win32;
 using Dazzle.AppMonitor.Control;
 using Dazzle.BaseClassLibrary;
 using Dazzle.Install.Env;
+using Registry = Microsoft.Win32.Registry;
+using File = System.IO.File;
+using Directory = System.IO.Directory;
 using Dazzle.Logger;
 using Dazzle.Model;
 using Dazzle.CustomMessageBox;
@@ -84,7 +87,7 @@ namespace Dazzle.AppMonitor.Helper
 
       string installLocation = null;
       // Read from HKLM; returns null when the client is not installed or the value is absent.
-      using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Citrix\Install\ICA Client"))
+      using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Obrotro\Install\ICA Client"))
       {
         if (key != null)
         {
@@ -126,7 +129,7 @@ namespace Dazzle.AppMonitor.Helper
           // Only resources from providers that refreshed successfully contribute extensions, so
           // stale lists do not add associations.
           if (resource.Provider != null &&
-            resource.Provider.LastRefreshStatus == LastRefreshStatus.Success)
+            resource.Provider.LastRefreshStatus == LastRefreshStatus.LastOK)
           {
             var resFileExtensions = resource.FileExtensions;
             if (resFileExtensions != null)
@@ -144,7 +147,7 @@ namespace Dazzle.AppMonitor.Helper
         bool Is_Any_Provider_In_Error = false;
         foreach (var p in State.Providers)
         {
-          if (p.LastRefreshStatus != LastRefreshStatus.Success)
+          if (p.LastRefreshStatus != LastRefreshStatus.LastOK)
           {
             Is_Any_Provider_In_Error = true;
             break;
@@ -192,9 +195,9 @@ namespace Dazzle.AppMonitor.Helper
 
             string progName = null;
             progName = getProgName(resExtension);
-            // Only progids created by this app get a default icon; progName is null if the
-            // extension key has no default value.
-            if (progName.Contains("DazzleDefaultFTA"))
+            // Only progids created by this app get a default icon; an extension key with no
+            // default value has no progid.
+            if (progName != null && progName.Contains("DazzleDefaultFTA"))
             {
               // bug fix for not having an icon for the program if one didn't exist
               createSubKeyDefaultIcon(progName, resExtension, filePath);

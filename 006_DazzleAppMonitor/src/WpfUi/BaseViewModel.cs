@@ -19,7 +19,6 @@ using Dazzle.LaunchUtils;
 using Dazzle.AppMonitor.Control;
 using Dazzle.AppMonitor.Helper;
 using Image = System.Windows.Controls.Image;
-using Obrotro.Receiver.SelfService;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 namespace Dazzle.AppMonitor.WpfUi
@@ -342,7 +341,7 @@ namespace Dazzle.AppMonitor.WpfUi
         /// </summary>
         public void ShowAppPicker()
         {
-            Controller.SetUIState(UIState.AppPicker);
+            Controller.SetUIState(UIState.OpenAppPicker);
 
             Controller.Refresh(RefreshMode.Passive, CredUIMode.UserOnDemand, this.UserShowAPOnComplete, UserIntent.FirstRun);
 
@@ -461,7 +460,7 @@ namespace Dazzle.AppMonitor.WpfUi
 
         public void Reconnect()
         {
-            Controller.ReconnectProvidersSessions(true);
+            Controller.ReconnectProvidersSessions(true, UserIntent.Manual);
         }
 
         public void Disconnect()
@@ -656,7 +655,7 @@ namespace Dazzle.AppMonitor.WpfUi
             DummyProgressInfo.Singleton.PropertyChanged += DummyProgressInfo_PropertyChanged;          
             NewlyAdded.CollectionChanged += NewlyAdded_CollectionChanged;
 
-            AllowAddRemoveStores = Config.AllowAddStore;
+            AllowAddRemoveStores = Config.AllowAddStore != Dazzle.AllowAddStore.Never;
 
         }
 

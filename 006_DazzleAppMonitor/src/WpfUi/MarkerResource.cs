@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Dazzle.Model;
-using InstallerLibDotNet;
-using InstallerLibDotNet.Extensions;
 using Dazzle.Logger;
 
 namespace Dazzle.AppMonitor.WpfUi
@@ -13,6 +11,8 @@ namespace Dazzle.AppMonitor.WpfUi
     /// </summary>
     public class MarkerResource : ResourceProvider.ResourceBase, IComparable<MarkerResource>, IMarker
     {
+        public IMarker Marker { get; set; }
+
         public MarkerResource(string text)
         {
             FriendlyName = text;

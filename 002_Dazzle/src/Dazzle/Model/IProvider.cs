@@ -43,11 +43,14 @@ namespace Dazzle.Model
         bool ChangeInAuthDomainObserved { get; set; }
         bool OfflineWebStoreReady { get; set; }
         bool TryOfflineClicked { get; set; }
+        bool IsTryOfflineVisible { get; set; }
         bool IsPreviousLogoutExplicit { get; set; }
         DateTime Lease_LastCallHomeTime { get; set; }
         string IsSubProviderOf { get; set; }
         string EndpointKeyId { get; set; }
         string OnlineStatus { get; set; }
+        string Lease_LastLeaseSyncStatus { get; set; }
+        EventHandler<InActivityLogOffStoreArgs> InactivityLogOffOnStartCompleted { get; set; }
         bool IsDeleting { get; }
         string LastClSyncCycleCompletedStatus { get; set; }
         string Lease_ToBeDownloadedInLastCLSync { get; set; }
@@ -74,6 +77,7 @@ namespace Dazzle.Model
         void UpdateProviderConfiguration(IDictionary<string, string> discoveryJson, IDictionary<string, string> roamingAccountsJson, JToken idpClientConfig);
         void NotifyAboutAuthDomainChange(bool isAuthDomainChanged = true);
         bool? IsCloudAccount();
+        bool isPrimaryStore();
         string GetProperty(string name);
         UserInfo GetUserInfo(bool allowCredUi);
         bool GetWebCookies(bool allowCredUi);
@@ -94,7 +98,7 @@ namespace Dazzle.Model
         CallHomeResponseState GetCallHomeResponse(bool allowCredUi, string jsonPayload, int minimumFrequencyInMinutes, bool isSilentLogin = false);
         LeasePropertiesResponseModel GetLeasePropertiesResponse(bool allowCredUi, int minimumFrequencyInHours, bool cachedOnly = false);
         void RefreshLeaseEndpoints(bool allowCredUi);
-        ReconnectStatus ReconnectUserSessions(bool allowCredUi, string appToLookFor,
+        ReconnectStatus ReconnectUserSessions(bool allowCredUI, string internalName,
             Func<string, string, string, string, bool?, uint> Show = null,
             Action<uint, string, uint, string> UpdateLaunchBox = null, bool isBackgroundSilentLaunch = false);
         bool DisconnectAllUserSessions();

@@ -1,6 +1,4 @@
-using Dazzle.AppMonitor.Clients;
 using Dazzle.AppMonitor.Control;
-using Dazzle.AppMonitor.Dialogs;
 using Dazzle.AppMonitor.WpfUi.UserControls;
 using Dazzle.AppMonitor.WpfUi.ViewModel;
 using Dazzle.AppMonitor.WpfUi.WpfUtils;
@@ -16,7 +14,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using casing = Dazzle.AppMonitor.WpfUi.WpfUtils.AutomationPropertyCasingUtils;
 
 namespace Dazzle.AppMonitor.WpfUi.UserControls
 {
@@ -29,6 +26,22 @@ namespace Dazzle.AppMonitor.WpfUi.UserControls
             {
                 this.Resources["DynamicForeGroundAppName"] = SystemColors.WindowTextBrush;
             }
+        }
+
+        /// <summary>
+        /// The picker's view model, which the control gets as its data context.
+        /// </summary>
+        public RuntimeViewModel ViewModel
+        {
+            get { return DataContext as RuntimeViewModel; }
+        }
+
+        /// <summary>
+        /// Drops a data context set on the control itself, so it takes the picker's.
+        /// </summary>
+        private void ClearDesignTimeData()
+        {
+            ClearValue(DataContextProperty);
         }
 
         public MyAppsViewControl()

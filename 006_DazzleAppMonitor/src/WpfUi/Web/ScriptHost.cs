@@ -9,14 +9,12 @@ using System.Web;
 using System.Windows;
 using System.Diagnostics;
 using System.Windows.Forms;
-using Obrotro.DeliveryServices.Clients.AuthManager;
 using Dazzle.AppMonitor.Control;
 using Dazzle.Model;
 using System.ComponentModel;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.BaseClassLibrary.Utility;
-using Dazzle.Util;
 using Dazzle.BaseClassLibrary.Net;
 using Dazzle.Logger;
 using Dazzle.Browsers;
@@ -24,7 +22,6 @@ using Dazzle.DeliveryServicesClient;
 using Dazzle.ResourceProvider;
 using Dazzle.Install;
 using Dazzle.PNAgent;
-using Dazzle.AppMonitor.WpfUi.Helper;
 using Dazzle.AppMonitor.WpfUi.WpfUtils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -35,38 +32,17 @@ using System.Threading;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using CustomMsgBox = Dazzle.CustomMessageBox;
-using DesktopLockUI.Utils;
-using WebCacheHelper = Dazzle.AppMonitor.WpfUi.Helper.WebCacheHelper;
-using Obrotro.Receiver.AppUpdate;
-using Obrotro.Receiver.SelfService.ConfigMgr.Communication.Objects;
 using System.Threading.Tasks;
 using System.Drawing;
-using Microsoft.WindowsAPICodePack.Shell;
-using Dazzle.CefHelper;
 using Dazzle.BaseClassLibrary.Analytics;
-using ObrotroReceiverAnalytics;
 using Analytics;
-using Obrotro.AppUpdate.Shared;
-using Obrotro.Receiver.SelfService.ToastNotifications;
-using Microsoft.Toolkit.Uwp.Notifications;
-using Obrotro.Receiver.SelfService.ToastNotifications.Core;
 using Dazzle.BaseClassLibrary.Utility;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using Microsoft.Win32;
 using Dazzle.BrowserLauncher;
-using Dazzle.AppMonitor.WpfUi.Windows.YouMightWantToTryRebootWindow;
-using Obrotro.Launch;
-using Dazzle.PreLaunchConfig;
 using Dazzle.AppMonitor.WpfUi.Windows.ResourceMessageBox;
 using Dazzle.AppMonitor.WpfUi.Windows;
-using Obrotro.Receiver.SelfService.ConfigMgr.Communication;
-using LocalApp = Obrotro.Receiver.SelfService.ConfigMgr.Communication.Objects.LocalApp;
-using Dazzle.AppMonitor.WpfUi.Helper;
-using Dazzle.AppMonitor.Events;
 using System.Security.Principal;
 using System.Collections.ObjectModel;
-using SentryCrashReportingHelperDotnet;
-using Models = Dazzle.AppMonitor.WpfUi.Models;
 namespace Dazzle.AppMonitor.WpfUi.Web
 {
     /// <summary>
@@ -887,7 +863,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
 
             // The legacy mode returns a data URL for the cached icon. Other modes return a file
             // URI for the stashed icon. Either returns null when no icon is cached.
-            if (Config.PwaSupport == Config.PwaSupportCapability.legacy)
+            if (Config.PwaSupport != Config.PwaSupportCapability.Enabled)
             {
                 if (!ScriptHostHelper.IsFileCached(id, ".png"))
                 {
@@ -1173,7 +1149,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                         {
                             var providers = new List<IProvider>(new IProvider[] { Controller.State.CurrentProvider });
 
-                            Controller.RefreshInCurrentThread(RefreshMode.Ordering, true, null, providers);
+                            Controller.RefreshInCurrentThread(RefreshMode.Ordering, true, null, providers, UserIntent.Automatic);
                             Controller.RefreshUserName(Controller.State.CurrentProvider);
                         });
                 }
@@ -1182,7 +1158,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             //we've just been asked by webui to return app states, we need an up to the moment version of SERVERSTATE() 
             Tracer.Web.Trace("Queue LocalSync");
             // A local sync is queued first, so the resource states read below are current.
-            Controller.QueueLocalSync();
+            Controller.QueueLocalSync(null);
 
             BackgroundJobList.Instance.AddToHighPriorityQueue("getInstalledApps",
                 () =>
@@ -1276,7 +1252,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         {
             Tracer.UI.Trace($"{DateTime.UtcNow.ToString("HH:mm:ss:fff")}: Sign_In_Button_Clicked");
             Tracer.UI.Trace("Calling do_tryagain(); resetting lastrefreshstatus");
-            Controller.State.CurrentProvider.LastRefreshStatus = LastRefreshStatus.NotSet;
+            Controller.State.CurrentProvider.LastRefreshStatus = LastRefreshStatus.Unknown;
             Controller.SafeWpfDispatcherInvoke(() =>
             {
                 web.SwitchToUI();
@@ -1307,6 +1283,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         //Args should get as call back function
         public void openWindow(string url, string JSParams, string callbackId)
         {
+            WpfHelper.callsToJs = callsToJs;
             WpfHelper.OpenWindow(url, JSParams, callbackId, web.BrowserEnvironment, web?.WpfAppPickerWindow);
         }
         //Args (null, String: Window UUID)
@@ -1376,7 +1353,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             Config.DoBackgroundRefresh = true;
             
             var result = CtxBrowserHelper.LaunchBrowserInStandaloneMode();
-            if (result == LaunchStatus.Success || result == LaunchStatus.AlreadyRunning)
+            if (result == LaunchStatus.LaunchedWithEnterpriseBrowser || result == LaunchStatus.LaunchedWithAlreadyRunningEnterpriseBrowser)
             {
                 // Throws when Params is not JSON or lacks "resourceID". Neither exception is
                 // caught here, so no completion is sent.

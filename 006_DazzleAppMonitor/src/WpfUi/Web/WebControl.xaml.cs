@@ -20,14 +20,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Analytics;
-using Dazzle.UtilityDotNet;
 using Dazzle.LaunchUtils;
 using System.Net.NetworkInformation;
 using SentryCrashReportingHelper;
 using System.Text;
-using Dazzle.BaseClassLibrary.Utils.Utils;
 using Dazzle.AppMonitor.WpfUi.UserControls;
-using Obrotro.Receiver.SelfService.ConfigMgr.Communication;
 using Dazzle.ResourceProvider;
 using Dazzle.AppMonitor.Helper;
 using Microsoft.Win32;
@@ -121,7 +118,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         const string schamaType = "https";
         const int rowNumber = 1;
         const double widthSize = 658.0;
-        CTXBrowserFactory ViewFactory;
+        GALRETIABrowserFactory ViewFactory;
         WpfAppPicker _Window;
         bool explicitRefresh = false;
 
@@ -134,6 +131,15 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         public bool ExplicitLogOn { get; set; }
 
         public bool SwitchtoUIOnFastConnectLogin { get; set; }
+
+        /// <summary>
+        /// The store page's view, and the sign-in and loading views beside it.
+        /// </summary>
+        public IGalretiaWebBrowser WebUIView { get; set; }
+
+        public IGalretiaWebBrowser SignInView { get; set; }
+
+        public IGalretiaWebBrowser LoadingView { get; set; }
 
         public OfflineWebCache OfflineCache { get; set; }
 
@@ -213,7 +219,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         #region Constructor
         public WebControl()
         {
-            ViewFactory = new CTXBrowserFactory();
+            ViewFactory = new GALRETIABrowserFactory();
             InitializeComponent();
             waitforRefreshToComplete = new ManualResetEvent(false);
             this.Loaded += new RoutedEventHandler(this.OnLoaded);
@@ -262,7 +268,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
 
         private void OnAuthProtocolError()
         {
-            if (providerWebControl?.CanOfflineLoadContinue(Provider.OfflineWebStoreReady, GAEvents.OfflineBannerReason.PRESENTER, offlineSwitchForced: true) == false)
+            if (providerWebControl?.CanOfflineLoadContinue(Provider.OfflineWebStoreReady, GAEvents.OfflineBannerReason.PRESENTER, updateGoOnline: true) == false)
             {
                 Tracer.Web.Block("Offline Load conditions are not met, switching to error page");
                 Controller.SafeWpfDispatcherInvoke(() =>
@@ -277,7 +283,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             get { return _Window; }
         }
 
-        private void SetDocHostUIHandler(ICtxWebBrowser wc)
+        private void SetDocHostUIHandler(IGalretiaWebBrowser wc)
         {
             try
             {
@@ -327,7 +333,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 if (SignInView != null)
                 {
                     ICallsToJavascript c = new CallsToJavascript(SignInView);
-                    signinViewBridge = new ScriptHost(this, c);
+                    signinViewBridge = new ScriptHost(this, c, null);
                     SignInView.SetJavaScriptObjectRepository(signinViewBridge, "external", false);
                 }
 
@@ -411,7 +417,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 {
                     statusCode = HttpStatusCode.ServiceUnavailable;
                 }
-                else if (exceptionDetail?.FailureType == ErrorType.TimeOut)
+                else if (exceptionDetail?.FailureType == ErrorType.RequestTimeout)
                 {
                     statusCode = HttpStatusCode.RequestTimeout;
                 }
@@ -479,7 +485,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                         Tracer.Web.Error($"Failed to queue Ajax ServiceUnavailable for Url: {requestUri.AbsoluteUri}");
                         OnFailure(callbackid, HttpStatusCode.ServiceUnavailable);
                     }
-                    else if (ce.FailureType == ErrorType.TimeOut)
+                    else if (ce.FailureType == ErrorType.RequestTimeout)
                     {
                         Tracer.Web.Error($"Failed to queue Ajax RequestTimeout for Url: {requestUri.AbsoluteUri}");
                         OnFailure(callbackid, HttpStatusCode.RequestTimeout);
@@ -503,6 +509,11 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             {
                 WebUIView.LoadedEvent(Web_Loaded);
             }
+        }
+
+        private void Web_Loaded(object sender, RoutedEventArgs e)
+        {
+            WebUIView.LoadURL("about:blank");
         }
 
         /// <summary>
@@ -1222,7 +1233,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             if (SwitchtoUIOnFastConnectLogin)
             {
                 SwitchtoUIOnFastConnectLogin = false;
-                if ((Controller.State.CurrentProvider != null) && (Controller.State.CurrentProvider.LastRefreshStatus == LastRefreshStatus.Success))
+                if ((Controller.State.CurrentProvider != null) && (Controller.State.CurrentProvider.LastRefreshStatus == LastRefreshStatus.LastOK))
                 {
                     SwitchToUIAction = () => Controller.SafeWpfDispatcherInvoke(SwitchToUI);
                 }
@@ -1473,7 +1484,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             else
             {
                 Tracer.Web.Trace("ReloadWebPage CommsError exception assuming offline and loading UI..");
-                throw new CommsError(Provider, @"User has cancelled auth prompt", CredentialsFailure.Cancelled);
+                throw new CommsError(Provider, @"User has cancelled auth prompt", CredentialsFailure.UserCancelled);
             }
         }
 
@@ -1725,7 +1736,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 }
             }
 
-            WebUIView._Visibility = ((value == View.Load || value == View.Error) ? Visibility.Visible : Visibility.Collapsed);
+            WebUIView._Visibility = ((value == View.Load || value == View.Web || value == View.Error) ? Visibility.Visible : Visibility.Collapsed);
             _CurrentView = value;
         }
 
@@ -1839,8 +1850,8 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 explicitRefresh = true;
                 Controller.RefreshSomeProviders(
                    mode: RefreshMode.Explicit,
-                   credUIMode: CredUIMode.Explicit,
-                   urlList: null,
+                   allowCredUI: CredUIMode.Explicit,
+                   onComplete: null,
                    providers: new IProvider[] { Provider },
                    intent: UserIntent.Explicit);
             }

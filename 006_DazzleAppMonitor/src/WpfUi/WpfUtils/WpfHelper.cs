@@ -1,6 +1,3 @@
-using Obrotro.Console.CommonControls.Dialogs;
-using Obrotro.Console.CommonControls.Windows.Controls;
-using Obrotro.Console.CommonControls.Windows.Styles;
 using Dazzle.AppMonitor.Control;
 using Dazzle.AppMonitor.WpfUi.Web;
 using Dazzle.AppMonitor.WpfUi.Windows;
@@ -15,7 +12,7 @@ namespace Dazzle.AppMonitor.WpfUi.WpfUtils
 {
     public class WpfHelper
     {
-        protected static ICallsToJavascript callsToJs;
+        internal static ICallsToJavascript callsToJs;
         protected static bool refreshing = true;
 
         private const int DEFAULT_DIMENSION = 500;
