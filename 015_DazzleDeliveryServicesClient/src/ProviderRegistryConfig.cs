@@ -859,7 +859,7 @@ namespace Dazzle.DeliveryServicesClient
                 //  If value not found try to get from the newly format ServiceRecordID.
                 if (_properties[property] == null)
                 {
-                    ConfigUtils.GetValueByStoreId(ServiceRecordID, property);
+                    _properties[property] = ConfigUtils.GetValueByStoreId(ServiceRecordID, property);
                 }
             }
 

@@ -60,8 +60,8 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                         foreach(JToken parameter in json["parameters"]) {
                             badReqResponse.parameters.Add((string)parameter["property"]);
                         }
-                        // This branch fills badReqResponse but leaves Status as it was.
                         badReqResponse.type = json["type"].ToString();
+                        Status = ResponseStatus.BadRequest;
                         break;
                     }
                 case HttpStatusCode.Unauthorized:
