@@ -43,6 +43,7 @@ namespace Dazzle.DeliveryServicesClient
             IconUrl = icon;
             ContentAddress = e.GetAttribute("contentAddress");
             ContentSSOAddress = e.GetAttribute("contentSSOAddress");
+            PublisherResourceId = e.GetAttribute("publisherResourceId");
         }
 
         /// <summary>
@@ -69,7 +70,7 @@ namespace Dazzle.DeliveryServicesClient
             e.SetAttribute("id", IdWithinFarm ?? "");
             foreach (var (name, value) in new[] { ("resourceUrl", (object)ResourceUrl), ("icaLaunchUrl", IcaLaunchUrl), ("radeLaunchUrl", RadeLaunchUrl),
                 ("recordLaunchUrl", RecordLaunchUrl), ("subscriptionUrl", SubscriptionUrl), ("imageUrl", BaseImageUrl), ("iconUrl", IconUrl),
-                ("contentAddress", ContentAddress), ("contentSSOAddress", ContentSSOAddress) })
+                ("contentAddress", ContentAddress), ("contentSSOAddress", ContentSSOAddress), ("publisherResourceId", PublisherResourceId) })
             {
                 if (value != null)
                     e.SetAttribute(name, value.ToString());

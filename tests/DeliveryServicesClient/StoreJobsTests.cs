@@ -273,14 +273,45 @@ namespace Tests.DeliveryServicesClient
             Assert.Equal(ErrorType.AppRemoved, error.FailureType);
         }
 
-        // J015-13: the session of the app just launched is found; that app is left to the launch itself.
+        // J015-13: a silent reconnect (at start-up) finds the user's sessions and reconnects only the desktop's: its launch
+        // file is fetched again and handed to the session engine (stand-in); the app's session is left alone.
         [Fact]
-        public void Sessions_TheLaunchedAppsSessionIsFound()
+        public void SilentReconnect_ReconnectsTheDesktopSessionOnly()
         {
-            Provider provider = Refreshed(out List<Resource> resources);
-            provider.GetICAFile(Get(resources, "Editor").IcaLaunchUrl.ToString(), null, false, out _, false, "");
+            const string engineClsid = @"CLSID\{238F6F83-B8B4-11CF-8771-00A024541EE3}";
+            string engineDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            using (var key = Registry.ClassesRoot.CreateSubKey(engineClsid + @"\InprocServer32"))
+                key.SetValue("", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "engine.dll"));
+            Environment.SetEnvironmentVariable("DAZZLE_SESSION_ENGINE_DIR", engineDir);
+            try
+            {
+                _state.Setup(s => s.PassthroughHelper).Returns(PassthroughClientHelper.GetPassthroughClientHelper());
+                Provider provider = AddStore();
+                string doc = null;
+                provider.CheckForUpdatedDiscoveryDocument(ref doc, false);
+                var resources = provider.EnumRemoteResources(false).Cast<Resource>().ToList();
+                string desktop = Get(resources, "OfficeDesktop").IcaLaunchUrl.ToString();
+                var retry = Assert.Throws<RetryException>(() => provider.GetICAFile(desktop, null, false, out _, false, ""));
+                System.Threading.Thread.Sleep(retry.retrySpan + TimeSpan.FromMilliseconds(200));
+                provider.GetICAFile(desktop, retry.retryKey, false, out _, false, "");
+                provider.GetICAFile(Get(resources, "Calculator").IcaLaunchUrl.ToString(), null, false, out _, false, "");
 
-            Assert.Equal(ReconnectStatus.RequestedAppReconnected, provider.ReconnectUserSessions(false, "Editor"));
+                Assert.Equal(ReconnectStatus.Reconnected, provider.ReconnectUserSessions(false, null, null, null, true));
+
+                for (int i = 0; i < 100 && !Directory.Exists(engineDir); i++)
+                    System.Threading.Thread.Sleep(100);
+                System.Threading.Thread.Sleep(500);
+                string[] sessions = Directory.GetFiles(engineDir, "*.session");
+                Assert.Single(sessions);
+                Assert.Contains("InitialProgram=#Office Desktop", File.ReadAllText(sessions[0]));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DAZZLE_SESSION_ENGINE_DIR", null);
+                Registry.ClassesRoot.DeleteSubKeyTree(engineClsid, false);
+                if (Directory.Exists(engineDir))
+                    Directory.Delete(engineDir, true);
+            }
         }
 
         // J015-18
