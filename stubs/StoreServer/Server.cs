@@ -197,7 +197,10 @@ namespace StoreServer
                     return CasTicket(baseUrl);
                 case "GET resources/v2" when s.Length == 2:
                     _data.Resources.Resources.ForEach(r => Decorate(r, baseUrl));
-                    return Xml(_data.Resources, MediaType + "resources+xml");
+                    // The pre-launch scope lists only the resources published for pre-launch (keyword PreLaunch).
+                    return request.QueryString["Scope"] == "$PRELAUNCH$"
+                        ? Xml(new ResourcesDto { Result = _data.Resources.Result, ResultSpecified = _data.Resources.ResultSpecified, Resources = _data.Resources.Resources.Where(r => r.Keywords != null && r.Keywords.Contains("PreLaunch")).ToList() }, MediaType + "resources+xml")
+                        : Xml(_data.Resources, MediaType + "resources+xml");
                 case "GET resources/v2" when s.Length == 3:
                     ResourceDto resource = Find(s[2]);
                     return resource == null ? NotFound : Xml(Decorate(resource, baseUrl), MediaType + "resources+xml");

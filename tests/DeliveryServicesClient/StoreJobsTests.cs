@@ -202,6 +202,30 @@ namespace Tests.DeliveryServicesClient
             Assert.Equal(ServerSubscriptionState.Subscribed, Get(resources, "Editor").ServerState);
         }
 
+        // J015-08: with pre-launch on, the pre-launch scope is enumerated too; its resources come marked, with a
+        // pre-launch command line.
+        [Fact]
+        public void PreLaunch_ScopeResourcesAreAddedMarked()
+        {
+            FieldInfo enabled = typeof(Dazzle.Config).GetField("EnablePrelaunch", BindingFlags.NonPublic | BindingFlags.Static);
+            enabled.SetValue(null, true);
+            try
+            {
+                Provider provider = AddStore();
+                string doc = null;
+                provider.CheckForUpdatedDiscoveryDocument(ref doc, false);
+
+                Resource preLaunch = provider.EnumRemoteResources(false).Cast<Resource>().Single(r => r.IsPreLaunchResource);
+
+                Assert.Equal("Editor", preLaunch.IdWithinFarm);
+                Assert.Contains("-preLaunch", preLaunch.LaunchCommandLine);
+            }
+            finally
+            {
+                enabled.SetValue(null, null);
+            }
+        }
+
         // J015-10
         [Fact]
         public void IconAndImage_AreFetchedAsPng_TheImageAtTheAskedSize()
