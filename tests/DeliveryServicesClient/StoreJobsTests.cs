@@ -309,6 +309,8 @@ namespace Tests.DeliveryServicesClient
             Environment.SetEnvironmentVariable("DAZZLE_SESSION_ENGINE_DIR", engineDir);
             try
             {
+                // The engine is looked up again while none is known, as the launcher does before launching.
+                Assert.Equal(Dazzle.ICALaunchMethod.Wfica, Dazzle.Config.ICALaunchMethod);
                 _state.Setup(s => s.PassthroughHelper).Returns(PassthroughClientHelper.GetPassthroughClientHelper());
                 Provider provider = AddStore();
                 string doc = null;
@@ -421,10 +423,10 @@ namespace Tests.DeliveryServicesClient
             Assert.Equal(HttpStatusCode.BadRequest, web.SendAndReceive(rejected, false, "Content SSO", _server.BaseUrl + "/discovery").Status);
         }
 
-        // J015-09, J015-21, J015-20: at logon to the primary store the push channel is negotiated and opened, the
-        // device registered with its connection and the receiver told.
+        // J015-09, J015-21, J015-20, J015-23: at logon to the primary store the push channel is negotiated and opened,
+        // the device registered with its connection and the receiver told; deleting the store undoes all three.
         [Fact]
-        public void Logon_OpensPushAndRegistersTheDevice()
+        public void Logon_OpensPushAndRegistersTheDevice_DeleteUndoesIt()
         {
             TextWriter console = Console.Out;
             var output = new StringWriter();
@@ -433,6 +435,8 @@ namespace Tests.DeliveryServicesClient
             try
             {
                 Provider provider = AddStore();
+                provider.UpdateProperties("customerId", "cust-1");
+                provider.UpdateProperties("storeGuid", "store-1");
                 string doc = null;
                 provider.CheckForUpdatedDiscoveryDocument(ref doc, false);
                 AppReceiver.ServiceRecordUpdate(doc);
@@ -440,10 +444,14 @@ namespace Tests.DeliveryServicesClient
                 provider.OnProviderInitialized(_ => { }, Mock.Of<IDispatcher>());
 
                 provider.GetUserInfo(false);
-
                 Assert.True(WaitFor(output, "of 3f9c2b1e-8d4a-4e6b-b7c0-5a1d2e3f4a5b registered"), output.ToString());
                 Assert.Contains("Push channel of 3f9c2b1e-8d4a-4e6b-b7c0-5a1d2e3f4a5b open", output.ToString());
                 Assert.True(AppReceiver.LoggedOn);
+
+                provider.Delete();
+                Assert.True(WaitFor(output, "Push channel of 3f9c2b1e-8d4a-4e6b-b7c0-5a1d2e3f4a5b closed"), output.ToString());
+                Assert.Contains("/applications/com.obrotro.intelligent_workspace -> 204", output.ToString());
+                Assert.False(AppReceiver.LoggedOn);
             }
             finally
             {
