@@ -14,6 +14,7 @@ using Dazzle.DeliveryServicesClient.DeliveryServices;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 using Dazzle.Model;
+using Dazzle.ResourceProvider;
 using Microsoft.Win32;
 using Moq;
 using Newtonsoft.Json.Linq;
@@ -201,6 +202,30 @@ namespace Tests.DeliveryServicesClient
             Assert.Equal(ServerSubscriptionState.Subscribed, Get(resources, "Editor").ServerState);
         }
 
+        // J015-08: with pre-launch on, the pre-launch scope is enumerated too; its resources come marked, with a
+        // pre-launch command line.
+        [Fact]
+        public void PreLaunch_ScopeResourcesAreAddedMarked()
+        {
+            FieldInfo enabled = typeof(Dazzle.Config).GetField("EnablePrelaunch", BindingFlags.NonPublic | BindingFlags.Static);
+            enabled.SetValue(null, true);
+            try
+            {
+                Provider provider = AddStore();
+                string doc = null;
+                provider.CheckForUpdatedDiscoveryDocument(ref doc, false);
+
+                Resource preLaunch = provider.EnumRemoteResources(false).Cast<Resource>().Single(r => r.IsPreLaunchResource);
+
+                Assert.Equal("Editor", preLaunch.IdWithinFarm);
+                Assert.Contains("-preLaunch", preLaunch.LaunchCommandLine);
+            }
+            finally
+            {
+                enabled.SetValue(null, null);
+            }
+        }
+
         // J015-10
         [Fact]
         public void IconAndImage_AreFetchedAsPng_TheImageAtTheAskedSize()
@@ -232,6 +257,20 @@ namespace Tests.DeliveryServicesClient
             Assert.Equal(ServerSubscriptionState.Subscribed, editor.ServerState);
         }
 
+        // J015-11: the display order saved on the store comes back when the one resource is refreshed.
+        [Fact]
+        public void DisplayOrder_SavedOnTheStore_ReadBackOnRefresh()
+        {
+            Provider provider = Refreshed(out List<Resource> resources);
+            Resource editor = Get(resources, "Editor");
+            editor.DisplayOrder = new OrderMarker("m");
+
+            provider.SetServerDisplayOrder(editor, false);
+            provider.RefreshResource(editor, false);
+
+            Assert.Equal("m", editor.ServerSideDisplayOrder.ToString());
+        }
+
         // J015-12: an app gets its launch file; a desktop that is still powering on gives a retry.
         [Fact]
         public void LaunchFile_ForAnApp_AndARetryForADesktopPoweringOn()
@@ -258,14 +297,47 @@ namespace Tests.DeliveryServicesClient
             Assert.Equal(ErrorType.AppRemoved, error.FailureType);
         }
 
-        // J015-13: the session of the app just launched is found; that app is left to the launch itself.
+        // J015-13: a silent reconnect (at start-up) finds the user's sessions and reconnects only the desktop's: its launch
+        // file is fetched again and handed to the session engine (stand-in); the app's session is left alone.
         [Fact]
-        public void Sessions_TheLaunchedAppsSessionIsFound()
+        public void SilentReconnect_ReconnectsTheDesktopSessionOnly()
         {
-            Provider provider = Refreshed(out List<Resource> resources);
-            provider.GetICAFile(Get(resources, "Editor").IcaLaunchUrl.ToString(), null, false, out _, false, "");
+            const string engineClsid = @"CLSID\{238F6F83-B8B4-11CF-8771-00A024541EE3}";
+            string engineDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            using (var key = Registry.ClassesRoot.CreateSubKey(engineClsid + @"\InprocServer32"))
+                key.SetValue("", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "engine.dll"));
+            Environment.SetEnvironmentVariable("DAZZLE_SESSION_ENGINE_DIR", engineDir);
+            try
+            {
+                // The engine is looked up again while none is known, as the launcher does before launching.
+                Assert.Equal(Dazzle.ICALaunchMethod.Wfica, Dazzle.Config.ICALaunchMethod);
+                _state.Setup(s => s.PassthroughHelper).Returns(PassthroughClientHelper.GetPassthroughClientHelper());
+                Provider provider = AddStore();
+                string doc = null;
+                provider.CheckForUpdatedDiscoveryDocument(ref doc, false);
+                var resources = provider.EnumRemoteResources(false).Cast<Resource>().ToList();
+                string desktop = Get(resources, "OfficeDesktop").IcaLaunchUrl.ToString();
+                var retry = Assert.Throws<RetryException>(() => provider.GetICAFile(desktop, null, false, out _, false, ""));
+                System.Threading.Thread.Sleep(retry.retrySpan + TimeSpan.FromMilliseconds(200));
+                provider.GetICAFile(desktop, retry.retryKey, false, out _, false, "");
+                provider.GetICAFile(Get(resources, "Calculator").IcaLaunchUrl.ToString(), null, false, out _, false, "");
 
-            Assert.Equal(ReconnectStatus.RequestedAppReconnected, provider.ReconnectUserSessions(false, "Editor"));
+                Assert.Equal(ReconnectStatus.Reconnected, provider.ReconnectUserSessions(false, null, null, null, true));
+
+                for (int i = 0; i < 100 && !Directory.Exists(engineDir); i++)
+                    System.Threading.Thread.Sleep(100);
+                System.Threading.Thread.Sleep(500);
+                string[] sessions = Directory.GetFiles(engineDir, "*.session");
+                Assert.Single(sessions);
+                Assert.Contains("InitialProgram=#Office Desktop", File.ReadAllText(sessions[0]));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DAZZLE_SESSION_ENGINE_DIR", null);
+                Registry.ClassesRoot.DeleteSubKeyTree(engineClsid, false);
+                if (Directory.Exists(engineDir))
+                    Directory.Delete(engineDir, true);
+            }
         }
 
         // J015-18
@@ -351,10 +423,10 @@ namespace Tests.DeliveryServicesClient
             Assert.Equal(HttpStatusCode.BadRequest, web.SendAndReceive(rejected, false, "Content SSO", _server.BaseUrl + "/discovery").Status);
         }
 
-        // J015-09, J015-21, J015-20: at logon to the primary store the push channel is negotiated and opened, the
-        // device registered with its connection and the receiver told.
+        // J015-09, J015-21, J015-20, J015-23: at logon to the primary store the push channel is negotiated and opened,
+        // the device registered with its connection and the receiver told; deleting the store undoes all three.
         [Fact]
-        public void Logon_OpensPushAndRegistersTheDevice()
+        public void Logon_OpensPushAndRegistersTheDevice_DeleteUndoesIt()
         {
             TextWriter console = Console.Out;
             var output = new StringWriter();
@@ -363,6 +435,8 @@ namespace Tests.DeliveryServicesClient
             try
             {
                 Provider provider = AddStore();
+                provider.UpdateProperties("customerId", "cust-1");
+                provider.UpdateProperties("storeGuid", "store-1");
                 string doc = null;
                 provider.CheckForUpdatedDiscoveryDocument(ref doc, false);
                 AppReceiver.ServiceRecordUpdate(doc);
@@ -370,10 +444,14 @@ namespace Tests.DeliveryServicesClient
                 provider.OnProviderInitialized(_ => { }, Mock.Of<IDispatcher>());
 
                 provider.GetUserInfo(false);
-
                 Assert.True(WaitFor(output, "of 3f9c2b1e-8d4a-4e6b-b7c0-5a1d2e3f4a5b registered"), output.ToString());
                 Assert.Contains("Push channel of 3f9c2b1e-8d4a-4e6b-b7c0-5a1d2e3f4a5b open", output.ToString());
                 Assert.True(AppReceiver.LoggedOn);
+
+                provider.Delete();
+                Assert.True(WaitFor(output, "Push channel of 3f9c2b1e-8d4a-4e6b-b7c0-5a1d2e3f4a5b closed"), output.ToString());
+                Assert.Contains("/applications/com.obrotro.intelligent_workspace -> 204", output.ToString());
+                Assert.False(AppReceiver.LoggedOn);
             }
             finally
             {
