@@ -445,7 +445,7 @@ namespace Dazzle
         public const string SubscriptionDataKey_DisplayOrder = "dazzle:position";
         public const string IcaSessionConnectionRegKey = @"Software\Obrotro\Ica\Session\{0}\Connection";
 
-        public const string LocalBrowserCachePathSuffix = @"\Citrix\Browser";
+        public const string LocalBrowserCachePathSuffix = @"\Obrotro\Browser";
         #endregion Anthem Registry Keys
 
         #region themes
@@ -1912,7 +1912,7 @@ namespace Dazzle
         const string radeFtaKey = "RadeDocument";
         const string rcoClsid = "{4384F3C5-4A9E-4E81-9AAE-4251C2813861}";
 
-        const string standardRadePath = @"\Citrix\Streaming Client\";
+        const string standardRadePath = @"\Obrotro\Streaming Client\";
 
         private static string _ObrotroRadeProg;
         private static bool CheckForRadeProgNextTimeNeeded = true;
