@@ -1,7 +1,8 @@
-// Stands in for the WPF assembly PresentationCore, which Mono does not have: the WPF types named in the signatures, fields and
-// bases of the program's classes (listed from SelfService and the libraries it loads), with their constructors, plus the
-// members the program's methods call, so those classes load and run (plain: properties keep what is set, the rest does
-// nothing and returns defaults). Nothing is drawn: a WPF window or control is never shown here.
+// Stands in for the WPF assembly PresentationCore, which Mono does not have: the WPF types named in the signatures, fields
+// and bases of the program's classes (listed from SelfService and the libraries it loads), with their constructors, plus
+// the members called on SelfService's start-up path and the jobs run under Mono, so those classes load and run (plain:
+// properties keep what is set, the rest does nothing and returns defaults). Nothing is drawn: a WPF window or control is
+// never shown here.
 [assembly: System.Reflection.AssemblyVersion("4.0.0.0")]
 
 namespace System.Windows {

@@ -1,8 +1,9 @@
-// Stands in for the WPF assembly PresentationFramework, which Mono does not have: the WPF types named in the signatures, fields and
-// bases of the program's classes (listed from SelfService and the libraries it loads), with their constructors, plus the
-// members the program's methods call, so those classes load and run. Plain stand-in: properties keep what is set, Show/Hide/
-// Activate do nothing, ShowDialog returns the DialogResult (null), Close raises Closed, MessageBox.Show returns the default result.
-// Nothing is drawn: a WPF window or control is never shown here.
+// Stands in for the WPF assembly PresentationFramework, which Mono does not have: the WPF types named in the signatures,
+// fields and bases of the program's classes (listed from SelfService and the libraries it loads), with their constructors,
+// plus the members called on SelfService's start-up path and the jobs run under Mono, so those classes load and run. Plain
+// stand-in: properties keep what is set, Show/Hide/Activate do nothing, ShowDialog returns the DialogResult (null), Close
+// raises Closed, MessageBox.Show returns the default result, Application.LoadComponent reads no markup (named elements
+// stay null). Nothing is drawn: a WPF window or control is never shown here.
 [assembly: System.Reflection.AssemblyVersion("4.0.0.0")]
 
 namespace MS.Internal.Controls {
