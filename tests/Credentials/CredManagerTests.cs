@@ -12,6 +12,8 @@ namespace Tests.Credentials
         {
             CredManager.StoreFolder = Path.Combine(Path.GetTempPath(), "p015creds");
             Directory.CreateDirectory(CredManager.StoreFolder);
+            CredManager.FlushAllCreds();
+            CredManager.ResetUseOfSSO();
             File.WriteAllText(Path.Combine(CredManager.StoreFolder, "store.sso"), "ticket");
             Assert.True(CredManager.HasAnyCreds(true));
             Assert.False(CredManager.HasAnyCreds(false));
