@@ -24,38 +24,20 @@ namespace Tests.AppMonitor
     /// handler of the receiver's window messages, with a store on the store server stand-in.
     /// </summary>
     [Collection("AppMonitor")]
-    public class MainFormTests : IDisposable
+    public class MainFormTests : ControllerWithStoreServer
     {
-        readonly StoreServer.Server _server;
         readonly MainForm _form;
 
         public MainFormTests()
         {
-            typeof(Utils).GetField("UserAgentString", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "Tests/1.0");
-            _server = new StoreServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "store.xml"));
-            _server.Start(0);
-            Registry.CurrentUser.DeleteSubKeyTree(Config.RegistrySitesKey, false);
-            if (ProviderFactory.Static == null)
-            {
-                ProviderFactory.InitStaticReference(AuthManager.CreateConnection());
-                ResourceUtils.ProviderFactories.Add(ProviderFactory.Static);
-            }
-            var dispatcher = new Mock<IDispatcher>();
-            dispatcher.Setup(d => d.Thread).Returns(new Thread(() => { }));
-            dispatcher.Setup(d => d.Invoke(It.IsAny<Action>())).Callback<Action>(a => a());
-            Controller.PopulateController(new MainState(), dispatcher.Object, PackageDownloaderStatic.New_PackageDownloader(), BackgroundJobList.Instance);
-            IAuthManagerConnection connection = AuthManager.CreateConnection();
-            typeof(Controller).GetField("authManagerConnection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, connection);
-            typeof(Controller).GetField("_connStatusMonitor", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ConnectionStatusMonitor(connection, (IWritableGlobalState)Controller.State));
-            Controller.LoadedEvent.Set();
+            typeof(Controller).GetField("_connStatusMonitor", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ConnectionStatusMonitor(Connection, (IWritableGlobalState)Controller.State));
             _form = new MainForm(new CommandLine(CommandLineAction.None));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _form.Dispose();
-            _server.Stop();
-            Registry.CurrentUser.DeleteSubKeyTree(Config.RegistrySitesKey, false);
+            base.Dispose();
         }
 
         void Send(int msg, IntPtr lParam)

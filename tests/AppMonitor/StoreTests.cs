@@ -19,15 +19,14 @@ using Xunit;
 namespace Tests.AppMonitor
 {
     /// <summary>
-    /// The controller's stores: added to and loaded from the registry, refreshed from the store server stand-in
-    /// (stubs/StoreServer, on a free port of 127.0.0.1), and configured from a receiver's service record.
+    /// The controller as Load leaves it, with the store client's connection, and the store server stand-in
+    /// (stubs/StoreServer, on a free port of 127.0.0.1) with no store configured yet.
     /// </summary>
-    [Collection("AppMonitor")]
-    public class StoreTests : IDisposable
+    public abstract class ControllerWithStoreServer : IDisposable
     {
-        readonly StoreServer.Server _server;
+        protected readonly StoreServer.Server _server;
 
-        public StoreTests()
+        protected ControllerWithStoreServer()
         {
             // The user agent is built from the entry assembly, which the test host does not have.
             typeof(Utils).GetField("UserAgentString", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "Tests/1.0");
@@ -45,16 +44,26 @@ namespace Tests.AppMonitor
             dispatcher.Setup(d => d.Invoke(It.IsAny<Action>())).Callback<Action>(a => a());
             Controller.PopulateController(new MainState(), dispatcher.Object, PackageDownloaderStatic.New_PackageDownloader(), BackgroundJobList.Instance);
             // Load's part the tests need: the store client's connection, and the loaded state callers wait for.
-            typeof(Controller).GetField("authManagerConnection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, AuthManager.CreateConnection());
+            typeof(Controller).GetField("authManagerConnection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Connection);
             Controller.LoadedEvent.Set();
         }
 
-        public void Dispose()
+        protected IAuthManagerConnection Connection { get; } = AuthManager.CreateConnection();
+
+        public virtual void Dispose()
         {
             _server.Stop();
             Registry.CurrentUser.DeleteSubKeyTree(Config.RegistrySitesKey, false);
         }
+    }
 
+    /// <summary>
+    /// The controller's stores: added to and loaded from the registry, refreshed from the store server stand-in,
+    /// and configured from a receiver's service record.
+    /// </summary>
+    [Collection("AppMonitor")]
+    public class StoreTests : ControllerWithStoreServer
+    {
         string StoreUrl
         {
             get { return _server.BaseUrl + "/discovery"; }
