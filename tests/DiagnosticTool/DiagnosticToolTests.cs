@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using DiagnosticTool;
 using Ionic.Zip;
+using Logging;
 using Microsoft.Win32;
 using Rem.BusinessLogic;
 using Rem.Common;
@@ -19,9 +20,10 @@ namespace Tests.DiagnosticTool
 
         static DiagnosticToolTests()
         {
-            // As Program.Main: the tool's own log, which every package holds.
+            // As Program.Main: the tool's own log, which every package holds, written from the incident log's start.
             Directory.CreateDirectory(StaticMethods.RootPath);
             Trace.Listeners.Add(new TextWriterTraceListener(StaticMethods.LogFilePath));
+            IncidentLog.Start();
         }
 
         private static string Read(ZipFile zip, string name)
