@@ -482,6 +482,15 @@ namespace Dazzle.AppMonitor {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        internal static string SubscriptionRequestQuestion {
+            get {
+                return ResourceManager.GetString("SubscriptionRequestQuestion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         internal static string Title_Preview {
             get {
                 return ResourceManager.GetString("Title_Preview", resourceCulture);

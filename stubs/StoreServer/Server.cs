@@ -284,8 +284,8 @@ namespace StoreServer
         }
 
         /// <summary>
-        /// Adds, removes or updates a subscription. Removing or updating one that does not exist, or removing a mandatory
-        /// resource, is a conflict.
+        /// Adds, removes or updates a subscription. Removing or updating one that does not exist, removing a mandatory
+        /// resource, or adding one whose workflow asks without an answer, is a conflict.
         /// </summary>
         private Reply Subscribe(string id, SubscriptionUpdateDto update)
         {
@@ -296,6 +296,12 @@ namespace StoreServer
             }
             bool subscribed = resource.Mandatory == true || _subscribed.Contains(id);
             _subscriptionData.TryGetValue(id, out var properties);
+            // A resource whose subscription asks (an interactive workflow) is added only with the user's answer.
+            if (update.UpdateType == SubscriptionUpdateTypeDto.Add && resource.WorkflowEnabled == true && resource.WorkflowWithoutClientInteraction != true
+                && (update.Properties == null || update.Properties.Count == 0))
+            {
+                return Xml(new SubscriptionConflictDto { Reason = "MissingSubscriptionReasonAnswer" }, MediaType + "subscriptionconflict+xml");
+            }
             if (update.UpdateType != SubscriptionUpdateTypeDto.Add && (!subscribed || (update.UpdateType == SubscriptionUpdateTypeDto.Remove && resource.Mandatory == true)))
             {
                 var conflict = new SubscriptionConflictDto { Reason = subscribed ? "MandatoryResource" : "NotSubscribed", Properties = properties };

@@ -2,12 +2,15 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
+using AccountConfig;
 using Dazzle;
 using Dazzle.AppMonitor;
 using Dazzle.AppMonitor.Control;
 using Dazzle.AppMonitor.Helper;
+using Dazzle.AppMonitor.WpfUi;
 using Dazzle.DeliveryServicesClient;
 using Dazzle.Model;
 using Dazzle.ResourceProvider;
@@ -124,6 +127,50 @@ namespace Tests.AppMonitor
             }
             Assert.True(resource.State.IsLogicallySubscribed());
             Assert.Equal(ServerSubscriptionState.Subscribed, resource.ServerState);
+        }
+
+        // J006-36, J006-64: a resource whose subscription asks is subscribed with the user's answer, which the store
+        // requires before it adds the subscription.
+        [Fact]
+        public void Subscribe_AskingResource_GivesTheStoreTheAnswer()
+        {
+            SubscriptionsController.Populate(Controller.State, Controller.State.Dispatcher, null, BackgroundJobList.Instance, new WorkflowProcessor(new Answering()));
+            Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
+            IResource resource = Controller.State.Resources.First(r => r.FriendlyName == "Timesheet");
+
+            Controller.Subscribe(resource);
+
+            for (int i = 0; i < 100 && resource.State.HasAnyFlag(SubscriptionState.IsSelected); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(ServerSubscriptionState.Subscribed, resource.ServerState);
+        }
+
+        private class Answering : WorkflowUserInterface
+        {
+            public Answering() : base(null)
+            {
+            }
+
+            public override string Ask(IResource resource)
+            {
+                return "monthly report";
+            }
+        }
+
+        // J010-02: the picker's web-module set-up gives the account module the app's store list and the receiver.
+        [Fact]
+        public void WebModuleSetUp_GivesTheAccountModuleTheStoresAndTheReceiver()
+        {
+            Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+            object picker = FormatterServices.GetUninitializedObject(typeof(WpfAppPicker));
+            typeof(WpfAppPicker).GetMethod("InitializeWebModule", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(picker, null);
+
+            var payload = (GetAccountsCallbackPayload)AccountConfigController.GetAccountDetails().payload;
+            Assert.Equal(StoreUrl, Assert.Single(payload.accounts).storeURL);
+            Assert.True(AccountConfigController.ConfigureNewAccountWithoutUI(StoreUrl, false, "test"));
         }
 
         // J006-22: the store-browse switch -d deletes the store configured with the URL, from the state and the registry.

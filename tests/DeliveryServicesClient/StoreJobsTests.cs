@@ -196,7 +196,7 @@ namespace Tests.DeliveryServicesClient
         {
             Refreshed(out List<Resource> resources);
 
-            Assert.Equal(new[] { "Calculator", "Editor", "OfficeDesktop", "ShareFile", "Spreadsheet" }, resources.Select(r => r.IdWithinFarm).OrderBy(x => x));
+            Assert.Equal(new[] { "Calculator", "Editor", "OfficeDesktop", "ShareFile", "Spreadsheet", "Timesheet" }, resources.Select(r => r.IdWithinFarm).OrderBy(x => x));
             Assert.Equal("Text Editor", Get(resources, "Editor").FriendlyName);
             Assert.Equal(ServerSubscriptionState.Unsubscribed, Get(resources, "Spreadsheet").ServerState);
             Assert.Equal(ServerSubscriptionState.Subscribed, Get(resources, "Editor").ServerState);

@@ -1,4 +1,6 @@
 using System;
+using Dazzle.AppMonitor.WpfUi.Windows;
+using Dazzle.DeliveryServicesClient;
 using Dazzle.Logger;
 using Dazzle.Model;
 
@@ -112,6 +114,11 @@ namespace Dazzle.AppMonitor.Control
     /// </summary>
     public class WorkflowProcessor
     {
+        /// <summary>
+        /// The subscription property that carries the user's answer to the store.
+        /// </summary>
+        public const string AnswerKey = "dazzle:reason";
+
         private readonly WorkflowUserInterface userInterface;
 
         public WorkflowProcessor(WorkflowUserInterface userInterface)
@@ -120,11 +127,23 @@ namespace Dazzle.AppMonitor.Control
         }
 
         /// <summary>
-        /// No store here asks for workflow data (a request form): none is given.
+        /// A resource whose subscription asks (an interactive workflow) gets the user's answer;
+        /// one that does not ask, or whose question the user cancels, gets none.
         /// </summary>
         public ISubscriptionData GetWorkflowData(IResource resource)
         {
-            return null;
+            if ((resource as IDeliveryServicesResource)?.WorkflowTypes != WorkflowTypes.Interactive)
+            {
+                return null;
+            }
+            string answer = userInterface.Ask(resource);
+            if (answer == null)
+            {
+                return null;
+            }
+            var data = new SubscriptionData();
+            data.SetList(AnswerKey, new[] { answer });
+            return data;
         }
     }
 
@@ -135,6 +154,24 @@ namespace Dazzle.AppMonitor.Control
         public WorkflowUserInterface(IWritableGlobalState state)
         {
             this.state = state;
+        }
+
+        /// <summary>
+        /// Asks the resource's subscription question in the Request window, on the UI thread:
+        /// the answer, or null when the user cancels.
+        /// </summary>
+        public virtual string Ask(IResource resource)
+        {
+            string answer = null;
+            state.Dispatcher.Invoke(() =>
+            {
+                var request = new Request { QuestionText = string.Format(AMResource.SubscriptionRequestQuestion, resource.FriendlyName) };
+                if (request.ShowDialog() == true)
+                {
+                    answer = request.AnswerText ?? "";
+                }
+            });
+            return answer;
         }
     }
 }

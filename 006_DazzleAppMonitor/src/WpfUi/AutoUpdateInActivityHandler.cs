@@ -4,8 +4,9 @@ using Dazzle.Logger;
 namespace Dazzle.AppMonitor.WpfUi
 {
     /// <summary>
-    /// Notes when the user has been idle for the silent auto-update interval; each Reset (user
-    /// activity) starts the interval again.
+    /// Traces when the user has been idle for the silent auto-update interval; each Reset (user
+    /// activity) starts the interval again. The update itself waits for the client's sessions
+    /// (RaldaRia's SilentAutoUpdateService), not for this.
     /// </summary>
     public class AutoUpdateInActivityHandler
     {
@@ -14,19 +15,12 @@ namespace Dazzle.AppMonitor.WpfUi
         public AutoUpdateInActivityHandler(int intervalInMs)
         {
             _timer = new Timer(intervalInMs) { AutoReset = false };
-            _timer.Elapsed += (s, e) =>
-            {
-                IsInactive = true;
-                Tracer.UI.Trace("No user activity for {0} ms: silent auto-update may proceed", intervalInMs);
-            };
+            _timer.Elapsed += (s, e) => Tracer.UI.Trace("No user activity for {0} ms", intervalInMs);
             _timer.Start();
         }
 
-        public bool IsInactive { get; private set; }
-
         public void Reset()
         {
-            IsInactive = false;
             _timer.Stop();
             _timer.Start();
         }

@@ -452,13 +452,22 @@ namespace Dazzle.AppMonitor.WpfUi
         }
 
         /// <summary>
-        /// Sets up the web modules (sign-in and account configuration) when they are in use.
+        /// Sets up the web modules (sign-in and account configuration) when they are in use. The
+        /// account module reaches the receiver and the account list through the app's functions
+        /// (also when stores are added without its page), and the sign-in view's cookies are
+        /// shared with the workspace browser once that view exists.
         /// </summary>
         private void InitializeWebModule()
         {
+            AccountConfigController.ConfigureCR = Receiver.ConfigureCR;
+            AccountConfigController.GetAccountDetails = Controller.GetAccountDetails;
             if (Config.InitializeWebModules && webModulesController == null)
             {
                 webModulesController = WebModules.WebModulesController.GetInstance(this, _browserEnvironment);
+                if (webModulesController.Aml != null)
+                {
+                    Controller.InitializeIDPSSOController();
+                }
             }
         }
 
@@ -1003,6 +1012,8 @@ namespace Dazzle.AppMonitor.WpfUi
 
         private void Request(object sender, ExecutedRoutedEventArgs e)
         {
+            IResource p_Resource = (IResource)e.Parameter;
+            if (_ViewModel != null) _ViewModel.Request(p_Resource);
         }
 
         private void CancelRequest(object sender, ExecutedRoutedEventArgs e)
