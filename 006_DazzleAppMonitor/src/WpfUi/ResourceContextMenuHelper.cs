@@ -6,8 +6,8 @@ using Dazzle.Model;
 namespace Dazzle.AppMonitor.WpfUi
 {
     /// <summary>
-    /// Gives the resource tile under a right click a context menu with the picker's launch and
-    /// remove commands, and takes it away again when the menu closes.
+    /// Gives the resource tile under a right click a context menu with the picker's commands for
+    /// it (launch, remove, the download commands), and takes it away again when the menu closes.
     /// </summary>
     public static class ResourceContextMenuHelper
     {
@@ -20,8 +20,11 @@ namespace Dazzle.AppMonitor.WpfUi
                 return;
             }
             var menu = new ContextMenu { ItemContainerStyle = itemStyle };
-            menu.Items.Add(new MenuItem { Command = AppCommands.Launch, CommandParameter = resource });
-            menu.Items.Add(new MenuItem { Command = AppCommands.UnSubscribe, CommandParameter = resource });
+            foreach (var command in new[] { AppCommands.Launch, AppCommands.UnSubscribe, AppCommands.DownloadUpdate, AppCommands.DownloadPlugin,
+                AppCommands.CancelDownload, AppCommands.DownloadErrorRetry, AppCommands.DownloadErrorCancel })
+            {
+                menu.Items.Add(new MenuItem { Command = command, CommandParameter = resource });
+            }
             element.ContextMenu = menu;
         }
 
