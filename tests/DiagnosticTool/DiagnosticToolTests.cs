@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Dazzle.BaseClassLibrary.AoLogProxy;
 using DiagnosticTool;
 using Ionic.Zip;
 using Microsoft.Win32;
@@ -104,7 +105,8 @@ namespace Tests.DiagnosticTool
 
         /// <summary>
         /// J012-04, J012-05: collecting exports system information (masked) and the client's registry, and packages
-        /// them with the manifest, the packing list and the tool's log; the Windows-only sources fail on their own.
+        /// them with the always-on logs, the manifest, the packing list and the tool's log; the Windows-only sources fail
+        /// on their own.
         /// </summary>
         [Fact]
         public void CollectionIsPackagedWithManifestAndPackingList()
@@ -113,6 +115,7 @@ namespace Tests.DiagnosticTool
             {
                 key.SetValue("DiagnosticsProbe", "probe");
             }
+            AoLog.CtxAoLogStart();
             Tracing.Instance.CollectUpload();
             Assert.True(Tracing.Instance.IsPackageReady);
             using (ZipFile zip = ZipFile.Read(Tracing.Instance.PackagePath))
@@ -124,6 +127,7 @@ namespace Tests.DiagnosticTool
                 Assert.Contains("System Event Log", Read(zip, "PackingList.csv"));
                 Assert.NotNull(zip[Path.GetFileName(StaticMethods.LogFilePath)]);
                 Assert.DoesNotContain(zip.EntryFileNames, n => n.StartsWith("EventLog/System"));
+                Assert.Contains("AoLogs/" + Process.GetCurrentProcess().ProcessName + ".aolog", zip.EntryFileNames);
             }
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SelfServiceKey, true))
             {

@@ -8,6 +8,8 @@ using Microsoft.Win32;
 using Moq;
 using NativeReceiverUpdaterHelper;
 using PrefPanel;
+using RaldaRia;
+using Tests.UpdaterService;
 using UpdaterServiceUtility.Models;
 using Xunit;
 
@@ -98,6 +100,70 @@ namespace Tests.PrefPanel
             {
                 key.DeleteValue("LastUpdateCheckTime");
             }
+        }
+
+        /// <summary>
+        /// J005-02: an install the updater recorded as failed in its install-status file is listed in the error pane.
+        /// </summary>
+        [Fact]
+        public void PanelListsTheUpdatersFailedInstalls()
+        {
+            using (new Catalogue(Catalogue.Entry(1, Guid.NewGuid().ToString(), "2.0", "plugin.msi")))
+            {
+                MainPage page = new MainPage();
+                page.VerifyAndCheckForUpdates(false, false);
+                page.GetType().GetMethod("WriteInstallStatusJson", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { 0, false });
+            }
+            try
+            {
+                using (MainView view = new MainView())
+                {
+                    new MainPresenter(view);
+                    view.Show();
+                    Assert.Equal("Plugin 1", view.updateInfo.Single().Text);
+                    Assert.Equal(2, view.Controls.Find("mastererrorpane", true).Single().Controls.Count);
+                }
+            }
+            finally
+            {
+                File.Delete(MainPresenter.InstallInfoPath);
+            }
+        }
+
+        /// <summary>
+        /// J005-01, J005-04 under Mono: the panel as the program opens it docks its panes, so the gateway list and OK lie
+        /// inside the pane that shows them.
+        /// </summary>
+        [Fact]
+        public void PanelFromTheStartShowsTheGatewayListAndOk()
+        {
+            string store = MainPresenter.StoreKey + @"\sr1";
+            Registry.CurrentUser.CreateSubKey(store + @"\Gateways\gw1").Dispose();
+            bool shown = false;
+            Timer timer = new Timer { Interval = 200 };
+            timer.Tick += (sender, e) =>
+            {
+                MainView view = Application.OpenForms.OfType<MainView>().FirstOrDefault();
+                if (view != null)
+                {
+                    timer.Stop();
+                    Control pane = view.Controls.Find("middlePane", true).Single();
+                    shown = new[] { "comboAg", "OK" }.Select(name => view.Controls.Find(name, true).Single())
+                        .All(c => pane.ClientRectangle.Contains(pane.RectangleToClient(c.RectangleToScreen(c.ClientRectangle))));
+                    view.Close();
+                }
+            };
+            timer.Start();
+            try
+            {
+                typeof(MainView).Assembly.EntryPoint.Invoke(null, null);
+            }
+            finally
+            {
+                timer.Dispose();
+                Registry.CurrentUser.DeleteSubKeyTree(store);
+            }
+            Assert.True(shown);
         }
 
         /// <summary>

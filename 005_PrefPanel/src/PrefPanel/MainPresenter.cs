@@ -1,15 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Analytics.Helpers;
 using Microsoft.Win32;
+using Newtonsoft.Json;
 using PrefPanel.Properties;
+using UpdaterServiceUtility;
+using UtilityDotNet;
 
 namespace PrefPanel
 {
     /// <summary>
     /// The presenter behind the panel: the client's own settings as its plug-in link, whose menu opens the auto-update,
-    /// DPI and keyboard dialogs, and the gateways of the first store that has any, the default one selected.
+    /// DPI and keyboard dialogs, the gateways of the first store that has any, the default one selected, and the installs
+    /// the updater recorded as failed.
     /// </summary>
     public class MainPresenter
     {
@@ -30,11 +36,41 @@ namespace PrefPanel
                 object lastCheck = key?.GetValue("LastUpdateCheckTime");
                 m_view.updateString = lastCheck == null ? null : Resources.plugins_last_update_check + " " + lastCheck;
             }
-            m_view.updateInfo = new List<LogError>();
+            m_view.updateInfo = FailedInstalls();
             m_view.advanceLinkClicked += ListPlugins;
             m_view.PluginLabelClicked += PluginMenu;
             m_view.AgSelectionChanged += gateway => m_selectedGateway = gateway;
             m_view.OkButtonClicked += (sender, e) => SaveDefaultGateway();
+        }
+
+        /// <summary>
+        /// The updater's install-status file (022 MainPage.WriteInstallStatusJson): in the client's folder after a
+        /// machine-wide install, else in the temp folder.
+        /// </summary>
+        public static string InstallInfoPath
+        {
+            get
+            {
+                string folder = NativeUpdaterHelper.IsPreviousAdminInstall() ? new GALRIZOHelper().GetProgramFilesObrotroLocation() : Path.GetTempPath();
+                return Path.Combine(folder, "ObrotroPluginInstallInfo.json");
+            }
+        }
+
+        /// <summary>
+        /// The installers the last update recorded as failed: each one's name and version.
+        /// </summary>
+        public static List<LogError> FailedInstalls()
+        {
+            if (!File.Exists(InstallInfoPath))
+            {
+                return new List<LogError>();
+            }
+            PluginInstallInfo info = JsonConvert.DeserializeObject<PluginInstallInfo>(File.ReadAllText(InstallInfoPath));
+            return info.Installers.Where(i => i.InstallStatus == InstallStatus.FAILED).Select(i => new LogError
+            {
+                Text = string.IsNullOrEmpty(i.NameInAppConfig) ? i.NameInCatalog : i.NameInAppConfig,
+                Message = i.InstallerVersion
+            }).ToList();
         }
 
         /// <summary>

@@ -14,6 +14,8 @@ namespace PrefPanel
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             MainView view = new MainView();
+            // Mono's layout docks no panes in a form that sizes itself (AutoSize); there the panel keeps the sizes it sets.
+            view.AutoSize = Type.GetType("Mono.Runtime") == null;
             new MainPresenter(view);
             Application.Run(view);
         }

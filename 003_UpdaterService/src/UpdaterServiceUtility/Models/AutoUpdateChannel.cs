@@ -15,16 +15,17 @@ namespace UpdaterServiceUtility.Models
     }
 
     /// <summary>
-    /// The update channels, at index Id - 1, named as the client's channel setting numbers them.
+    /// The update channels, at index Id - 1, as the client's channel setting numbers them; the panel that shows them
+    /// gives their names and descriptions (its texts).
     /// </summary>
     public static class AutoUpdateChannelingConfig
     {
         public static readonly AutoUpdateChannel[] channels =
         {
-            new AutoUpdateChannel { Id = 1, Name = "Release", Description = string.Empty },
-            new AutoUpdateChannel { Id = 2, Name = "Beta", Description = string.Empty },
-            new AutoUpdateChannel { Id = 3, Name = "Dev", Description = string.Empty },
-            new AutoUpdateChannel { Id = 4, Name = "Canary", Description = string.Empty }
+            new AutoUpdateChannel { Id = 1 },
+            new AutoUpdateChannel { Id = 2 },
+            new AutoUpdateChannel { Id = 3 },
+            new AutoUpdateChannel { Id = 4 }
         };
     }
 

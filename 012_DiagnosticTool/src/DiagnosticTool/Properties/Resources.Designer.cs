@@ -198,5 +198,14 @@ namespace DiagnosticTool.Properties {
                 return ResourceManager.GetString("TraceExitString2", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        internal static string SaveFileFilterString {
+            get {
+                return ResourceManager.GetString("SaveFileFilterString", resourceCulture);
+            }
+        }
     }
 }

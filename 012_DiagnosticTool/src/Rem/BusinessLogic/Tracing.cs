@@ -80,7 +80,7 @@ namespace Rem.BusinessLogic
             {
                 return false;
             }
-            using (SaveFileDialog dialog = new SaveFileDialog { FileName = Path.GetFileName(PackagePath), Filter = "Zip (*.zip)|*.zip", DefaultExt = "zip" })
+            using (SaveFileDialog dialog = new SaveFileDialog { FileName = Path.GetFileName(PackagePath), Filter = DiagnosticTool.Properties.Resources.SaveFileFilterString, DefaultExt = "zip" })
             {
                 if (dialog.ShowDialog() != DialogResult.OK)
                 {

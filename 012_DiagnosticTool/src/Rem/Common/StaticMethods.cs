@@ -67,13 +67,13 @@ namespace Rem.Common
         }
 
         /// <summary>
-        /// The always-on log folder (%LOCALAPPDATA%\Obrotro\AoLog), or null when there is none.
+        /// The always-on log folder (%LOCALAPPDATA%\Obrotro\AoLogs), or null when there is none.
         /// </summary>
         public static string GALRETIAReceiverAoLogsPath
         {
             get
             {
-                string path = Path.Combine(RemUtility.GetLocalAppDataFolder(), "Obrotro", "AoLog");
+                string path = Path.Combine(RemUtility.GetLocalAppDataFolder(), "Obrotro", "AoLogs");
                 return Directory.Exists(path) ? path : null;
             }
         }
