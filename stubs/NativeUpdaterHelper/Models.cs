@@ -11,7 +11,8 @@ namespace UpdaterServiceUtility.Models
         Platform_Default = 1,
         IEU_ENABLED = 2,
         ALREADY_UP_TO_DATE = 3,
-        AUTOUPDATE_ERROR = 4
+        AUTOUPDATE_ERROR = 4,
+        AUTOUPDATE_DISABLED = 5
     }
 
     public enum AUTOUPADTE_POLICY_OWNER
@@ -20,6 +21,7 @@ namespace UpdaterServiceUtility.Models
         AUTOUPADTE_POLICY_OWNER_FILE,
         AUTOUPADTE_POLICY_OWNER_REGISTRY,
         AUTOUPADTE_POLICY_OWNER_USER_CONTROL,
-        AUTOUPADTE_POLICY_OWNER_AIP
+        AUTOUPADTE_POLICY_OWNER_AIP,
+        AUTOUPADTE_POLICY_OWNER_USER
     }
 }

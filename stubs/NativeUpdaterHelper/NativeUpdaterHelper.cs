@@ -154,7 +154,8 @@ namespace UpdaterServiceUtility
             checkCancelled = false;
             new Thread(() =>
             {
-                int status = checkCancelled ? 2 : BootstrapUpdaterValidationImpl() == 0 ? 0 : 1;
+                int result = BootstrapUpdaterValidationImpl();
+                int status = checkCancelled ? 2 : result == 0 ? 0 : 1;
                 var info = new UpdaterCheckInfo { updaterCheckStatus = status };
                 ManualResetEvent done = new ManualResetEvent(false);
                 lock (events)
@@ -309,6 +310,31 @@ namespace UpdaterServiceUtility
                     accountId.Append(site);
                 }
                 return RETURN_SUCCESS;
+            }
+        }
+
+        /// <summary>
+        /// The apps open in sessions, ';'-separated: those the session-engine stand-in runs, recorded as
+        /// "&lt;application&gt;.session" in the folder named by DAZZLE_SESSION_ENGINE_DIR.
+        /// </summary>
+        public static string GetActiveAppList()
+        {
+            string folder = Environment.GetEnvironmentVariable("DAZZLE_SESSION_ENGINE_DIR");
+            return string.IsNullOrEmpty(folder) || !Directory.Exists(folder) ? string.Empty : string.Join(";", Directory.GetFiles(folder, "*.session").Select(Path.GetFileNameWithoutExtension));
+        }
+
+        /// <summary>
+        /// Whether the first configured store publishes an auto-update policy: its value AutoUpdatePolicy beside configUrl.
+        /// </summary>
+        public static bool IsStorefrontPolicyPublished()
+        {
+            using (RegistryKey sites = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Dazzle\Sites"))
+            {
+                string site = sites?.GetSubKeyNames().FirstOrDefault();
+                using (RegistryKey key = site == null ? null : sites.OpenSubKey(site))
+                {
+                    return !string.IsNullOrEmpty(key?.GetValue("AutoUpdatePolicy") as string);
+                }
             }
         }
 

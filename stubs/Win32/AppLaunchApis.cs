@@ -192,7 +192,9 @@ namespace UpdaterServiceUtility.ProcessLaunch
     }
 
     /// <summary>
-    /// Starts a program in the logged-in user's session; here, that is the calling user.
+    /// Starts a program in the logged-in user's session (here, that is the calling user) and waits for it to end, as
+    /// a launch into a user session does here (003's CreateProcessAsUser, then WaitForSingleObject), so the program
+    /// still finds its caller.
     /// </summary>
     public static class LaunchProcess
     {
@@ -200,7 +202,7 @@ namespace UpdaterServiceUtility.ProcessLaunch
         {
             try
             {
-                Process.Start(new ProcessStartInfo(path, arguments) { UseShellExecute = false });
+                Process.Start(new ProcessStartInfo(path, arguments) { UseShellExecute = false }).WaitForExit();
                 return true;
             }
             catch (Exception)

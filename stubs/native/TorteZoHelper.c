@@ -1,11 +1,18 @@
 /* Stands in for TorteZoHelper.dll, the native update engine: signature checks, the RTME download, the auto-update
    state and the selected channel, served from the local update catalogue folder named by OBROTRO_UPDATE_CATALOGUE.
-   A file counts as signed when its SHA-256 is listed in <catalogue>/signed.txt (lines as sha256sum writes them). */
+   A file counts as signed when its SHA-256 is listed in <catalogue>/signed.txt (lines as sha256sum writes them).
+   The state, the channel and the silent-update flag are read from the registry values the programs write. */
+#define _GNU_SOURCE
+#include <ctype.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <strings.h>
 #include <sys/stat.h>
+
+#define COMMANDLINE_POLICY "Software/Obrotro/ICA Client/AutoUpdate/Commandline Policy"
+#define USER_POLICY "Software/Obrotro/ICA Client/AutoUpdate/User Policy"
 
 static const uint32_t K[64] = {
     0x428a2f98,0x71374491,0xb5c0fbcf,0xe9b5dba5,0x3956c25b,0x59f111f1,0x923f82a4,0xab1c5ed5,0xd807aa98,0x12835b01,
@@ -80,6 +87,38 @@ static int catalogue_file(const char *name, char *out, size_t size)
     return 1;
 }
 
+/* Copies a registry value's text (a string, or a DWORD's number) into out; 0 when there is none. Mono keeps each key
+   as a folder of lower-case names holding values.xml: HKLM under $MONO_REGISTRY_PATH (else /etc/mono/registry)
+   /LocalMachine, HKCU under $HOME/.mono/registry/CurrentUser. */
+static int reg_value(int machine, const char *key, const char *name, char *out, size_t size)
+{
+    char path[4096], xml[65536], pattern[512], *p, *end;
+    const char *root = getenv(machine ? "MONO_REGISTRY_PATH" : "HOME");
+    size_t n, start;
+    FILE *f;
+    if (machine) snprintf(path, sizeof path, "%s/LocalMachine/", root && *root ? root : "/etc/mono/registry");
+    else snprintf(path, sizeof path, "%s/.mono/registry/CurrentUser/", root ? root : "");
+    start = strlen(path);
+    snprintf(path + start, sizeof path - start, "%s/values.xml", key);
+    for (p = path + start; *p; p++) *p = (char)tolower((unsigned char)*p);
+    if (!(f = fopen(path, "r"))) return 0;
+    n = fread(xml, 1, sizeof xml - 1, f);
+    fclose(f);
+    xml[n] = 0;
+    snprintf(pattern, sizeof pattern, "<value name=\"%s\"", name);
+    if (!(p = strcasestr(xml, pattern)) || !(p = strchr(p, '>')) || !(end = strchr(++p, '<')) || (size_t)(end - p) >= size) return 0;
+    memcpy(out, p, end - p);
+    out[end - p] = 0;
+    return 1;
+}
+
+/* A flag value: "true" or a non-zero number. */
+static int reg_flag(int machine, const char *key, const char *name)
+{
+    char v[64];
+    return reg_value(machine, key, name, v, sizeof v) && (strcasecmp(v, "true") == 0 || atoi(v) != 0);
+}
+
 int32_t ValidateSignature(const uint16_t *filePath)
 {
     char path[4096], list[4096], hex[65], line[8192];
@@ -93,7 +132,8 @@ int32_t ValidateSignature(const uint16_t *filePath)
     return found;
 }
 
-/* Copies the catalogue's file of that name into <folderPath>/ObrotroReceiver, where the service looks for the msi. */
+/* Copies the catalogue's file of that name into ObrotroReceiver, where the service looks for the msi: beside the
+   folder when the silent-update flag (HKCU Software\Obrotro\Receiver\Feature SilentAutoUpdate) is on, else inside it. */
 int32_t DownloadRTME(const uint16_t *folderPath, const uint16_t *rtmeMsiPath)
 {
     char folder[4096], msi[4096], src[4096], dst[8192], buf[65536];
@@ -104,6 +144,7 @@ int32_t DownloadRTME(const uint16_t *folderPath, const uint16_t *rtmeMsiPath)
     to_utf8(rtmeMsiPath, msi, sizeof msi);
     name = strrchr(msi, '/') ? strrchr(msi, '/') + 1 : msi;
     if (!*name || !catalogue_file(name, src, sizeof src) || !(in = fopen(src, "rb"))) return 0;
+    if (reg_flag(0, "Software/Obrotro/Receiver/Feature", "SilentAutoUpdate") && strrchr(folder, '/')) *strrchr(folder, '/') = 0;
     snprintf(dst, sizeof dst, "%s/ObrotroReceiver", folder);
     mkdir(dst, 0755);
     snprintf(dst, sizeof dst, "%s/ObrotroReceiver/%s", folder, name);
@@ -113,13 +154,19 @@ int32_t DownloadRTME(const uint16_t *folderPath, const uint16_t *rtmeMsiPath)
     return fclose(out) == 0;
 }
 
-/* AUTOUPDATE_STATE.Platform_Default: no update policy engine runs here. */
+/* AUTOUPDATE_STATE from the policy the programs write: the admin's command line (TorteZo /autoupdatecheck=...: HKLM
+   Commandline Policy Enable) wins, else the user's choice (HKCU User Policy Enable) unless the user handed it to the
+   admin (UseAdmin = True). Enable = false gives AUTOUPDATE_DISABLED (5), anything else Platform_Default (1). */
 int32_t GetAutoUpdateState(void *policyInfo)
 {
-    return 1;
+    char v[64];
+    int found = reg_value(1, COMMANDLINE_POLICY, "Enable", v, sizeof v);
+    if (!found && !reg_flag(0, USER_POLICY, "UseAdmin")) found = reg_value(0, USER_POLICY, "Enable", v, sizeof v);
+    return found && strcasecmp(v, "false") == 0 ? 5 : 1;
 }
 
+/* "LTSR" when the admin's command line chose that stream (/autoupdatestream=ltsr: LTSROnly = true), else "Current". */
 const char *GetSelectedUpdaterChannel(void)
 {
-    return "Current";
+    return reg_flag(1, COMMANDLINE_POLICY, "LTSROnly") ? "LTSR" : "Current";
 }

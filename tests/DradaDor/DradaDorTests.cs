@@ -52,6 +52,25 @@ namespace Tests.DradaDor
         }
 
         /// <summary>
+        /// J001-03: a click on the reboot button asks the machine's shutdown command for a reboot (its stand-in records it).
+        /// </summary>
+        [Fact]
+        public void ClickAsksForAReboot()
+        {
+            using (var catalogue = new Catalogue())
+            {
+                var info = new ProcessStartInfo("mono", "\"" + Notifier + "\" -ToastActivated action=OkOpenGalrizoReboot") { UseShellExecute = false };
+                info.EnvironmentVariables["TMPDIR"] = catalogue.Folder;
+                info.EnvironmentVariables["PATH"] = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Notifier), "..", "..", "..", "stubs", "Shutdown")) + ":" + info.EnvironmentVariables["PATH"];
+                using (var notifier = Process.Start(info))
+                {
+                    Assert.True(notifier.WaitForExit(60000));
+                }
+                Assert.Contains("/r /t 0", Catalogue.WaitFor(Path.Combine(catalogue.Folder, "shutdown.log"), "/r /t 0", 10));
+            }
+        }
+
+        /// <summary>
         /// J001-03: a click on the Self-Service button starts SelfService.exe with -showAppPicker.
         /// </summary>
         [Fact]

@@ -139,8 +139,8 @@ namespace Tests.PrefPanel
         }
 
         /// <summary>
-        /// J005-05: with the user in control, Save writes the choice to the user policy; an admin command-line policy
-        /// locks the choices.
+        /// J005-05: with the user in control, Save writes the choice to the user policy, which the dialog shows when
+        /// opened again ("use the admin's choice" with a store too); an admin command-line policy locks the choices.
         /// </summary>
         [Fact]
         public void AutoUpdateSaveWritesTheUserPolicyUnlessLocked()
@@ -156,6 +156,20 @@ namespace Tests.PrefPanel
             {
                 Assert.Equal("False", key.GetValue("Enable"));
             }
+            using (AutoUpdate form = new AutoUpdate())
+            {
+                form.Show();
+                Assert.True(Get<RadioButton>(form, "radioButtonNo").Checked);
+            }
+            string site = @"Software\Obrotro\Dazzle\Sites\" + Guid.NewGuid().ToString("N");
+            Registry.CurrentUser.CreateSubKey(site).SetValue("configUrl", "http://127.0.0.1:1/Obrotro/Store/discovery");
+            Registry.CurrentUser.CreateSubKey(UserPolicy).SetValue("UseAdmin", "True");
+            using (AutoUpdate form = new AutoUpdate())
+            {
+                form.Show();
+                Assert.True(Get<RadioButton>(form, "rB_AdminSettings").Checked);
+            }
+            Registry.CurrentUser.DeleteSubKeyTree(site);
             Registry.CurrentUser.DeleteSubKeyTree(UserPolicy);
             var owner = new Mock<INativeUpdaterHelperStub>();
             owner.Setup(o => o.GetAutoUpdatePolicyOwner()).Returns(AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_FILE);

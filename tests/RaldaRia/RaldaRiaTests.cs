@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -67,16 +68,50 @@ namespace Tests.RaldaRia
         }
 
         /// <summary>
-        /// J022-04 (and J011-05): a silent update for SelfService downloads and installs at once and closes the
-        /// updater; the status reports what was installed.
+        /// J022-03: when one chosen download fails (unsigned), the wizard goes on with the one that downloaded and marks
+        /// the failure; the updater's clean-up deletes the downloads.
+        /// </summary>
+        [Fact]
+        public void WizardGoesOnWithWhatDownloaded()
+        {
+            using (var catalogue = new Catalogue(Catalogue.Entry(1, Guid.NewGuid().ToString(), "2.0", "plugin.msi"), Catalogue.Entry(2, Guid.NewGuid().ToString(), "1.0", "unsigned.msi")))
+            {
+                catalogue.AddFile("plugin.msi");
+                System.IO.File.WriteAllText(System.IO.Path.Combine(catalogue.Folder, "unsigned.msi"), "x");
+                var page = new MainPage();
+                page.VerifyAndCheckForUpdates(false, false);
+                var download = new DownloadingUpdatesProgress(page, null);
+                var ready = new ReadyToInstall_Withoutapplist(page, 0, 0);
+
+                Assert.Equal(DialogResult.OK, download.StartDownload(3));
+                ready.Set(download.GetSuccessfulDownloadInfo(), 3);
+
+                string[] lines = ready.Controls.OfType<TextBox>().Single().Lines;
+                Assert.Equal(1, download.GetSuccessfulDownloadInfo());
+                Assert.EndsWith("✓", lines[0]);
+                Assert.EndsWith("✗", lines[1]);
+                new UpdaterHelper().UpdaterCleanUp();
+                Assert.False(System.IO.Directory.Exists(NativeUpdaterHelper.DownloadFolder));
+            }
+        }
+
+        /// <summary>
+        /// J022-04 (and J011-05), J022-07: a silent update for SelfService downloads and installs at once, shows the
+        /// notifier's toast and closes the updater; the status reports what was installed.
         /// </summary>
         [Fact]
         public void SilentUpdateInstallsAndClosesTheUpdater()
         {
             string guid = Guid.NewGuid().ToString();
+            string toast = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Toasts", "DradaDor.toast");
             using (var catalogue = new Catalogue(Catalogue.Entry(4, guid, "3.0", "silent.msi")))
+            using (RegistryKey install = Registry.LocalMachine.CreateSubKey(RegistryValues.InstallKey))
             {
                 catalogue.AddFile("silent.msi");
+                catalogue.Sign(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
+                System.Diagnostics.Process.Start("ln", "-s \"" + System.IO.Path.GetDirectoryName(Catalogue.Program("001_DradaDor", "DradaDor.exe")) + "\" \"" + catalogue.Folder + "/Receiver\"").WaitForExit();
+                install.SetValue("InstallFolder", catalogue.Folder);
+                System.IO.File.Delete(toast);
                 var status = new SilentUpdateStatus();
                 var closed = new ManualResetEvent(false);
                 IntPtr window = IntPtr.Zero;
@@ -115,7 +150,9 @@ namespace Tests.RaldaRia
                 Assert.True(closed.WaitOne(30000));
                 Assert.True(status.IsSilentInstallationSuccessful());
                 Assert.Equal(4, status.GetComponentsSuccessfullyInstalled());
+                Assert.True(System.IO.File.Exists(toast));
                 WinApi.SendMessage(window, 2, 0, IntPtr.Zero);
+                install.DeleteValue("InstallFolder");
                 ForgetInstalled(guid);
             }
         }

@@ -17,6 +17,7 @@ namespace Tests.TorteZo
     public class TorteZoTests
     {
         private const string PolicyKey = @"Software\Obrotro\ICA Client\AutoUpdate\Commandline Policy";
+        private const string UserPolicy = @"Software\Obrotro\ICA Client\AutoUpdate\User Policy";
         private static readonly string Updater = Catalogue.Program("011_TorteZo", "TorteZo.exe");
 
         /// <summary>
@@ -39,13 +40,14 @@ namespace Tests.TorteZo
         }
 
         /// <summary>
-        /// J011-02: an admin's switches go to the command-line policy key, and the updater stops.
+        /// J011-02, J003-02: an admin's switches go to the command-line policy key, and the updater stops; the service
+        /// reads them as its auto-update state and channel.
         /// </summary>
         [Fact]
         public void AdminSwitchesAreWrittenToThePolicyKey()
         {
             using (var catalogue = new Catalogue())
-            using (var updater = catalogue.Start(Updater, "/AutoUpdateCheck=disabled /aurolloutpriority=fast /deferupdatecount=3"))
+            using (var updater = catalogue.Start(Updater, "/AutoUpdateCheck=disabled /aurolloutpriority=fast /deferupdatecount=3 /autoupdatestream=ltsr"))
             {
                 Assert.True(updater.WaitForExit(60000));
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(PolicyKey))
@@ -55,8 +57,32 @@ namespace Tests.TorteZo
                     Assert.Equal("0", key.GetValue("BucketId"));
                     Assert.Equal("3", key.GetValue("DeferUpdate-Count"));
                 }
+                var service = new global::UpdaterService.Helpers.UpdateValidator();
+                Assert.Equal(AUTOUPDATE_STATE.AUTOUPDATE_DISABLED, service.GetAutoUpdateState(IntPtr.Zero));
+                Assert.Equal("LTSR", Marshal.PtrToStringAnsi(service.GetSelectedUpdaterChannel()));
                 Registry.LocalMachine.DeleteSubKeyTree(PolicyKey, false);
             }
+        }
+
+        /// <summary>
+        /// J011-03: the store-policy prompt is asked while the primary store publishes a policy, until the user hands
+        /// the choice to the admin.
+        /// </summary>
+        [Fact]
+        public void StorePolicyPromptFollowsThePublishedPolicy()
+        {
+            string site = @"Software\Obrotro\Dazzle\Sites\" + Guid.NewGuid().ToString("N");
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(site))
+            {
+                key.SetValue("configUrl", "http://127.0.0.1:1/Obrotro/Store/discovery");
+                Assert.False(new UpdaterHelper().IsShowSFPolicyPopUp());
+                key.SetValue("AutoUpdatePolicy", "auto");
+                Assert.True(new UpdaterHelper().IsShowSFPolicyPopUp());
+                Registry.CurrentUser.CreateSubKey(UserPolicy).SetValue("UseAdmin", "True");
+                Assert.False(new UpdaterHelper().IsShowSFPolicyPopUp());
+            }
+            Registry.CurrentUser.DeleteSubKeyTree(site);
+            Registry.CurrentUser.DeleteSubKeyTree(UserPolicy);
         }
 
         private class Status : ISilentUpdate

@@ -189,14 +189,17 @@ namespace Tests.UpdaterService
         }
 
         /// <summary>
-        /// J003-06: UpdatesFound downloads the RTME installer from the catalogue and installs it only when it is signed.
+        /// J003-06: UpdatesFound downloads the RTME installer from the catalogue and installs it only when it is signed;
+        /// with silent updates on, the download goes beside the updater folder, where the service looks.
         /// </summary>
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void UpdatesFoundInstallsOnlyASignedInstaller(bool signed)
+        [InlineData(true, false)]
+        [InlineData(false, false)]
+        [InlineData(true, true)]
+        public void UpdatesFoundInstallsOnlyASignedInstaller(bool signed, bool silent)
         {
             using (var catalogue = new Catalogue())
+            using (RegistryKey feature = Registry.CurrentUser.CreateSubKey(FeatureFlagDotNetHelper.FeatureFlagDotNetHelper.REGKEY_FEATURE))
             {
                 var folders = new Folders();
                 var launcher = new Launcher();
@@ -205,10 +208,13 @@ namespace Tests.UpdaterService
                 {
                     catalogue.Sign(Path.Combine(catalogue.Folder, "ObrotroReceiver.msi"));
                 }
+                feature.SetValue("SilentAutoUpdate", silent ? "true" : "false");
+                feature.Flush();
 
                 uint result = new UpdateInstallHandler(new Client(), launcher, new FileSystem(new Utility()), folders).DownloadAndInstallRTME(new IntPtr(7), "https://updates/ObrotroReceiver.msi");
 
-                string msi = Path.Combine(folders.Binaries, "ObrotroReceiver", "ObrotroReceiver.msi");
+                feature.DeleteValue("SilentAutoUpdate");
+                string msi = Path.Combine(silent ? Path.GetDirectoryName(folders.Binaries) : folders.Binaries, "ObrotroReceiver", "ObrotroReceiver.msi");
                 Assert.True(File.Exists(msi));
                 Assert.Equal(signed ? msi : null, launcher.Launched);
                 Assert.Equal(signed ? 0u : (uint)int.MaxValue, result);

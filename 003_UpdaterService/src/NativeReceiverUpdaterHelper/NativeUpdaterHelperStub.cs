@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text;
 using Microsoft.Win32;
@@ -16,13 +17,24 @@ namespace NativeReceiverUpdaterHelper
     public class NativeUpdaterHelperStub : INativeUpdaterHelperStub
     {
         /// <summary>
-        /// The admin's command-line policy (written by TorteZo /key=value) owns the setting; otherwise the user does.
+        /// The admin's command-line policy (written by TorteZo /key=value) owns the setting; otherwise the user policy
+        /// (PrefPanel's auto-update dialog): handed to the admin ("UseAdmin" True) is the registry owner, updates turned
+        /// off ("Enable" False) the user's own choice, else the user is in control.
         /// </summary>
         public AUTOUPADTE_POLICY_OWNER GetAutoUpdatePolicyOwner()
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Obrotro\ICA Client\AutoUpdate\Commandline Policy"))
+            using (RegistryKey user = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\ICA Client\AutoUpdate\User Policy"))
             {
-                return key != null && key.ValueCount > 0 ? AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_FILE : AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_USER_CONTROL;
+                if (key != null && key.ValueCount > 0)
+                {
+                    return AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_FILE;
+                }
+                if (string.Equals(user?.GetValue("UseAdmin") as string, "True", StringComparison.OrdinalIgnoreCase))
+                {
+                    return AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_REGISTRY;
+                }
+                return string.Equals(user?.GetValue("Enable") as string, "False", StringComparison.OrdinalIgnoreCase) ? AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_USER : AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_USER_CONTROL;
             }
         }
 

@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Security.Principal;
+using Microsoft.Win32;
 
 namespace UpdaterServiceUtility
 {
@@ -27,17 +30,28 @@ namespace UpdaterServiceUtility
             NativeUpdaterHelper.isCallFromSsp = isCallFromSsp;
         }
 
+        /// <summary>
+        /// Deletes the updates downloaded in this run.
+        /// </summary>
         public void UpdaterCleanUp()
         {
+            if (Directory.Exists(NativeUpdaterHelper.DownloadFolder))
+            {
+                Directory.Delete(NativeUpdaterHelper.DownloadFolder, true);
+            }
             NativeUpdaterHelper.WriteUILog("Updater clean-up done.");
         }
 
         /// <summary>
-        /// The store's published auto-update policy comes through the native helper; no store publishes one here.
+        /// Asks when the primary store publishes an auto-update policy (through the native helper) and the user has not
+        /// handed the choice to the admin yet.
         /// </summary>
         public bool IsShowSFPolicyPopUp()
         {
-            return false;
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\ICA Client\AutoUpdate\User Policy"))
+            {
+                return NativeUpdaterHelper.IsStorefrontPolicyPublished() && !string.Equals(key?.GetValue("UseAdmin") as string, "True", StringComparison.OrdinalIgnoreCase);
+            }
         }
 
         public bool IsUserAdmin()

@@ -507,6 +507,7 @@ namespace RaldaRia
         }
 
         private AVAILABLE_UPDATES[] m_AvailableUpdates = null;
+        internal AVAILABLE_UPDATES[] AvailableUpdates => m_AvailableUpdates;
         int m_iUpdaterCount = 0;
         bool m_bIsManualUpdate = false;
         int m_iInstallerTobeUpdatedSilently = 0;

@@ -75,6 +75,14 @@ namespace RaldaRia
         {
             return update.strShortDescription + " " + update.strVersion;
         }
+
+        /// <summary>
+        /// One line per update in the mask, marked by whether its id is in the done mask.
+        /// </summary>
+        protected static string[] Mark(AVAILABLE_UPDATES[] updates, int mask, int done)
+        {
+            return (updates ?? new AVAILABLE_UPDATES[0]).Where(u => (u.iUpdaterId & mask) != 0).Select(u => Describe(u) + ((u.iUpdaterId & done) != 0 ? " ✓" : " ✗")).ToArray();
+        }
     }
 
     /// <summary>
@@ -115,12 +123,18 @@ namespace RaldaRia
         }
 
         /// <summary>
-        /// OK once every chosen update is downloaded, Abort otherwise.
+        /// OK once any chosen update is downloaded (the others are shown as failed later); otherwise Abort, after the
+        /// error dialog.
         /// </summary>
         public DialogResult StartDownload(int updaterMask)
         {
             this.updaterMask = updaterMask;
-            return ShowDialog();
+            DialogResult result = ShowDialog();
+            if (result == DialogResult.Abort)
+            {
+                new ErrorDialog(ERROR_TYPE.GALRETIA_AUTOUPDATE_FAILURE, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK).ShowDialog();
+            }
+            return result;
         }
 
         public int GetSuccessfulDownloadInfo()
@@ -129,11 +143,11 @@ namespace RaldaRia
         }
 
         /// <summary>
-        /// The apps open in sessions, ';'-separated; the receiver knows them, so none are listed here.
+        /// The apps open in sessions, ';'-separated.
         /// </summary>
         public string GetActiveAppList()
         {
-            return string.Empty;
+            return NativeUpdaterHelper.GetActiveAppList();
         }
 
         protected override void WndProc(ref Message m)
@@ -142,7 +156,7 @@ namespace RaldaRia
             if (ReadProgress(ref m, NativeUpdaterHelper.DownloadProgressData, out progress))
             {
                 downloaded = progress.successMask;
-                DialogResult = progress.status == (int)DOWNLOAD_STATUS.DOWNLOAD_COMPLETED ? DialogResult.OK : DialogResult.Abort;
+                DialogResult = downloaded != 0 ? DialogResult.OK : DialogResult.Abort;
                 return;
             }
             base.WndProc(ref m);
@@ -176,8 +190,12 @@ namespace RaldaRia
         {
         }
 
+        /// <summary>
+        /// Lists the chosen updates, marking those that failed to download.
+        /// </summary>
         public void Set(int downloadStatus, int updaterMask)
         {
+            textBoxDetails.Lines = Mark(parent.AvailableUpdates, updaterMask, downloadStatus);
         }
     }
 
@@ -277,10 +295,10 @@ namespace RaldaRia
 
         public void Set(AVAILABLE_UPDATES[] updates, int downloadStatus, int installStatus, bool isRebootRequired)
         {
-            var required = (updates ?? new AVAILABLE_UPDATES[0]).Where(u => u.bIsInstallRequired).ToList();
+            var required = (updates ?? new AVAILABLE_UPDATES[0]).Where(u => u.bIsInstallRequired).ToArray();
             bool allInstalled = required.All(u => (u.iUpdaterId & installStatus) != 0);
             labelHeading.Text = allInstalled ? UpdaterResources.UpdaterResource.InstallationSucceeded : UpdaterResources.UpdaterResource.InstallationFailed;
-            textBoxDetails.Lines = required.Select(u => Describe(u) + ((u.iUpdaterId & installStatus) != 0 ? " ✓" : " ✗")).ToArray();
+            textBoxDetails.Lines = Mark(required, -1, installStatus);
             ButtonAccept.Text = isRebootRequired ? UpdaterResources.UpdaterResource.Reboot : UpdaterResources.UpdaterResource.ButtonOk;
         }
     }

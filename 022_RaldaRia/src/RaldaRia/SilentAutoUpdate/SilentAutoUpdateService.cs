@@ -67,17 +67,23 @@ namespace RaldaRia.SilentAutoUpdate
     }
 
     /// <summary>
-    /// While a silent install runs, the tray is told the updater is busy.
+    /// While a silent install runs, the tray is told the updater is busy: at the start and again every few seconds, so
+    /// tray windows that register meanwhile are told too, until the install ends.
     /// </summary>
     public static class ProcMonToNotifyAUInProgress
     {
+        public static int NotifyIntervalInMs = 2000;
+        private static Timer monitor;
+
         public static void StartProcessMonitor()
         {
-            Helpers.GlobalObservers.Get().Notify(UpdaterServiceUtility.Models.SilentAuStatus.IDLE);
+            StopProcessMonitor();
+            monitor = new Timer(state => Helpers.GlobalObservers.Get().Notify(UpdaterServiceUtility.Models.SilentAuStatus.IDLE), null, 0, NotifyIntervalInMs);
         }
 
         public static void StopProcessMonitor()
         {
+            Interlocked.Exchange(ref monitor, null)?.Dispose();
         }
     }
 }
