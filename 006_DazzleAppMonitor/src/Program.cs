@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -104,7 +105,7 @@ namespace Dazzle.AppMonitor
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Controller.Load(authManagerConnection);
 
-            CommandLine commandLine = ProcessCommandLine(args) ?? new CommandLine(args.Length == 0 ? CommandLineAction.ShowAppPicker : CommandLineAction.None);
+            CommandLine commandLine = ProcessCommandLine(args) ?? CommandLineWithoutSwitch(args);
 
             SSOController.StartSSOPipeListner();
             SSOController.SubscribeToLogoff(new WebControlShareFileLogoffEventListener());
@@ -152,7 +153,8 @@ namespace Dazzle.AppMonitor
                         }
                         break;
                     case "-launch":
-                        if (storeBrowse)
+                        // -q appends "-init -launch -name <app>": a quick launch, not the store-browse save.
+                        if (storeBrowse && list[i - 1] != "-init")
                         {
                             return StoreBrowser.ProcessStoreBrowseCommandLine(ref list, ref i);
                         }
@@ -163,6 +165,7 @@ namespace Dazzle.AppMonitor
                     case "-qlaunch":
                         return new CommandLine(CommandLineAction.RefreshAndLaunch, rest);
                     case "-showapppicker":
+                    case "-movetocurrentdisplay":
                         isShowAppPickerCommandInProgress = true;
                         return new CommandLine(CommandLineAction.ShowAppPicker, rest);
                     case "-showmyapps":
@@ -218,9 +221,56 @@ namespace Dazzle.AppMonitor
                         return new CommandLine(CommandLineAction.OpenRecentAction, rest);
                     case "-edgeinspect":
                         return new CommandLine(CommandLineAction.LaunchEdgeInspect, rest);
+                    case "-addaccount":
+                        return new CommandLine(CommandLineAction.AddAccount, rest);
+                    case "-configurestorethenprocessliveindesktop":
+                        return new CommandLine(CommandLineAction.ConfigureStoreThenProcessLiveInDesktop, rest);
+                    case "-desktoplockwaitforsr":
+                        return new CommandLine(CommandLineAction.DesktopLockWaitforSR, rest);
+                    case "-launchdefaultdesktop":
+                        WhenLoaded(Controller.LaunchLiveInDesktop);
+                        break;
+                    case "-launchedfrombrowser":
+                        return new CommandLine(CommandLineAction.LaunchedFromBrowser, rest);
+                    case "-poll":
+                        return new CommandLine(CommandLineAction.Poll, rest);
+                    case "-loadfromcacheoripoll":
+                        return new CommandLine(CommandLineAction.LoadFromCacheOrInteractivePoll, rest);
+                    case "-startedbycf":
+                        return new CommandLine(CommandLineAction.StartedByCF, rest);
+                    case "-enumerateconfigmgrapps":
+                        return new CommandLine(CommandLineAction.EnumerateConfigMgrApplications, rest);
+                    case "-installconfigmgrapps":
+                        return new CommandLine(CommandLineAction.InstallConfigMgrApplications, rest);
+                    case "-uninstallconfigmgrapps":
+                        return new CommandLine(CommandLineAction.UninstallConfigMgrApplications, rest);
+                    case "-fastconnectlogon":
+                        return new CommandLine(CommandLineAction.FastConnectLogon, rest);
+                    case "-signal":
+                        return new CommandLine(CommandLineAction.Signal, rest);
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// The command of a start with no switch (first or second instance): none opens the picker; a
+        /// file (the client's default file type runs SelfService.exe "%1") opens it searching for the
+        /// file's type when DefaultFTAHelper.UseDefaultFTA says the store is to find the app.
+        /// </summary>
+        public static CommandLine CommandLineWithoutSwitch(string[] args)
+        {
+            string file = (args ?? new string[0]).FirstOrDefault(a => !string.IsNullOrEmpty(a));
+            if (file == null)
+            {
+                return new CommandLine(CommandLineAction.ShowAppPicker);
+            }
+            string ext = Path.GetExtension(file);
+            if (File.Exists(file) && ext.Length > 0 && DefaultFTAHelper.UseDefaultFTA(ext, file))
+            {
+                return new CommandLine(CommandLineAction.ShowAppPicker) { InitialSearch = ext };
+            }
+            return new CommandLine(CommandLineAction.None);
         }
 
         /// <summary>
@@ -246,6 +296,7 @@ namespace Dazzle.AppMonitor
         {
             Tracer.Misc.Trace("CleanExit");
             Unload();
+            Dazzle.BaseClassLibrary.AoLogProxy.AoLog.CtxAoLogStop();
             Environment.Exit(0);
         }
 

@@ -493,14 +493,15 @@ namespace Dazzle
         }
 
         /// <summary>
-        /// A property of the store with that service-record id, from its Properties key.
+        /// A property of the store with that service-record id, from its Properties key; empty when
+        /// there is none (callers lower-case it).
         /// </summary>
         public static string GetValueByStoreId(string storeId, string name)
         {
             if (string.IsNullOrEmpty(storeId))
-                return null;
+                return string.Empty;
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Config.RegistryReceiverStoreKey + storeId + @"\Properties"))
-                return key?.GetValue(name) as string;
+                return key?.GetValue(name) as string ?? string.Empty;
         }
 
         /// <summary>

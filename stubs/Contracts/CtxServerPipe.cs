@@ -1,10 +1,13 @@
 // Stand-in for the workspace client SDK's SSO pipe server (CtxServerPipe) and its messages (SFMessage, SSPError):
-// one server end of the named pipe "ObrotroSSOPipe"; a request and a reply are one line of UTF-8 text each.
+// one server end of the named pipe "ObrotroSSOPipe"; a request and a reply are one line of UTF-8 text each. Under Mono
+// the pipe is the socket CoreFxPipe_ObrotroSSOPipe in the temp folder; one another user holds is waited for.
 using System;
 using System.IO;
 using System.IO.Pipes;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 using System.Xml.Serialization;
 
 namespace Obrotro.Workspace.Client.SDK
@@ -15,12 +18,37 @@ namespace Obrotro.Workspace.Client.SDK
     public class CtxServerPipe : IDisposable
     {
         public const string PipeName = "ObrotroSSOPipe";
-        private readonly NamedPipeServerStream pipe = new NamedPipeServerStream(PipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+        private readonly ManualResetEvent disposed = new ManualResetEvent(false);
+        private NamedPipeServerStream pipe = Create();
 
-        /// <summary>Blocks until a client connects.</summary>
+        /// <summary>
+        /// Blocks until a client connects. While another user's server holds the name (or left its socket
+        /// file), this instance waits for the name, as a further instance of a named pipe waits for a client.
+        /// </summary>
         public void Listen()
         {
+            while (pipe == null)
+            {
+                if (disposed.WaitOne(1000))
+                {
+                    throw new ObjectDisposedException(PipeName);
+                }
+                pipe = Create();
+            }
             pipe.WaitForConnection();
+        }
+
+        /// <summary>The server end, or null while the socket of the name is another user's.</summary>
+        private static NamedPipeServerStream Create()
+        {
+            try
+            {
+                return new NamedPipeServerStream(PipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+            }
+            catch (SocketException)
+            {
+                return null;
+            }
         }
 
         /// <summary>The client's process id (Windows: GetNamedPipeClientProcessId; here SO_PEERCRED of the socket).</summary>
@@ -55,7 +83,8 @@ namespace Obrotro.Workspace.Client.SDK
 
         public void Dispose()
         {
-            pipe.Dispose();
+            disposed.Set();
+            pipe?.Dispose();
         }
 
         private string ReadLine()

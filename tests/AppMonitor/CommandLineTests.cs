@@ -1,4 +1,9 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using Dazzle.AppMonitor;
+using Dazzle.AppMonitor.Helper;
 using Xunit;
 
 namespace Tests.AppMonitor
@@ -41,6 +46,71 @@ namespace Tests.AppMonitor
             {
                 Program.logoffSessionsExecuted = false;
                 Program.AgIgnoreCmdLine = false;
+            }
+        }
+
+        // J006-18/19/20/21/40 and the jump list: each action of the main window has its switch.
+        [Theory]
+        [InlineData("-addAccount", CommandLineAction.AddAccount)]
+        [InlineData("-launchedFromBrowser", CommandLineAction.LaunchedFromBrowser)]
+        [InlineData("-signal", CommandLineAction.Signal)]
+        [InlineData("-enumerateConfigMgrApps", CommandLineAction.EnumerateConfigMgrApplications)]
+        [InlineData("-installConfigMgrApps", CommandLineAction.InstallConfigMgrApplications)]
+        [InlineData("-uninstallConfigMgrApps", CommandLineAction.UninstallConfigMgrApplications)]
+        [InlineData("-poll", CommandLineAction.Poll)]
+        [InlineData("-loadFromCacheOrIpoll", CommandLineAction.LoadFromCacheOrInteractivePoll)]
+        [InlineData("-startedByCF", CommandLineAction.StartedByCF)]
+        [InlineData("-fastConnectLogon", CommandLineAction.FastConnectLogon)]
+        [InlineData("-configureStoreThenProcessLiveInDesktop", CommandLineAction.ConfigureStoreThenProcessLiveInDesktop)]
+        [InlineData("-desktopLockWaitforSR", CommandLineAction.DesktopLockWaitforSR)]
+        [InlineData("-moveToCurrentDisplay", CommandLineAction.ShowAppPicker)]
+        public void EachActionOfTheMainWindowHasItsSwitch(string name, CommandLineAction action)
+        {
+            Assert.Equal(action, Program.ProcessCommandLine(new[] { name }).Action);
+        }
+
+        // J006-02: a second start without a switch hands over a line that opens the picker.
+        [Fact]
+        public void SecondStartWithoutASwitch_OpensThePicker()
+        {
+            Assert.Equal(CommandLineAction.ShowAppPicker, HandedOver("").Action);
+        }
+
+        // J006-43: a file the client's file type hands over ("%1") opens the picker searching for the file's type.
+        [Fact]
+        public void FileArgument_OpensThePickerSearchingForItsType()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".fta20");
+            File.WriteAllText(file, "");
+            try
+            {
+                CommandLine command = HandedOver(file);
+
+                Assert.Equal(CommandLineAction.ShowAppPicker, command.Action);
+                Assert.Equal(".fta20", command.InitialSearch);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>The command the running instance takes from a second start's WM_COPYDATA.</summary>
+        static CommandLine HandedOver(string args)
+        {
+            var data = new NativeMethods.COPYDATASTRUCT { lpData = "DAZZLE\n" + args };
+            IntPtr pointer = Marshal.AllocHGlobal(Marshal.SizeOf(data));
+            try
+            {
+                Marshal.StructureToPtr(data, pointer, false);
+                CommandLine command;
+                Assert.True(IPC.ProcessMessage(Message.Create(IntPtr.Zero, 74, IntPtr.Zero, pointer), out command));
+                return command;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(pointer, typeof(NativeMethods.COPYDATASTRUCT));
+                Marshal.FreeHGlobal(pointer);
             }
         }
 

@@ -91,6 +91,29 @@ namespace Tests.AppMonitor
             }
         }
 
+        // J006-09: a user-requested refresh (-ipoll) writes the state, with its stores and resources, to the trace.
+        [Fact]
+        public void InteractivePollRefresh_DumpsTheStateToTheTrace()
+        {
+            Controller.AddNewProvider("Local Store", _server.BaseUrl + "/discovery", null, true, "False", "", "", false, false);
+            string dir = Path.Combine(Path.GetTempPath(), "trace-" + Guid.NewGuid());
+            var done = new ManualResetEventSlim();
+            Dazzle.Logger.TraceModule.Init(dir, "none.conf", "DumpTest", new string[0], "Controller all");
+            try
+            {
+                Controller.UserRequestedRefreshStart(null, done.Set);
+                Assert.True(done.Wait(30000));
+            }
+            finally
+            {
+                Dazzle.Logger.TraceModule.Exit();
+            }
+
+            string log = File.ReadAllText(Path.Combine(dir, "DumpTest.txt"));
+            Assert.Contains("State: <State><MainState>", log);
+            Assert.Contains("<ConfigURL>" + _server.BaseUrl + "/discovery</ConfigURL>", log);
+        }
+
         // J006-26: the receiver's exit shows the own tray icon; its quick-launch start hides it again; a snoozed balloon
         // waits the suppress period.
         [Fact]

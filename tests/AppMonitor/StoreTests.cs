@@ -85,12 +85,12 @@ namespace Tests.AppMonitor
             Assert.Contains(Controller.State.Resources, r => r.Provider == store);
         }
 
-        // J006-23: the store-browse switch -e writes the store's resources as JSON into the folder it names.
+        // J006-23: the store-browse switch -e (given before any refresh) writes the store's resources, as loaded from
+        // the store, as JSON into the folder it names.
         [Fact]
         public void StoreBrowseEnumerate_WritesTheStoresResourcesToTheFile()
         {
             Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
-            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
             string folder = Path.Combine(Path.GetTempPath(), "resources-" + Guid.NewGuid().ToString("N"));
             try
             {
@@ -106,6 +106,77 @@ namespace Tests.AppMonitor
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        // J006-24: -q <name> <url> finds the app among the store's resources as loaded from the store, and the
+        // launch it adds launches the app by name (not the store-browse save of its launch file).
+        [Fact]
+        public void StoreBrowseQuickLaunch_LaunchesTheAppByName()
+        {
+            Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+
+            CommandLine command = Program.ProcessCommandLine(new[] { "-q", "Calculator", StoreUrl });
+
+            Assert.Equal(CommandLineAction.Launch, command.Action);
+            Assert.Equal(new[] { "-launch", "-name", "Calculator" }, command.moreArgs);
+        }
+
+        // J006-15: -preLaunch launches each pre-launch resource once, though the refresh it starts checks for
+        // pre-launch resources too.
+        [Fact]
+        public void PreLaunch_LaunchesEachPreLaunchResourceOnce()
+        {
+            Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
+            FieldInfo enabled = typeof(Config).GetField("EnablePrelaunch", BindingFlags.NonPublic | BindingFlags.Static);
+            string dir = Path.Combine(Path.GetTempPath(), "trace-" + Guid.NewGuid());
+            enabled.SetValue(null, true);
+            Dazzle.Logger.TraceModule.Init(dir, "none.conf", "PreLaunchTest", new string[0], "Launch all");
+            try
+            {
+                Controller.RefreshHandler.Reset();
+                Controller.ServePreLaunchRequest();
+                Assert.True(Controller.RefreshHandler.WaitOne(30000));
+                Thread.Sleep(3000);
+            }
+            finally
+            {
+                Dazzle.Logger.TraceModule.Exit();
+                enabled.SetValue(null, null);
+            }
+
+            string[] launches = File.ReadAllLines(Path.Combine(dir, "PreLaunchTest.txt")).Where(l => l.Contains("Launch request is for a prelaunch resource")).ToArray();
+            Assert.Equal(Controller.State.Resources.Count(r => r.IsPreLaunchResource), launches.Length);
+            Assert.NotEmpty(launches);
+        }
+
+        // J006-16: a launch of a resource the store does not have tells the user, in the launcher's error dialog.
+        [Fact]
+        public void LaunchOfAnUnknownResource_ShowsTheLaunchError()
+        {
+            Task launch = Task.Run(() => Controller.Launch(new[] { "-launch", "-name", "No Such App" }));
+            System.Windows.Forms.Form dialog = null;
+            for (int i = 0; i < 100 && dialog == null; i++)
+            {
+                Thread.Sleep(100);
+                dialog = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f.Modal);
+            }
+
+            Assert.NotNull(dialog);
+            dialog.Invoke((Action)dialog.Close);
+            Assert.True(launch.Wait(10000));
+        }
+
+        // J006-33: the auth-domain check of a refreshed store that has no auth domain property sees no change.
+        [Fact]
+        public void AuthDomainCheck_OfAStoreWithoutAnAuthDomain_SeesNoChange()
+        {
+            var store = (Provider)Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
+
+            Controller.CheckAuthDomainChange(store, store.GetAuthEndpointUrl(), store.GetProperty(Config.propertyAuthDomain));
+
+            Assert.False(store.ChangeInAuthDomainObserved);
         }
 
         // J006-36: a resource the user subscribes to is subscribed with the store, then installed here.

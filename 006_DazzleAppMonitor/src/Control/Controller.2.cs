@@ -689,7 +689,7 @@ namespace Dazzle.AppMonitor.Control
      {
       continue;
      }
-     ThreadPool.QueueUserWorkItem(PreLaunch, iResource);
+     QueuePreLaunch(iResource);
     }
    }, UserIntent.Background);
   }

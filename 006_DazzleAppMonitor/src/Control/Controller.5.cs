@@ -134,6 +134,8 @@ namespace Dazzle.AppMonitor.Control
 				IProvider provider = null;
 
 				if (DoesProviderExist(storeurl, ref provider)) {
+					// Store-browse runs before the first refresh: the store's resources are loaded from it first.
+					RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, new List<IProvider> { provider }, UserIntent.Manual);
 					var resources = State.Resources.Where(r => r.Provider == provider).ToList();
 					var restList = new List<ResourceDetails>();
 					foreach (var resource in resources) {

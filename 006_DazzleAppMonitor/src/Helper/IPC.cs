@@ -112,7 +112,7 @@ namespace Dazzle.AppMonitor.Helper
         }
 
         /// <summary>
-        /// Returns true and a parsed command line (possibly null) for a WM_COPYDATA that carries
+        /// Returns true and a parsed command line for a WM_COPYDATA that carries
         /// the marker. For any other message it returns false and a null command line.
         /// </summary>
         internal static Boolean ProcessMessage(System.Windows.Forms.Message m, out CommandLine commandLine)
@@ -142,12 +142,8 @@ namespace Dazzle.AppMonitor.Helper
                             // The marker is stripped and the rest split on "\n", mirroring the
                             // join in SendMessage.
                             String[] lines = message.Substring(DAZZLE_MARKER.Length).Split('\n');
-                            commandLine = Program.ProcessCommandLine(lines);
-                            if (commandLine == null)
-                            {
-                                Tracer.Misc.Trace("Failed to parse command line (ignore error)");
-                            }
-                            else if (commandLine.ExplicitExit)
+                            commandLine = Program.ProcessCommandLine(lines) ?? Program.CommandLineWithoutSwitch(lines);
+                            if (commandLine.ExplicitExit)
                             {
                                 Tracer.Misc.Trace("Told to exit. do so");
                                 // The process exits before returning, when the sender asks it to.
