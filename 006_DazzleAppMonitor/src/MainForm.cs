@@ -1293,10 +1293,9 @@ namespace Dazzle.AppMonitor
                 else if (m.Msg == WM_CANCEL_LAUNCH)
                 {
                     int pid = m.LParam.ToInt32();
+                    // With all stores shown there is no current provider; the launch is still cancelled.
                     var p = Controller.getCurrentProvider();
-                    // getCurrentProvider is dereferenced without a null check, so an exception
-                    // here is only caught by the outer handler and logged.
-                    Dazzle.Launcher.Program.CancelLaunch((uint)pid, p.ServiceRecordId, p.ConfigURL, p.UserName);
+                    Dazzle.Launcher.Program.CancelLaunch((uint)pid, p?.ServiceRecordId, p?.ConfigURL, p?.UserName);
                 }
                 else if (m.Msg == (long)Receiver_WM_Notification_FilesAvailable_2)
                 {

@@ -3,10 +3,11 @@
 // zone queries. There is no receiver here: the shim keeps what it is told in this process, so later
 // queries answer from it. The primary store is the service-record id of the first store record it was
 // given (the SRID element of a discovery document, or the id after ';' of a "PNA..." record).
-// Network location and zones are not known here: location 0 (unknown), zone 0 (local machine).
+// A store's network location is worked out from its address (local or private network, else remote); zone 0 (local machine).
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -162,10 +163,30 @@ namespace Dazzle.BaseClassLibrary.Shims
             return false;
         }
 
+        /// <summary>
+        /// Where a store is, from its address: on this machine or a private network = LOCAL (1), elsewhere = REMOTE (4);
+        /// an address that does not resolve is not located (false, 0).
+        /// </summary>
         public static bool GetNetworkLocationForStore(string store, ref uint location)
         {
             location = 0;
-            return false;
+            IPAddress[] addresses;
+            try
+            {
+                addresses = Dns.GetHostAddresses(Uri.TryCreate(store, UriKind.Absolute, out Uri uri) ? uri.Host : store);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            if (addresses.Length == 0)
+            {
+                return false;
+            }
+            byte[] a = addresses[0].MapToIPv4().GetAddressBytes();
+            bool local = IPAddress.IsLoopback(addresses[0]) || a[0] == 10 || (a[0] == 172 && (a[1] & 0xF0) == 16) || (a[0] == 192 && a[1] == 168);
+            location = local ? 1u : 4u;
+            return true;
         }
 
         public static bool GetCurrentGatewayforStore(string store, StringBuilder gatewayURL)

@@ -4,7 +4,8 @@
 // environment variable DAZZLE_SESSION_ENGINE_DIR (the sessions the CCM stand-in counts): the
 // arguments, then the file's text. The name is the launch file's application (the first entry of
 // [ApplicationServers]) or the lease's CL_RESOURCEID. Like the engine, it deletes a launch file
-// that says "RemoveICAFile=yes" once read.
+// that says "RemoveICAFile=yes" once read. A lease launch fails (exit code 1) when the lease-sync
+// folder (CL_CLSYNCFOLDER) holds no file named after the resource key (CL_RESOURCEKEY).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,7 +30,15 @@ namespace SessionEngine
             string name;
             if (lease)
             {
-                name = JsonConvert.DeserializeObject<Dictionary<string, string>>(content)["CL_RESOURCEID"];
+                var leaseArgs = JsonConvert.DeserializeObject<Dictionary<string, string>>(content);
+                name = leaseArgs["CL_RESOURCEID"];
+                // The lease is a file named after the resource key in the lease-sync folder: without one the launch fails.
+                string leases = leaseArgs["CL_CLSYNCFOLDER"];
+                if (!Directory.Exists(leases) || !Directory.EnumerateFiles(leases, "*" + leaseArgs["CL_RESOURCEKEY"] + "*", SearchOption.AllDirectories).Any())
+                {
+                    Console.Error.WriteLine("no lease for " + leaseArgs["CL_RESOURCEKEY"] + " in " + leases);
+                    return 1;
+                }
             }
             else
             {

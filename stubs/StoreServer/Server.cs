@@ -176,8 +176,19 @@ namespace StoreServer
                 case "GET discovery":
                     return Discovery(baseUrl);
                 case "GET endpoints":
-                    return Endpoints(("ListResources", baseUrl + "/resources/v2"), ("ListSessions", baseUrl + "/sessions/v1"), ("CasTicket", baseUrl + "/auth/casticket"),
-                        ("WebUIAuthentication", baseUrl + "/auth/cookies"), ("WebSaaSPolicy", baseUrl + "/auth/ngs"));
+                    var storeEndpoints = new List<(string Id, string Url)> { ("ListResources", baseUrl + "/resources/v2"), ("ListSessions", baseUrl + "/sessions/v1"),
+                        ("CasTicket", baseUrl + "/auth/casticket"), ("WebUIAuthentication", baseUrl + "/auth/cookies"), ("WebSaaSPolicy", baseUrl + "/auth/ngs") };
+                    // A cloud store's endpoint list names its web store (not served here) and, in a header, the store instance.
+                    if (_data.Cloud)
+                    {
+                        storeEndpoints.Add(("WebUI", baseUrl + "/web/"));
+                    }
+                    Reply endpointList = Endpoints(storeEndpoints.ToArray());
+                    if (_data.Cloud)
+                    {
+                        endpointList.Headers["X-StoreFront-InstanceId"] = _data.Srid;
+                    }
+                    return endpointList;
                 case "GET auth/endpoints":
                     return Endpoints(("TokenValidationService", baseUrl + "/auth/validate/{tokenValidationServiceId}"));
                 case "GET auth/validate":

@@ -19,6 +19,9 @@ namespace StoreServer
         /// <summary>Seconds a desktop takes to power on after its first launch request.</summary>
         [XmlAttribute("desktoppoweron")] public int DesktopPowerOn { get; set; }
 
+        /// <summary>A cloud store: its endpoint list names the store instance (header X-StoreFront-InstanceId).</summary>
+        [XmlAttribute("cloud")] public bool Cloud { get; set; }
+
         [XmlElement("user")] public UserData User { get; set; }
         [XmlElement("lease")] public LeaseData Lease { get; set; }
         [XmlElement("resources")] public ResourcesDto Resources { get; set; }

@@ -3,7 +3,7 @@
    arguments (CharSet.Unicode); '\\' in the file path becomes '/'. For SelfService: named events (CreateEvent,
    SetEvent; a named event that is set is the file $TMPDIR/kernel32-events/<name>, so other processes can see it),
    and a process's image path (OpenProcess, QueryFullProcessImageName: /proc/<pid>/exe). CloseHandle frees what
-   these return. */
+   these return. GetDriveType for the launcher (no drive letters here). */
 #include <dirent.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -266,4 +266,15 @@ int32_t CloseHandle(void *handle)
     *(uint32_t *)handle = 0;
     free(handle);
     return 1;
+}
+
+/* The type of the drive a root path names (021's client-drive fix-up, ANSI): there are no drive letters or
+   network drives here, so an existing folder is a fixed drive (3) and anything else has no root (1). */
+uint32_t GetDriveType(const char *rootPathName)
+{
+    DIR *d = rootPathName ? opendir(rootPathName) : NULL;
+    if (!d)
+        return 1;
+    closedir(d);
+    return 3;
 }

@@ -105,6 +105,37 @@ namespace Tests.AppMonitor
             Assert.True((DateTime)typeof(MainForm).GetField("Suppress", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form) > DateTime.Now);
         }
 
+        // J017-03, J021-11 (issue 24): the receiver's cancel of a launch (1131) with all stores shown (no current store)
+        // cancels the launch box.
+        [Fact]
+        public void CancelLaunchFromTheReceiver_WithNoCurrentStore_CancelsTheLaunchBox()
+        {
+            var ui = new Dazzle.Launcher.LaunchProgressUI("store1\\Editor");
+            uint box = ui.Show(Guid.NewGuid().ToString());
+
+            Send(1131, (IntPtr)box);
+
+            Assert.True(ui.Cancelled);
+        }
+
+        // J020-07 (issue 24): the program's shutdown aborts the sign-in page's pending requests.
+        [Fact]
+        public void Shutdown_AbortsPendingSignInRequests()
+        {
+            var aml = new Mock<global::AuthmanLite.IAuthmanLiteController>();
+            FieldInfo instance = typeof(global::AuthmanLite.AuthmanLiteController).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+            instance.SetValue(null, aml.Object);
+            try
+            {
+                Controller.UnLoad();
+            }
+            finally
+            {
+                instance.SetValue(null, null);
+            }
+            aml.Verify(a => a.CleanExit());
+        }
+
         // J006-27: the certificate common name the receiver sends (a string in the sender's memory) is kept for the
         // account configuration.
         [Fact]

@@ -155,5 +155,35 @@ namespace Tests.AppMonitor
             }
             Assert.Contains(Controller.State.Providers, p => p.ServiceRecordId == "sr-1" && p.ConfigURL == StoreUrl);
         }
+
+        // J006-42 (issue 24): a custom portal the client refuses (http) is left out of the service record's stores; the
+        // record's other stores are still refreshed and the update completes.
+        [Fact]
+        public void ServiceRecord_WithARefusedCustomPortal_StillCompletes()
+        {
+            string record = "<Services xmlns=\"http://www.obrotro.com/ServiceRecord\"><Service type=\"store\"><SRID>sr-2</SRID>"
+                + "<Name>Record Store</Name><Address>" + StoreUrl + "</Address></Service><Service type=\"store\"><SRID>sr-4</SRID>"
+                + "<Name>Other Store</Name><Address>" + StoreUrl.Replace("127.0.0.1", "localhost") + "</Address></Service><Service type=\"CustomPortalUrl\">"
+                + "<SRID>sr-3</SRID><Name>Portal</Name><Address>http://portal.example.test/</Address></Service></Services>";
+            var updated = new ManualResetEventSlim();
+
+            StoreConfig.ProcessConfigUpdate(record, () => updated.Set());
+
+            Assert.True(updated.Wait(30000));
+            Assert.Contains(Controller.State.Providers, p => p.ServiceRecordId == "sr-2");
+        }
+
+        // J015-06 (issue 24): a cloud store configured from the account configuration's answer takes the endpoints of its
+        // discovery document.
+        [Fact]
+        public void AccountConfiguration_ConfiguresTheStoreFromItsDiscoveryDocument()
+        {
+            IProvider store = Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", true, false);
+
+            Controller.GetEndpointsFromAccountConfig(store);
+
+            Assert.Equal(StoreConfigurationStatus.Success, store.StoreConfigurationStatus);
+            Assert.Equal(_server.BaseUrl + "/auth/validate/", ((Provider)store).GetTokenValidationUrl(false));
+        }
     }
 }

@@ -72,12 +72,11 @@ namespace Tests.BrowserLauncher
         private static Mock<IProvider> Store()
         {
             var provider = new Mock<IProvider>();
-            provider.Setup(p => p.ConfigURL).Returns("https://store.example/");
+            provider.Setup(p => p.ConfigURL).Returns("https://127.0.0.1/");
             provider.Setup(p => p.UserName).Returns("user1");
             provider.Setup(p => p.ServiceRecordId).Returns("sr1");
             provider.Setup(p => p.IsCloudAccount()).Returns(true);
             provider.Setup(p => p.GetProperty(Config.propertyCustomerId)).Returns("cust1");
-            provider.Setup(p => p.NetworkLocation).Returns(NetworkLocation.LOCAL);
             return provider;
         }
 
@@ -95,12 +94,13 @@ namespace Tests.BrowserLauncher
             Assert.True(SpinWait.SpinUntil(() => !CtxBrowserHelper.IsBrowserRunning(), 5000));
         }
 
+        // J004-09 (issue 24): the store's reachability is the receiver's network location of it (127.0.0.1: local, so internal).
         [Fact]
         public void LaunchStartsTheBrowserHandshakesSendsTheStoreAndTheUrlAndAnswersItsRequests()
         {
             File.WriteAllLines(Requests, new[]
             {
-                "{\"messageId\":18,\"storeUrl\":\"https://store.example/\"}",
+                "{\"messageId\":18,\"storeUrl\":\"https://127.0.0.1/\"}",
                 "{\"messageId\":16}",
                 "{\"messageId\":9,\"domain\":\"https://idp.example\",\"cookies\":[{\"domain\":\"idp.example\",\"expirationDate\":1700000000,\"httpOnly\":true,\"name\":\"sid\",\"path\":\"/\",\"sameSite\":\"lax\",\"secure\":true,\"value\":\"v1\"}]}",
             });
@@ -121,7 +121,7 @@ namespace Tests.BrowserLauncher
             Assert.Equal(new[] { 12, 14, 0, 1 }, messages.Select(m => (int)m["messageId"]).Take(4));
             JObject initialize = messages[2], launch = messages[3];
             Assert.Equal("user1", (string)initialize["username"]);
-            Assert.Equal("https://store.example/", (string)initialize["storeUrl"]);
+            Assert.Equal("https://127.0.0.1/", (string)initialize["storeUrl"]);
             Assert.Equal("cust1", (string)initialize["customerId"]);
             Assert.Equal("ngs-cookie", (string)initialize["accessControlServiceConfig"]["NGSCookie"]);
             Assert.Equal("auth.example", (string)initialize["accessControlServiceConfig"]["authDomain"]);

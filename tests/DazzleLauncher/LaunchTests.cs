@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Dazzle;
+using Dazzle.BaseClassLibrary.ConnectionLease;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.DeliveryServicesClient;
 using Dazzle.Launcher;
@@ -154,6 +155,7 @@ namespace Tests.DazzleLauncher
             store.GetUserInfo(false);
             string leases = Path.Combine(ConfigUtils.GetConnectionLeaseRootFolder(), store.StoreGuid, store.UserGuid);
             Directory.CreateDirectory(leases);
+            File.WriteAllText(Path.Combine(leases, "editor-0001"), "");
 
             var status = Program.Launch(state.Object, Switches(editor.LaunchCommandLine.Replace("/Editor/", "/Unknown/")), true, editor, null, null, null, Guid.NewGuid().ToString());
 
@@ -163,7 +165,46 @@ namespace Tests.DazzleLauncher
             string session = File.ReadAllText(Directory.GetFiles(engineDir, "*.session").Single());
             Assert.StartsWith("-lease ", session);
             Assert.Contains("\"CL_RESOURCEKEY\":\"editor-0001\"", session);
+            Directory.Delete(leases, true);
+        }
+
+        // J021-09 (issue 24): a telemetry lease launch the session engine fails (no lease of the resource) is reported as
+        // failed to the callbacks registered for the resource (ICARunner's write the store's failure time).
+        [Fact]
+        public void FailedTelemetryLeaseLaunchIsReportedToTheResourcesCallbacks()
+        {
+            string leases = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(leases);
+            var failed = new ManualResetEventSlim();
+            var handler = new LaunchHandler();
+            handler.OnFailedTelemetryLaunch += (s, e) => failed.Set();
+            string resourceId = "Editor-" + Guid.NewGuid().ToString("N");
+            LaunchHandler.Add(resourceId, handler);
+            var mode = (ILaunchMode)Activator.CreateInstance(typeof(Program).Assembly.GetType("Dazzle.Launcher.LaunchMode"), true);
+            var args = new Dictionary<string, string> { ["CL_CORRELATIONID"] = "c1", ["CL_CLSYNCFOLDER"] = leases, ["CL_RESOURCEKEY"] = "editor-0001", ["CL_RESOURCEID"] = resourceId, ["CL_TELEMETRY_LAUNCH"] = "" };
+
+            // As ICARunner does before a launch: the session engine is looked up first.
+            Assert.Equal(Dazzle.BaseClassLibrary.SessionLaunchEvent.LaunchResult.SUCCEEDED, mode.CheckForMissingSoftware());
+            Assert.Equal(Dazzle.BaseClassLibrary.SessionLaunchEvent.LaunchResult.SUCCEEDED, mode.LaunchViaConnectionLease(store, "Editor", args, null, null, 0, null));
+
+            Assert.True(failed.Wait(10000));
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Obrotro\Dazzle\Sites\" + store.ID, false);
             Directory.Delete(leases);
+        }
+
+        // J021-07 (issue 24): a launch with a local file runs with the default settings: the file-type and client-drive
+        // checks (advapi32 and the other native calls) let it through to the session engine.
+        [Fact]
+        public void LaunchWithALocalFileRunsWithTheDefaultSettings()
+        {
+            IResource calculator = Resource("Calculator");
+            var switches = Switches(calculator.LaunchCommandLine);
+            switches.Add(Path.Combine(Path.GetTempPath(), "notes.txt"));
+
+            var status = Program.Launch(state.Object, switches, true, calculator, null, null, null, Guid.NewGuid().ToString());
+
+            Assert.Equal(Program.LaunchStatus.Succeeded, status);
+            Assert.NotNull(Session("Calculator"));
         }
 
         // Issue 9: a resource the store does not know fails with the store's launch error, and nothing reaches the engine.

@@ -299,6 +299,8 @@ namespace Dazzle.AppMonitor.Control
     GALRIZOPushNotificationCommunication.Disconnect();
     ToastNotificationManagerCompat.History.Clear();
     UnhookAuthManagerWindowEvents();
+    // Pending sign-in requests are aborted at shutdown.
+    AuthmanLiteController.GetInstance()?.CleanExit();
    }
    catch(Exception ex)
    {

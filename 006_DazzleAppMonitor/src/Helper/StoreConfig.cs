@@ -589,9 +589,12 @@ namespace Dazzle.AppMonitor.Helper
                             }
 
                             Tracer.Receiver.Trace("No match for new store SRID={0} URL={1} ISCloud : {2}. Add it", srStores[i].ServiceRecordID, srStores[i].ConfigUrl, srStores[i].IsCloudAccount);
-                            // AddStore returns null after showing a warning, and that null is
-                            // still added to both lists.
+                            // AddStore returns null after showing a warning; that store is left out.
                             var newProvider = AddStore(srStores[i]);
+                            if (newProvider == null)
+                            {
+                                continue;
+                            }
                             storesToRefresh.Add(newProvider);
                             allStoresAfterUpdate.Add(newProvider);
 

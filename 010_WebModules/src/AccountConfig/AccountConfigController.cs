@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.Xml.Linq;
 using Dazzle;
 using Dazzle.BaseClassLibrary;
+using Dazzle.BaseClassLibrary.Net;
 using Dazzle.Browsers;
 using Dazzle.Logger;
 using Newtonsoft.Json;
@@ -59,6 +62,52 @@ namespace AccountConfig
         {
             Tracer.AccountConfig.Trace("Configuring account {0} without UI (by email: {1}, source: {2}, by admin: {3})", configUrl, isDiscoveredByEmail, sourceAddress, configuredByAdmin);
             return ConfigureCR?.Invoke(configUrl, 0, 0, string.Empty) ?? false;
+        }
+
+        /// <summary>
+        /// Answers "get the discovery document again" for a cloud store as the module does (status, payload): the
+        /// endpoints named in the store's discovery document and its endpoint lists, and the account's roaming accounts
+        /// document; status 1 with the error when the store does not answer.
+        /// </summary>
+        public static string RefreshDiscoveryDoc(string discoveryUrl)
+        {
+            Tracer.AccountConfig.Trace("Getting the discovery document of {0} for its account configuration", discoveryUrl);
+            var endpoints = new Dictionary<string, string> { [Config.discoveryDocument] = discoveryUrl };
+            var discovery = HTTPFetch.SendSimpleRequest(discoveryUrl);
+            if (string.IsNullOrEmpty(discovery))
+            {
+                return JsonConvert.SerializeObject(new { status = "1", payload = new { errorCode = "1", errorDescription = "No discovery document from " + discoveryUrl } });
+            }
+            var document = XDocument.Parse(discovery);
+            foreach (var element in document.Root.Elements())
+            {
+                if (element.Name.LocalName == "EndpointsService")
+                {
+                    endpoints[(string)element.Attribute("name")] = element.Value;
+                    continue;
+                }
+                if (element.Name.LocalName == "AuthEnd-point")
+                {
+                    endpoints[Config.authEndpointUrl] = element.Value;
+                }
+                // The store's and the auth endpoint lists name their endpoints by id.
+                if (element.Name.LocalName.EndsWith("End-point", StringComparison.Ordinal))
+                {
+                    foreach (var endpoint in XDocument.Parse(HTTPFetch.SendSimpleRequest(element.Value) ?? "<endpoints/>").Root.Elements())
+                    {
+                        endpoints[(string)endpoint.Attribute("id")] = (string)endpoint.Element(endpoint.Name.Namespace + "url");
+                    }
+                }
+            }
+            endpoints[Config.serviceRecordId] = document.Descendants().FirstOrDefault(e => e.Name.LocalName == "SRID")?.Value;
+            var payload = new
+            {
+                endpointsInfo = endpoints,
+                parsedAccountsXML = new Dictionary<string, string> { ["discoveryURL"] = discoveryUrl },
+                rawAccountsXML = HTTPFetch.SendSimpleRequest("https://" + new Uri(discoveryUrl).Host + "/Obrotro/Roaming/Accounts"),
+                digest = string.Empty
+            };
+            return JsonConvert.SerializeObject(new { status = "0", payload });
         }
 
         public Dictionary<string, string> GetAccountConfigInitData()

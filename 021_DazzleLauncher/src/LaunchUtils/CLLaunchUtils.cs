@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Threading;
+using Dazzle.BaseClassLibrary.ConnectionLease;
 using Newtonsoft.Json;
 
 namespace Dazzle.LaunchUtils
@@ -12,6 +14,9 @@ namespace Dazzle.LaunchUtils
     /// </summary>
     public static class CLLaunchUtils
     {
+        /// <summary>The session engine's exit code for a lease that has expired.</summary>
+        public const int LeaseExpiredExitCode = 3;
+
         /// <summary>
         /// Writes the arguments (CL_* keys) as "&lt;guid&gt;.cllaunch" JSON in the launch-file cache folder
         /// and starts the session engine with "-lease &lt;file&gt;"; the session id is the engine's process id.
@@ -27,6 +32,47 @@ namespace Dazzle.LaunchUtils
             File.WriteAllText(file, JsonConvert.SerializeObject(clLaunchArgs), new UTF8Encoding(false));
             Process engineProcess = Process.Start(new ProcessStartInfo(engine.Replace('\\', Path.DirectorySeparatorChar), "-lease \"" + file + "\"") { UseShellExecute = false });
             sessionId = engineProcess.Id;
+            // The result is raised once, whether the engine ends before or after its exit is watched.
+            int raised = 0;
+            EventHandler ended = (sender, e) =>
+            {
+                if (Interlocked.Exchange(ref raised, 1) == 0)
+                {
+                    RaiseLaunchResult(clLaunchArgs, engineProcess.ExitCode);
+                }
+            };
+            engineProcess.EnableRaisingEvents = true;
+            engineProcess.Exited += ended;
+            if (engineProcess.HasExited)
+            {
+                ended(engineProcess, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// Hands how the engine's run ended to the callbacks registered for the resource: a telemetry launch reports
+        /// success or failure; a failed lease launch goes on with a launch file, or reconnects to the store when the
+        /// lease has expired (exit code 3).
+        /// </summary>
+        private static void RaiseLaunchResult(Dictionary<string, string> clLaunchArgs, int exitCode)
+        {
+            LaunchHandler handler = LaunchHandler.Get(clLaunchArgs["CL_RESOURCEID"]);
+            if (handler == null)
+            {
+                return;
+            }
+            if (clLaunchArgs.ContainsKey("CL_TELEMETRY_LAUNCH"))
+            {
+                handler.RaiseTelemetryLaunchResult(exitCode == 0);
+            }
+            else if (exitCode == LeaseExpiredExitCode)
+            {
+                handler.RaiseCLExpired();
+            }
+            else if (exitCode != 0)
+            {
+                handler.RaiseResumeIcaLaunch();
+            }
         }
     }
 }

@@ -10,6 +10,11 @@ public class ContentElement : global::System.Windows.DependencyObject {
   public ContentElement() { }
 }
 }
+namespace System.Windows.Automation {
+public static class AutomationProperties {
+  public static readonly global::System.Windows.DependencyProperty NameProperty = global::System.Windows.DependencyProperty.RegisterAttached("Name", typeof(string), typeof(AutomationProperties));
+}
+}
 namespace System.Windows {
 public class DragEventArgs : global::System.Windows.RoutedEventArgs {
   public DragEventArgs() { }
@@ -114,6 +119,12 @@ public abstract class TimelineGroup : global::System.Windows.Media.Animation.Tim
 namespace System.Windows.Media {
 public abstract class Brush : global::System.Windows.Media.Animation.Animatable {
   public Brush() { }
+}
+}
+namespace System.Windows.Media {
+public sealed class SolidColorBrush : global::System.Windows.Media.Brush {
+  public SolidColorBrush() { }
+  protected override global::System.Windows.Freezable CreateInstanceCore() { return new SolidColorBrush(); }
 }
 }
 namespace System.Windows.Media.Composition {

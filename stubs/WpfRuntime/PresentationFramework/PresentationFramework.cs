@@ -12,6 +12,7 @@ public interface IGeneratorHost { }
 namespace System.Windows.Controls {
 public class Border : global::System.Windows.Controls.Decorator {
   public Border() { }
+  public global::System.Windows.Media.Brush Background { get; set; }
 }
 }
 namespace System.Windows.Controls {
@@ -43,6 +44,8 @@ public class ContextMenuEventArgs : global::System.Windows.RoutedEventArgs {
 namespace System.Windows.Controls {
 public class Control : global::System.Windows.FrameworkElement {
   public Control() { }
+  public global::System.Windows.Media.Brush Background { get; set; }
+  public global::System.Windows.Media.Brush Foreground { get; set; }
 }
 }
 namespace System.Windows.Controls {
@@ -171,6 +174,7 @@ public abstract class TextBoxBase : global::System.Windows.Controls.Control {
 namespace System.Windows.Controls.Primitives {
 public class ToggleButton : global::System.Windows.Controls.Primitives.ButtonBase {
   public ToggleButton() { }
+  public bool? IsChecked { get; set; } = false;
 }
 }
 namespace System.Windows.Controls {
@@ -201,6 +205,7 @@ public class Separator : global::System.Windows.Controls.Control {
 namespace System.Windows.Controls {
 public class TextBlock : global::System.Windows.FrameworkElement {
   public TextBlock() { }
+  public global::System.Windows.Media.Brush Foreground { get; set; }
 }
 }
 namespace System.Windows.Controls {
@@ -308,6 +313,21 @@ public class FrameworkElement : global::System.Windows.UIElement {
   public object DataContext { get; set; }
   public string Name { get; set; }
   public event global::System.Windows.RoutedEventHandler Loaded;
+  public global::System.Windows.ResourceDictionary Resources { get; set; } = new global::System.Windows.ResourceDictionary();
+  public object FindResource(object resourceKey) { return Resources[resourceKey]; }
+}
+}
+namespace System.Windows {
+public class ResourceDictionary {
+  private readonly global::System.Collections.Generic.Dictionary<object, object> items = new global::System.Collections.Generic.Dictionary<object, object>();
+  public ResourceDictionary() { }
+  public object this[object key] { get { object value; return items.TryGetValue(key, out value) ? value : null; } set { items[key] = value; } }
+}
+}
+namespace System.Windows {
+public static class SystemColors {
+  public static global::System.Windows.Media.SolidColorBrush WindowBrush { get { return new global::System.Windows.Media.SolidColorBrush(); } }
+  public static global::System.Windows.Media.SolidColorBrush WindowTextBrush { get { return new global::System.Windows.Media.SolidColorBrush(); } }
 }
 }
 namespace System.Windows {
@@ -411,6 +431,8 @@ public class Window : global::System.Windows.Controls.ContentControl {
   public global::System.Windows.WindowState WindowState { get; set; }
   public global::System.Windows.WindowStartupLocation WindowStartupLocation { get; set; }
   public bool? DialogResult { get; set; }
+  public global::System.Windows.Window Owner { get; set; }
+  public string Title { get; set; }
   public event global::System.EventHandler Closed;
   public event global::System.ComponentModel.CancelEventHandler Closing;
   public global::System.Windows.WindowStyle WindowStyle { get; set; }

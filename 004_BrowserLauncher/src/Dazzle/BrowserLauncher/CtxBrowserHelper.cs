@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using BrowserLauncher.WorkspaceBrowser;
 using BrowserLauncherHelper;
+using Dazzle.BaseClassLibrary.Shims;
 using Dazzle.Launcher.WorkspaceBrowser;
 using Dazzle.Logger;
 using Dazzle.Model;
@@ -156,7 +157,13 @@ namespace Dazzle.BrowserLauncher
         public static StoreReachability GetReachabilityStatusForStore(string storeUrl)
         {
             IProvider provider = _handler.State?.Providers.FirstOrDefault(p => string.Equals(p.ConfigURL, storeUrl, StringComparison.OrdinalIgnoreCase));
-            switch (provider?.NetworkLocation)
+            // The receiver locates each of its stores, as for the launcher's VPN hint.
+            uint location = 0;
+            if (provider != null)
+            {
+                AppReceiver.GetNetworkLocationForStore(provider.ConfigURL, ref location);
+            }
+            switch ((NetworkLocation)location)
             {
                 case NetworkLocation.LOCAL:
                 case NetworkLocation.HOMEBASE:

@@ -50,7 +50,7 @@ namespace Dazzle.Browsers
 
         /// <summary>
         /// Creates the WebView2 control; it joins the environment's browser process when WPF loads
-        /// it.
+        /// it and the environment is ready.
         /// </summary>
         /// <param name="options">headers, cookies and download handling for this view</param>
         /// <param name="environment">the shared environment, an <see cref="EdgeBrowserEnvironment"/></param>
@@ -85,6 +85,7 @@ namespace Dazzle.Browsers
                 {
                     if (!IsEdgeBrowserReady && !isEdgeBrowserDisposed)
                     {
+                        webView2Environment = await SharedEnvironmentWhenReady() ?? webView2Environment;
                         await edgeWebView.EnsureCoreWebView2Async(webView2Environment);
 
                         // Create the virtual host to access the workspace folder.
@@ -138,6 +139,27 @@ namespace Dazzle.Browsers
                     _browserEnvironment.BrowserInitializationFailed(ex.Message.ToString());
                 }
             };
+        }
+
+        /// <summary>
+        /// The shared environment is created asynchronously, possibly after this view was built: it is taken when the
+        /// view loads, waiting until it is ready.
+        /// </summary>
+        private async Task<CoreWebView2Environment> SharedEnvironmentWhenReady()
+        {
+            if (!(_browserEnvironment is EdgeBrowserEnvironment edgeEnvironment))
+            {
+                return null;
+            }
+            var ready = new TaskCompletionSource<bool>();
+            EventHandler onInitialized = (sender, e) => ready.TrySetResult(true);
+            edgeEnvironment.OnInitialized += onInitialized;
+            if (!edgeEnvironment.IsInitialized)
+            {
+                await ready.Task;
+            }
+            edgeEnvironment.OnInitialized -= onInitialized;
+            return edgeEnvironment.webView2Environment;
         }
 
         private void CoreWebView2_NewWindowRequested(object sender, CoreWebView2NewWindowRequestedEventArgs e)
