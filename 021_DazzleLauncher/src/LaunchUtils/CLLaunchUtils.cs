@@ -14,8 +14,8 @@ namespace Dazzle.LaunchUtils
     /// </summary>
     public static class CLLaunchUtils
     {
-        /// <summary>The session engine's exit code for a lease that has expired.</summary>
-        public const int LeaseExpiredExitCode = 3;
+        /// <summary>The session engine's exit codes for a lease launch that failed and for a lease that has expired.</summary>
+        public const int LeaseFailedExitCode = 1, LeaseExpiredExitCode = 3;
 
         /// <summary>
         /// Writes the arguments (CL_* keys) as "&lt;guid&gt;.cllaunch" JSON in the launch-file cache folder
@@ -52,7 +52,7 @@ namespace Dazzle.LaunchUtils
         /// <summary>
         /// Hands how the engine's run ended to the callbacks registered for the resource: a telemetry launch reports
         /// success or failure; a failed lease launch goes on with a launch file, or reconnects to the store when the
-        /// lease has expired (exit code 3).
+        /// lease has expired. An engine ended otherwise (a cancelled launch ends it) raises nothing.
         /// </summary>
         private static void RaiseLaunchResult(Dictionary<string, string> clLaunchArgs, int exitCode)
         {
@@ -69,7 +69,7 @@ namespace Dazzle.LaunchUtils
             {
                 handler.RaiseCLExpired();
             }
-            else if (exitCode != 0)
+            else if (exitCode == LeaseFailedExitCode)
             {
                 handler.RaiseResumeIcaLaunch();
             }
