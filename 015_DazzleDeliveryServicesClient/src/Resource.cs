@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Uris;
+using Dazzle.Install;
 using Dazzle.Model;
 using Dazzle.ResourceProvider;
 
@@ -11,7 +12,7 @@ namespace Dazzle.DeliveryServicesClient
     /// <summary>
     /// One resource (app, desktop or document) of a delivery services store, as the store describes
     /// it, with the links used to launch, subscribe to, record and draw it. Its id is the store's id
-    /// followed by '.' and the resource's id within the store.
+    /// followed by ResourceUtils.RIDSeparator and the resource's id within the store.
     /// </summary>
     public class Resource : ResourceImageCacheBase, IWriteableDeliveryServicesResource
     {
@@ -92,7 +93,12 @@ namespace Dazzle.DeliveryServicesClient
         public ClientTypes ClientTypes { get; set; }
         public string ContentAddress { get; set; }
         public string ContentSSOAddress { get; set; }
-        public Uri SubscriptionUrl { get; set; }
+        /// <summary>The store's subscription link; a resource with one is subscribed on the store's side.</summary>
+        public Uri SubscriptionUrl
+        {
+            get => subscriptionUrl;
+            set { subscriptionUrl = value; SupportsServerSideSubscription = value != null; }
+        }
         IDeliveryServicesProvider IWriteableDeliveryServicesResource.Provider { get => provider; set => provider = value; }
         public string IdWithinFarm { get; set; }
         public ObrotroOnlinePromptMode? ObrotroOnlinePromptMode { get; set; }
@@ -117,10 +123,11 @@ namespace Dazzle.DeliveryServicesClient
         public List<string> WhiteListURL => WhiteListUrlForDownload;
 
         private IDeliveryServicesProvider provider;
+        private Uri subscriptionUrl;
 
         public override IProvider Provider => provider;
 
-        public override string RID => (provider == null ? "" : provider.ID + ".") + IdWithinFarm;
+        public override string RID => (provider == null ? "" : provider.ID + ResourceUtils.RIDSeparator) + IdWithinFarm;
 
         public override bool HaveSuitableClient => ClientTypes == null || ClientTypes.Count == 0 || ClientTypes.Contains(Dazzle.ResourceProvider.ClientTypes.Ica)
             || ClientTypes.Contains(Dazzle.ResourceProvider.ClientTypes.Content) || ClientTypes.Contains(Dazzle.ResourceProvider.ClientTypes.Rade);
@@ -131,7 +138,20 @@ namespace Dazzle.DeliveryServicesClient
 
         public override string GetThumbprint() => BaseImageUrl?.Thumbprint ?? IconUrl?.Thumbprint ?? "";
 
-        public override InstallerJob.Status Install(bool isInitialSubscribe, bool allowCredUI) => InstallerJob.Status.NotNeeded;
+        /// <summary>
+        /// Puts the resource on this machine through the installer chain (shortcuts, uninstall entry, file types): the job
+        /// carries its id, its client types as the installers take them and its launch links.
+        /// </summary>
+        public override InstallerJob.Status Install(bool isInitialSubscribe, bool allowCredUI)
+        {
+            var job = new InstallerJob
+            {
+                Resource = this, GalretiaId = RID, IDForICALaunch = IcaLaunchUrl?.AbsoluteUri, IDForRadeLaunch = RadeLaunchUrl?.AbsoluteUri,
+                StartVPN = VPNLaunchHint, StorefrontAddress = provider?.ConfigURL
+            };
+            job.ClientTypes.AddRange(ClientTypes?.ToInstallerClientTypes(SupportsOfflineUse) ?? new List<string>());
+            return InstallAPI.Install(job);
+        }
 
         public byte[] GetIcon(bool allowCredUi) => provider?.GetIcon(this, allowCredUi);
 

@@ -179,7 +179,8 @@ namespace Dazzle.Launcher
 			}
 			catch (CommsError ce)
 			{
-				return LaunchMode.CommsErrorToLaunchResult(launchProgressUI, ce);
+				launchResult = LaunchMode.CommsErrorToLaunchResult(launchProgressUI, ce);
+				return launchResult;
 			}
 			catch (Exception exception)
 			{

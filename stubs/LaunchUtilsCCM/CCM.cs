@@ -1,9 +1,10 @@
 // Stand-in for the managed wrapper over the session engine's native session control (CCM).
-// Disconnect and logoff have nothing to act on here and answer Success. The number of active
-// sessions is the number of "*.session" files in the folder where the session-engine stand-in
+// The active sessions are the "*.session" files in the folder where the session-engine stand-in
 // records the sessions it runs: the folder named by the environment variable
-// DAZZLE_SESSION_ENGINE_DIR. With no such variable or folder there are no sessions. A lease launch
-// is ended by ending the session engine process that runs it.
+// DAZZLE_SESSION_ENGINE_DIR. With no such variable or folder there are no sessions. Disconnecting
+// or logging off ends the sessions (one user here, so a user's sessions are all of them): their
+// records are removed, and the answer is Failed when one could not be. A lease launch is ended by
+// ending the session engine process that runs it.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -14,32 +15,55 @@ namespace Dazzle.LaunchUtils
     {
         public enum ErrorCode
         {
-            Success = 0
+            Success = 0,
+            Failed = 1
         }
 
         public const string SessionFolderVariable = "DAZZLE_SESSION_ENGINE_DIR";
 
         public static int DisconnectAllSessions(string icaPath)
         {
-            return (int)ErrorCode.Success;
+            return EndSessions();
         }
 
         public static int DisconnectUserSessions(string icaPath, string username, string domain)
         {
-            return (int)ErrorCode.Success;
+            return EndSessions();
         }
 
         public static int LogoffAllSessions(string icaPath)
         {
-            return (int)ErrorCode.Success;
+            return EndSessions();
         }
 
         public static int GetNumberOfActiveSessions(string icaPath)
         {
+            return Sessions().Length;
+        }
+
+        private static string[] Sessions()
+        {
             string folder = Environment.GetEnvironmentVariable(SessionFolderVariable);
             if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
-                return 0;
-            return Directory.GetFiles(folder, "*.session").Length;
+                return new string[0];
+            return Directory.GetFiles(folder, "*.session");
+        }
+
+        private static int EndSessions()
+        {
+            var result = ErrorCode.Success;
+            foreach (string session in Sessions())
+            {
+                try
+                {
+                    File.Delete(session);
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                {
+                    result = ErrorCode.Failed;
+                }
+            }
+            return (int)result;
         }
 
         /// <summary>

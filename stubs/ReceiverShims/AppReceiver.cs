@@ -2,13 +2,16 @@
 // self-service window, menus, service records, token-service URLs, progress and launch boxes, VPN and
 // zone queries. There is no receiver here: the shim keeps what it is told in this process, so later
 // queries answer from it. The primary store is the service-record id of the first store record it was
-// given (the SRID element of a discovery document, or the id after ';' of a "PNA..." record).
+// given (the SRID element of a discovery document, or the id after ';' of a "PNA..." record). Like the receiver,
+// it writes a store record's GUID (here its service-record id) to the record's Properties key, where the
+// store client reads "storeGuid".
 // Network location and zones are not known here: location 0 (unknown), zone 0 (local machine).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Microsoft.Win32;
 
 namespace Dazzle.BaseClassLibrary.Shims
 {
@@ -65,6 +68,14 @@ namespace Dazzle.BaseClassLibrary.Shims
                     ServiceRecords[i] = new KeyValuePair<string, string>(id, serviceRecord);
                 else
                     ServiceRecords.Add(new KeyValuePair<string, string>(id, serviceRecord));
+            }
+            if (id.Length > 0 && !serviceRecord.StartsWith("PNA"))
+            {
+                using (RegistryKey properties = Registry.CurrentUser.CreateSubKey(@"Software\\Obrotro\\Receiver\\SR\\Store\\" + id + @"\Properties"))
+                {
+                    if (properties.GetValue("storeGuid") == null)
+                        properties.SetValue("storeGuid", id);
+                }
             }
         }
 

@@ -107,7 +107,9 @@ namespace StoreServer
                 {
                     Respond(_listener.GetContext());
                 }
-                catch (ObjectDisposedException)
+                // A reply to a request the listener has answered itself (411 to a POST without Content-Length) cannot be
+                // written; serving goes on.
+                catch (ObjectDisposedException e) when (e.ObjectName != typeof(HttpListenerResponse).FullName)
                 {
                     return;
                 }
@@ -363,10 +365,10 @@ namespace StoreServer
             {
                 "[Encoding]", "InputEncoding=UTF8", "",
                 "[WFClient]", "ClientName=" + parameters.ClientName, "ClientAddress=" + parameters.ClientAddress, "RemoveICAFile=yes", "",
-                "[ApplicationServers]", resource.Title + "=", "",
-                "[" + resource.Title + "]",
+                "[ApplicationServers]", resource.PublisherResourceId + "=", "",
+                "[" + resource.PublisherResourceId + "]",
                 "Address=" + _data.IcaAddress,
-                "InitialProgram=#" + resource.Title,
+                "InitialProgram=#" + resource.PublisherResourceId,
                 "Title=" + resource.Title,
                 "LaunchReference=" + session.Id,
                 "TransportDriver=TCP/IP",

@@ -124,6 +124,8 @@ namespace Tests.AppMonitor
             }
             Assert.True(resource.State.IsLogicallySubscribed());
             Assert.Equal(ServerSubscriptionState.Subscribed, resource.ServerState);
+            Assert.NotNull(Dazzle.Install.InstallAPI.LoadAppFromRegKey(resource.LocalRegistryKey));
+            SubscriptionsController.UnsubscribeLocally(resource);
         }
 
         // J006-22: the store-browse switch -d deletes the store configured with the URL, from the state and the registry.

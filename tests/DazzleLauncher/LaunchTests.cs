@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Dazzle;
+using Dazzle.BaseClassLibrary.Interop;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.DeliveryServicesClient;
 using Dazzle.Launcher;
@@ -102,7 +103,7 @@ namespace Tests.DazzleLauncher
             var status = Program.Launch(state.Object, Switches(desktop.LaunchCommandLine), true, desktop, null, null, null, Guid.NewGuid().ToString());
 
             Assert.Equal(Program.LaunchStatus.Succeeded, status);
-            Assert.Contains("DesktopViewer-ForceFullScreenStartup=", Session("Office Desktop"));
+            Assert.Contains("DesktopViewer-ForceFullScreenStartup=", Session("OfficeDesktop"));
         }
 
         // J021-01: "-isIcaFileTobeSaved" only saves the launch file, in the folder given after "-cmdline"; nothing is started.
@@ -164,6 +165,59 @@ namespace Tests.DazzleLauncher
             Assert.StartsWith("-lease ", session);
             Assert.Contains("\"CL_RESOURCEKEY\":\"editor-0001\"", session);
             Directory.Delete(leases);
+        }
+
+        // Issue 19 (J021-02): the lease-capable app is launched with the store's GUID as the receiver gives it for the store's
+        // service record (no GUID set by hand), the store loaded again as at the next start.
+        [Fact]
+        public void LeaseCapableAppLaunchesWithTheStoreGuidTheReceiverGave()
+        {
+            string discovery = null;
+            store.CheckForUpdatedDiscoveryDocument(ref discovery, false);
+            store.ServiceRecordId = "7d3f1a52-4c1e-4b8a-9a55-2f6d0c9e1b10";
+            store.GetUserInfo(false);
+            Dazzle.BaseClassLibrary.Shims.AppReceiver.ServiceRecordUpdate(discovery);
+            var loaded = (Provider)new ProviderFactory(AuthManager.CreateConnection()).Load(state.Object, Registry.CurrentUser.OpenSubKey(storesKey + "\\" + store.ID));
+            state.Setup(s => s.GetProviderById(loaded.ID)).Returns(loaded);
+            IResource editor = loaded.EnumRemoteResources(false).First(r => r.RID.EndsWith("Editor"));
+
+            var status = Program.Launch(state.Object, Switches(editor.LaunchCommandLine), true, editor, null, null, null, Guid.NewGuid().ToString());
+            Registry.CurrentUser.DeleteSubKeyTree(Config.RegistryReceiverStoreKey + store.ServiceRecordId, false);
+
+            Assert.Equal(store.ServiceRecordId, loaded.StoreGuid);
+            Assert.Equal(Program.LaunchStatus.Succeeded, status);
+            Assert.NotNull(Session("Editor"));
+        }
+
+        // Issue 19 (J021-13): a launch whose launch-file download fails is reported as failed to the store's event hub.
+        [Fact]
+        public void FailedLaunchFileDownloadIsReportedAsFailed()
+        {
+            IResource calculator = Resource("Calculator");
+            store.ServiceRecordId = Guid.NewGuid().ToString();
+            new AnalyticsSrv().UpdateToken(store.ServiceRecordId, "sb://127.0.0.1/analytics", "token");
+
+            var status = Program.Launch(state.Object, Switches(calculator.LaunchCommandLine.Replace("/launch/ica", "/launch/none")), true, calculator, null, null, null, Guid.NewGuid().ToString());
+
+            Assert.Equal(Program.LaunchStatus.Failed, status);
+            string events = File.ReadAllText(AnalyticsSrv.EventsFile(store.ServiceRecordId));
+            File.Delete(AnalyticsSrv.EventsFile(store.ServiceRecordId));
+            Assert.Contains("\"Type\":\"Failed\"", events);
+            Assert.DoesNotContain("\"Type\":\"Succeeded\"", events);
+        }
+
+        // Issue 19 (J002-05): logging off the store's sessions ends the sessions the engine runs.
+        [Fact]
+        public void LogoffEndsTheRunningSessions()
+        {
+            IResource calculator = Resource("Calculator");
+            Program.Launch(state.Object, Switches(calculator.LaunchCommandLine), true, calculator, null, null, null, Guid.NewGuid().ToString());
+            Assert.NotNull(Session("Calculator"));
+
+            store.LogoffUserSessions();
+
+            Assert.Equal(0, Dazzle.LaunchUtils.CCM.GetNumberOfActiveSessions(Config.ObrotroICAPath));
+            Assert.Empty(Directory.GetFiles(engineDir));
         }
 
         // Issue 9: a resource the store does not know fails with the store's launch error, and nothing reaches the engine.

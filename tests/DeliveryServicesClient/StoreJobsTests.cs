@@ -13,6 +13,7 @@ using Dazzle.DeliveryServicesClient;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
+using Dazzle.Install;
 using Dazzle.Model;
 using Dazzle.ResourceProvider;
 using Microsoft.Win32;
@@ -280,7 +281,7 @@ namespace Tests.DeliveryServicesClient
             string ica = provider.GetICAFile(Get(resources, "Editor").IcaLaunchUrl.ToString(), null, false, out string url, false, Guid.NewGuid().ToString());
             var retry = Assert.Throws<RetryException>(() => provider.GetICAFile(Get(resources, "OfficeDesktop").IcaLaunchUrl.ToString(), null, false, out _, false, ""));
 
-            Assert.Contains("InitialProgram=#Text Editor", ica);
+            Assert.Contains("InitialProgram=#Editor", ica);
             Assert.Contains("ClientName=" + Environment.MachineName, ica);
             Assert.Equal("powering-on", retry.retryReason);
             Assert.True(retry.retrySpan > TimeSpan.Zero);
@@ -329,7 +330,7 @@ namespace Tests.DeliveryServicesClient
                 System.Threading.Thread.Sleep(500);
                 string[] sessions = Directory.GetFiles(engineDir, "*.session");
                 Assert.Single(sessions);
-                Assert.Contains("InitialProgram=#Office Desktop", File.ReadAllText(sessions[0]));
+                Assert.Contains("InitialProgram=#OfficeDesktop", File.ReadAllText(sessions[0]));
             }
             finally
             {
@@ -486,6 +487,39 @@ namespace Tests.DeliveryServicesClient
             Assert.False(string.IsNullOrEmpty(message.SecondaryToken));
             Assert.Equal("files-sso-7f3a", message.ShareFileData);
             Assert.Equal("testuser@example.com", message.UserName);
+        }
+
+        // Issue 19 (J009-03, J006-16): a resource's id is its store's id and its id in the store joined by the separator, so
+        // the launch line built for it names its store.
+        [Fact]
+        public void ResourceId_NamesItsStore_InItsLaunchLine()
+        {
+            Provider provider = Refreshed(out var resources);
+            Resource calculator = Get(resources, "Calculator");
+
+            Assert.Equal(provider.ID, ResourceUtils.ProviderIdFromRID(calculator.RID));
+            Assert.Contains("-s " + provider.ID + " -ObrotroID " + calculator.RID + " -ica ", calculator.LaunchCommandLine);
+        }
+
+        // Issue 19 (J006-36, J009-02): installing a store resource writes its uninstall entry, shortcuts and file type through
+        // the installer chain; unsubscribing it here removes them.
+        [Fact]
+        public void Install_WritesEntryShortcutsAndFileType_UnsubscribeRemovesThem()
+        {
+            Refreshed(out var resources);
+            Resource editor = Get(resources, "Editor");
+
+            Assert.Equal(InstallerJob.Status.Succeeded, editor.Install(true, false));
+            InstalledAppData app = InstallAPI.LoadAppFromRegKey(editor.LocalRegistryKey);
+            Assert.Equal(editor.RID, app.ObrotroId);
+            Assert.Contains("-ObrotroID " + editor.RID + " -ica " + editor.IcaLaunchUrl.AbsoluteUri + " -cmdline", app.LaunchCommandLine);
+            Assert.Equal(new[] { ".txt" }, app.FileTypes);
+            Assert.Equal(2, app.InstalledFiles.Count(File.Exists));
+
+            Dazzle.AppMonitor.Control.SubscriptionsController.UnsubscribeLocally(editor);
+            Assert.Null(InstallAPI.LoadAppFromRegKey(app.RegistryKey));
+            Assert.False(app.InstalledFiles.Any(File.Exists));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Classes\" + app.ProgIds[0]));
         }
 
         // J015-17: with leasing on for the store, its lease properties are read and cached, and call home grants leases.

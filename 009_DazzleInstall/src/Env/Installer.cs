@@ -11,7 +11,7 @@ namespace Dazzle.Install.Env
 {
     /// <summary>
     /// Puts a resource on this machine from an installer job: its per-user uninstall entry (HKCU
-    /// ...\Uninstall\&lt;resource id&gt;, every value the job and the resource give), its Start-menu and
+    /// ...\Uninstall\&lt;resource id&gt;, every value the job and the resource give, and the uninstall command), its Start-menu and
     /// desktop shortcuts to the launcher, and its file types, and reads the entries back.
     /// </summary>
     public class Installer
@@ -152,6 +152,11 @@ namespace Dazzle.Install.Env
                 key.SetValue("InstalledFiles", files.ToArray(), RegistryValueKind.MultiString);
                 key.SetValue("FileTypes", fileTypes.ToArray(), RegistryValueKind.MultiString);
                 key.SetValue("ProgIds", progIds.ToArray(), RegistryValueKind.MultiString);
+                // Add/Remove Programs lists the app with its uninstall command unless its store is mandatory or creates no
+                // such entries; the sync reads this value to see how the app was registered.
+                IProviderSettings settings = resource.Provider?.Settings;
+                key.SetOrDeleteValue("UninstallString", settings == null || settings.IsMandatory || settings.DontCreateAddRemoveEntry
+                    ? null : Utils.ToArgList(new[] { Config.AnthemUninstallProg, job.GalretiaId }));
                 foreach (var property in job.RegPropertiesToAdd)
                     key.SetValue(property.Key, property.Value);
             }
