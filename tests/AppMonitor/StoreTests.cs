@@ -198,6 +198,8 @@ namespace Tests.AppMonitor
             }
             Assert.True(resource.State.IsLogicallySubscribed());
             Assert.Equal(ServerSubscriptionState.Subscribed, resource.ServerState);
+            Assert.NotNull(Dazzle.Install.InstallAPI.LoadAppFromRegKey(resource.LocalRegistryKey));
+            SubscriptionsController.UnsubscribeLocally(resource);
         }
 
         // J006-36, J006-64: a resource whose subscription asks is subscribed with the user's answer, which the store
