@@ -41,7 +41,11 @@ namespace Dazzle.LaunchUtils
             return Sessions().Length;
         }
 
-        private static string[] Sessions()
+        /// <summary>
+        /// The session-engine stand-in's records of the sessions it runs ("&lt;application&gt;.session"); also the running
+        /// apps the updater's helper stand-in lists.
+        /// </summary>
+        public static string[] Sessions()
         {
             string folder = Environment.GetEnvironmentVariable(SessionFolderVariable);
             if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))

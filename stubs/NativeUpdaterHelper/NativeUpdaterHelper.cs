@@ -319,8 +319,7 @@ namespace UpdaterServiceUtility
         /// </summary>
         public static string GetActiveAppList()
         {
-            string folder = Environment.GetEnvironmentVariable("DAZZLE_SESSION_ENGINE_DIR");
-            return string.IsNullOrEmpty(folder) || !Directory.Exists(folder) ? string.Empty : string.Join(";", Directory.GetFiles(folder, "*.session").Select(Path.GetFileNameWithoutExtension));
+            return string.Join(";", Dazzle.LaunchUtils.CCM.Sessions().Select(Path.GetFileNameWithoutExtension));
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ namespace Dazzle.BaseClassLibrary.Shims
             }
             if (id.Length > 0 && !serviceRecord.StartsWith("PNA"))
             {
-                using (RegistryKey properties = Registry.CurrentUser.CreateSubKey(@"Software\\Obrotro\\Receiver\\SR\\Store\\" + id + @"\Properties"))
+                using (RegistryKey properties = Registry.CurrentUser.CreateSubKey(@"Software\Obrotro\Receiver\SR\Store\" + id + @"\Properties"))
                 {
                     if (properties.GetValue("storeGuid") == null)
                         properties.SetValue("storeGuid", id);

@@ -4,11 +4,14 @@
 
 #define ERROR_NOT_CONNECTED 2250
 
-static int32_t not_connected(int32_t *length)
+int32_t WNetGetConnection(const void *localName, void *remoteName, int32_t *length)
 {
-    (void)length;
+    (void)localName; (void)remoteName; (void)length;
     return ERROR_NOT_CONNECTED;
 }
 
-int32_t WNetGetConnection(const void *localName, void *remoteName, int32_t *length) { (void)localName; (void)remoteName; return not_connected(length); }
-int32_t WNetGetConnectionW(const void *localName, void *remoteName, int32_t *length) { (void)localName; (void)remoteName; return not_connected(length); }
+int32_t WNetGetConnectionW(const void *localName, void *remoteName, int32_t *length)
+{
+    (void)localName; (void)remoteName; (void)length;
+    return ERROR_NOT_CONNECTED;
+}

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Text;
 using Microsoft.Win32;
@@ -24,18 +23,17 @@ namespace NativeReceiverUpdaterHelper
         public AUTOUPADTE_POLICY_OWNER GetAutoUpdatePolicyOwner()
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Obrotro\ICA Client\AutoUpdate\Commandline Policy"))
-            using (RegistryKey user = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\ICA Client\AutoUpdate\User Policy"))
             {
                 if (key != null && key.ValueCount > 0)
                 {
                     return AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_FILE;
                 }
-                if (string.Equals(user?.GetValue("UseAdmin") as string, "True", StringComparison.OrdinalIgnoreCase))
-                {
-                    return AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_REGISTRY;
-                }
-                return string.Equals(user?.GetValue("Enable") as string, "False", StringComparison.OrdinalIgnoreCase) ? AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_USER : AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_USER_CONTROL;
             }
+            if (UpdaterHelper.IsUserPolicy("UseAdmin", "True"))
+            {
+                return AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_REGISTRY;
+            }
+            return UpdaterHelper.IsUserPolicy("Enable", "False") ? AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_USER : AUTOUPADTE_POLICY_OWNER.AUTOUPADTE_POLICY_OWNER_USER_CONTROL;
         }
 
         public bool IsPreviousAdminInstall()

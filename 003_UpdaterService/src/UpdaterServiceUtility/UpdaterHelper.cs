@@ -48,9 +48,17 @@ namespace UpdaterServiceUtility
         /// </summary>
         public bool IsShowSFPolicyPopUp()
         {
+            return NativeUpdaterHelper.IsStorefrontPolicyPublished() && !IsUserPolicy("UseAdmin", "True");
+        }
+
+        /// <summary>
+        /// Whether the user's auto-update policy (PrefPanel's auto-update dialog, HKCU User Policy) holds that value.
+        /// </summary>
+        internal static bool IsUserPolicy(string name, string value)
+        {
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\ICA Client\AutoUpdate\User Policy"))
             {
-                return NativeUpdaterHelper.IsStorefrontPolicyPublished() && !string.Equals(key?.GetValue("UseAdmin") as string, "True", StringComparison.OrdinalIgnoreCase);
+                return string.Equals(key?.GetValue(name) as string, value, StringComparison.OrdinalIgnoreCase);
             }
         }
 
