@@ -323,14 +323,16 @@ namespace UpdaterServiceUtility
         }
 
         /// <summary>
-        /// Whether the first configured store publishes an auto-update policy: its value AutoUpdatePolicy beside configUrl.
+        /// Whether the primary store publishes an auto-update policy: its value AutoUpdatePolicy beside configUrl. The
+        /// primary store is the one the client records as its account (HKCU Software\Obrotro\Dazzle CurrentAccount,
+        /// the store's key under Sites).
         /// </summary>
         public static bool IsStorefrontPolicyPublished()
         {
-            using (RegistryKey sites = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Dazzle\Sites"))
+            using (RegistryKey dazzle = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Dazzle"))
             {
-                string site = sites?.GetSubKeyNames().FirstOrDefault();
-                using (RegistryKey key = site == null ? null : sites.OpenSubKey(site))
+                string site = dazzle?.GetValue("CurrentAccount") as string;
+                using (RegistryKey key = string.IsNullOrEmpty(site) ? null : dazzle.OpenSubKey(@"Sites\" + site))
                 {
                     return !string.IsNullOrEmpty(key?.GetValue("AutoUpdatePolicy") as string);
                 }

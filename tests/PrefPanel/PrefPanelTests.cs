@@ -103,7 +103,8 @@ namespace Tests.PrefPanel
         }
 
         /// <summary>
-        /// J005-02: an install the updater recorded as failed in its install-status file is listed in the error pane.
+        /// J005-02: an install the updater recorded as failed in its install-status file is listed in the error pane; an
+        /// empty file (an interrupted write) lists nothing and the panel still opens.
         /// </summary>
         [Fact]
         public void PanelListsTheUpdatersFailedInstalls()
@@ -122,6 +123,12 @@ namespace Tests.PrefPanel
                     view.Show();
                     Assert.Equal("Plugin 1", view.updateInfo.Single().Text);
                     Assert.Equal(2, view.Controls.Find("mastererrorpane", true).Single().Controls.Count);
+                }
+                File.WriteAllText(MainPresenter.InstallInfoPath, string.Empty);
+                using (MainView view = new MainView())
+                {
+                    new MainPresenter(view);
+                    Assert.Empty(view.updateInfo);
                 }
             }
             finally

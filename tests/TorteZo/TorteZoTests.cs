@@ -65,13 +65,15 @@ namespace Tests.TorteZo
         }
 
         /// <summary>
-        /// J011-03: the store-policy prompt is asked while the primary store publishes a policy, until the user hands
-        /// the choice to the admin.
+        /// J011-03: the store-policy prompt is asked while the primary store (the client's account) publishes a policy,
+        /// whatever another store publishes, until the user hands the choice to the admin.
         /// </summary>
         [Fact]
         public void StorePolicyPromptFollowsThePublishedPolicy()
         {
-            string site = @"Software\Obrotro\Dazzle\Sites\" + Guid.NewGuid().ToString("N");
+            string id = Guid.NewGuid().ToString("N"), site = @"Software\Obrotro\Dazzle\Sites\" + id;
+            Registry.CurrentUser.CreateSubKey(site + "-other").SetValue("AutoUpdatePolicy", "auto");
+            Registry.CurrentUser.CreateSubKey(@"Software\Obrotro\Dazzle").SetValue("CurrentAccount", id);
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(site))
             {
                 key.SetValue("configUrl", "http://127.0.0.1:1/Obrotro/Store/discovery");
@@ -82,6 +84,8 @@ namespace Tests.TorteZo
                 Assert.False(new UpdaterHelper().IsShowSFPolicyPopUp());
             }
             Registry.CurrentUser.DeleteSubKeyTree(site);
+            Registry.CurrentUser.DeleteSubKeyTree(site + "-other");
+            Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Dazzle", true).DeleteValue("CurrentAccount");
             Registry.CurrentUser.DeleteSubKeyTree(UserPolicy);
         }
 

@@ -78,7 +78,7 @@ namespace Tests.UpdaterService
 
         /// <summary>
         /// J003-01, J003-04, J003-08: the service starts its pipe, answers a signed client's FindUpdate, says 1618 while
-        /// busy, and says nothing to an unsigned client.
+        /// busy, says nothing to an unsigned client, and is free again once a client's session ends with a disconnect.
         /// </summary>
         [Fact]
         public void ServiceAnswersSignedClientsOnItsPipe()
@@ -94,10 +94,12 @@ namespace Tests.UpdaterService
                     Assert.Null(Exchange("{\"MessageType\":1}"));
 
                     catalogue.Sign(Process.GetCurrentProcess().MainModule.FileName);
-                    Assert.Equal("{\"ExitCode\":2147483647,\"MessageType\":3}", Exchange("{\"MessageType\":1}"));
-
                     Registry.SetValue(key, "UpdateInstallStatus", "InProgress");
                     Assert.Equal("{\"ExitCode\":1618,\"MessageType\":5}", Exchange("{\"MessageType\":1}"));
+                    new RegistryValues().DeleteUpdateInstallCompleteStatus();
+
+                    Assert.Null(Exchange("{\"MessageType\":4}"));
+                    Assert.Equal("{\"ExitCode\":2147483647,\"MessageType\":3}", Exchange("{\"MessageType\":1}"));
                 }
                 finally
                 {

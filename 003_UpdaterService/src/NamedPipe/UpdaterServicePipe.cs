@@ -148,6 +148,8 @@ namespace UpdaterService.NamedPipe
                         }
                         finally
                         {
+                            // The session is over: the service takes the next client.
+                            registryValues.DeleteUpdateInstallCompleteStatus();
                             server?.Dispose();
                             Log.Info($"Updater Service named pipe server instance disposed off successfully.");
                         }

@@ -68,7 +68,8 @@ namespace UpdaterServiceUtility
         }
 
         /// <summary>
-        /// A request is being served while the install status value exists.
+        /// A client's session is being served while the install status value exists: the pipe writes it when it takes a
+        /// client and deletes it when the session ends (the handlers and the clean-up delete it too).
         /// </summary>
         public bool IsUpdateInProgress()
         {

@@ -65,12 +65,21 @@ namespace PrefPanel
             {
                 return new List<LogError>();
             }
-            PluginInstallInfo info = JsonConvert.DeserializeObject<PluginInstallInfo>(File.ReadAllText(InstallInfoPath));
-            return info.Installers.Where(i => i.InstallStatus == InstallStatus.FAILED).Select(i => new LogError
+            try
             {
-                Text = string.IsNullOrEmpty(i.NameInAppConfig) ? i.NameInCatalog : i.NameInAppConfig,
-                Message = i.InstallerVersion
-            }).ToList();
+                // An empty or cut-off file (an interrupted write) gives null or throws: traced, nothing listed.
+                PluginInstallInfo info = JsonConvert.DeserializeObject<PluginInstallInfo>(File.ReadAllText(InstallInfoPath));
+                return info.Installers.Where(i => i.InstallStatus == InstallStatus.FAILED).Select(i => new LogError
+                {
+                    Text = string.IsNullOrEmpty(i.NameInAppConfig) ? i.NameInCatalog : i.NameInAppConfig,
+                    Message = i.InstallerVersion
+                }).ToList();
+            }
+            catch (Exception ex)
+            {
+                Tracer.WriteLine("Error occurred while reading the install status file " + InstallInfoPath + ": " + ex.Message);
+                return new List<LogError>();
+            }
         }
 
         /// <summary>

@@ -132,7 +132,7 @@ namespace RaldaRia
             DialogResult result = ShowDialog();
             if (result == DialogResult.Abort)
             {
-                new ErrorDialog(ERROR_TYPE.GALRETIA_AUTOUPDATE_FAILURE, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK).ShowDialog();
+                new ErrorDialog(ERROR_TYPE.GALRETIA_ERROR_CHECKING_UPDATES, ERROR_DIAG_BUTTON_TYPE.NONE, ERROR_DIAG_BUTTON_TYPE.OK).ShowDialog();
             }
             return result;
         }
@@ -288,9 +288,20 @@ namespace RaldaRia
     /// </summary>
     public class InstallationResult : UpdaterWizardDialog
     {
+        private bool rebootRequired;
+
         public InstallationResult(MainPage parent, AVAILABLE_UPDATES[] updates, int downloadStatus, int installStatus, bool isRebootRequired)
             : base(parent, string.Empty, UpdaterResources.UpdaterResource.ButtonOk, false, false)
         {
+            // The Reboot button reboots as the toast's reboot action does.
+            ButtonAccept.Click += (s, e) =>
+            {
+                if (rebootRequired)
+                {
+                    NativeUpdaterHelper.WriteUILog("Rebooting now.");
+                    System.Diagnostics.Process.Start("shutdown", "/r /t 0");
+                }
+            };
         }
 
         public void Set(AVAILABLE_UPDATES[] updates, int downloadStatus, int installStatus, bool isRebootRequired)
@@ -299,6 +310,7 @@ namespace RaldaRia
             bool allInstalled = required.All(u => (u.iUpdaterId & installStatus) != 0);
             labelHeading.Text = allInstalled ? UpdaterResources.UpdaterResource.InstallationSucceeded : UpdaterResources.UpdaterResource.InstallationFailed;
             textBoxDetails.Lines = Mark(required, -1, installStatus);
+            rebootRequired = isRebootRequired;
             ButtonAccept.Text = isRebootRequired ? UpdaterResources.UpdaterResource.Reboot : UpdaterResources.UpdaterResource.ButtonOk;
         }
     }

@@ -67,8 +67,9 @@ namespace RaldaRia.SilentAutoUpdate
     }
 
     /// <summary>
-    /// While a silent install runs, the tray is told the updater is busy: at the start and again every few seconds, so
-    /// tray windows that register meanwhile are told too, until the install ends.
+    /// While a silent install runs, the tray is told the status IDLE (no download to offer, as SilentUpdate.GetStatus
+    /// reports while installing): at the start and again every few seconds, so tray windows that register meanwhile are
+    /// told too, until the install ends.
     /// </summary>
     public static class ProcMonToNotifyAUInProgress
     {
