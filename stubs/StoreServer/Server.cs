@@ -26,8 +26,8 @@ using LaunchParameters = ReceiverLaunchParametersDto.ReceiverLaunchParametersDto
 namespace StoreServer
 {
     /// <summary>
-    /// Serves one store under http://127.0.0.1:{port}/Obrotro/Store. Subscriptions, sessions, powered-on desktops and
-    /// recorded launches are kept while it runs.
+    /// Serves one store under http://127.0.0.1:{port}/Obrotro/Store. Subscriptions, powered-on desktops and recorded
+    /// launches are kept while it runs; its sessions are those the session engine still records.
     /// </summary>
     public class Server
     {
@@ -42,7 +42,7 @@ namespace StoreServer
         private readonly Dictionary<string, List<SubscriptionPropertyDto>> _subscriptionData = new Dictionary<string, List<SubscriptionPropertyDto>>();
         private readonly Dictionary<string, DateTime> _poweredOnAt = new Dictionary<string, DateTime>();
         private readonly Dictionary<string, int> _launchCounts = new Dictionary<string, int>();
-        private readonly List<SessionDto> _sessions = new List<SessionDto>();
+        private readonly Dictionary<string, SessionDto> _sessions = new Dictionary<string, SessionDto>();
         private readonly Dictionary<string, JObject> _devices = new Dictionary<string, JObject>();
         private readonly PushHub _hub = new PushHub();
         private readonly XmlDocument _elements = new XmlDocument();
@@ -226,7 +226,7 @@ namespace StoreServer
                 case "GET images/v1" when s.Length >= 4 && _icons.ContainsKey(s[2]):
                     return Image(_icons[s[2]], s[3] == "image" && s.Length > 4 ? int.Parse(s[4]) : 0);
                 case "POST sessions/v1":
-                    return Xml(_sessions, "application/xml");
+                    return Xml(Sessions(), "application/xml");
                 case "GET leasing/endpoints":
                     return Endpoints(("CallHome", baseUrl + "/leasing/callhome"), ("Properties", baseUrl + "/leasing/properties"));
                 case "GET leasing/properties":
@@ -368,15 +368,16 @@ namespace StoreServer
                     return new LaunchResultDto { Status = LaunchResultDto.LaunchStatus.Retry, ResultDetail = new LaunchResultDto.Detail { Retry = retry } };
                 }
             }
-            SessionDto session = _sessions.FirstOrDefault(x => x.InitialAppResourceId == id);
+            List<SessionDto> sessions = Sessions();
+            SessionDto session = sessions.FirstOrDefault(x => x.InitialAppResourceId == id);
             if (session == null)
             {
-                if (_sessions.Count >= _data.MaxSessions)
+                if (sessions.Count >= _data.MaxSessions)
                 {
                     return LaunchError("NoMoreActiveSessions");
                 }
                 session = new SessionDto { Id = Guid.NewGuid().ToString(), InitialApp = resource.PublisherResourceId, InitialAppResourceId = id, LaunchIca = new LinkDto { Url = launchUrl } };
-                _sessions.Add(session);
+                _sessions[id] = session;
             }
             var ica = new List<string>
             {
@@ -399,6 +400,16 @@ namespace StoreServer
                 ica.Add("StartIFDCD=" + parameters.StartIfdcd);
             }
             return new LaunchResultDto { Status = LaunchResultDto.LaunchStatus.OK, ResultDetail = new LaunchResultDto.Detail { Ica = string.Join("\r\n", ica) + "\r\n" } };
+        }
+
+        /// <summary>
+        /// The sessions launched here whose session-engine stand-in record "&lt;initial app&gt;.session" is still in the folder
+        /// DAZZLE_SESSION_ENGINE_DIR names (none without it).
+        /// </summary>
+        private List<SessionDto> Sessions()
+        {
+            string folder = Environment.GetEnvironmentVariable("DAZZLE_SESSION_ENGINE_DIR");
+            return _sessions.Values.Where(x => !string.IsNullOrEmpty(folder) && File.Exists(Path.Combine(folder, x.InitialApp + ".session"))).ToList();
         }
 
         private static LaunchResultDto LaunchError(string errorId)

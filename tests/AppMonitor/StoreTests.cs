@@ -202,6 +202,30 @@ namespace Tests.AppMonitor
             SubscriptionsController.UnsubscribeLocally(resource);
         }
 
+        // Issue 27 (J009-02): a refresh installs the subscribed resources of two stores that publish apps of the same titles.
+        [Fact]
+        public void Refresh_InstallsTheSubscribedResourcesOfEachStore()
+        {
+            var second = new StoreServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "store.xml"));
+            second.Start(0);
+            Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+            Controller.AddNewProvider("Second Store", second.BaseUrl + "/discovery", null, true, "False", "", "", false, false);
+
+            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
+            Controller.QueueLocalSync(null);
+            for (int i = 0; i < 100 && BackgroundJobList.AnyListHasActiveOrPendingJobs; i++)
+            {
+                Thread.Sleep(100);
+            }
+            second.Stop();
+
+            var subscribed = Controller.State.Resources.Where(r => r.ServerState.IsSubscribed()).ToList();
+            int installed = subscribed.Count(r => r.LocalRegistryKey != null);
+            subscribed.ForEach(SubscriptionsController.UnsubscribeLocally);
+            Assert.Equal(subscribed.Count, installed);
+            Assert.Equal(2, subscribed.Select(r => r.Provider).Distinct().Count());
+        }
+
         // J006-36, J006-64: a resource whose subscription asks is subscribed with the user's answer, which the store
         // requires before it adds the subscription.
         [Fact]

@@ -322,15 +322,19 @@ namespace Tests.DeliveryServicesClient
                 System.Threading.Thread.Sleep(retry.retrySpan + TimeSpan.FromMilliseconds(200));
                 provider.GetICAFile(desktop, retry.retryKey, false, out _, false, "");
                 provider.GetICAFile(Get(resources, "Calculator").IcaLaunchUrl.ToString(), null, false, out _, false, "");
+                // Both sessions run: the engine's records of them (empty until the engine rewrites one).
+                Directory.CreateDirectory(engineDir);
+                File.WriteAllText(Path.Combine(engineDir, "OfficeDesktop.session"), "");
+                File.WriteAllText(Path.Combine(engineDir, "Calculator.session"), "");
 
                 Assert.Equal(ReconnectStatus.Reconnected, provider.ReconnectUserSessions(false, null, null, null, true));
 
-                for (int i = 0; i < 100 && !Directory.Exists(engineDir); i++)
+                string desktopRecord = Path.Combine(engineDir, "OfficeDesktop.session");
+                for (int i = 0; i < 100 && !(File.Exists(desktopRecord) && new FileInfo(desktopRecord).Length > 0); i++)
                     System.Threading.Thread.Sleep(100);
                 System.Threading.Thread.Sleep(500);
-                string[] sessions = Directory.GetFiles(engineDir, "*.session");
-                Assert.Single(sessions);
-                Assert.Contains("InitialProgram=#OfficeDesktop", File.ReadAllText(sessions[0]));
+                Assert.Contains("InitialProgram=#OfficeDesktop", File.ReadAllText(desktopRecord));
+                Assert.Equal("", File.ReadAllText(Path.Combine(engineDir, "Calculator.session")));
             }
             finally
             {

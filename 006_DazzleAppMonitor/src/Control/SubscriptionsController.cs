@@ -83,7 +83,7 @@ namespace Dazzle.AppMonitor.Control
         /// </summary>
         public static void SubscribeLocallyInBackground(IResource resource)
         {
-            _jobList.AddToLowPriorityQueueOrReorder("Subscribe locally " + resource.FriendlyName, () =>
+            _jobList.AddToLowPriorityQueueOrReorder("Subscribe locally " + resource.RID, () =>
             {
                 resource.MarkRequestedSubscriptionWithPlugin();
                 resource.Install(true, false);
@@ -105,7 +105,7 @@ namespace Dazzle.AppMonitor.Control
 
         public static void UnsubscribeLocallyInBackground(IResource resource)
         {
-            _jobList.AddToLowPriorityQueueOrReorder("Unsubscribe locally " + resource.FriendlyName, () => UnsubscribeLocally(resource));
+            _jobList.AddToLowPriorityQueueOrReorder("Unsubscribe locally " + resource.RID, () => UnsubscribeLocally(resource));
         }
     }
 

@@ -142,8 +142,13 @@ namespace Dazzle.AppMonitor.Helper
                             // The marker is stripped and the rest split on "\n", mirroring the
                             // join in SendMessage.
                             String[] lines = message.Substring(DAZZLE_MARKER.Length).Split('\n');
-                            commandLine = Program.ProcessCommandLine(lines) ?? Program.CommandLineWithoutSwitch(lines);
-                            if (commandLine.ExplicitExit)
+                            commandLine = Program.ProcessCommandLine(lines);
+                            if (commandLine == null)
+                            {
+                                Tracer.Misc.Trace("Failed to parse command line (ignore error)");
+                                commandLine = Program.CommandLineWithoutSwitch(lines);
+                            }
+                            else if (commandLine.ExplicitExit)
                             {
                                 Tracer.Misc.Trace("Told to exit. do so");
                                 // The process exits before returning, when the sender asks it to.
