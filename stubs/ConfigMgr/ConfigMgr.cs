@@ -1,6 +1,15 @@
 // Stands in for the self-service ConfigMgr (SCCM) client library. The ConfigMgr client is a Windows service
 // (WMI namespace root\ccm) that is not installed here: it counts as installed only when its registry key,
-// HKLM SOFTWARE\Microsoft\CCM, exists, and it then lists, installs and uninstalls nothing.
+// HKLM SOFTWARE\Microsoft\CCM, exists. The client's side is the file Obrotro/ConfigMgr/applications in the local
+// application data, a line per app: "<state>\t<resource id>\t<name>"; enumeration writes the apps the library hands
+// it as "available" or "installed", and a line's state set to "install" or "uninstall" asks for that action.
+// The library picks the apps by 006's ConfigMgrHelper (built here) and installs and removes them through 009.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Dazzle.AppMonitor.Helper;
+using Dazzle.Install;
 using Dazzle.Model;
 using Microsoft.Win32;
 
@@ -14,6 +23,8 @@ namespace Obrotro.Receiver.SelfService.ConfigMgr.Communication
         string UserName { get; }
         string Domain { get; }
         bool IsInstalled { get; }
+        void Report(IEnumerable<IResource> available, IEnumerable<IResource> installed);
+        IEnumerable<string> Requested(string action);
     }
 
     public static class ConfigMgrFactory
@@ -45,6 +56,20 @@ namespace Obrotro.Receiver.SelfService.ConfigMgr.Communication
                 }
             }
         }
+
+        static string RecordFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obrotro", "ConfigMgr", "applications");
+
+        public void Report(IEnumerable<IResource> available, IEnumerable<IResource> installed)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(RecordFile));
+            File.WriteAllLines(RecordFile, available.Select(a => "available\t" + a.RID + "\t" + a.FriendlyName)
+                .Concat(installed.Select(a => "installed\t" + a.RID + "\t" + a.FriendlyName)));
+        }
+
+        public IEnumerable<string> Requested(string action)
+        {
+            return File.Exists(RecordFile) ? File.ReadAllLines(RecordFile).Select(l => l.Split('\t')).Where(f => f[0] == action).Select(f => f[1]).ToList() : new List<string>();
+        }
     }
 
     /// <summary>
@@ -68,14 +93,31 @@ namespace Obrotro.Receiver.SelfService.ConfigMgr.Communication
 
         public void EnumerateAvailableAndInstalledApplications()
         {
+            var resources = state.Resources.ToList();
+            client.Report(ConfigMgrHelper.FilterForConfigMgrApplicationsFromStore(resources), ConfigMgrHelper.FilterLocallyInstalledConfigMgrApplications(resources));
         }
 
         public void InstallApplications()
         {
+            foreach (var app in Requested("install"))
+            {
+                InstallAPI.MarkConfigManagerInstall(app);
+                app.Install(false, false);
+                InstallAPI.UnMarkConfigManagerInstall(app);
+            }
+            EnumerateAvailableAndInstalledApplications();
         }
 
         public void UninstallApplications()
         {
+            foreach (var app in Requested("uninstall"))
+                InstallAPI.Uninstall(app, true);
+            EnumerateAvailableAndInstalledApplications();
+        }
+
+        private List<IResource> Requested(string action)
+        {
+            return client.Requested(action).Select(state.GetResourceById).Where(a => a != null).ToList();
         }
     }
 }

@@ -221,6 +221,32 @@ namespace Tests.AppMonitor
             Assert.Equal(ServerSubscriptionState.Subscribed, resource.ServerState);
         }
 
+        // J006-21: -installConfigMgrApps installs the ConfigMgr app the ConfigMgr client asks for, and the client's record
+        // then has it installed; -uninstallConfigMgrApps removes it again and the record has it available.
+        [Fact]
+        public void ConfigMgrInstallAndUninstall_ActOnTheAppsTheClientAsksFor()
+        {
+            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\CCM").Dispose();
+            string record = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obrotro", "ConfigMgr", "applications");
+            string app = Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false).ID + "@@Spreadsheet";
+            Directory.CreateDirectory(Path.GetDirectoryName(record));
+            try
+            {
+                foreach (var (action, job, result) in new[] { ("install", "RefreshAndInstallConfigMgrApplications", "installed"),
+                    ("uninstall", "RefreshAndUninstallConfigMgrApplications", "available") })
+                {
+                    File.WriteAllText(record, action + "\t" + app);
+                    typeof(Controller).GetMethod(job, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                    Assert.Equal(result + "\t" + app + "\tSpreadsheet", File.ReadAllText(record).Trim());
+                }
+            }
+            finally
+            {
+                File.Delete(record);
+                Registry.LocalMachine.DeleteSubKey(@"SOFTWARE\Microsoft\CCM");
+            }
+        }
+
         private class Answering : WorkflowUserInterface
         {
             public Answering() : base(null)

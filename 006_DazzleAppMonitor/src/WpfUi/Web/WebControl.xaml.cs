@@ -1379,6 +1379,9 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 //Loading the Blank page, as a workaround to fix Kiosk mode get blank page issue
                 WebUIView.LoadURL("about:blank");
                 SetDocHostUIHandler(WebUIView);
+                SHDocVw.WebBrowser activeX = WebUIView.GetActiveXHandle();
+                activeX.BeforeNavigate2 += activeX_Navigate2;
+                activeX.FileDownload += activeX_FileDownload;
             }
 
             WpfAppPickerWindow.InitialiseViewProperties(WebUIView.GetUIElement, Visibility.Collapsed, false);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
@@ -148,6 +149,11 @@ namespace Dazzle.Browsers
 
         public void SetCookies(List<Cookie> cookies)
         {
+        }
+
+        public SHDocVw.WebBrowser GetActiveXHandle()
+        {
+            return typeof(WebBrowser).GetProperty("ActiveXInstance", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ieWebView) as SHDocVw.WebBrowser;
         }
     }
 }

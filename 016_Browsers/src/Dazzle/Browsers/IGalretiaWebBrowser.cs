@@ -45,6 +45,7 @@ namespace Dazzle.Browsers
         void DeleteCookies();
         List<Cookie> GetCookies(string uri);
         void SetCookies(List<Cookie> cookies);
+        SHDocVw.WebBrowser GetActiveXHandle();
     }
 
     /// <summary>
