@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Threading;
 using AccountConfig;
 using Dazzle;
 using Dazzle.AppMonitor;
@@ -244,6 +245,32 @@ namespace Tests.AppMonitor
             var payload = (GetAccountsCallbackPayload)AccountConfigController.GetAccountDetails().payload;
             Assert.Equal(StoreUrl, Assert.Single(payload.accounts).storeURL);
             Assert.True(AccountConfigController.ConfigureNewAccountWithoutUI(StoreUrl, false, "test"));
+        }
+
+        // J006-53, J006-54: after a sync the native picker's view model shows the state: the stores, the store's
+        // categories and apps, and My Apps.
+        [Fact]
+        public void PickerRefresh_ShowsTheStoresTheirAppsAndMyApps()
+        {
+            Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
+            IResource subscribed = Controller.State.Resources.First(r => r.FriendlyName == "Calculator");
+            subscribed.State = SubscriptionState.Subscribed;
+            IResource offered = Controller.State.Resources.First(r => r.FriendlyName == "Timesheet");
+            offered.State = SubscriptionState.None;
+            offered.ServerState = ServerSubscriptionState.Unsubscribed;
+            var viewModel = new RuntimeViewModel(Controller.State, Dispatcher.CurrentDispatcher, null);
+
+            viewModel.SafeRefreshMyAppsView();
+            var frame = new DispatcherFrame();
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
+            Dispatcher.PushFrame(frame);
+
+            Assert.Equal("Local Store", Assert.Single(viewModel.Stores).Provider.FriendlyName);
+            Assert.Equal(new[] { "Accessories", "Office" }, viewModel.CategoriesTreeItems2.Cast<StoreTreeCategory>().Select(c => c.Name));
+            Assert.Contains(offered, viewModel.StoreResources);
+            Assert.Contains(subscribed, viewModel.MyResources);
+            Assert.DoesNotContain(offered, viewModel.MyResources);
         }
 
         // J006-22: the store-browse switch -d deletes the store configured with the URL, from the state and the registry.

@@ -1,7 +1,9 @@
 using System;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using Dazzle.Model;
 
 namespace Dazzle.AppMonitor.WpfUi
 {
@@ -22,6 +24,15 @@ namespace Dazzle.AppMonitor.WpfUi
         {
             get { return DataContext as RuntimeViewModel; }
             set { DataContext = value; }
+        }
+
+        /// <summary>
+        /// A store tile's subscribe button: the app's icon flies to My Apps, then it is subscribed.
+        /// </summary>
+        private void FlySubscribe(object sender, RoutedEventArgs e)
+        {
+            var tile = (FrameworkElement)sender;
+            ViewModel.FlySubscribe((IResource)tile.DataContext, tile, false);
         }
 
         public void setGreenBubbleBackground()

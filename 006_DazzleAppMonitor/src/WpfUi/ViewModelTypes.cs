@@ -50,6 +50,16 @@ namespace Dazzle.AppMonitor.WpfUi
         IProvider Provider { get; }
     }
 
+    public class UiProvider : IUiProvider
+    {
+        public UiProvider(IProvider provider)
+        {
+            Provider = provider;
+        }
+
+        public IProvider Provider { get; }
+    }
+
     /// <summary>
     /// An entry of a resource list that stands for a message rather than a resource.
     /// </summary>
@@ -106,5 +116,12 @@ namespace Dazzle.AppMonitor.WpfUi
         public ObservableCollection<StoreTreeCategory> Categories { get; } = new ObservableCollection<StoreTreeCategory>();
 
         public bool folderCat { get; set; }
+
+        /// <summary>
+        /// The last part of the category's path, and the path ("A\B") its resources publish.
+        /// </summary>
+        public string Name { get; set; }
+
+        public string Path { get; set; }
     }
 }

@@ -246,7 +246,10 @@ public static class RenderOptions {
 }
 namespace System.Windows {
 public class UIPropertyMetadata : global::System.Windows.PropertyMetadata {
+  public UIPropertyMetadata() { }
+  public UIPropertyMetadata(global::System.Windows.PropertyChangedCallback propertyChangedCallback) : base(propertyChangedCallback) { }
   public UIPropertyMetadata(object defaultValue) : base(defaultValue) { }
+  public UIPropertyMetadata(object defaultValue, global::System.Windows.PropertyChangedCallback propertyChangedCallback) : base(defaultValue, propertyChangedCallback) { }
 }
 }
 namespace System.Windows {

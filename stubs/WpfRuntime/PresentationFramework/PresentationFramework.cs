@@ -255,7 +255,14 @@ public class WebBrowser : global::System.Windows.Interop.ActiveXHost {
 }
 namespace System.Windows.Data {
 public class CompositeCollection {
+  private readonly global::System.Collections.ArrayList _items = new global::System.Collections.ArrayList();
   public CompositeCollection() { }
+  public CompositeCollection(int capacity) { }
+  public int Add(object newItem) { return _items.Add(newItem); }
+}
+public class CollectionContainer : global::System.Windows.DependencyObject {
+  public CollectionContainer() { }
+  public global::System.Collections.IEnumerable Collection { get; set; }
 }
 }
 namespace System.Windows.Data {
