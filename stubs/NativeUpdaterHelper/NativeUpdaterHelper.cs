@@ -293,23 +293,34 @@ namespace UpdaterServiceUtility
         }
 
         /// <summary>
-        /// The first configured store (HKCU Software\Obrotro\Dazzle\Sites\*\configUrl): 0 when there is one.
+        /// The primary store (configUrl and id): 0 when there is one.
         /// </summary>
         public static int GetPrimaryStorefrontInfo(StringBuilder storeUrl, int urlLength, StringBuilder accountId, int accountIdLength)
         {
-            using (RegistryKey sites = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Dazzle\Sites"))
+            using (RegistryKey key = OpenPrimarySite(out string site))
             {
-                string site = sites?.GetSubKeyNames().FirstOrDefault();
-                if (site == null)
+                if (key == null)
                 {
                     return RETURN_FAILURE;
                 }
-                using (RegistryKey key = sites.OpenSubKey(site))
-                {
-                    storeUrl.Append(key.GetValue("configUrl") as string);
-                    accountId.Append(site);
-                }
+                storeUrl.Append(key.GetValue("configUrl") as string);
+                accountId.Append(site);
                 return RETURN_SUCCESS;
+            }
+        }
+
+        /// <summary>
+        /// The primary store's key under HKCU Software\Obrotro\Dazzle\Sites: the store the client records as its account
+        /// (CurrentAccount), or the only store when none is recorded.
+        /// </summary>
+        private static RegistryKey OpenPrimarySite(out string site)
+        {
+            using (RegistryKey dazzle = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Dazzle"))
+            {
+                string[] sites = dazzle?.OpenSubKey("Sites")?.GetSubKeyNames() ?? new string[0];
+                site = dazzle?.GetValue("CurrentAccount") as string;
+                site = string.IsNullOrEmpty(site) && sites.Length == 1 ? sites[0] : site;
+                return string.IsNullOrEmpty(site) ? null : dazzle.OpenSubKey(@"Sites\" + site);
             }
         }
 
@@ -323,19 +334,13 @@ namespace UpdaterServiceUtility
         }
 
         /// <summary>
-        /// Whether the primary store publishes an auto-update policy: its value AutoUpdatePolicy beside configUrl. The
-        /// primary store is the one the client records as its account (HKCU Software\Obrotro\Dazzle CurrentAccount,
-        /// the store's key under Sites).
+        /// Whether the primary store publishes an auto-update policy: its value AutoUpdatePolicy beside configUrl.
         /// </summary>
         public static bool IsStorefrontPolicyPublished()
         {
-            using (RegistryKey dazzle = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Dazzle"))
+            using (RegistryKey key = OpenPrimarySite(out _))
             {
-                string site = dazzle?.GetValue("CurrentAccount") as string;
-                using (RegistryKey key = string.IsNullOrEmpty(site) ? null : dazzle.OpenSubKey(@"Sites\" + site))
-                {
-                    return !string.IsNullOrEmpty(key?.GetValue("AutoUpdatePolicy") as string);
-                }
+                return !string.IsNullOrEmpty(key?.GetValue("AutoUpdatePolicy") as string);
             }
         }
 
