@@ -3,13 +3,9 @@
    A file counts as signed when its SHA-256 is listed in <catalogue>/signed.txt (lines as sha256sum writes them).
    The state, the channel and the silent-update flag are read from the registry values the programs write. */
 #define _GNU_SOURCE
-#include <ctype.h>
 #include <stdint.h>
-#include <stdio.h>
-#include <stdlib.h>
-#include <string.h>
-#include <strings.h>
 #include <sys/stat.h>
+#include "monoreg.h"
 
 #define COMMANDLINE_POLICY "Software/Obrotro/ICA Client/AutoUpdate/Commandline Policy"
 #define USER_POLICY "Software/Obrotro/ICA Client/AutoUpdate/User Policy"
@@ -87,36 +83,11 @@ static int catalogue_file(const char *name, char *out, size_t size)
     return 1;
 }
 
-/* Copies a registry value's text (a string, or a DWORD's number) into out; 0 when there is none. Mono keeps each key
-   as a folder of lower-case names holding values.xml: HKLM under $MONO_REGISTRY_PATH (else /etc/mono/registry)
-   /LocalMachine, HKCU under $HOME/.mono/registry/CurrentUser. */
-static int reg_value(int machine, const char *key, const char *name, char *out, size_t size)
-{
-    char path[4096], xml[65536], pattern[512], *p, *end;
-    const char *root = getenv(machine ? "MONO_REGISTRY_PATH" : "HOME");
-    size_t n, start;
-    FILE *f;
-    if (machine) snprintf(path, sizeof path, "%s/LocalMachine/", root && *root ? root : "/etc/mono/registry");
-    else snprintf(path, sizeof path, "%s/.mono/registry/CurrentUser/", root ? root : "");
-    start = strlen(path);
-    snprintf(path + start, sizeof path - start, "%s/values.xml", key);
-    for (p = path + start; *p; p++) *p = (char)tolower((unsigned char)*p);
-    if (!(f = fopen(path, "r"))) return 0;
-    n = fread(xml, 1, sizeof xml - 1, f);
-    fclose(f);
-    xml[n] = 0;
-    snprintf(pattern, sizeof pattern, "<value name=\"%s\"", name);
-    if (!(p = strcasestr(xml, pattern)) || !(p = strchr(p, '>')) || !(end = strchr(++p, '<')) || (size_t)(end - p) >= size) return 0;
-    memcpy(out, p, end - p);
-    out[end - p] = 0;
-    return 1;
-}
-
 /* A flag value: "true" or a non-zero number. */
 static int reg_flag(int machine, const char *key, const char *name)
 {
     char v[64];
-    return reg_value(machine, key, name, v, sizeof v) && (strcasecmp(v, "true") == 0 || atoi(v) != 0);
+    return reg_value(machine, key, name, v, sizeof v, NULL) && (strcasecmp(v, "true") == 0 || atoi(v) != 0);
 }
 
 int32_t ValidateSignature(const uint16_t *filePath)
@@ -160,8 +131,8 @@ int32_t DownloadRTME(const uint16_t *folderPath, const uint16_t *rtmeMsiPath)
 int32_t GetAutoUpdateState(void *policyInfo)
 {
     char v[64];
-    int found = reg_value(1, COMMANDLINE_POLICY, "Enable", v, sizeof v);
-    if (!found && !reg_flag(0, USER_POLICY, "UseAdmin")) found = reg_value(0, USER_POLICY, "Enable", v, sizeof v);
+    int found = reg_value(1, COMMANDLINE_POLICY, "Enable", v, sizeof v, NULL);
+    if (!found && !reg_flag(0, USER_POLICY, "UseAdmin")) found = reg_value(0, USER_POLICY, "Enable", v, sizeof v, NULL);
     return found && strcasecmp(v, "false") == 0 ? 5 : 1;
 }
 

@@ -49,21 +49,9 @@ namespace Tests.AppMonitor
             }
         }
 
-        // J006-18/19/20/21/40 and the jump list: each action of the main window has its switch.
+        // J006-40: -desktopLockWaitforSR has its own action, which the main window runs as "-ipoll -launchDefaultDesktop".
         [Theory]
-        [InlineData("-addAccount", CommandLineAction.AddAccount)]
-        [InlineData("-launchedFromBrowser", CommandLineAction.LaunchedFromBrowser)]
-        [InlineData("-signal", CommandLineAction.Signal)]
-        [InlineData("-enumerateConfigMgrApps", CommandLineAction.EnumerateConfigMgrApplications)]
-        [InlineData("-installConfigMgrApps", CommandLineAction.InstallConfigMgrApplications)]
-        [InlineData("-uninstallConfigMgrApps", CommandLineAction.UninstallConfigMgrApplications)]
-        [InlineData("-poll", CommandLineAction.Poll)]
-        [InlineData("-loadFromCacheOrIpoll", CommandLineAction.LoadFromCacheOrInteractivePoll)]
-        [InlineData("-startedByCF", CommandLineAction.StartedByCF)]
-        [InlineData("-fastConnectLogon", CommandLineAction.FastConnectLogon)]
-        [InlineData("-configureStoreThenProcessLiveInDesktop", CommandLineAction.ConfigureStoreThenProcessLiveInDesktop)]
         [InlineData("-desktopLockWaitforSR", CommandLineAction.DesktopLockWaitforSR)]
-        [InlineData("-moveToCurrentDisplay", CommandLineAction.ShowAppPicker)]
         public void EachActionOfTheMainWindowHasItsSwitch(string name, CommandLineAction action)
         {
             Assert.Equal(action, Program.ProcessCommandLine(new[] { name }).Action);

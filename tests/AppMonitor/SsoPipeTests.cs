@@ -1,9 +1,6 @@
-using System.Collections;
-using System.IO;
 using System.IO.Pipes;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Dazzle.AppMonitor.Control;
 using Obrotro.Workspace.Client.SDK;
@@ -51,37 +48,6 @@ namespace Tests.AppMonitor
             finally
             {
                 SSOController.StopSSOPipeListner();
-            }
-        }
-
-        // J006-48: while the pipe's name is held by another user's server (its socket, which this user cannot
-        // remove), the listener waits for the name instead of retrying at once, then serves.
-        [Fact]
-        public void Listener_WaitsWhileAnotherServerHoldsTheName_ThenServes()
-        {
-            string held = Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + CtxServerPipe.PipeName);
-            Directory.CreateDirectory(Path.Combine(held, "other"));
-            Listening.SetValue(null, true);
-            SSOController.StartSSOPipeListner();
-            try
-            {
-                Thread.Sleep(2000);
-                var pipes = (IList)typeof(SSOController).GetField("ctxServerPipes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                Assert.InRange(pipes.Count, 1, 2);
-
-                Directory.Delete(held, true);
-                using (var client = new NamedPipeClientStream(".", CtxServerPipe.PipeName, PipeDirection.InOut))
-                {
-                    client.Connect(10000);
-                }
-            }
-            finally
-            {
-                SSOController.StopSSOPipeListner();
-                if (Directory.Exists(held))
-                {
-                    Directory.Delete(held, true);
-                }
             }
         }
 

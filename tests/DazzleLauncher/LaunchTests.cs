@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Threading;
 using Dazzle;
 using Dazzle.BaseClassLibrary.ConnectionLease;
-using Dazzle.BaseClassLibrary.Interop;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.DeliveryServicesClient;
 using Dazzle.Launcher;
@@ -228,23 +227,6 @@ namespace Tests.DazzleLauncher
             Assert.Equal(store.ServiceRecordId, loaded.StoreGuid);
             Assert.Equal(Program.LaunchStatus.Succeeded, status);
             Assert.NotNull(Session("Editor"));
-        }
-
-        // Issue 19 (J021-13): a launch whose launch-file download fails is reported as failed to the store's event hub.
-        [Fact]
-        public void FailedLaunchFileDownloadIsReportedAsFailed()
-        {
-            IResource calculator = Resource("Calculator");
-            store.ServiceRecordId = Guid.NewGuid().ToString();
-            new AnalyticsSrv().UpdateToken(store.ServiceRecordId, "sb://127.0.0.1/analytics", "token");
-
-            var status = Program.Launch(state.Object, Switches(calculator.LaunchCommandLine.Replace("/launch/ica", "/launch/none")), true, calculator, null, null, null, Guid.NewGuid().ToString());
-
-            Assert.Equal(Program.LaunchStatus.Failed, status);
-            string events = File.ReadAllText(AnalyticsSrv.EventsFile(store.ServiceRecordId));
-            File.Delete(AnalyticsSrv.EventsFile(store.ServiceRecordId));
-            Assert.Contains("\"Type\":\"Failed\"", events);
-            Assert.DoesNotContain("\"Type\":\"Succeeded\"", events);
         }
 
         // Issue 19 (J002-05): logging off the store's sessions ends the sessions the engine runs.

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.IO;
 using Analytics;
-using Dazzle.BaseClassLibrary.Interop;
 using Dazzle.BaseClassLibrary.SessionAnalyticsEvent;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using Newtonsoft.Json.Linq;
@@ -41,15 +39,12 @@ namespace Tests.Shared
         public void LaunchEventsGoToTheAnalyticsServiceOnlyForStoresWithAnalytics()
         {
             var analytics = new RecordingAnalytics();
-            new AnalyticsSrv().UpdateToken("srid", "sb://127.0.0.1/analytics", "token");
             var properties = new SessionLaunchAnalyticsProperties { TransactionId = "t1", EventType = EventType.Failed, LaunchResult = LaunchResult.FAILED_TO_START };
 
             Assert.True(new SessionLaunchEvent(analytics, "https://store.test/", "srid", "user", true).SendIcaDownloadStatusCasEvent(properties));
             Assert.False(new SessionLaunchEvent(analytics, "https://store.test/", "srid", "user", false).SendIcaDownloadStatusCasEvent(properties));
             Assert.False(new CASEventService(analytics, "https://store.test/", "srid", "user", true).SendCASEvent(CASEventCode.UNDEFINED, "user", "t2", "app", "x"));
 
-            Assert.Contains("\"TransactionId\":\"t1\"", File.ReadAllText(AnalyticsSrv.EventsFile("srid")));
-            File.Delete(AnalyticsSrv.EventsFile("srid"));
             string[] sent = Assert.Single(analytics.Events);
             Assert.Equal("LAUNCH_FAILURE", sent[1]);
             JObject casEvent = JObject.Parse(sent[2]);

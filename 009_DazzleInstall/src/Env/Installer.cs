@@ -49,7 +49,7 @@ namespace Dazzle.Install.Env
                 if (id == null)
                     return null;
                 double leaseVersion;
-                double.TryParse(key.GetValue("LeaseVersion", "0").ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out leaseVersion);
+                double.TryParse(key.GetValue("LeaseVersion", "0") as string, NumberStyles.Number, CultureInfo.InvariantCulture, out leaseVersion);
                 return new InstalledAppData
                 {
                     ObrotroId = id,

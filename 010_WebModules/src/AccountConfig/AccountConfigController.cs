@@ -76,7 +76,7 @@ namespace AccountConfig
             var discovery = HTTPFetch.SendSimpleRequest(discoveryUrl);
             if (string.IsNullOrEmpty(discovery))
             {
-                return JsonConvert.SerializeObject(new { status = "1", payload = new { errorCode = "1", errorDescription = "No discovery document from " + discoveryUrl } });
+                return JsonConvert.SerializeObject(new { status = "1", payload = new { errorCode = "1", errorDescription = discoveryUrl } });
             }
             var document = XDocument.Parse(discovery);
             foreach (var element in document.Root.Elements())

@@ -5,8 +5,8 @@ using Newtonsoft.Json;
 namespace Dazzle.BaseClassLibrary.SessionAnalyticsEvent
 {
     /// <summary>
-    /// Sends analytics-service (CAS) events for one store and user to the store's event hub (also logged through the
-    /// analytics service, as JSON in the label of a CAS event). Nothing is sent for a store without an analytics host.
+    /// Sends analytics-service (CAS) events for one store and user through the analytics service,
+    /// as JSON in the label of a CAS event. Nothing is sent for a store without an analytics host.
     /// </summary>
     public class CASEventService
     {
@@ -66,10 +66,7 @@ namespace Dazzle.BaseClassLibrary.SessionAnalyticsEvent
                 return false;
             }
             var properties = new[] { new AnalyticsProperty { propertyName = CtxAnalyticsConst.CUSTOM_DIMENSION_CONFIG_URL, propertyValue = _storeUrl } };
-            string json = JsonConvert.SerializeObject(casEvent);
-            _analytics.LogEventWithProperties(CATEGORY_CAS, casEvent.Payload.Code.ToString(), json, 1, properties, properties.Length, true);
-            // The store's event hub takes the event; the answer is whether it did.
-            return new Interop.AnalyticsSrv().Send(_serviceRecordId, json);
+            return _analytics.LogEventWithProperties(CATEGORY_CAS, casEvent.Payload.Code.ToString(), JsonConvert.SerializeObject(casEvent), 1, properties, properties.Length, true) == 0;
         }
     }
 }
