@@ -57,6 +57,11 @@ namespace Tests.AppMonitor
         public virtual void Dispose()
         {
             _server.Stop();
+            // The store keys go once the controller's jobs (refresh, install) no longer write them.
+            for (int i = 0; i < 100 && BackgroundJobList.AnyListHasActiveOrPendingJobs; i++)
+            {
+                Thread.Sleep(100);
+            }
             Registry.CurrentUser.DeleteSubKeyTree(Config.RegistrySitesKey, false);
         }
     }
