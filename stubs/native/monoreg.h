@@ -24,7 +24,7 @@ static void reg_key_path(int machine, const char *key, char *path, size_t size)
    given, says whether the value is a DWORD. */
 static int reg_value(int machine, const char *key, const char *name, char *out, size_t size, int *dword)
 {
-    char path[4096], xml[65536], pattern[512], *p, *end;
+    char path[4096], xml[65536], pattern[512], *p, *end, *type;
     size_t n;
     FILE *f;
     reg_key_path(machine, key, path, sizeof path - 16);
@@ -35,7 +35,7 @@ static int reg_value(int machine, const char *key, const char *name, char *out, 
     xml[n] = 0;
     snprintf(pattern, sizeof pattern, "<value name=\"%s\"", name);
     if (!(p = strcasestr(xml, pattern)) || !(end = strchr(p, '>'))) return 0;
-    if (dword) *dword = strstr(p, "type=\"int\"") && strstr(p, "type=\"int\"") < end;
+    if (dword) *dword = (type = strstr(p, "type=\"int\"")) && type < end;
     if (!(end = strchr(p = end + 1, '<')) || (size_t)(end - p) >= size) return 0;
     memcpy(out, p, end - p);
     out[end - p] = 0;

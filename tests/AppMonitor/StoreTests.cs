@@ -58,11 +58,16 @@ namespace Tests.AppMonitor
         {
             _server.Stop();
             // The store keys go once the controller's jobs (refresh, install) no longer write them.
+            WaitForJobs();
+            Registry.CurrentUser.DeleteSubKeyTree(Config.RegistrySitesKey, false);
+        }
+
+        protected static void WaitForJobs()
+        {
             for (int i = 0; i < 100 && BackgroundJobList.AnyListHasActiveOrPendingJobs; i++)
             {
                 Thread.Sleep(100);
             }
-            Registry.CurrentUser.DeleteSubKeyTree(Config.RegistrySitesKey, false);
         }
     }
 
@@ -219,10 +224,7 @@ namespace Tests.AppMonitor
 
             Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
             Controller.QueueLocalSync(null);
-            for (int i = 0; i < 100 && BackgroundJobList.AnyListHasActiveOrPendingJobs; i++)
-            {
-                Thread.Sleep(100);
-            }
+            WaitForJobs();
             second.Stop();
 
             var subscribed = Controller.State.Resources.Where(r => r.ServerState.IsSubscribed()).ToList();
