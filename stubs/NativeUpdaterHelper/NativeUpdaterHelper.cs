@@ -311,7 +311,7 @@ namespace UpdaterServiceUtility
 
         /// <summary>
         /// The primary store's key under HKCU Software\Obrotro\Dazzle\Sites: the store the client records as its account
-        /// (CurrentAccount), or the only store when none is recorded.
+        /// (CurrentAccount) when it names a store, else the first store, as the client loads them.
         /// </summary>
         private static RegistryKey OpenPrimarySite(out string site)
         {
@@ -319,8 +319,8 @@ namespace UpdaterServiceUtility
             {
                 string[] sites = dazzle?.OpenSubKey("Sites")?.GetSubKeyNames() ?? new string[0];
                 site = dazzle?.GetValue("CurrentAccount") as string;
-                site = string.IsNullOrEmpty(site) && sites.Length == 1 ? sites[0] : site;
-                return string.IsNullOrEmpty(site) ? null : dazzle.OpenSubKey(@"Sites\" + site);
+                site = sites.Contains(site, StringComparer.OrdinalIgnoreCase) ? site : sites.FirstOrDefault();
+                return site == null ? null : dazzle.OpenSubKey(@"Sites\" + site);
             }
         }
 

@@ -13,6 +13,7 @@ using Dazzle.AppMonitor.Control;
 using Dazzle.AppMonitor.Helper;
 using Dazzle.AppMonitor.WpfUi;
 using Dazzle.DeliveryServicesClient;
+using Dazzle.Install;
 using Dazzle.Model;
 using Dazzle.ResourceProvider;
 using Microsoft.Win32;
@@ -229,9 +230,16 @@ namespace Tests.AppMonitor
 
             var subscribed = Controller.State.Resources.Where(r => r.ServerState.IsSubscribed()).ToList();
             int installed = subscribed.Count(r => r.LocalRegistryKey != null);
-            subscribed.ForEach(SubscriptionsController.UnsubscribeLocally);
+            var first = subscribed.Where(r => r.Provider == subscribed[0].Provider).ToList();
+            var othersFiles = subscribed.Except(first).SelectMany(r => InstallAPI.LoadAppFromRegKey(r.LocalRegistryKey)?.InstalledFiles ?? new string[0]).ToList();
+            first.ForEach(SubscriptionsController.UnsubscribeLocally);
+            bool othersKept = othersFiles.All(File.Exists);
+            subscribed.Except(first).ToList().ForEach(SubscriptionsController.UnsubscribeLocally);
             Assert.Equal(subscribed.Count, installed);
             Assert.Equal(2, subscribed.Select(r => r.Provider).Distinct().Count());
+            // Same-titled apps of the two stores each have their own shortcuts, which removing the other leaves.
+            Assert.NotEmpty(othersFiles);
+            Assert.True(othersKept);
         }
 
         // J006-36, J006-64: a resource whose subscription asks is subscribed with the user's answer, which the store
@@ -316,18 +324,54 @@ namespace Tests.AppMonitor
             IResource offered = Controller.State.Resources.First(r => r.FriendlyName == "Timesheet");
             offered.State = SubscriptionState.None;
             offered.ServerState = ServerSubscriptionState.Unsubscribed;
-            var viewModel = new RuntimeViewModel(Controller.State, Dispatcher.CurrentDispatcher, null);
 
-            viewModel.SafeRefreshMyAppsView();
-            var frame = new DispatcherFrame();
-            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
-            Dispatcher.PushFrame(frame);
+            var viewModel = new RuntimeViewModel(Controller.State, Dispatcher.CurrentDispatcher, null);
+            RunPickerThread();
 
             Assert.Equal("Local Store", Assert.Single(viewModel.Stores).Provider.FriendlyName);
             Assert.Equal(new[] { "Accessories", "Office" }, viewModel.CategoriesTreeItems2.Cast<StoreTreeCategory>().Select(c => c.Name));
             Assert.Contains(offered, viewModel.StoreResources);
             Assert.Contains(subscribed, viewModel.MyResources);
             Assert.DoesNotContain(offered, viewModel.MyResources);
+        }
+
+        // J006-53, J006-54: the picker follows a subscribe without a refresh, and a drop in My Apps gives the resources
+        // their orders in the new places and saves them in the uninstall entries.
+        [Fact]
+        public void Picker_ShowsASubscribeAndSavesADropsOrder()
+        {
+            Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
+            Controller.QueueLocalSync(null);
+            WaitForJobs();
+            var viewModel = new RuntimeViewModel(Controller.State, Dispatcher.CurrentDispatcher, null);
+            IResource offered = Controller.State.Resources.First(r => r.FriendlyName == "Spreadsheet");
+            RunPickerThread();
+
+            Controller.Subscribe(offered);
+            WaitForJobs();
+            RunPickerThread();
+            bool shown = viewModel.MyResources.Contains(offered);
+            IResource last = viewModel.MyResources.Last(r => r.LocalRegistryKey != null);
+            typeof(RuntimeViewModel).GetMethod("MoveResourceInView", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(viewModel, new object[] { last, viewModel.MyResources[0], false });
+            RunPickerThread();
+            string saved = (string)Registry.CurrentUser.OpenSubKey(last.LocalRegistryKey).GetValue("DisplayOrder");
+            Controller.State.Resources.Where(r => r.LocalRegistryKey != null).ToList().ForEach(SubscriptionsController.UnsubscribeLocally);
+
+            Assert.True(shown);
+            Assert.Same(last, viewModel.MyResources[0]);
+            Assert.Equal(last.DisplayOrder.ToString(), saved);
+            Assert.Equal(viewModel.MyResources.Select(r => r.DisplayOrder).OrderBy(o => o), viewModel.MyResources.Select(r => r.DisplayOrder));
+        }
+
+        /// <summary>
+        /// Runs the work queued for the picker's thread.
+        /// </summary>
+        static void RunPickerThread()
+        {
+            var frame = new DispatcherFrame();
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
+            Dispatcher.PushFrame(frame);
         }
 
         // J006-22: the store-browse switch -d deletes the store configured with the URL, from the state and the registry.

@@ -37,6 +37,18 @@ namespace Dazzle.AppMonitor.WpfUi
                 category.PropertyChanged += Category_PropertyChanged;
             }
             SetupDragAndDrop();
+            // The picker shows the state as it is now and follows it: resources added or removed, and (below) each
+            // resource's subscription state and display order.
+            MainState.Resources.CollectionChanged += (sender, e) => SafeRefreshMyAppsView();
+            SafeRefreshMyAppsView();
+        }
+
+        private void Resource_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "State" || e.PropertyName == "ServerState" || e.PropertyName == "DisplayOrder")
+            {
+                SafeRefreshMyAppsView();
+            }
         }
 
         /// <summary>
@@ -45,6 +57,11 @@ namespace Dazzle.AppMonitor.WpfUi
         /// </summary>
         protected override void RefreshMyAppsView()
         {
+            foreach (IResource resource in MainState.Resources)
+            {
+                resource.PropertyChanged -= Resource_PropertyChanged;
+                resource.PropertyChanged += Resource_PropertyChanged;
+            }
             Stores = new ObservableCollection<IUiProvider>(MainState.Providers.Select(p => new UiProvider(p)));
             // A store's categories list each parent path before its children ("A", "A\B").
             var root = new StoreTreeCategory();
@@ -119,7 +136,9 @@ namespace Dazzle.AppMonitor.WpfUi
         }
 
         /// <summary>
-        /// Moves a dropped My Apps resource to its place and keeps its display order.
+        /// Moves a dropped My Apps resource to its place and keeps its display order. The dropped resource, and any
+        /// resource before or after it that has no order or is out of order, get an order between their neighbours in
+        /// the view, and those orders are saved.
         /// </summary>
         protected override void MoveResourceInView(IResource resource, IResource relativeTo, bool after)
         {
@@ -130,10 +149,19 @@ namespace Dazzle.AppMonitor.WpfUi
             }
             MyResources.RemoveAt(at);
             int i = resource == relativeTo ? at : Math.Max(0, MyResources.IndexOf(relativeTo) + (after ? 1 : 0));
-            OrderMarker before = i > 0 ? MyResources[i - 1].DisplayOrder : null, next = i < MyResources.Count ? MyResources[i].DisplayOrder : null;
-            resource.DisplayOrder = next != null ? OrderMarker.Between(before ?? OrderMarker.Zero, next) : before != null ? before.Next : resource.DisplayOrder;
             MyResources.Insert(i, resource);
-            Controller.SaveDisplayOrder(resource);
+            OrderMarker before = OrderMarker.Zero;
+            for (int k = 0; k < MyResources.Count; k++)
+            {
+                IResource r = MyResources[k];
+                if (r == resource || r.DisplayOrder == null || r.DisplayOrder.CompareTo(before) <= 0)
+                {
+                    OrderMarker next = k + 1 < MyResources.Count ? MyResources[k + 1].DisplayOrder : null;
+                    r.DisplayOrder = next != null && next.CompareTo(before) > 0 ? OrderMarker.Between(before, next) : before.Next;
+                    Controller.SaveDisplayOrder(r);
+                }
+                before = r.DisplayOrder;
+            }
         }
 
         protected override void UpdateHasRequests()

@@ -98,17 +98,21 @@ namespace Dazzle.Install.Env
                 System.IO.File.Copy(resource.ImageFile32, icon, true);
             }
 
-            // Shortcuts go in the user's Start menu (Programs, under the resource's folder) and on the desktop.
+            // Shortcuts go in the user's Start menu (Programs, under the resource's folder) and on the desktop. A name
+            // another entry's shortcut already has gets the store's name too, so each entry's files are its own.
             string startMenuShortcut = null, desktopShortcut = null;
+            string[] taken = InstalledApps.Where(a => !a.RegistryKey.Equals(regkey, StringComparison.OrdinalIgnoreCase)).SelectMany(a => a.InstalledFiles).ToArray();
+            Func<string, string> shortcut = dir => Path.Combine(dir, resource.FriendlyName
+                + (taken.Contains(Path.Combine(dir, resource.FriendlyName + ".lnk")) ? " (" + resource.Provider?.FriendlyName + ")" : "") + ".lnk");
             if (resource.ShowOnStartmenu)
             {
-                startMenuShortcut = Path.Combine(StartMenuProgramsDir(), resource.StartmenuFolder ?? "", resource.FriendlyName + ".lnk");
+                startMenuShortcut = shortcut(Path.Combine(StartMenuProgramsDir(), resource.StartmenuFolder ?? ""));
                 Shortcuts.Create(startMenuShortcut, job.LauncherProgram, shortcutArgs + " -startmenuShortcut", icon, resource.Description);
                 files.Add(startMenuShortcut);
             }
             if (resource.ShowOnDesktop)
             {
-                desktopShortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), resource.FriendlyName + ".lnk");
+                desktopShortcut = shortcut(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
                 Shortcuts.Create(desktopShortcut, job.LauncherProgram, shortcutArgs + " -desktopShortcut", icon, resource.Description);
                 files.Add(desktopShortcut);
             }

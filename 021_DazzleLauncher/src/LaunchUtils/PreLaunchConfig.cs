@@ -11,6 +11,9 @@ namespace PreLaunch
     {
         private const string PreLaunchKey = @"Software\Obrotro\Dazzle\PreLaunch";
 
+        // The pre-launch threads write the key at the same time, which Mono's registry cannot take.
+        private static readonly object KeyLock = new object();
+
         public static bool PreLaunchIsEnabled
         {
             get { return Config.PreLaunchIsEnabled; }
@@ -18,6 +21,7 @@ namespace PreLaunch
 
         public static void SetPreLaunchExecutedState(string name)
         {
+            lock (KeyLock)
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(PreLaunchKey))
             {
                 key.SetValue(name, "1");
@@ -26,7 +30,8 @@ namespace PreLaunch
 
         public static void ResetAllPreLaunchExecutedState()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(PreLaunchKey, false);
+            lock (KeyLock)
+                Registry.CurrentUser.DeleteSubKeyTree(PreLaunchKey, false);
         }
 
         /// <summary>
