@@ -231,10 +231,11 @@ namespace Tests.AppMonitor
             var subscribed = Controller.State.Resources.Where(r => r.ServerState.IsSubscribed()).ToList();
             int installed = subscribed.Count(r => r.LocalRegistryKey != null);
             var first = subscribed.Where(r => r.Provider == subscribed[0].Provider).ToList();
-            var othersFiles = subscribed.Except(first).SelectMany(r => InstallAPI.LoadAppFromRegKey(r.LocalRegistryKey)?.InstalledFiles ?? new string[0]).ToList();
+            var others = subscribed.Except(first).ToList();
+            var othersFiles = others.SelectMany(r => InstallAPI.LoadAppFromRegKey(r.LocalRegistryKey)?.InstalledFiles ?? new string[0]).ToList();
             first.ForEach(SubscriptionsController.UnsubscribeLocally);
             bool othersKept = othersFiles.All(File.Exists);
-            subscribed.Except(first).ToList().ForEach(SubscriptionsController.UnsubscribeLocally);
+            others.ForEach(SubscriptionsController.UnsubscribeLocally);
             Assert.Equal(subscribed.Count, installed);
             Assert.Equal(2, subscribed.Select(r => r.Provider).Distinct().Count());
             // Same-titled apps of the two stores each have their own shortcuts, which removing the other leaves.

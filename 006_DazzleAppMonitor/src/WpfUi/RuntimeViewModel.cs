@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using Dazzle.AppMonitor.Control;
@@ -22,6 +23,9 @@ namespace Dazzle.AppMonitor.WpfUi
 
         // The category last selected, unselected when another one is.
         private ResourceCategory _selected;
+
+        // 1 while a rebuild is queued on the picker's thread.
+        private int _refreshQueued;
 
         public RuntimeViewModel(IGlobalState mainState, Dispatcher dispatcher, WpfAppPicker window)
         {
@@ -185,11 +189,19 @@ namespace Dazzle.AppMonitor.WpfUi
         }
 
         /// <summary>
-        /// Rebuilds My Apps on the picker's thread, whichever thread asks.
+        /// Rebuilds My Apps on the picker's thread, whichever thread asks. One rebuild is queued at a time: the changes
+        /// that ask before it runs (a sync's, a drop's) are all shown by it.
         /// </summary>
         public void SafeRefreshMyAppsView()
         {
-            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(RefreshMyAppsView));
+            if (Interlocked.Exchange(ref _refreshQueued, 1) == 0)
+            {
+                _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                {
+                    _refreshQueued = 0;
+                    RefreshMyAppsView();
+                }));
+            }
         }
 
         public void ClearSearch()
