@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -214,7 +215,8 @@ namespace Tests.AppMonitor
             SubscriptionsController.UnsubscribeLocally(resource);
         }
 
-        // Issue 27 (J009-02): a refresh installs the subscribed resources of two stores that publish apps of the same titles.
+        // Issue 27 (J009-02): a refresh installs the subscribed resources of two stores that publish apps of the same titles,
+        // and an update reinstalls them.
         [Fact]
         public void Refresh_InstallsTheSubscribedResourcesOfEachStore()
         {
@@ -230,17 +232,29 @@ namespace Tests.AppMonitor
 
             var subscribed = Controller.State.Resources.Where(r => r.ServerState.IsSubscribed()).ToList();
             int installed = subscribed.Count(r => r.LocalRegistryKey != null);
-            var first = subscribed.Where(r => r.Provider == subscribed[0].Provider).ToList();
+            Func<IResource, IList<string>> files = r => InstallAPI.LoadAppFromRegKey(r.LocalRegistryKey)?.InstalledFiles ?? new string[0];
+            // The store installed second names its shortcuts with its name.
+            IProvider named = subscribed.First(r => files(r).Any(f => f.EndsWith(" (" + r.Provider.FriendlyName + ").lnk"))).Provider;
+            var first = subscribed.Where(r => r.Provider != named).ToList();
             var others = subscribed.Except(first).ToList();
-            var othersFiles = others.SelectMany(r => InstallAPI.LoadAppFromRegKey(r.LocalRegistryKey)?.InstalledFiles ?? new string[0]).ToList();
+            var othersFiles = others.SelectMany(files).ToList();
             first.ForEach(SubscriptionsController.UnsubscribeLocally);
             bool othersKept = othersFiles.All(File.Exists);
+            // An update reinstalls when no configuration manager is asked whether the app is installed.
+            Config.ConfigMgrSupportEnabled = false;
+            others.ForEach(Controller.MarkForUpdate);
+            WaitForJobs();
+            Config.ConfigMgrSupportEnabled = true;
+            var reinstalledFiles = others.SelectMany(files).ToList();
             others.ForEach(SubscriptionsController.UnsubscribeLocally);
             Assert.Equal(subscribed.Count, installed);
             Assert.Equal(2, subscribed.Select(r => r.Provider).Distinct().Count());
-            // Same-titled apps of the two stores each have their own shortcuts, which removing the other leaves.
+            // Same-titled apps of the two stores each have their own shortcuts, which removing the other leaves, and
+            // which a reinstall keeps and uninstall removes.
             Assert.NotEmpty(othersFiles);
             Assert.True(othersKept);
+            Assert.Equal(othersFiles, reinstalledFiles);
+            Assert.DoesNotContain(othersFiles, File.Exists);
         }
 
         // J006-36, J006-64: a resource whose subscription asks is subscribed with the user's answer, which the store
@@ -356,12 +370,12 @@ namespace Tests.AppMonitor
             IResource last = viewModel.MyResources.Last(r => r.LocalRegistryKey != null);
             typeof(RuntimeViewModel).GetMethod("MoveResourceInView", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(viewModel, new object[] { last, viewModel.MyResources[0], false });
             RunPickerThread();
-            string saved = (string)Registry.CurrentUser.OpenSubKey(last.LocalRegistryKey).GetValue("DisplayOrder");
+            var saved = viewModel.MyResources.Select(r => (string)Registry.CurrentUser.OpenSubKey(r.LocalRegistryKey).GetValue("DisplayOrder")).ToList();
             Controller.State.Resources.Where(r => r.LocalRegistryKey != null).ToList().ForEach(SubscriptionsController.UnsubscribeLocally);
 
             Assert.True(shown);
             Assert.Same(last, viewModel.MyResources[0]);
-            Assert.Equal(last.DisplayOrder.ToString(), saved);
+            Assert.Equal(viewModel.MyResources.Select(r => r.DisplayOrder.ToString()), saved);
             Assert.Equal(viewModel.MyResources.Select(r => r.DisplayOrder).OrderBy(o => o), viewModel.MyResources.Select(r => r.DisplayOrder));
         }
 
@@ -375,17 +389,44 @@ namespace Tests.AppMonitor
             Dispatcher.PushFrame(frame);
         }
 
-        // J006-22: the store-browse switch -d deletes the store configured with the URL, from the state and the registry.
+        // J006-22: the store-browse switch -d deletes the store configured with the URL, from the state and the registry;
+        // the next refresh uninstalls the deleted store's apps and keeps the other store's.
         [Fact]
-        public void StoreBrowseDelete_RemovesTheStore()
+        public void StoreBrowseDelete_RemovesTheStore_AndTheNextRefreshItsApps()
         {
+            var second = new StoreServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "store.xml"));
+            second.Start(0);
             Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+            Controller.AddNewProvider("Second Store", second.BaseUrl + "/discovery", null, true, "False", "", "", false, false);
+            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
+            Controller.QueueLocalSync(null);
+            WaitForJobs();
+            var installed = Controller.State.Resources.Where(r => r.LocalRegistryKey != null).ToList();
+            var deletedKeys = installed.Where(r => r.Provider.FriendlyName == "Second Store").Select(r => r.LocalRegistryKey).ToList();
+            var deletedFiles = deletedKeys.SelectMany(k => InstallAPI.LoadAppFromRegKey(k).InstalledFiles).ToList();
+            var keptKeys = installed.Select(r => r.LocalRegistryKey).Except(deletedKeys).ToList();
+            var keptFiles = keptKeys.SelectMany(k => InstallAPI.LoadAppFromRegKey(k).InstalledFiles).ToList();
             Controller.deleteProviderTaskCompletionSource = new TaskCompletionSource<bool>();
 
-            Assert.Null(Program.ProcessCommandLine(new[] { "-d", StoreUrl }));
+            Assert.Null(Program.ProcessCommandLine(new[] { "-d", second.BaseUrl + "/discovery" }));
 
             Assert.True(Controller.deleteProviderTaskCompletionSource.Task.Wait(30000));
-            Assert.Empty(ResourceUtils.GetProviders(Controller.State, true, true));
+            second.Stop();
+            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
+            using (var form = new MainForm(new CommandLine(CommandLineAction.None)))
+            {
+                form.DeleteOrUpdateLocalResources();
+            }
+            WaitForJobs();
+            bool deletedGone = deletedKeys.All(k => InstallAPI.LoadAppFromRegKey(k) == null) && !deletedFiles.Any(File.Exists);
+            bool othersKept = keptKeys.All(k => InstallAPI.LoadAppFromRegKey(k) != null) && keptFiles.All(File.Exists);
+            Controller.State.Resources.Where(r => r.LocalRegistryKey != null).ToList().ForEach(SubscriptionsController.UnsubscribeLocally);
+
+            Assert.Equal("Local Store", ResourceUtils.GetProviders(Controller.State, true, true).Single().FriendlyName);
+            Assert.NotEmpty(deletedFiles);
+            Assert.True(deletedGone);
+            Assert.NotEmpty(keptFiles);
+            Assert.True(othersKept);
         }
 
         // J006-42: the receiver's service record adds the store it names, with the record's id. (The

@@ -55,7 +55,7 @@ namespace Dazzle.AppMonitor.Control
         }
 
         /// <summary>
-        /// Unsubscribes with the store, then removes the local footprint.
+        /// Unsubscribes with the store, when the resource has one, then removes the local footprint.
         /// </summary>
         public static void Unsubscribe(IResource resource)
         {
@@ -64,7 +64,10 @@ namespace Dazzle.AppMonitor.Control
             {
                 try
                 {
-                    resource.Unsubscribe(true);
+                    if (resource.Provider != null)
+                    {
+                        resource.Unsubscribe(true);
+                    }
                     UnsubscribeLocally(resource);
                 }
                 catch (Exception e)
@@ -79,12 +82,13 @@ namespace Dazzle.AppMonitor.Control
         }
 
         /// <summary>
-        /// Installs a resource the store already has subscribed, without asking the store.
+        /// Installs a resource the store already has subscribed, without asking the store, and marks it subscribed here.
         /// </summary>
         public static void SubscribeLocallyInBackground(IResource resource)
         {
             _jobList.AddToLowPriorityQueueOrReorder("Subscribe locally " + resource.RID, () =>
             {
+                resource.SetFlag(SubscriptionState.Subscribed);
                 resource.MarkRequestedSubscriptionWithPlugin();
                 resource.Install(true, false);
             });

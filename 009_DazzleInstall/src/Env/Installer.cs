@@ -98,21 +98,28 @@ namespace Dazzle.Install.Env
                 System.IO.File.Copy(resource.ImageFile32, icon, true);
             }
 
-            // Shortcuts go in the user's Start menu (Programs, under the resource's folder) and on the desktop. A name
-            // another entry's shortcut already has gets the store's name too, so each entry's files are its own.
+            // Shortcuts go in the user's Start menu (Programs, under the resource's folder) and on the desktop. A
+            // reinstall keeps the names its own entry records; a name another entry's shortcut already has gets the
+            // store's name too, so each entry's files are its own.
             string startMenuShortcut = null, desktopShortcut = null;
-            string[] taken = InstalledApps.Where(a => !a.RegistryKey.Equals(regkey, StringComparison.OrdinalIgnoreCase)).SelectMany(a => a.InstalledFiles).ToArray();
-            Func<string, string> shortcut = dir => Path.Combine(dir, resource.FriendlyName
-                + (taken.Contains(Path.Combine(dir, resource.FriendlyName + ".lnk")) ? " (" + resource.Provider?.FriendlyName + ")" : "") + ".lnk");
+            IList<string> own = new string[0];
+            var taken = new List<string>();
+            foreach (InstalledAppData app in InstalledApps)
+            {
+                if (app.RegistryKey.Equals(regkey, StringComparison.OrdinalIgnoreCase))
+                    own = app.InstalledFiles;
+                else
+                    taken.AddRange(app.InstalledFiles);
+            }
             if (resource.ShowOnStartmenu)
             {
-                startMenuShortcut = shortcut(Path.Combine(StartMenuProgramsDir(), resource.StartmenuFolder ?? ""));
+                startMenuShortcut = ShortcutPath(Path.Combine(StartMenuProgramsDir(), resource.StartmenuFolder ?? ""), resource, own, taken);
                 Shortcuts.Create(startMenuShortcut, job.LauncherProgram, shortcutArgs + " -startmenuShortcut", icon, resource.Description);
                 files.Add(startMenuShortcut);
             }
             if (resource.ShowOnDesktop)
             {
-                desktopShortcut = shortcut(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
+                desktopShortcut = ShortcutPath(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), resource, own, taken);
                 Shortcuts.Create(desktopShortcut, job.LauncherProgram, shortcutArgs + " -desktopShortcut", icon, resource.Description);
                 files.Add(desktopShortcut);
             }
@@ -184,6 +191,19 @@ namespace Dazzle.Install.Env
         public void RemoveFileTypeAssociationByPrefix(string fta, string prefix)
         {
             Uninstaller.RemoveFileTypeAssociation(fta, new DazzleFileTypeAssociation(fta).ProgIdsStartingWith(prefix));
+        }
+
+        /// <summary>
+        /// The shortcut in dir: the name with the store's name when the entry's own files record that, or when
+        /// they don't record the plain name and another entry's files do; else the plain name.
+        /// </summary>
+        private static string ShortcutPath(string dir, IResource resource, IList<string> own, List<string> taken)
+        {
+            string plain = Path.Combine(dir, resource.FriendlyName + ".lnk");
+            string withStore = Path.Combine(dir, resource.FriendlyName + " (" + resource.Provider?.FriendlyName + ").lnk");
+            if (own.Contains(withStore) || (!own.Contains(plain) && taken.Contains(plain)))
+                return withStore;
+            return plain;
         }
 
         /// <summary>

@@ -22,16 +22,20 @@ namespace PreLaunch
         public static void SetPreLaunchExecutedState(string name)
         {
             lock (KeyLock)
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(PreLaunchKey))
             {
-                key.SetValue(name, "1");
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(PreLaunchKey))
+                {
+                    key.SetValue(name, "1");
+                }
             }
         }
 
         public static void ResetAllPreLaunchExecutedState()
         {
             lock (KeyLock)
+            {
                 Registry.CurrentUser.DeleteSubKeyTree(PreLaunchKey, false);
+            }
         }
 
         /// <summary>

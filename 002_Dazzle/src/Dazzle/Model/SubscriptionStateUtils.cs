@@ -40,7 +40,7 @@ namespace Dazzle.Model
 
         public static bool IsRemovedFromProvider(this SubscriptionState s)
         {
-            return s.HasAnyFlag(SubscriptionState.ForceRefresh);
+            return s.HasAnyFlag(SubscriptionState.ForceRefresh | SubscriptionState.UnsubscribedButInProvider);
         }
 
         public static bool IsLogicallySubscribedAndRemovedFromProvider(this SubscriptionState s)
