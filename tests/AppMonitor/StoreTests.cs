@@ -215,19 +215,28 @@ namespace Tests.AppMonitor
             SubscriptionsController.UnsubscribeLocally(resource);
         }
 
-        // Issue 27 (J009-02): a refresh installs the subscribed resources of two stores that publish apps of the same titles,
-        // and an update reinstalls them.
-        [Fact]
-        public void Refresh_InstallsTheSubscribedResourcesOfEachStore()
+        /// <summary>
+        /// Adds the local store and a second store, on a second store server stand-in, and installs what they have
+        /// subscribed, as a refresh does.
+        /// </summary>
+        StoreServer.Server AddTwoStoresAndInstall()
         {
             var second = new StoreServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "store.xml"));
             second.Start(0);
             Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
             Controller.AddNewProvider("Second Store", second.BaseUrl + "/discovery", null, true, "False", "", "", false, false);
-
             Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
             Controller.QueueLocalSync(null);
             WaitForJobs();
+            return second;
+        }
+
+        // Issue 27 (J009-02): a refresh installs the subscribed resources of two stores that publish apps of the same titles,
+        // and an update reinstalls them.
+        [Fact]
+        public void Refresh_InstallsTheSubscribedResourcesOfEachStore()
+        {
+            StoreServer.Server second = AddTwoStoresAndInstall();
             second.Stop();
 
             var subscribed = Controller.State.Resources.Where(r => r.ServerState.IsSubscribed()).ToList();
@@ -394,13 +403,7 @@ namespace Tests.AppMonitor
         [Fact]
         public void StoreBrowseDelete_RemovesTheStore_AndTheNextRefreshItsApps()
         {
-            var second = new StoreServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "store.xml"));
-            second.Start(0);
-            Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
-            Controller.AddNewProvider("Second Store", second.BaseUrl + "/discovery", null, true, "False", "", "", false, false);
-            Controller.RefreshInCurrentThread(RefreshMode.OneNetworkLoad, false, null, null, UserIntent.Manual);
-            Controller.QueueLocalSync(null);
-            WaitForJobs();
+            StoreServer.Server second = AddTwoStoresAndInstall();
             var installed = Controller.State.Resources.Where(r => r.LocalRegistryKey != null).ToList();
             var deletedKeys = installed.Where(r => r.Provider.FriendlyName == "Second Store").Select(r => r.LocalRegistryKey).ToList();
             var deletedFiles = deletedKeys.SelectMany(k => InstallAPI.LoadAppFromRegKey(k).InstalledFiles).ToList();
