@@ -253,17 +253,25 @@ namespace Tests.AppMonitor
             Config.ConfigMgrSupportEnabled = false;
             others.ForEach(Controller.MarkForUpdate);
             WaitForJobs();
-            Config.ConfigMgrSupportEnabled = true;
             var reinstalledFiles = others.SelectMany(files).ToList();
+            // A reinstall after the store's name changed makes new shortcuts and removes the old.
+            named.FriendlyName = "Other";
+            others.ForEach(Controller.MarkForUpdate);
+            WaitForJobs();
+            Config.ConfigMgrSupportEnabled = true;
+            var renamedFiles = others.SelectMany(files).ToList();
+            bool oldLeft = othersFiles.Except(renamedFiles).Any(File.Exists);
             others.ForEach(SubscriptionsController.UnsubscribeLocally);
             Assert.Equal(subscribed.Count, installed);
             Assert.Equal(2, subscribed.Select(r => r.Provider).Distinct().Count());
             // Same-titled apps of the two stores each have their own shortcuts, which removing the other leaves, and
-            // which a reinstall keeps and uninstall removes.
+            // which a reinstall keeps, or replaces when the names change, and uninstall removes.
             Assert.NotEmpty(othersFiles);
             Assert.True(othersKept);
             Assert.Equal(othersFiles, reinstalledFiles);
-            Assert.DoesNotContain(othersFiles, File.Exists);
+            Assert.NotEqual(othersFiles, renamedFiles);
+            Assert.False(oldLeft);
+            Assert.DoesNotContain(othersFiles.Concat(renamedFiles), File.Exists);
         }
 
         // J006-36, J006-64: a resource whose subscription asks is subscribed with the user's answer, which the store
@@ -371,6 +379,8 @@ namespace Tests.AppMonitor
             var viewModel = new RuntimeViewModel(Controller.State, Dispatcher.CurrentDispatcher, null);
             IResource offered = Controller.State.Resources.First(r => r.FriendlyName == "Spreadsheet");
             RunPickerThread();
+            var synced = Controller.State.Resources.Where(r => r.LocalRegistryKey != null).ToList();
+            bool syncedShown = synced.All(viewModel.MyResources.Contains);
 
             Controller.Subscribe(offered);
             WaitForJobs();
@@ -382,6 +392,8 @@ namespace Tests.AppMonitor
             var saved = viewModel.MyResources.Select(r => (string)Registry.CurrentUser.OpenSubKey(r.LocalRegistryKey).GetValue("DisplayOrder")).ToList();
             Controller.State.Resources.Where(r => r.LocalRegistryKey != null).ToList().ForEach(SubscriptionsController.UnsubscribeLocally);
 
+            Assert.NotEmpty(synced);
+            Assert.True(syncedShown);
             Assert.True(shown);
             Assert.Same(last, viewModel.MyResources[0]);
             Assert.Equal(viewModel.MyResources.Select(r => r.DisplayOrder.ToString()), saved);

@@ -99,8 +99,8 @@ namespace Dazzle.Install.Env
             }
 
             // Shortcuts go in the user's Start menu (Programs, under the resource's folder) and on the desktop. A
-            // reinstall keeps the names its own entry records; a name another entry's shortcut already has gets the
-            // store's name too, so each entry's files are its own.
+            // reinstall keeps the names its own entry records and removes its recorded files it no longer makes; a name
+            // another entry's shortcut already has gets the store's name too, so each entry's files are its own.
             string startMenuShortcut = null, desktopShortcut = null;
             IList<string> own = new string[0];
             var taken = new List<string>();
@@ -123,6 +123,7 @@ namespace Dazzle.Install.Env
                 Shortcuts.Create(desktopShortcut, job.LauncherProgram, shortcutArgs + " -desktopShortcut", icon, resource.Description);
                 files.Add(desktopShortcut);
             }
+            Uninstaller.RemoveFiles(own.Except(files).ToList(), false);
 
             var fileTypes = new List<string>();
             var progIds = new List<string>();
