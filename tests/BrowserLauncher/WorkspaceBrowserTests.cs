@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -107,7 +108,7 @@ namespace Tests.BrowserLauncher
             var provider = Store();
             var resource = new Mock<IResource>();
             resource.Setup(r => r.FriendlyName).Returns("Mail");
-            var received = new List<Dictionary<string, List<Cookie>>>();
+            var received = new BlockingCollection<Dictionary<string, List<Cookie>>>();
             var transporter = new Mock<IIDPCookieTransporter>();
             transporter.Setup(t => t.SetWebViewCookies(It.IsAny<Dictionary<string, List<Cookie>>>())).Callback<Dictionary<string, List<Cookie>>>(received.Add);
             CtxBrowserHelper.SetCookieTransporter(transporter.Object);
@@ -132,8 +133,9 @@ namespace Tests.BrowserLauncher
             Assert.Equal("tx-1", (string)launch["transactionId"]);
             Assert.Equal(1, (int)messages.Single(m => (int)m["messageId"] == 19)["reachabilityMode"]);
             Assert.False((bool)messages.Single(m => (int)m["messageId"] == 17)["AppPRunning"]);
-            SpinWait.SpinUntil(() => received.Count == 1, 5000);
-            Cookie cookie = received.Single()["https://idp.example"].Single();
+            // The cookies come on the pipe's reader thread.
+            Assert.True(received.TryTake(out Dictionary<string, List<Cookie>> cookies, 5000));
+            Cookie cookie = cookies["https://idp.example"].Single();
             Assert.Equal(("sid", "v1", "idp.example", true, true, false), (cookie.Name, cookie.Value, cookie.Domain, cookie.IsSecure, cookie.IsHttpOnly, cookie.IsSession));
             Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20), cookie.Expires);
             Assert.True(CtxBrowserHelper.IsBrowserRunning());
