@@ -123,7 +123,7 @@ namespace Dazzle.Install.Env
                 Shortcuts.Create(desktopShortcut, job.LauncherProgram, shortcutArgs + " -desktopShortcut", icon, resource.Description);
                 files.Add(desktopShortcut);
             }
-            Uninstaller.RemoveFiles(own.Except(files).ToList(), false);
+            Uninstaller.RemoveFiles(own.Except(files, StringComparer.OrdinalIgnoreCase).ToList(), false);
 
             var fileTypes = new List<string>();
             var progIds = new List<string>();
@@ -202,7 +202,8 @@ namespace Dazzle.Install.Env
         {
             string plain = Path.Combine(dir, resource.FriendlyName + ".lnk");
             string withStore = Path.Combine(dir, resource.FriendlyName + " (" + resource.Provider?.FriendlyName + ").lnk");
-            if (own.Contains(withStore) || (!own.Contains(plain) && taken.Contains(plain)))
+            var names = StringComparer.OrdinalIgnoreCase;
+            if (own.Contains(withStore, names) || (!own.Contains(plain, names) && taken.Contains(plain, names)))
                 return withStore;
             return plain;
         }
