@@ -801,7 +801,7 @@ namespace Dazzle.ResourceProvider
                                     // merging, so they never reach the merged list. ToList() takes
                                     // a copy first, because removing items from a list while
                                     // iterating a live Where over it would throw.
-                                    foreach (var kvp in network.Where(r => SubscriptionStateUtils.IsDisabled(r.State)).ToList())
+                                    foreach (var kvp in (network ?? new List<IResource>()).Where(r => SubscriptionStateUtils.IsDisabled(r.State)).ToList())
                                     {
                                         network.Remove(kvp);
                                         TraceModule.Trace("Remove disabled app - {0} , from Resources list", kvp.FriendlyName);
