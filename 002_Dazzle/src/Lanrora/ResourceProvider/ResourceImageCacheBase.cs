@@ -237,10 +237,10 @@ namespace Dazzle.ResourceProvider
                     {
                         using (Tracer.Icon.Block("Get icon32 and scale to Icon16"))
                         {
-                            // This path asks for Icon48 while scaling from _icon32file, so the 16
-                            // size only succeeds when the 32 file is already present.
+                            // This path asks for Icon32 before scaling from _icon32file, so the 16
+                            // size can be made even when the 32 file was not yet held.
                             if (!IsSet(_detailsGot, Details.Icon32))
-                                GetDetails_ForceCacheCheck(Details.Icon48, false);
+                                GetDetails_ForceCacheCheck(Details.Icon32, false);
                             if (_icon32file != null)
                             {
                                 using (System.Drawing.Bitmap bitmap = new Bitmap(_icon32file))
