@@ -298,6 +298,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             catch (Exception ex)
             {
                 Tracer.Launch.Error(ex, "exception caught in ReadMessageAsync");
+                OnBrowserClosed();
             }
         }
 
