@@ -17,14 +17,18 @@ namespace IWshRuntimeLibrary
         [DispId(0)]
         string FullName { [DispId(0)] [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; }
 
+        void _VtblGap1_9();
+
+        [DispId(1005)]
+        string TargetPath { [DispId(1005)] [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; [DispId(1005)] [MethodImpl(MethodImplOptions.InternalCall)] [param: In] [param: MarshalAs(UnmanagedType.BStr)] set; }
+
+        void _VtblGap2_5();
+
         /// <summary>
         /// Changes to TargetPath persist only after Save is called.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(2001)]
         void Save();
-
-        [DispId(1005)]
-        string TargetPath { [DispId(1005)] [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; [DispId(1005)] [MethodImpl(MethodImplOptions.InternalCall)] [param: In] [param: MarshalAs(UnmanagedType.BStr)] set; }
     }
 }
