@@ -204,7 +204,8 @@ namespace PrefPanel
             // if done on the main thread (i.e. from here), as we are waiting on the p/invoke call.
             ThreadPool.QueueUserWorkItem((Object e) =>
             {
-              NativeUpdaterHelper.SetUpdaterCheckStatus((uint)UpdateValidationStatus((UPDATER_CHECK_STATUS)updaterCheckInfo.updaterCheckStatus, (uint)updaterCheckInfo.dwResult));
+              int validationStatus = (int)this.Invoke((Func<int>)(() => UpdateValidationStatus((UPDATER_CHECK_STATUS)updaterCheckInfo.updaterCheckStatus, (uint)updaterCheckInfo.dwResult)));
+              NativeUpdaterHelper.SetUpdaterCheckStatus((uint)validationStatus);
               NativeUpdaterHelper.SetEvent(updaterCheckInfo.hEvent);
             });
           }
