@@ -43,6 +43,7 @@ namespace PrefPanel
                 warningLabel.ForeColor = SystemColors.WindowText;
                 radioButtonYes.ForeColor = SystemColors.WindowText;
                 radioButtonNo.ForeColor = SystemColors.WindowText;
+                radioButtonOSResolution.ForeColor = SystemColors.WindowText;
                 panel1.BackColor = SystemColors.Window;
             }
         }
