@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Moq;
@@ -92,6 +93,8 @@ namespace Tests.PrefPanel
                 new MainPresenter(view);
                 view.Show();
                 Assert.EndsWith("2026-01-02T03:04:05", view.updateString);
+                Assert.True(Task.Run(() => view.updateString = new string('x', 400)).Wait(TimeSpan.FromSeconds(30)));
+                Assert.EndsWith("x...", view.updateString);
                 view.updateInfo = new List<LogError> { new LogError { Text = "a", Message = "b" }, new LogError { Text = "c", Message = "d" } };
                 Control pane = view.Controls.Find("mastererrorpane", true).Single();
                 Assert.Equal(3, pane.Controls.Count);

@@ -616,19 +616,22 @@ namespace PrefPanel
 
                     int dim2 = (int)Math.Ceiling(graph.MeasureString(value, c_GenericTextFont).Width);
 
-                    // Each pass cuts the text back to its last space, trims it and appends "...",
-                    // then measures again. It repeats until the text fits in maxLength. The
-                    // ellipsis a pass appends is removed by the next pass along with the word
+                    // Each pass cuts the text back to its last space (or, with no space, drops the
+                    // last four characters), trims it and appends "...", then measures again. It
+                    // repeats until the text fits in maxLength or only the ellipsis is left. The
+                    // ellipsis a pass appends is removed by the next pass along with the text
                     // before it.
-                    while (dim2 > maxLength)
+                    while (dim2 > maxLength && value.Length > 3)
                     {
                         int loc = value.LastIndexOf(" ", value.Length);
-                        value = string.Format("{0}...", value.Substring(0, (loc > 0 ? loc : value.Length)).Trim());
+                        value = string.Format("{0}...", value.Substring(0, (loc > 0 ? loc : value.Length - 4)).Trim());
                         dim2 = (int)Math.Ceiling(graph.MeasureString(value, c_GenericTextFont).Width);
                     }
 
                     graph.Dispose();
                 }
+                else if (InvokeRequired)
+                    BeginInvoke(new MethodInvoker(delegate() { removeUpdateCheck(true); }));
                 else
                     removeUpdateCheck(true);
 
