@@ -270,10 +270,9 @@ namespace Dazzle.AppMonitor.CLSync
             try
             {
                 var storeKey = GetStoreKey(userId, storeId);
-                // The disk file is read only while the whole cache is empty. Once any store is
-                // cached, metadata for other stores is never loaded from disk, and a key that is
-                // missing in the cache returns null.
-                if (storesMetadata_.Count == 0)
+                // The disk file is read only while this store is not cached. Once the store is
+                // cached, a key that is missing in the cache returns null.
+                if (!storesMetadata_.ContainsKey(storeKey))
                 {
                     if (!IsRelativeStoragePath(userId, storeId))
                     {
@@ -327,18 +326,9 @@ namespace Dazzle.AppMonitor.CLSync
             if (map != null && map.ContainsKey(key))
             {
                 // The map object is shared with the cache, so removing the key already updates the
-                // cache. An empty map removes the whole store entry, so DumpMetadata then has
-                // nothing to write.
+                // cache. An empty map stays cached, so DumpMetadata then writes it out.
                 map.Remove(key);
-
-                if (map.Count == 0)
-                {
-                    result = storesMetadata_.Remove(storeKey);
-                }
-                else
-                {
-                    storesMetadata_[storeKey] = map;
-                }
+                storesMetadata_[storeKey] = map;
             }
             else
             {
@@ -362,6 +352,8 @@ namespace Dazzle.AppMonitor.CLSync
             Tracer.ConnectionLeasing.Trace("CLStorageHelperShim::SaveMetadata userId:" + userId + ", storeId:" + storeId + ", key:" + key);
 
             var storeKey = GetStoreKey(userId, storeId);
+            // Loads this store from disk into the cache if it is not cached yet.
+            GetMetadata(userId, storeId, key);
             var map = new Dictionary<string, GetMetadataReplyV1>();
             if (storesMetadata_.ContainsKey(storeKey))
             {
@@ -383,9 +375,9 @@ namespace Dazzle.AppMonitor.CLSync
                 var storeKey = GetStoreKey(userId, storeId);
                 Dictionary<string, GetMetadataReplyV1> map = storesMetadata_.ContainsKey(storeKey) ? storesMetadata_[storeKey] : null;
 
-                // An empty or missing map is never written, so a store whose last key was deleted
-                // keeps its old file on disk.
-                if (map != null && map.Count > 0)
+                // A missing map is never written. An empty map is written, so a store whose last
+                // key was deleted keeps no entries on disk.
+                if (map != null)
                 {
                     Tracer.ConnectionLeasing.Trace("CLStorageHelperShim::DumpMetadata userId:" + userId + ", storeId:" + storeId);
                     if (!IsRelativeStoragePath(userId, storeId))
