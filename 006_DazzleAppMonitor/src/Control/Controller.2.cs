@@ -134,7 +134,7 @@ namespace Dazzle.AppMonitor.Control
       // AuthManager state.
       if (Config.AuthmanLiteSupported & isCloudAccount)
       {
-       AMLClearState(p.ConfigURL);
+       AMLClearState(configURL);
        // The login page is closed only when it is showing the store being deleted, so sign-in to
        // other stores is not interrupted.
        if (configURL == AuthmanLiteController.GetInstance().referenceUri)
