@@ -263,10 +263,10 @@ namespace Dazzle.AppMonitor.Control
             
             if (IsProviderMarkedforDeletion(p))
             {
-              // This returns from the whole refresh, not just this provider, so providers after
-              // this one are skipped and the closing steps (account migration, default FTA
-              // entries, demo workflow, no-store prompt) do not run.
-              return;
+              // Only this provider is skipped; providers after this one are still refreshed and
+              // the closing steps (account migration, default FTA entries, demo workflow,
+              // no-store prompt) still run.
+              continue;
             }
 
             if (p.ChangeInAuthDomainObserved)
