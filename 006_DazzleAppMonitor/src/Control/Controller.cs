@@ -236,7 +236,7 @@ namespace Dazzle.AppMonitor.Control {
                                     Tracer.Launch.Trace("Final path: {0}", filePath[0]);
                                     // A leading "%" means an unexpanded environment variable, so
                                     // both candidates come from ResolvePathForVprefer.
-                                    if (filePath != null && filePath[0].Length > 0 && filePath[0].StartsWith("%"))
+                                    if (filePath[0] != null && filePath[0].Length > 0 && filePath[0].StartsWith("%"))
                                     {
                                         Tracer.Launch.Trace("UnResolved path {0}", resource.Path);
                                         filePath = ResolvePathForVprefer(resource.Path);
