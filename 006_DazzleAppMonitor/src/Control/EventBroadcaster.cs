@@ -106,6 +106,10 @@ namespace Dazzle.AppMonitor.Control
                                 Int32 size = 1024;
                                 StringBuilder name = new StringBuilder(size);
                                 NativeMethods.QueryFullProcessImageName(process_handle, 0, name, ref size);
+                                if (process_handle != IntPtr.Zero)
+                                {
+                                    NativeMethods.CloseHandle(process_handle);
+                                }
                                 string proc_name = name.ToString(0, size);
                                 // The client's executable path must carry a valid signature from
                                 // either of the two accepted publishers before any token data is
