@@ -115,11 +115,9 @@ namespace Dazzle.AppMonitor.Control
                         foreach (Provider provider in providerList)
                         {
                             // Only lease properties already cached on each provider are consulted
-                            // here, with the last argument set to true. Unlike the
-                            // TriggerLeaseWorkflow path, the result is not null-checked, so a
-                            // missing response throws and the catch below skips the whole
-                            // deletion.
-                            if (provider.GetLeasePropertiesResponse(false, defaultLeasePropertiesFrequencyInHours, true).properties.deleteResourceLeasesOnLogOff)
+                            // here, with the last argument set to true. A store with no cached
+                            // response is skipped.
+                            if (provider.GetLeasePropertiesResponse(false, defaultLeasePropertiesFrequencyInHours, true)?.properties?.deleteResourceLeasesOnLogOff == true)
                             {
                                 toDelete.Add(provider);
                             }
