@@ -505,7 +505,7 @@ namespace Dazzle.AppMonitor.Helper
                 }
                 try
                 {
-                    IO.Directory.Delete(dir);
+                    IO.Directory.Delete(dir, true);
                     return true;
                 }
                 catch (Exception ex)
