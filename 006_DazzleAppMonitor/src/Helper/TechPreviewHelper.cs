@@ -45,9 +45,8 @@ namespace Dazzle.AppMonitor.Helper
                 if (IsTechPreviewSite)
                 {
                   Tracer.Misc.Trace("Delete key {0}", s);
-                  // DeleteSubKey fails if the site key has subkeys; the outer catch then stops the
-                  // rest of the cleanup.
-                  rooSites.DeleteSubKey(s);
+                  // DeleteSubKeyTree removes the site key together with any subkeys it has.
+                  rooSites.DeleteSubKeyTree(s);
                 }
               }
             }
