@@ -255,7 +255,7 @@ namespace Dazzle.AppMonitor.WpfUi
 
                 // A child that overflows moves to the next row, which starts at the left indent,
                 // and is tried again.
-                if (childDesiredSize.Width + panelWidth > finalSize.Width)
+                if (childDesiredSize.Width + panelWidth > finalSize.Width && panelWidth != bounds.Left)
                 {
                     panelHeight += height;
                     height = 0.0;
@@ -480,10 +480,10 @@ namespace Dazzle.AppMonitor.WpfUi
             var hcount = (int)Math.Floor(Math.Min(fulltWidth / childWidth, childCount));
             // Optionally drops columns to even out the last row without adding a row; example: 7
             // children in 5 columns become 4, giving rows of 4 and 3.
-            if (Config.SquareOfRowsOfIcons)
+            if (Config.SquareOfRowsOfIcons && hcount > 0)
             {
-                // hcount of 0 (width under one cell or no children) makes these divisions fail or
-                // return nonsense.
+                // hcount of 0 (width under one cell or no children) is skipped, as it would make
+                // these divisions fail or return nonsense.
                 int vcount = (int)Math.Ceiling((double)childCount / (double)hcount);
                 int remainder = childCount % hcount;
 
