@@ -39,9 +39,9 @@ namespace Dazzle.AppMonitor.WpfUi
     DependencyProperty.Register("CategorySubCatTemplateProperty", typeof(ControlTemplate), typeof(IconViewActionCellConverter), new UIPropertyMetadata());
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
     {
-      // Expects the category first and the view model second; a non-category value throws.
-      var cat = (StoreTreeCategory)values[0];
-      var rvm = (RuntimeViewModel)values[1];
+      // Expects the category first and the view model second; a non-category value gives the top template.
+      var cat = values[0] as StoreTreeCategory;
+      var rvm = values[1] as RuntimeViewModel;
 
       if (cat != null)
       {
