@@ -359,9 +359,9 @@ namespace Dazzle.AppMonitor.WpfUi
                     || resizedColumn.ActualWidth <= MinWidth(resizedColumn)) // width <= min
                 {
                     Tracer.UI.Trace(TraceKind.Data, "Resize col {0} (effectively fixed size)", index);
-                    // In these cases the resized column itself is stretched to fill the free
-                    // space, or held at its minimum.
-                    SetColumnWidths(lv, resizedColumn, null);
+                    // In these cases the stretchable columns are rescaled in proportion to
+                    // fill the free space.
+                    ResizeColumnsInProportion(lv);
                 }
                 else
                 {
