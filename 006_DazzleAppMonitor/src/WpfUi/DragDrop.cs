@@ -278,10 +278,10 @@ namespace Dazzle.AppMonitor.WpfUi
                             // Cancel target is the centre of that child in window coordinates. For
                             // example, a press at (100,50) that lands 10,5 into a 32x32 child
                             // gives (106,61).
-                            dragCancelPoint = new Point(dragStartPoint.X - pointOnIcon.X + cfe.Width / 2, dragStartPoint.Y - pointOnIcon.Y + cfe.Height / 2);
+                            dragCancelPoint = new Point(dragStartPoint.X - pointOnIcon.X + cfe.ActualWidth / 2, dragStartPoint.Y - pointOnIcon.Y + cfe.ActualHeight / 2);
                             // The icon is held by its centre, so the floating copy is centred
                             // under the pointer.
-                            cursorOffsetOnIcon = new Point(cfe.Width / 2, cfe.Height / 2);
+                            cursorOffsetOnIcon = new Point(cfe.ActualWidth / 2, cfe.ActualHeight / 2);
                             return;
                         }
                     }
