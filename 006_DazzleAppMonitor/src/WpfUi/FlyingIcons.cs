@@ -188,7 +188,7 @@ namespace Dazzle.AppMonitor.WpfUi
                 
                 // Children[0] and Children[1] must be DoubleAnimations for the horizontal and
                 // vertical moves, in that order, or the casts below throw.
-                var currentPosition = endElement.TransformToDescendant(endElement).Transform(targetOffset);
+                var currentPosition = args.AdornerLayerRoot.TransformToDescendant(endElement).Transform(targetOffset);
                 if (currentPosition == treeViewItemPosition) return;
 
                 // Paused before editing To values; the storyboard is then restarted from the
