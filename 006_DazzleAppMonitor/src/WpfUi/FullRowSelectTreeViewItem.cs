@@ -165,7 +165,7 @@ namespace Dazzle.AppMonitor.WpfUi
             {
                 bool closed = false;
                 // Items on the selected path stay expanded but their children are still walked.
-                if (exceptions.Contains(this) == false)
+                if (exceptions.Contains(this) == false && CanCollapse)
                 {
                     IsExpanded = false;
                     IsSelected = false;
