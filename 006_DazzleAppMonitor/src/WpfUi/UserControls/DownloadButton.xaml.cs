@@ -157,9 +157,9 @@ namespace Dazzle.AppMonitor.WpfUi.UserControls
             timeSatck.Push((int)DateTime.Now.Subtract(lastProgressChange).TotalMilliseconds);
             byteSatck.Push(bytesDifference);
             // The estimate is average ms per event times remaining bytes over average bytes per
-            // event, then divided by 100. For example, 200 ms per 10,000 bytes with 50,000 left
-            // gives 1000 / 100 = 10.
-            int estimatedRemainingTime = (int)Math.Ceiling((timeSatck.Average() * (e.TotalBytesToReceive - e.BytesReceived) / byteSatck.Average()) / 100.0);
+            // event, then divided by 1000 to give seconds. For example, 200 ms per 10,000 bytes with
+            // 50,000 left gives 1000 / 1000 = 1.
+            int estimatedRemainingTime = (int)Math.Ceiling((timeSatck.Average() * (e.TotalBytesToReceive - e.BytesReceived) / byteSatck.Average()) / 1000.0);
 
             // The thresholds 60 and 3600 pick how the estimate is written: as is, divided by 60,
             // or divided by 3600.
