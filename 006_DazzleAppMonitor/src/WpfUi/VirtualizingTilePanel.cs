@@ -151,9 +151,10 @@ namespace Dazzle.AppMonitor.WpfUi
 					else
 						yOffset = 0;
 
-					// Centres using ActualWidth rather than the available width. For example, a
-					// width of 1000 with rows up to 900 wide gives a margin of 50.
-					var leftMargin = (ActualWidth - maxWidth) / 2;
+					// Centres using the available width, or ActualWidth when that is unbounded. For
+					// example, a width of 1000 with rows up to 900 wide gives a margin of 50.
+					var panelWidth = double.IsPositiveInfinity(availableSize.Width) ? ActualWidth : availableSize.Width;
+					var leftMargin = (panelWidth - maxWidth) / 2;
 					if (leftMargin != lastLeftMargin || yOffset != 0)
 					{
 						//shift items
@@ -165,7 +166,7 @@ namespace Dazzle.AppMonitor.WpfUi
 						lastLeftMargin = leftMargin;
 					}
 
-					Size newe = new Size(Math.Min(availableSize.Width, ActualWidth), yLineStart + yOffset + yLineHeight);
+					Size newe = new Size(panelWidth, yLineStart + yOffset + yLineHeight);
 					if (newe != _extent)
 					{
 						_extent = newe;
@@ -574,6 +575,8 @@ namespace Dazzle.AppMonitor.WpfUi
 					return;
 
 				int idx = items.IndexOf(item);
+				if (idx < 0)
+					return;
 
 				var debugObj = items[idx];
 
