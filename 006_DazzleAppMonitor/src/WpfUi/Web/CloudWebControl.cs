@@ -428,7 +428,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
             {
                 // PageUri can still hold the value from a previous load when GetStoreURL throws
                 // here.
-                Tracer.Cloud.Error("LoadWebUI {0} {1}", e.ToString(), PageUri.AbsoluteUri);
+                Tracer.Cloud.Error("LoadWebUI {0} {1}", e.ToString(), PageUri?.AbsoluteUri);
                 Controller.SafeWpfDispatcherInvoke(() =>
                 {
                     web.CurrentView = View.Error;
