@@ -562,8 +562,8 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                             if (Regex.IsMatch(str, wildCardmatch))
                             {
                                 // Wildcard URL domain match
-                                string pattern = Regex.Escape(str.ToLower()).Replace(wildCardmatch, rgxMatch);
-                                if (Regex.Match(strDownloadURL, pattern).Success)
+                                string pattern = "^" + Regex.Escape(str.ToLower()).Replace(wildCardmatch, rgxMatch) + "/?$";
+                                if (Regex.IsMatch(a.ToLower(), pattern) || Regex.IsMatch(schamaType + "://" + a.ToLower(), pattern))
                                 {
                                     retval = true;
                                     break;
@@ -935,10 +935,13 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         {
             if (!EventBus.IsActionsLoadingReady)
             {
-                EventBus.ActionReadyEvent += (s, e) =>
+                EventHandler handler = null;
+                handler = (s, e) =>
                 {
+                    EventBus.ActionReadyEvent -= handler;
                     webUIBridge?.DispatchEventToWebUI("openRecentAction", args);
                 };
+                EventBus.ActionReadyEvent += handler;
             }
             else
             {
@@ -950,10 +953,13 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         {
             if (!webWindowReady)
             {
-                PageReadyEvent += (s, e) =>
+                EventHandler handler = null;
+                handler = (s, e) =>
                 {
+                    PageReadyEvent -= handler;
                     webUIBridge?.DispatchEventToWebUI("openRecentFile", args);
                 };
+                PageReadyEvent += handler;
             }
             else
             {
@@ -965,10 +971,13 @@ namespace Dazzle.AppMonitor.WpfUi.Web
         {
             if (!webWindowReady)
             {
-                PageReadyEvent += (s, e) =>
+                EventHandler handler = null;
+                handler = (s, e) =>
                 {
+                    PageReadyEvent -= handler;
                     webUIBridge?.DispatchEventToWebUI("viewAllResources", args);
                 };
+                PageReadyEvent += handler;
             }
             else
             {
