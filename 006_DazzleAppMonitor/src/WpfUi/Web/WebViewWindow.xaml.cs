@@ -7,7 +7,6 @@ using Dazzle.AppMonitor.WpfUi;
 using Dazzle.Browsers;
 using Dazzle.Logger;
 using Browsers;
-using System.Web;
 
 namespace Dazzle.AppMonitor.WpfUi.Web
 {
@@ -80,13 +79,12 @@ namespace Dazzle.AppMonitor.WpfUi.Web
 
         public void OnBeforeNavigateHandler(object pDisp, ref object URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers, ref bool Cancel)
         {
-            // Code page 1252 decoding keeps percent-encoded bytes above 0x7F as single characters,
-            // so every escaped byte maps to one character and checks see the same text that is
+            // The URL is used exactly as given, so checks see the same text that is
             // later opened outside the app.
-            string decodedURL = HttpUtility.UrlDecode(URL.ToString(), System.Text.Encoding.GetEncoding(1252));
+            string targetURL = URL.ToString();
             // about:blank is the empty first page a new pop-up loads, so it must pass without
             // showing or closing the window.
-            if (decodedURL == "about:blank")
+            if (targetURL == "about:blank")
             {
                 Cancel = false;
                 return;
@@ -96,7 +94,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 // Once one navigation is allowed, popupAllowed stays true, so later navigations in
                 // this window, such as sign-in redirects, pass without being checked again. A
                 // navigation carrying post data is also let through.
-                if (popupAllowed || PostData != null || UrlHelper.IsUrlAllowedForPopUp(decodedURL))
+                if (popupAllowed || PostData != null || UrlHelper.IsUrlAllowedForPopUp(targetURL))
                 {
                     popupAllowed = true;
                     Cancel = false;
@@ -106,7 +104,7 @@ namespace Dazzle.AppMonitor.WpfUi.Web
                 {
                     // A rejected URL is handed to the outside opener, and the window closes
                     // whether or not that succeeds.
-                    if (!UrlHelper.OpenUrlUsingProcessStart(decodedURL))
+                    if (!UrlHelper.OpenUrlUsingProcessStart(targetURL))
                     {
                         Tracer.Web.Trace("OnBeforeNavigateHandler:Blocking URL from opening as it is either invalid or unsafe.");
                     }
