@@ -423,8 +423,9 @@ namespace Dazzle.AppMonitor.WpfUi.Windows.EditFarms
                         {
                             foreach (var s in _AllStores)
                                 {
-                                    if (string.Compare(s.SourceProvider.ConfiguredByAdministator, "True", true) == 0 ||
-                                        string.Compare(s.SourceProvider.ConfiguredByAdministator, "MS", true) == 0)
+                                    if (s.SourceProvider != null &&
+                                        (string.Compare(s.SourceProvider.ConfiguredByAdministator, "True", true) == 0 ||
+                                        string.Compare(s.SourceProvider.ConfiguredByAdministator, "MS", true) == 0))
                                 {
                                     s.SourceProvider.ConfiguredByAdministator = "False";
                                 }
