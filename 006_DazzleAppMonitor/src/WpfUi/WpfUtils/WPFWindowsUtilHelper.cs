@@ -126,11 +126,11 @@ namespace Dazzle.AppMonitor.WpfUi.WpfUtils
                     Tracer.UI.Trace("Adjust height. Window now {0},{1} {2}x{3}", window.Left, window.Top, window.Width, window.Height);
                 }
 
-                // NaN means the window has never been placed; the comparison uses the working area
-                // top converted by dpiScalingY, but the assignment uses the unconverted value.
+                // NaN means the window has never been placed; the comparison and the assignment both
+                // use the working area top converted by dpiScalingY.
                 if (double.IsNaN(window.Top) || window.Top < currentMonitor.WorkingArea.Top * dpiScalingY + margin / 2)
                 {
-                    window.Top = currentMonitor.WorkingArea.Top + margin / 2;
+                    window.Top = currentMonitor.WorkingArea.Top * dpiScalingY + margin / 2;
                     Tracer.UI.Trace("Adjust top.    Window now {0},{1} {2}x{3}", window.Left, window.Top, window.Width, window.Height);
                 }
 
@@ -143,7 +143,7 @@ namespace Dazzle.AppMonitor.WpfUi.WpfUtils
                 // Same rule as for Top, along the horizontal axis with dpiScalingX.
                 if (double.IsNaN(window.Left) || window.Left < (currentMonitor.WorkingArea.Left * dpiScalingX) + (margin / 2))
                 {
-                    window.Left = currentMonitor.WorkingArea.Left + margin / 2;
+                    window.Left = currentMonitor.WorkingArea.Left * dpiScalingX + margin / 2;
                     Tracer.UI.Trace("Adjust left.   window now {0},{1} {2}x{3}", window.Left, window.Top, window.Width, window.Height);
                 }
 
