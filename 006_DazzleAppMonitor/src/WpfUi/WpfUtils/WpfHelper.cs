@@ -32,7 +32,8 @@ namespace Dazzle.AppMonitor.WpfUi.WpfUtils
                     {
                         // Bad or non-JSON parameters give a 500 by 500 window rather than failing
                         // the call.
-                        jsParams = Newtonsoft.Json.JsonConvert.DeserializeObject<WindowSize>(JSParams);
+                        jsParams = Newtonsoft.Json.JsonConvert.DeserializeObject<WindowSize>(JSParams)
+                            ?? new WindowSize { height = DEFAULT_DIMENSION, width = DEFAULT_DIMENSION };
                     }
                     catch (Exception ex)
                     {
