@@ -153,22 +153,22 @@ namespace Dazzle.Install
             {
                 // An existing install reuses the resource's stored key as the job's registry key.
                 job.AddRemoveProgramsRegistryKey = job.Resource.LocalRegistryKey;
-                using (var reg = Env.Registry.CurrentUser.OpenSubKey(job.Resource.LocalRegistryKey, true))
+                using (var reg = job.Resource.LocalRegistryKey == null ? null : Env.Registry.CurrentUser.OpenSubKey(job.Resource.LocalRegistryKey, true))
                 {
-                    var currentCmState = reg.GetValue("ConfigManagerState", "").ToString();
+                    var currentCmState = reg == null ? "" : reg.GetValue("ConfigManagerState", "").ToString();
                     if (isConfigMangaerInstall)
                     {
                         job.Resource.State = previousState & ~SubscriptionState.ConfigMgr_AlreadyInstalled;
                         // A user install that the configuration manager now also wants moves from
                         // empty to "cr"; an existing "c" or "cr" is kept.
-                        if (currentCmState == "")
+                        if (reg != null && currentCmState == "")
                             reg.SetValue("ConfigManagerState", "cr");
                     }
                     else
                     {
                         // A user install of something that only the configuration manager
                         // installed becomes shared, so "c" turns into "cr".
-                        if (currentCmState == "c")
+                        if (reg != null && currentCmState == "c")
                             reg.SetValue("ConfigManagerState", "cr");
                     }
                 }
