@@ -421,8 +421,12 @@ namespace Dazzle.Install
                     continue;
                 }
                 testPath = Utils.ExpandEnvironmentVariables(testPath);
-                // A root path yields a null directory here, and Equals would then throw.
+                // A root path yields a null directory here, and such a shortcut is skipped.
                 var testDir = Path.GetDirectoryName(testPath);
+                if (testDir == null)
+                {
+                    continue;
+                }
                 if (testDir.Equals(Config.CommonStubDirectory, StringComparison.OrdinalIgnoreCase) ||
                     testDir.Equals(Config.AnthemStoreDirectory, StringComparison.OrdinalIgnoreCase))
                 {
