@@ -48,6 +48,7 @@ namespace TorteZo
                 WinApi.TranslateMessage(ref msg);
                 WinApi.DispatchMessage(ref msg);
             }
+            GC.KeepAlive(wind_class.lpfnWndProc);
             return true;
         }
         private void DestroyWindow()
