@@ -143,7 +143,14 @@ namespace DiagnosticTool
             // shows it again.
             StartTracingButton.Visible = false;
 
-            await Task.Run(() => tracing.CollectUpload());
+            try
+            {
+                await Task.Run(() => tracing.CollectUpload());
+            }
+            catch (Exception ex)
+            {
+                IncidentLog.AddInfo(nameof(StopTracing), "Log collection failed: {0}", ex.Message);
+            }
 
             CompletedCollection();
             // The original log switches are restored only after collection, so components keep
