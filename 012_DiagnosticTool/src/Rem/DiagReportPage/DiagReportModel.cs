@@ -1198,16 +1198,16 @@ namespace Rem.DiagReportPage
 
                                         string strEventLogType = string.Empty;
 
-                                        // EntryType is cast to StandardEventLevel. Any value with
-                                        // no case here leaves the Level column empty, while the
-                                        // row is still written.
-                                        switch ((StandardEventLevel)entry.EntryType)
+                                        // EntryType is mapped to a label. Any value with no case
+                                        // here leaves the Level column empty, while the row is
+                                        // still written.
+                                        switch (entry.EntryType)
                                         {
-                                            case StandardEventLevel.Critical: strEventLogType = "Critical"; break;
-                                            case StandardEventLevel.Error: strEventLogType = "Error"; break;
-                                            case StandardEventLevel.LogAlways:
-                                            case StandardEventLevel.Informational: strEventLogType = "Information"; break;
-                                            case StandardEventLevel.Verbose: strEventLogType = "Verbose"; break;
+                                            case System.Diagnostics.EventLogEntryType.Error: strEventLogType = "Error"; break;
+                                            case System.Diagnostics.EventLogEntryType.Warning: strEventLogType = "Warning"; break;
+                                            case System.Diagnostics.EventLogEntryType.Information: strEventLogType = "Information"; break;
+                                            case System.Diagnostics.EventLogEntryType.SuccessAudit: strEventLogType = "Success Audit"; break;
+                                            case System.Diagnostics.EventLogEntryType.FailureAudit: strEventLogType = "Failure Audit"; break;
                                         }
 
                                         // InstanceId keeps only its low 30 bits, dropping the top
@@ -1344,8 +1344,8 @@ namespace Rem.DiagReportPage
         private class InstallLogsCollectionTask : DataCollectionTask
         {
             /// <summary>
-            /// This list is not cleared between runs. Each Collect adds the folders it finds, and
-            /// duplicates are reduced only by the Take in Archive.
+            /// This list is cleared at the start of each Collect, which then adds the folders it
+            /// finds.
             /// </summary>
             List<string> installationLogFolders = new List<string>();
 
@@ -1359,6 +1359,7 @@ namespace Rem.DiagReportPage
                 try
                 {
                     Status = DataCollectionStatus.IN_PROGRESS;
+                    installationLogFolders.Clear();
 
                     // Machine-wide installs keep their install logs under the Program Files log
                     // path. Non-admin installs keep them in the user temp folder.
