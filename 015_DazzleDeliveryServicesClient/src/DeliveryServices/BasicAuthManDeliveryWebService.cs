@@ -186,11 +186,13 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 /* token val should only be acquired
                  * if we actually received a response (i.e not a timeout
                  * from exchange)*/
+                string secondaryToken = string.Empty;
                 if (amResponse.StatusCode == HttpStatusCode.OK)
                 {
                     try
                     {
-                        tokenVal = amResponse.GetSecondaryToken;
+                        secondaryToken = amResponse.GetSecondaryToken;
+                        tokenVal = secondaryToken;
                     }
                     catch (Exception ex)
                     {
@@ -221,7 +223,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                         contentType = values[0];
                     }
                    
-                    return DSWebResponse.Success(amResponse.StatusCode, content, contentType, amRequest.Uri, headers, amResponse.GetSecondaryToken);
+                    return DSWebResponse.Success(amResponse.StatusCode, content, contentType, amRequest.Uri, headers, secondaryToken);
                 }
                 catch (AuthManagerException amException)
                 {
