@@ -191,9 +191,15 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
         hashCode = (hashCode * 397) ^ (ContentType != null ? ContentType.GetHashCode() : 0);
         hashCode = (hashCode * 397) ^ Method.GetHashCode();
         hashCode = (hashCode * 397) ^ (int) Timeout.TotalMilliseconds;
-        // This hashes the collection reference, so requests that Equals treats as equal can get
-        // different hash codes.
-        hashCode = (hashCode * 397) ^ (Headers != null ? Headers.GetHashCode() : 0);
+        // This hashes the header count and values by position, matching HeadersEqual.
+        if (Headers != null)
+        {
+          hashCode = (hashCode * 397) ^ Headers.Count;
+          for (var i = 0; i < Headers.Count; i++)
+          {
+            hashCode = (hashCode * 397) ^ (Headers[i] != null ? Headers[i].GetHashCode() : 0);
+          }
+        }
         return hashCode;
       }
     }
