@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
@@ -50,17 +51,25 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                 case HttpStatusCode.BadRequest:
                     {
                         // The 400 body is expected to be JSON with "detail", "parameters" (each
-                        // with a "property") and "type". If "parameters" or "type" is absent, this
-                        // throws out of the constructor.
-                        string badResponseContent = Encoding.UTF8.GetString(Response.Content);
-                        JObject json = JObject.Parse(badResponseContent);
+                        // with a "property") and "type". Absent fields or a body that is not JSON
+                        // leave the matching members empty.
+                        string badResponseContent = Response.Content != null ? Encoding.UTF8.GetString(Response.Content) : string.Empty;
+                        JObject json;
+                        try
+                        {
+                            json = JObject.Parse(badResponseContent);
+                        }
+                        catch (JsonReaderException)
+                        {
+                            json = new JObject();
+                        }
                         badReqResponse = new BadRequestResponse();
                         badReqResponse.detail = (string)json["detail"];
                         badReqResponse.parameters = new List<string>();
-                        foreach(JToken parameter in json["parameters"]) {
+                        foreach(JToken parameter in json["parameters"] ?? new JArray()) {
                             badReqResponse.parameters.Add((string)parameter["property"]);
                         }
-                        badReqResponse.type = json["type"].ToString();
+                        badReqResponse.type = json["type"]?.ToString();
                         Status = ResponseStatus.BadRequest;
                         break;
                     }
