@@ -36,6 +36,8 @@ namespace Dazzle.DeliveryServicesClient
                 // raised while setting up the thread are.
                 new Thread(() =>
                         {
+                          try
+                          {
                           // Concatenation always gives a non-empty string, even if the install
                           // path is null, so the File.Exists check below is the real guard.
                           var installPath = ConfigUtils.GetIcaClientInstallPath() + @"Receiver"; 
@@ -57,6 +59,11 @@ namespace Dazzle.DeliveryServicesClient
                                 Tracer.Misc.Trace("RenreRel.exe started successfully from path {0}", updaterPath);
                               }
                             }
+                          }
+                          }
+                          catch (Exception ex)
+                          {
+                            Tracer.Misc.Error(ex, "Error running RenreRel process");
                           }
                         })
                 { IsBackground = true }
@@ -83,9 +90,9 @@ namespace Dazzle.DeliveryServicesClient
                     if (key != null)
                     {
                         object isDisabledObj = key.GetValue("DisableSend");
-                        // A value that is not an int throws on the cast, and the empty catch then
-                        // returns true.
-                        if (isDisabledObj != null && (int) isDisabledObj == 1)
+                        // The value may be stored either as a number or as a string.
+                        int isDisabled;
+                        if (isDisabledObj != null && int.TryParse(isDisabledObj.ToString().Trim(), out isDisabled) && isDisabled == 1)
                         {
                             isLDFeatureEnabled = false;
                         }
