@@ -183,10 +183,20 @@ namespace Dazzle.DeliveryServicesClient
         /// <summary>
         /// Cahced version of the set of all properties from Leasing Service
         /// </summary>
-        public string Lease_CachedProperties { get; set; }
+        public string Lease_CachedProperties
+        {
+            get { return _leaseCachedProperties; }
+            set
+            {
+                _leaseCachedProperties = value;
+                Lease_CachedPropertiesLastUpdated = DateTime.Now;
+            }
+        }
+
+        private string _leaseCachedProperties;
 
         /// <summary>
-        /// The setter is private and never assigned in this class, so this keeps its default value.
+        /// The setter is private and is assigned whenever Lease_CachedProperties is set.
         /// </summary>
         public DateTime Lease_CachedPropertiesLastUpdated { get; private set; }
 
