@@ -126,7 +126,14 @@ namespace Dazzle.DeliveryServicesClient
         /// </summary>
         private static async void NotificationReceived(string processMessage)
         {
+            try
+            {
               await PushNotificationandler.ShowNotification(processMessage);
+            }
+            catch (Exception x)
+            {
+                Tracer.DServices.Error(x, "Failed to show push notification:");
+            }
         }
 
        public void CloseSignalRConnection()
