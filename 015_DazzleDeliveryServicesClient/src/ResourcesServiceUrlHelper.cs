@@ -60,7 +60,7 @@ namespace Dazzle.DeliveryServicesClient
         /// </summary>
         private static readonly string[] RewriteEndings = {
                                                            "/resources/v1",
-                                                           "/resources/v1",
+                                                           "/discovery",
                                                            "/resources",
                                                            "/discovery",
                                                            "/resources/v2",

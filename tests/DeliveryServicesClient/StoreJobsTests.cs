@@ -87,6 +87,8 @@ namespace Tests.DeliveryServicesClient
             string typed = _server.BaseUrl.Replace("/Obrotro/Store", "/Obrotro/Store/resources/v2");
             Assert.Equal(ValidateURLStatus.VerificationSuccessful, _factory.ValidateURLEnteredByUser(typed, out string actual, true));
             Assert.Equal(_server.BaseUrl + "/discovery", actual);
+            Assert.Equal(ValidateURLStatus.VerificationSuccessful, _factory.ValidateURLEnteredByUser(typed.Replace("/v2", "/v1"), out actual, true));
+            Assert.Equal(_server.BaseUrl + "/discovery", actual);
 
             Provider added = (Provider)_factory.Create(_state.Object, _parent, "Local Store", actual, null);
             IProvider loaded = _factory.Load(_state.Object, _parent.OpenSubKey(added.ID));
