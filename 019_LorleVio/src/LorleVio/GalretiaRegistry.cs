@@ -45,13 +45,13 @@ namespace LorleVio
         #region DllImport
 
         [DllImport("Advapi32.dll", EntryPoint = "RegOpenKeyEx")]
-        static extern UInt32 RegOpenKeyEx(UIntPtr hKey, string lpSubKey, UInt32 ulOptions, int samDesired, out int phkResult);
+        static extern UInt32 RegOpenKeyEx(UIntPtr hKey, string lpSubKey, UInt32 ulOptions, int samDesired, out UIntPtr phkResult);
 
         [DllImport("Advapi32.dll", EntryPoint = "RegCloseKey")]
-        static extern UInt32 RegCloseKey(int hKey);
+        static extern UInt32 RegCloseKey(UIntPtr hKey);
 
         [DllImport("Advapi32.dll", EntryPoint = "RegQueryValueEx", CharSet = CharSet.Unicode)]
-        static extern UInt32 RegQueryValueEx(int hKey, string lpValueName, int lpReserved, ref RegistryValueKind lpType,
+        static extern UInt32 RegQueryValueEx(UIntPtr hKey, string lpValueName, int lpReserved, ref RegistryValueKind lpType,
             System.Text.StringBuilder lpData, ref UInt32 lpcbData);
 
         #endregion DllImport
@@ -163,7 +163,7 @@ namespace LorleVio
 
         static Object GetRegKey64(UIntPtr hive, String subKeyName, RegSAM in32or64key, string valueName)
         {
-            int hkey = 0;
+            UIntPtr hkey = UIntPtr.Zero;
             Object retValue = null;
 
             if (hive != HKEY_LOCAL_MACHINE && hive != HKEY_CURRENT_USER && hive != HKEY_CLASSES_ROOT)
@@ -209,7 +209,7 @@ namespace LorleVio
             {
                 // The key is closed on every path after a successful open, including the early
                 // return.
-                if (hkey != 0)
+                if (hkey != UIntPtr.Zero)
                     RegCloseKey(hkey);
             }
 
