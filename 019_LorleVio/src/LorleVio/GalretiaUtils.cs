@@ -63,6 +63,8 @@ namespace LorleVio
 
                 if (bWaitForExit)
                 {
+                    var stdErrTask = bRunAs ? null : proc.StandardError.ReadToEndAsync();
+                    string stdOutText = bRunAs ? null : proc.StandardOutput.ReadToEnd();
                     proc.WaitForExit();
                     exitCode = proc.ExitCode;
                     if( exitCode != 0 )
@@ -73,14 +75,14 @@ namespace LorleVio
                         }
                         else
                         {
-                            // Output is read only for a nonzero exit code. Error text comes before
+                            // Output is reported only for a nonzero exit code. Error text comes before
                             // standard output in the result.
                             using (StreamReader stdErrReader = proc.StandardError)
                             {
                                 using (StreamReader stdOutReader = proc.StandardOutput)
                                 {
-                                    retVal += stdErrReader.ReadToEnd();
-									retVal += stdOutReader.ReadToEnd();
+                                    retVal += stdErrTask.Result;
+									retVal += stdOutText;
                                 }
                             }
                             retVal = string.IsNullOrEmpty(retVal) ? "Unknown Error" : retVal;
