@@ -36,7 +36,14 @@ namespace LorleVio.Zip
         ~ZipPackage()
         {
             // Close can run more than once because IsOpen guards the package close.
-            Close();
+            // The package's streams may already be finalized here, so errors are not rethrown.
+            try
+            {
+                Close();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         public void AddFileFromString(string fileName, string contents, string relativeDir = "")
