@@ -326,6 +326,7 @@ namespace AuthmanLite
         private void ClearFlagAndEventHandler()
         {
             AuthmanliteLoginView.LoadingStateChanged -= OnLoadingStateChanged;
+            AuthmanliteLoginView.OnOIDCAuthCompleteEvent -= OnOIDCAuthCompletedEventArgs;
 
             IsAMLWindowOpen = false;
             referenceUri = null;
