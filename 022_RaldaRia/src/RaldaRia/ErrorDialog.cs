@@ -62,7 +62,7 @@ namespace RaldaRia
                     break;
                 case ERROR_DIAG_BUTTON_TYPE.YES:
                     this.FirstButton.Text = UpdaterResource.ButtonYES;
-                    this.m_FristButtonResult =  DialogResult.Retry;
+                    this.m_FristButtonResult =  DialogResult.Yes;
                     break;
                 case ERROR_DIAG_BUTTON_TYPE.NONE:
                     this.FirstButton.Hide();
