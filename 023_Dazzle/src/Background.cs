@@ -84,6 +84,10 @@ namespace Dazzle
                 {
                     action();
                 }
+                catch (Exception e)
+                {
+                    Tracer.BG.Error(e, "Exception occured while trying to execute async action " + description);
+                }
                 finally
                 {
                     Interlocked.Decrement(ref asyncCounter);
