@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 
@@ -9,7 +10,7 @@ namespace Dazzle
 {
     /// <summary>
     /// Forwards add, remove and replace notifications from a source collection to callbacks,
-    /// converting each item through Converter first. Move and Reset are ignored.
+    /// converting each item through Converter first. Move is ignored; Reset is passed to OnReset.
     /// </summary>
     public class CollectionChangeHandler<T> : IDisposable
     {
@@ -120,11 +121,18 @@ namespace Dazzle
             case NotifyCollectionChangedAction.Replace:
                 OnItemsReplaced (e.OldItems, e.NewItems);
                 break;
+            case NotifyCollectionChangedAction.Reset:
+                OnReset();
+                break;
             }
             // Runs after every event, including Move and Reset, which trigger no per-item
             // callback.
             if (OnCollectionChangeDone != null)
                 OnCollectionChangeDone();
+        }
+
+        protected virtual void OnReset()
+        {
         }
 
         void OnItemsAdded(IList iList)
@@ -206,6 +214,8 @@ namespace Dazzle
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
+        private readonly List<INotifyPropertyChanged> _subscribed = new List<INotifyPropertyChanged>();
+
         /// <summary>
         /// Items already in the collection are subscribed here, because the add callback only sees
         /// items added later.
@@ -220,7 +230,10 @@ namespace Dazzle
                 {
                     INotifyPropertyChanged childItem = o as INotifyPropertyChanged;
                     if (childItem != null)
+                    {
                         childItem.PropertyChanged += ItemPropertyChanged;
+                        _subscribed.Add(childItem);
+                    }
                 }
             }
 
@@ -231,14 +244,20 @@ namespace Dazzle
                     //subscribe to property changed event on items
                     INotifyPropertyChanged childItem = item as INotifyPropertyChanged;
                     if (childItem != null)
+                    {
                         childItem.PropertyChanged += ItemPropertyChanged;
+                        _subscribed.Add(childItem);
+                    }
                 };
             OnRemove = delegate(T item)
                 {
                     //unsubscribe to property changed event on items
                     INotifyPropertyChanged childItem = item as INotifyPropertyChanged;
                     if (childItem != null)
+                    {
                         childItem.PropertyChanged -= ItemPropertyChanged;
+                        _subscribed.Remove(childItem);
+                    }
                 };
         }
 
@@ -246,6 +265,27 @@ namespace Dazzle
         {
             if (PropertyChanged != null)
                 PropertyChanged(item, e);
+        }
+
+        protected override void OnReset()
+        {
+            foreach (INotifyPropertyChanged childItem in _subscribed)
+                childItem.PropertyChanged -= ItemPropertyChanged;
+            _subscribed.Clear();
+
+            ICollection c = Source as ICollection;
+            if (c != null)
+            {
+                foreach (object o in c)
+                {
+                    INotifyPropertyChanged childItem = o as INotifyPropertyChanged;
+                    if (childItem != null)
+                    {
+                        childItem.PropertyChanged += ItemPropertyChanged;
+                        _subscribed.Add(childItem);
+                    }
+                }
+            }
         }
 
         public override void Dispose()
