@@ -1029,7 +1029,7 @@ namespace Dazzle
                 }
 
                 bool fromTemp = false;
-                return ConfigUtils.GetStringValue(keysToReadFrom, name, null, out fromTemp, false, false);
+                return ConfigUtils.GetStringValue(keysToReadFrom, name, defaultValue, out fromTemp, false, false);
             }
         }
         #endregion
