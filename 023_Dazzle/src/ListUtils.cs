@@ -85,6 +85,7 @@ namespace Dazzle
               list.Insert(index, obj);
               boolList.Insert(index, true);
               ++num1;
+              ++count;
             }
             else
               list.Add(obj);

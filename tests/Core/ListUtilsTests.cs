@@ -20,5 +20,17 @@ namespace Tests.Core
             Assert.Equal(new[] { "a", "b", "c" }, list);
             Assert.Equal(NotifyCollectionChangedAction.Reset, Assert.Single(notices));
         }
+
+        [Fact]
+        public void UpdateListMergesTheLastOriginalAfterAnInsert()
+        {
+            var list = new List<string> { "a", "c" };
+            var merged = new List<string>();
+
+            ListUtils.UpdateList(list, new[] { "a", "b", "c" }, ListUtils.MatchString, ListUtils.MisMatchAll<string>(), (orig, obj) => { merged.Add(obj); return orig; }, StringComparer.Ordinal);
+
+            Assert.Equal(new[] { "a", "b", "c" }, list);
+            Assert.Equal(new[] { "a", "c" }, merged);
+        }
     }
 }
