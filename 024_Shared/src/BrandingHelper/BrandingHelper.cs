@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Text;
+using System.IO;
 using System;
 using Microsoft.Win32;          //For Registry Key values
 
@@ -114,14 +115,14 @@ namespace BrandingHelper
                     _hObrotroBrandHelper = LoadLibrary(path + BrandingLibraray);
                 }
 
-                // Fallback order: the configured path, then a relative ..\Receiver folder, then a
-                // relative Receiver folder.
+                // Fallback order: the configured path, then a ..\Receiver folder, then a
+                // Receiver folder, both relative to the application base directory.
                 if (_hObrotroBrandHelper == IntPtr.Zero)
                 {
-                    _hObrotroBrandHelper = LoadLibrary("..\\" + Receiver + BrandingLibraray);
+                    _hObrotroBrandHelper = LoadLibrary(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..\\" + Receiver + BrandingLibraray));
                     if (_hObrotroBrandHelper == IntPtr.Zero)
                     {
-                        _hObrotroBrandHelper = LoadLibrary(Receiver + BrandingLibraray);
+                        _hObrotroBrandHelper = LoadLibrary(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Receiver + BrandingLibraray));
                     }
                 }
 
