@@ -50,19 +50,27 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                         Status = ResponseStatus.NoContent; 
                         break;
                     }
-                // Unlike deregistration, this branch also sets Status to BadRequest. Missing
-                // "parameters" or "type" throws out of the constructor.
+                // As in deregistration, absent fields or a body that is not JSON leave the
+                // matching members empty.
                 case HttpStatusCode.BadRequest:
                     {
-                        string badResponseContent = Encoding.UTF8.GetString(Response.Content);
-                        JObject json = JObject.Parse(badResponseContent);
+                        string badResponseContent = Response.Content != null ? Encoding.UTF8.GetString(Response.Content) : string.Empty;
+                        JObject json;
+                        try
+                        {
+                            json = JObject.Parse(badResponseContent);
+                        }
+                        catch (JsonReaderException)
+                        {
+                            json = new JObject();
+                        }
                         badReqResponse = new BadRequestResponse();
                         badReqResponse.detail = (string)json["detail"];
                         badReqResponse.parameters = new List<string>();
-                        foreach(JToken parameter in json["parameters"]) {
+                        foreach(JToken parameter in json["parameters"] ?? new JArray()) {
                             badReqResponse.parameters.Add((string)parameter["property"]);
                         }
-                        badReqResponse.type = json["type"].ToString();
+                        badReqResponse.type = json["type"]?.ToString();
                         Status = ResponseStatus.BadRequest;
                         break;
                     }
