@@ -422,14 +422,14 @@ namespace Dazzle.Launcher
             string lpSubKey,
             uint ulOptions,
             int samDesired,
-            out int phkResult);
+            out UIntPtr phkResult);
 
         [DllImport("Advapi32.dll")]
-        static extern uint RegCloseKey(int hKey);
+        static extern uint RegCloseKey(UIntPtr hKey);
 
         [DllImport("advapi32.dll", EntryPoint = "RegQueryValueEx")]
         public static extern int RegQueryValueStr(
-            int hKey,
+            UIntPtr hKey,
             string lpValueName,
             int lpReserved,
             ref UInt32 lpType,
@@ -438,7 +438,7 @@ namespace Dazzle.Launcher
 
         [DllImport("Advapi32.dll", EntryPoint = "RegQueryValueExW", CharSet = CharSet.Unicode)]
         static extern int RegQueryValueEx(
-            int hKey,
+            UIntPtr hKey,
             [In] String lpValueName,
             IntPtr lpReserved,
             out Int32 lpType,
@@ -474,7 +474,7 @@ namespace Dazzle.Launcher
         static bool ISUNCFetureEnabled()
         {
             bool fIsUNCEnabled = true;
-            int regKey = 0;
+            UIntPtr regKey = UIntPtr.Zero;
             try
             {
                 uint retcode = 0;
@@ -501,7 +501,7 @@ namespace Dazzle.Launcher
             }
             finally
             {
-                if (regKey != 0)
+                if (regKey != UIntPtr.Zero)
                     RegCloseKey(regKey);
             }
 
@@ -514,7 +514,7 @@ namespace Dazzle.Launcher
         static bool IsNativeMappingEnabled()
         {
             bool fIsNativeMappingEnabled = false;
-            int regKey = 0;
+            UIntPtr regKey = UIntPtr.Zero;
             try
             {
                 uint retcode = 0;
@@ -540,7 +540,7 @@ namespace Dazzle.Launcher
             }
             finally
             {
-                if (regKey != 0)
+                if (regKey != UIntPtr.Zero)
                     RegCloseKey(regKey);
             }
 

@@ -16,7 +16,7 @@
 static struct { int machine; char path[1024]; } keys[KEYS];
 static unsigned next;
 
-uint32_t RegOpenKeyEx(uintptr_t hKey, const char *subKey, uint32_t options, int32_t samDesired, int32_t *result)
+uint32_t RegOpenKeyEx(uintptr_t hKey, const char *subKey, uint32_t options, int32_t samDesired, uintptr_t *result)
 {
     char dir[4096];
     struct stat st;
@@ -28,17 +28,17 @@ uint32_t RegOpenKeyEx(uintptr_t hKey, const char *subKey, uint32_t options, int3
     slot = __sync_fetch_and_add(&next, 1) % KEYS;
     keys[slot].machine = hKey == 0x80000002u;
     snprintf(keys[slot].path, sizeof keys[slot].path, "%s", subKey);
-    *result = (int32_t)slot + 1;
+    *result = (uintptr_t)slot + 1;
     return ERROR_SUCCESS;
 }
 
-uint32_t RegCloseKey(int32_t hKey)
+uint32_t RegCloseKey(uintptr_t hKey)
 {
     return hKey == 0 ? ERROR_INVALID_HANDLE : ERROR_SUCCESS;
 }
 
 /* The value's data as the caller's form wants it: a DWORD as 4 bytes, else the text (wide: UTF-16, ASCII only). */
-static int32_t query(int32_t hKey, const char *name, uint32_t *type, uint8_t *data, uint32_t *size, int wide)
+static int32_t query(uintptr_t hKey, const char *name, uint32_t *type, uint8_t *data, uint32_t *size, int wide)
 {
     char v[4096];
     int dword;
@@ -54,13 +54,13 @@ static int32_t query(int32_t hKey, const char *name, uint32_t *type, uint8_t *da
     return ERROR_SUCCESS;
 }
 
-int32_t RegQueryValueEx(int32_t hKey, const char *name, int32_t reserved, uint32_t *type, char *data, uint32_t *size)
+int32_t RegQueryValueEx(uintptr_t hKey, const char *name, int32_t reserved, uint32_t *type, char *data, uint32_t *size)
 {
     (void)reserved;
     return query(hKey, name, type, (uint8_t *)data, size, 0);
 }
 
-int32_t RegQueryValueExW(int32_t hKey, const uint16_t *name, void *reserved, int32_t *type, uint8_t *data, int32_t *size)
+int32_t RegQueryValueExW(uintptr_t hKey, const uint16_t *name, void *reserved, int32_t *type, uint8_t *data, int32_t *size)
 {
     char n[512];
     size_t i;
