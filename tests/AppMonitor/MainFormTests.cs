@@ -128,7 +128,7 @@ namespace Tests.AppMonitor
             Assert.True((DateTime)typeof(MainForm).GetField("Suppress", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form) > DateTime.Now);
         }
 
-        // J017-03, J021-11 (issue 24): the receiver's cancel of a launch (1131) with all stores shown (no current store)
+        // J017-03, J021-11: the receiver's cancel of a launch (1131) with all stores shown (no current store)
         // cancels the launch box.
         [Fact]
         public void CancelLaunchFromTheReceiver_WithNoCurrentStore_CancelsTheLaunchBox()
@@ -141,7 +141,7 @@ namespace Tests.AppMonitor
             Assert.True(ui.Cancelled);
         }
 
-        // J020-07 (issue 24): the program's shutdown aborts the sign-in page's pending requests.
+        // J020-07: the program's shutdown aborts the sign-in page's pending requests.
         [Fact]
         public void Shutdown_AbortsPendingSignInRequests()
         {

@@ -231,7 +231,7 @@ namespace Tests.AppMonitor
             return second;
         }
 
-        // Issue 27 (J009-02): a refresh installs the subscribed resources of two stores that publish apps of the same titles,
+        // J009-02: a refresh installs the subscribed resources of two stores that publish apps of the same titles,
         // and an update reinstalls them.
         [Fact]
         public void Refresh_InstallsTheSubscribedResourcesOfEachStore()
@@ -461,7 +461,7 @@ namespace Tests.AppMonitor
             Assert.Contains(Controller.State.Providers, p => p.ServiceRecordId == "sr-1" && p.ConfigURL == StoreUrl);
         }
 
-        // J006-42 (issue 24): a custom portal the client refuses (http) is left out of the service record's stores; the
+        // J006-42: a custom portal the client refuses (http) is left out of the service record's stores; the
         // record's other stores are still refreshed and the update completes.
         [Fact]
         public void ServiceRecord_WithARefusedCustomPortal_StillCompletes()
@@ -478,7 +478,7 @@ namespace Tests.AppMonitor
             Assert.Contains(Controller.State.Providers, p => p.ServiceRecordId == "sr-2");
         }
 
-        // J015-06 (issue 24): a cloud store configured from the account configuration's answer takes the endpoints of its
+        // J015-06: a cloud store configured from the account configuration's answer takes the endpoints of its
         // discovery document.
         [Fact]
         public void AccountConfiguration_ConfiguresTheStoreFromItsDiscoveryDocument()

@@ -95,7 +95,7 @@ namespace Tests.BrowserLauncher
             Assert.True(SpinWait.SpinUntil(() => !CtxBrowserHelper.IsBrowserRunning(), 5000));
         }
 
-        // J004-09 (issue 24): the store's reachability is the receiver's network location of it (127.0.0.1: local, so internal).
+        // J004-09: the store's reachability is the receiver's network location of it (127.0.0.1: local, so internal).
         [Fact]
         public void LaunchStartsTheBrowserHandshakesSendsTheStoreAndTheUrlAndAnswersItsRequests()
         {

@@ -46,7 +46,7 @@ namespace Tests.DazzleInstall
             return resource;
         }
 
-        // Issue 9: installing a resource writes its uninstall entry, Start-menu shortcut and file type.
+        // Installing a resource writes its uninstall entry, Start-menu shortcut and file type.
         [Fact]
         public void InstallWritesEntryShortcutAndFileType()
         {
@@ -68,7 +68,7 @@ namespace Tests.DazzleInstall
             Directory.Delete(Path.GetDirectoryName(shortcut));
         }
 
-        // Issue 9: uninstalling removes the entry, the shortcut and the prog id, and gives the file type back to its
+        // Uninstalling removes the entry, the shortcut and the prog id, and gives the file type back to its
         // earlier handler.
         [Fact]
         public void UninstallRemovesEntryShortcutAndFileType()

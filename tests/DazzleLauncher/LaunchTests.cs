@@ -77,7 +77,7 @@ namespace Tests.DazzleLauncher
             return File.Exists(file) ? File.ReadAllText(file) : null;
         }
 
-        // J021-01, J021-02, J021-03 (issue 9): the launch switches of a store resource get its launch file from the store;
+        // J021-01, J021-02, J021-03: the launch switches of a store resource get its launch file from the store;
         // the session engine is started with it.
         [Fact]
         public void LaunchBySwitchesHandsTheStoresLaunchFileToTheSessionEngine()
@@ -168,7 +168,7 @@ namespace Tests.DazzleLauncher
             Directory.Delete(leases, true);
         }
 
-        // J021-09 (issue 24): a telemetry lease launch the session engine fails (no lease of the resource) is reported as
+        // J021-09: a telemetry lease launch the session engine fails (no lease of the resource) is reported as
         // failed to the callbacks registered for the resource (ICARunner's write the store's failure time).
         [Fact]
         public void FailedTelemetryLeaseLaunchIsReportedToTheResourcesCallbacks()
@@ -192,7 +192,7 @@ namespace Tests.DazzleLauncher
             Directory.Delete(leases);
         }
 
-        // J021-07 (issue 24): a launch with a local file runs with the default settings: the file-type and client-drive
+        // J021-07: a launch with a local file runs with the default settings: the file-type and client-drive
         // checks (advapi32 and the other native calls) let it through to the session engine.
         [Fact]
         public void LaunchWithALocalFileRunsWithTheDefaultSettings()
@@ -207,7 +207,7 @@ namespace Tests.DazzleLauncher
             Assert.NotNull(Session("Calculator"));
         }
 
-        // Issue 19 (J021-02): the lease-capable app is launched with the store's GUID as the receiver gives it for the store's
+        // J021-02: the lease-capable app is launched with the store's GUID as the receiver gives it for the store's
         // service record (no GUID set by hand), the store loaded again as at the next start.
         [Fact]
         public void LeaseCapableAppLaunchesWithTheStoreGuidTheReceiverGave()
@@ -229,7 +229,7 @@ namespace Tests.DazzleLauncher
             Assert.NotNull(Session("Editor"));
         }
 
-        // Issue 19 (J002-05): logging off the store's sessions ends the sessions the engine runs.
+        // J002-05: logging off the store's sessions ends the sessions the engine runs.
         [Fact]
         public void LogoffEndsTheRunningSessions()
         {
@@ -243,7 +243,7 @@ namespace Tests.DazzleLauncher
             Assert.Empty(Directory.GetFiles(engineDir));
         }
 
-        // Issue 9: a resource the store does not know fails with the store's launch error, and nothing reaches the engine.
+        // A resource the store does not know fails with the store's launch error, and nothing reaches the engine.
         [Fact]
         public void LaunchOfAResourceTheStoreDoesNotKnowFails()
         {

@@ -495,7 +495,7 @@ namespace Tests.DeliveryServicesClient
             Assert.Equal("testuser@example.com", message.UserName);
         }
 
-        // Issue 19 (J009-03, J006-16): a resource's id is its store's id and its id in the store joined by the separator, so
+        // J009-03, J006-16: a resource's id is its store's id and its id in the store joined by the separator, so
         // the launch line built for it names its store.
         [Fact]
         public void ResourceId_NamesItsStore_InItsLaunchLine()
@@ -507,7 +507,7 @@ namespace Tests.DeliveryServicesClient
             Assert.Contains("-s " + provider.ID + " -ObrotroID " + calculator.RID + " -ica ", calculator.LaunchCommandLine);
         }
 
-        // Issue 19 (J006-36, J009-02): installing a store resource writes its uninstall entry, shortcuts and file type through
+        // J006-36, J009-02: installing a store resource writes its uninstall entry, shortcuts and file type through
         // the installer chain; unsubscribing it here removes them.
         [Fact]
         public void Install_WritesEntryShortcutsAndFileType_UnsubscribeRemovesThem()
