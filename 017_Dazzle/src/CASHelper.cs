@@ -14,11 +14,7 @@ namespace Dazzle
     public class CASHelper : ICASHelper
     {
         public const string TicketResponse = "ticketresponse";
-        /// <summary>
-        /// Despite the name, this is the number of seconds in a day (86400), which matches the
-        /// Unix-seconds comparison below.
-        /// </summary>
-        private const Int64 NUMBER_OF_MILLISECONDS_IN_A_DAY = 24 * 3600;
+        private const Int64 NUMBER_OF_SECONDS_IN_A_DAY = 24 * 3600;
         private readonly ITokenProtector tokenProtector;
         private readonly IAnalyticsSrv analyticsSrv_;
 
@@ -120,7 +116,7 @@ namespace Dazzle
                 long currentTime = DateTimeOffset.Now.ToUnixTimeSeconds();
                 long expiry = 0;
                 long.TryParse(JObject.Parse(jsonDataString)[username][TicketResponse]["expiry"].ToString(), out expiry);
-                return expiry - currentTime <  NUMBER_OF_MILLISECONDS_IN_A_DAY;
+                return expiry - currentTime <  NUMBER_OF_SECONDS_IN_A_DAY;
             }
             catch (Exception)
             {

@@ -50,13 +50,13 @@ namespace UpdaterService.NamedPipe
 
             PipeSecurity pipeSecurity = new PipeSecurity();
             RegistryValues registryValues = new RegistryValues();
-            PipeAccessRule systemRuleDeny = new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.NetworkSid, null), PipeAccessRights.FullControl, AccessControlType.Deny);
+            PipeAccessRule networkRuleDeny = new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.NetworkSid, null), PipeAccessRights.FullControl, AccessControlType.Deny);
             PipeAccessRule networkClientRuleAllow = new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null), PipeAccessRights.ReadWrite | PipeAccessRights.ReadAttributes | PipeAccessRights.WriteAttributes | PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes | PipeAccessRights.ReadPermissions, AccessControlType.Allow);
             PipeAccessRule serviceRuleAllow = new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null), PipeAccessRights.FullControl, AccessControlType.Allow);
 
             pipeSecurity.AddAccessRule(networkClientRuleAllow);
             pipeSecurity.AddAccessRule(serviceRuleAllow);
-            pipeSecurity.AddAccessRule(systemRuleDeny);
+            pipeSecurity.AddAccessRule(networkRuleDeny);
             
 
             try

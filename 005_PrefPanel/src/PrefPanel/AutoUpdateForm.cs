@@ -132,12 +132,11 @@ namespace PrefPanel
           StringBuilder buildVersionInstalled = new StringBuilder(256);
           int versionComparedResult = NativeUpdaterHelper.CompareSelectedChannelVersion(buildVersionInstalled, 256,
                                           buildVersionToBeInstalled, 256);
-          // This holds the progress bar's Y coordinate, not X. The status label moves up into the
-          // row the removed progress bar used.
-          int CurrentLocationX = progressBar1.Location.Y;
+          // The status label moves up into the row the removed progress bar used.
+          int CurrentLocationY = progressBar1.Location.Y;
           progressBar1.Hide();
           progressBar1.Dispose();
-          label_GALRIZOStatus.Location = new Point(label_GALRIZOStatus.Location.X, CurrentLocationX);
+          label_GALRIZOStatus.Location = new Point(label_GALRIZOStatus.Location.X, CurrentLocationY);
 
           // The error code counts as a failure only when one of the version strings came back
           // empty. If both strings are filled, -1 is handled as "installed is lower" in the branch
@@ -161,7 +160,7 @@ namespace PrefPanel
             linkLabel_here.Text = (string)Properties.Resources.Channel_hyperlink_here;
             // The second status line goes directly under the first. The "here" link continues on
             // that line, right after its text.
-            label_GALRIZOStatus1.Location = new Point(label_GALRIZOStatus.Location.X, CurrentLocationX + label_GALRIZOStatus.Size.Height);
+            label_GALRIZOStatus1.Location = new Point(label_GALRIZOStatus.Location.X, CurrentLocationY + label_GALRIZOStatus.Size.Height);
             linkLabel_here.Location = new Point(label_GALRIZOStatus1.Location.X + label_GALRIZOStatus1.Size.Width, label_GALRIZOStatus1.Location.Y);
           }
           else
@@ -171,11 +170,11 @@ namespace PrefPanel
           }
           break;
         case UPDATER_CHECK_STATUS.UPDATER_CHECK_COMPLETED_ERROR:
-          int CurrentYLocationX = progressBar1.Location.Y;
+          int CurrentYLocation = progressBar1.Location.Y;
           // The progress bar is disposed in the error case too, so only one completion is handled.
           progressBar1.Hide();
           progressBar1.Dispose();
-          label_GALRIZOStatus.Location = new Point(label_GALRIZOStatus.Location.X, CurrentYLocationX);
+          label_GALRIZOStatus.Location = new Point(label_GALRIZOStatus.Location.X, CurrentYLocation);
           label_GALRIZOStatus.Text = (string)Properties.Resources.Channel_Build_Validate_Error_Text;
           break;
       }

@@ -993,15 +993,14 @@ namespace Dazzle.AppMonitor.Helper
                 }
             }
 
-            // Despite the name, true means at least one attribute differs.
-            var providerAttributesMatch =
+            var providerAttributesDiffer =
                     string.Equals(storeToUpdate.ConfigURL, updatedStoreInfo.ConfigUrl, StringComparison.OrdinalIgnoreCase) == false ||
                     storeToUpdate.EnabledByAdmin != updatedStoreInfo.EnabledByAdmin ||
                     storeToUpdate.EnabledUserOverride != updatedStoreInfo.EnabledUserOverride ||
                     storeToUpdate.IsSubProviderOf != updatedStoreInfo.IsSubStoreOf ||
                     storeToUpdate.ServiceRecordId != updatedStoreInfo.ServiceRecordID;
 
-            if (providerAttributesMatch || allowUpdateDescAndName)
+            if (providerAttributesDiffer || allowUpdateDescAndName)
             {
                 Tracer.Receiver.Trace("UpdateStore:Some changes " +
                                        "storeToUpdate.FriendlyName: {0}  updatedStoreInfo.StoreName: {1}\\n\r\n" +

@@ -728,7 +728,7 @@ namespace Dazzle.ResourceProvider
                 }
 
                 CommsError failed = null; // If not null, we have a failure to report
-                bool refreshedWithoutNetwork = false;
+                bool refreshedFromNetwork = false;
                 IList<IResource> network = new List<IResource>();
                 // This loop is a small state machine over networkMode. Each pass either rewrites
                 // the mode and continues, or breaks with the resource list in network. Both
@@ -1061,9 +1061,7 @@ namespace Dazzle.ResourceProvider
                     if (networkMode == RefreshMode.Network)
                     {
                         LastRefreshStatus = LastRefreshStatus.LastOK;
-                        // The returned flag is true only after a successful network refresh,
-                        // despite its name.
-                        refreshedWithoutNetwork = true;
+                        refreshedFromNetwork = true;
                     }
                 }
 
@@ -1094,7 +1092,7 @@ namespace Dazzle.ResourceProvider
                     else
                         ProblemReporter.CallComplete();
                 }
-                return refreshedWithoutNetwork;
+                return refreshedFromNetwork;
             }
         }
 
