@@ -70,7 +70,7 @@ namespace PrefPanel
         this.panel1.BackColor = SystemColors.Window;
         this.linkLabel_Policy.LinkColor = SystemColors.HotTrack;
       }
-      learnMoreLabel.Text = (string)Properties.Resources.CEIPOption_linkLabel_text;
+      learnMoreLabel.Text = Properties.Resources.CEIPOption_linkLabel_text;
 
       m_bCanUserChangePolicy = false;
       m_bIsStoreAdded = false;
@@ -114,7 +114,7 @@ namespace PrefPanel
         m_OldSelectedValue = (int)updateChannelsDropdown.SelectedValue;
         m_bDialogExtendedToSupportChanneling = true;
         NativeUpdaterHelper.BootstrapUpdaterValidation(Handle);
-        label_GALRIZOStatus.Text = (string)Properties.Resources.Channel_Build_Validate_Text;
+        label_GALRIZOStatus.Text = Properties.Resources.Channel_Build_Validate_Text;
 
       }
     }
@@ -145,19 +145,19 @@ namespace PrefPanel
           {
             if (String.IsNullOrEmpty(buildVersionInstalled.ToString()) || String.IsNullOrEmpty(buildVersionToBeInstalled.ToString()))
             {
-              label_GALRIZOStatus.Text = (string)Properties.Resources.Channel_Build_Validate_Error_Text;
+              label_GALRIZOStatus.Text = Properties.Resources.Channel_Build_Validate_Error_Text;
               break;
             }
           }
           if (0 == versionComparedResult)
           {
-            label_GALRIZOStatus.Text = (string)Properties.Resources.Channel_Build_UpToDate_Text;
+            label_GALRIZOStatus.Text = Properties.Resources.Channel_Build_UpToDate_Text;
           }
           else if (versionComparedResult < 0)
           {
-            label_GALRIZOStatus.Text = string.Format((string)Properties.Resources.Channel_Build_Lower_Text);
-            label_GALRIZOStatus1.Text = string.Format((string)Properties.Resources.Channel_Build_Lower_Text1);
-            linkLabel_here.Text = (string)Properties.Resources.Channel_hyperlink_here;
+            label_GALRIZOStatus.Text = string.Format(Properties.Resources.Channel_Build_Lower_Text);
+            label_GALRIZOStatus1.Text = string.Format(Properties.Resources.Channel_Build_Lower_Text1);
+            linkLabel_here.Text = Properties.Resources.Channel_hyperlink_here;
             // The second status line goes directly under the first. The "here" link continues on
             // that line, right after its text.
             label_GALRIZOStatus1.Location = new Point(label_GALRIZOStatus.Location.X, CurrentLocationY + label_GALRIZOStatus.Size.Height);
@@ -166,7 +166,7 @@ namespace PrefPanel
           else
           {
             // Format arguments are a line break and the visible channel name.
-            label_GALRIZOStatus.Text = string.Format((string)Properties.Resources.Channel_Build_Higher_Text, Environment.NewLine, updateChannelsDropdown.Text);
+            label_GALRIZOStatus.Text = string.Format(Properties.Resources.Channel_Build_Higher_Text, Environment.NewLine, updateChannelsDropdown.Text);
           }
           break;
         case UPDATER_CHECK_STATUS.UPDATER_CHECK_COMPLETED_ERROR:
@@ -175,7 +175,7 @@ namespace PrefPanel
           progressBar1.Hide();
           progressBar1.Dispose();
           label_GALRIZOStatus.Location = new Point(label_GALRIZOStatus.Location.X, CurrentYLocation);
-          label_GALRIZOStatus.Text = (string)Properties.Resources.Channel_Build_Validate_Error_Text;
+          label_GALRIZOStatus.Text = Properties.Resources.Channel_Build_Validate_Error_Text;
           break;
       }
       return 0;
@@ -534,7 +534,7 @@ namespace PrefPanel
       {
         if(selectedUpdateChannel == defaultUpdateChannel)
         {
-          DialogResult opResult = MessageBox.Show(string.Format((string)Properties.Resources.ChannelChangeWarning2,
+          DialogResult opResult = MessageBox.Show(string.Format(Properties.Resources.ChannelChangeWarning2,
             updateChannelsDropdown.Text, Environment.NewLine, Environment.NewLine, Environment.NewLine, Environment.NewLine, Environment.NewLine),
             BrandingHelper.BrandingHelper.BrandName, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
           if (opResult == DialogResult.Cancel)
@@ -547,7 +547,7 @@ namespace PrefPanel
         }
         else
         {
-          DialogResult opResult = MessageBox.Show(string.Format((string)Properties.Resources.ChannelChangeWarning,
+          DialogResult opResult = MessageBox.Show(string.Format(Properties.Resources.ChannelChangeWarning,
             updateChannelsDropdown.Text, Environment.NewLine, Environment.NewLine), BrandingHelper.BrandingHelper.BrandName, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
           if (opResult == DialogResult.Cancel)
           {

@@ -169,11 +169,11 @@ namespace Dazzle.AppMonitor.WpfUi.UserControls
             }
             else if (estimatedRemainingTime <= 3600)
             {
-                Progress_Text.Text = lBytesReceived.ToString() + "/" + m_lTotalSizeToBeDownlaoded.ToString() + " " + m_SizeUnit.ToString() + " " + ((int)(estimatedRemainingTime / 60)).ToString() + " " + AMResource.Dwn_MinLeft; ;
+                Progress_Text.Text = lBytesReceived.ToString() + "/" + m_lTotalSizeToBeDownlaoded.ToString() + " " + m_SizeUnit.ToString() + " " + (estimatedRemainingTime / 60).ToString() + " " + AMResource.Dwn_MinLeft; ;
             }
             else
             {
-                Progress_Text.Text = lBytesReceived.ToString() + "/" + m_lTotalSizeToBeDownlaoded.ToString() + " " + m_SizeUnit.ToString() + " " + ((int)(estimatedRemainingTime / 3600)).ToString() + " " + AMResource.Dwun_HourLeft; ;
+                Progress_Text.Text = lBytesReceived.ToString() + "/" + m_lTotalSizeToBeDownlaoded.ToString() + " " + m_SizeUnit.ToString() + " " + (estimatedRemainingTime / 3600).ToString() + " " + AMResource.Dwun_HourLeft; ;
             }
             // Stored after the text is built so the next event's delta is measured from this one.
             m_lTotalBytesReceived = e.BytesReceived;
