@@ -227,14 +227,7 @@ namespace Dazzle
             if (c != null)
             {
                 foreach (object o in c)
-                {
-                    INotifyPropertyChanged childItem = o as INotifyPropertyChanged;
-                    if (childItem != null)
-                    {
-                        childItem.PropertyChanged += ItemPropertyChanged;
-                        _subscribed.Add(childItem);
-                    }
-                }
+                    Subscribe(o);
             }
 
             // Replace events use the default replace action, which calls remove and then add, so
@@ -242,12 +235,7 @@ namespace Dazzle
             OnAdd = delegate (T item)
                 {
                     //subscribe to property changed event on items
-                    INotifyPropertyChanged childItem = item as INotifyPropertyChanged;
-                    if (childItem != null)
-                    {
-                        childItem.PropertyChanged += ItemPropertyChanged;
-                        _subscribed.Add(childItem);
-                    }
+                    Subscribe(item);
                 };
             OnRemove = delegate(T item)
                 {
@@ -259,6 +247,16 @@ namespace Dazzle
                         _subscribed.Remove(childItem);
                     }
                 };
+        }
+
+        private void Subscribe(object item)
+        {
+            INotifyPropertyChanged childItem = item as INotifyPropertyChanged;
+            if (childItem != null)
+            {
+                childItem.PropertyChanged += ItemPropertyChanged;
+                _subscribed.Add(childItem);
+            }
         }
 
         private void ItemPropertyChanged(object item, PropertyChangedEventArgs e)
@@ -277,14 +275,7 @@ namespace Dazzle
             if (c != null)
             {
                 foreach (object o in c)
-                {
-                    INotifyPropertyChanged childItem = o as INotifyPropertyChanged;
-                    if (childItem != null)
-                    {
-                        childItem.PropertyChanged += ItemPropertyChanged;
-                        _subscribed.Add(childItem);
-                    }
-                }
+                    Subscribe(o);
             }
         }
 
