@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Dazzle.BaseClassLibrary.Registry;
 using Dazzle.Logger;
 using Dazzle.Model;
@@ -26,7 +27,7 @@ namespace Dazzle.DeliveryServicesClient
       string tryid = baseid;
       int count = 0;
       IList<string> existingKeys = parentKey.GetSubKeyNames();
-      while (existingKeys.Contains(tryid))
+      while (existingKeys.Contains(tryid, StringComparer.OrdinalIgnoreCase))
       {
         count++;
         tryid = baseid + count.ToString();

@@ -978,7 +978,7 @@ namespace Dazzle.DeliveryServicesClient
             {
                 if (!string.IsNullOrEmpty(getRootMetadataSecondaryToken))
                 {
-                    string escapedData = data.Replace("\"", "\\\"");
+                    string escapedData = Newtonsoft.Json.JsonConvert.ToString(data);
                     string headers = "{";
                     foreach (KeyValuePair<string, string> header in packedHeaders)
                     {
@@ -988,9 +988,9 @@ namespace Dazzle.DeliveryServicesClient
                     headers = headers + "\"Authorization\":\"ObrotroAuth " + getRootMetadataSecondaryToken + "\"";
                     headers += "}";
                     // The request is sent as a hand-built JSON string that HTTPFetch.Fetch parses.
-                    // Only double quotes in the body are escaped here; header values are inserted
-                    // as they are, after trimming.
-                    fetchResult = await (Task<Dictionary<string, object>>)HTTPFetch.Fetch("{\"method\":\"" + method + "\",\"url\":\"" + requestUri.AbsoluteUri + "\",\"headers\":" + headers + ",\"body\":\"" + escapedData + "\"}");
+                    // The body is a JSON string literal; header values are inserted as they are,
+                    // after trimming.
+                    fetchResult = await (Task<Dictionary<string, object>>)HTTPFetch.Fetch("{\"method\":\"" + method + "\",\"url\":\"" + requestUri.AbsoluteUri + "\",\"headers\":" + headers + ",\"body\":" + escapedData + "}");
                     if (fetchResult.ContainsKey("statusCode"))
                     {
                         string statusCode = fetchResult["statusCode"].ToString();

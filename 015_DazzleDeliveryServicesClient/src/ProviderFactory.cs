@@ -189,7 +189,7 @@ namespace Dazzle.DeliveryServicesClient
             string uniquified = baseid;
             int iteration = 0;
             var existingStoreIDs = parentKey.GetSubKeyNames();
-            while (existingStoreIDs.Contains(uniquified))
+            while (existingStoreIDs.Contains(uniquified, StringComparer.OrdinalIgnoreCase))
             {
                 ++iteration;
                 uniquified = baseid + iteration.ToString();

@@ -586,10 +586,11 @@ namespace Dazzle.DeliveryServicesClient
             }
             get
             {
-                // Read fresh from the registry on every get; there is no cached field.
+                // Read fresh from the registry on every get; there is no cached field. A deleted
+                // key has nothing cached.
                 using (RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(_registryKeyUnderCU, true))
                 {
-                    return (string)key.GetValue("leaseCachedProperties");
+                    return (string)key?.GetValue("leaseCachedProperties");
                 }
             }
         }
@@ -609,7 +610,7 @@ namespace Dazzle.DeliveryServicesClient
                 {
                     using (RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(_registryKeyUnderCU, true))
                     {
-                        string lastModifiedTime = (string)key.GetValue("leaseCachedPropertiesLastUpdated");
+                        string lastModifiedTime = (string)key?.GetValue("leaseCachedPropertiesLastUpdated");
 
                         DateTime result;
                         if (!string.IsNullOrEmpty(lastModifiedTime) && DateTime.TryParse(lastModifiedTime, out result))
@@ -803,6 +804,7 @@ namespace Dazzle.DeliveryServicesClient
             ApplicationDeregistrationUrl = Read("ApplicationDeregistrationUrl");
             SignalRHubConnectionEndPoint = Read("SignalRHubConnectionEndPoint");
             AzureSignalRServiceEndPoint = Read("AzureSignalRServiveEndPoint");
+            PushEventsEndpointsService = Read("PushEventsEndpointsService");
             PushEventsDeregistrationEndpoint = Read("PushEventsDeregistrationEndpoint");
             PushEventsRegistrationEndpoint = Read("PushEventsRegistrationEndpoint");
             MicroappsEndpointsService = Read("MicroappsEndpointsService");
@@ -955,6 +957,7 @@ namespace Dazzle.DeliveryServicesClient
                 // individual setters do.
                 using (IRegistryKey key = _registry.CurrentUser.OpenSubKey(_registryKeyUnderCU, true))
                 {
+                    if (key == null) return;
                     key.SetValue("configUrl", ConfigUrl, RegistryValueKind.String);
                     key.SetValue("name", FriendlyName, RegistryValueKind.String);
                     key.SetValue("description", Description, RegistryValueKind.String);

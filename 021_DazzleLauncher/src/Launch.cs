@@ -116,12 +116,16 @@ namespace Dazzle.Launcher
                 return this.DoLaunch(
                         store,
                         state,
+                        new LaunchMode(),
                         launchContext,
+                        null,
+                        null,
                         optResource,
                         launchProgressUI,
                         launchId,
                         clInfo,
-                        iconPath);
+                        iconPath,
+                        storeBrowseCmd);
             }
 
             internal override SessionLaunchEvent.LaunchResult DoLaunch(

@@ -461,21 +461,58 @@ namespace Tests.AppMonitor
             Assert.Contains(Controller.State.Providers, p => p.ServiceRecordId == "sr-1" && p.ConfigURL == StoreUrl);
         }
 
-        // J006-42: a custom portal the client refuses (http) is left out of the service record's stores; the
-        // record's other stores are still refreshed and the update completes.
+        // J006-42: a custom portal the client refuses (http), or one without an address, is left out of the service
+        // record's stores; the record's other stores are still refreshed and the update completes.
         [Fact]
         public void ServiceRecord_WithARefusedCustomPortal_StillCompletes()
         {
             string record = "<Services xmlns=\"http://www.obrotro.com/ServiceRecord\"><Service type=\"store\"><SRID>sr-2</SRID>"
                 + "<Name>Record Store</Name><Address>" + StoreUrl + "</Address></Service><Service type=\"store\"><SRID>sr-4</SRID>"
                 + "<Name>Other Store</Name><Address>" + StoreUrl.Replace("127.0.0.1", "localhost") + "</Address></Service><Service type=\"CustomPortalUrl\">"
-                + "<SRID>sr-3</SRID><Name>Portal</Name><Address>http://portal.example.test/</Address></Service></Services>";
+                + "<SRID>sr-3</SRID><Name>Portal</Name><Address>http://portal.example.test/</Address></Service><Service type=\"CustomPortalUrl\">"
+                + "<SRID>sr-5</SRID><Name>No Address</Name></Service></Services>";
             var updated = new ManualResetEventSlim();
 
             StoreConfig.ProcessConfigUpdate(record, () => updated.Set());
 
             Assert.True(updated.Wait(30000));
             Assert.Contains(Controller.State.Providers, p => p.ServiceRecordId == "sr-2");
+        }
+
+        // J006-42: entries without an id are matched by their address, so the user's store (which has no id either)
+        // keeps its own; an address the store is given while self-service configures the account is not written.
+        [Fact]
+        public void ServiceRecord_MatchesByAddressWithoutAnId_AndKeepsTheAddressWhileProvisioning()
+        {
+            string otherUrl = StoreUrl.Replace("127.0.0.1", "localhost");
+            IProvider own = Controller.AddNewProvider("Local Store", StoreUrl, null, true, "False", "", "", false, false);
+            string record = "<Services xmlns=\"http://www.obrotro.com/ServiceRecord\"><Service type=\"store\"><Name>Other Store</Name><Address>"
+                + otherUrl + "</Address></Service><Service type=\"store\"><Name>Local Store</Name><Address>" + StoreUrl + "</Address></Service></Services>";
+            var updated = new ManualResetEventSlim();
+
+            StoreConfig.ProcessConfigUpdate(record, () => updated.Set());
+
+            Assert.True(updated.Wait(30000));
+            Assert.Same(own, Assert.Single(Controller.State.Providers, p => p.ConfigURL == StoreUrl));
+            Assert.Single(Controller.State.Providers, p => p.ConfigURL == otherUrl);
+            WaitForJobs();
+
+            bool provisioning = Config.ConfigAccountFromSelfService;
+            Config.ConfigAccountFromSelfService = true;
+            try
+            {
+                own.ServiceRecordId = "sr-6";
+                updated.Reset();
+                StoreConfig.ProcessConfigUpdate(record.Replace("<Name>Local Store</Name><Address>" + StoreUrl, "<SRID>sr-6</SRID><Name>Local Store</Name><Address>" + StoreUrl + "/x"), () => updated.Set());
+
+                Assert.True(updated.Wait(30000));
+                Assert.DoesNotContain(Controller.State.Providers, p => p.ConfigURL == StoreUrl + "/x");
+                Assert.Equal(StoreUrl, Registry.CurrentUser.OpenSubKey(Config.RegistrySitesKey + "\\" + own.ID).GetValue("configUrl"));
+            }
+            finally
+            {
+                Config.ConfigAccountFromSelfService = provisioning;
+            }
         }
 
         // J015-06: a cloud store configured from the account configuration's answer takes the endpoints of its

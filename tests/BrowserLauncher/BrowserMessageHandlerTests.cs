@@ -68,5 +68,26 @@ namespace Tests.BrowserLauncher
             Assert.Null(pair["cookies"][1]["expirationDate"]);
             Assert.Null(pair["cookies"][0]["session"]);
         }
+
+        /// <summary>
+        /// The browser's cookies are kept for the client under the page's address, a persistent one with its
+        /// Unix-second expiry as that UTC time, so that it goes back to the browser unchanged in any time zone.
+        /// </summary>
+        [Fact]
+        public void BrowserCookiesAreKeptWithTheirUtcExpiry()
+        {
+            Dictionary<string, List<Cookie>> kept = null;
+            var transporter = new Mock<IIDPCookieTransporter>();
+            transporter.Setup(t => t.SetWebViewCookies(It.IsAny<Dictionary<string, List<Cookie>>>())).Callback<Dictionary<string, List<Cookie>>>(c => kept = c);
+            var handler = new BrowserMessageHandler();
+            handler.SetCookieTransporter(transporter.Object);
+
+            handler.ProcessMessage(Encoding.UTF8.GetBytes("{\"messageId\":9,\"domain\":\"https://idp.example\",\"cookies\":[{\"name\":\"sid\","
+                + "\"value\":\"v1\",\"domain\":\"idp.example\",\"expirationDate\":1700000000}]}"));
+
+            Cookie cookie = Assert.Single(kept["https://idp.example"]);
+            Assert.Equal(DateTimeKind.Utc, cookie.Expires.Kind);
+            Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20, DateTimeKind.Utc), cookie.Expires);
+        }
     }
 }

@@ -137,7 +137,8 @@ namespace Tests.DeliveryServicesClient
             Assert.Null(_factory.Load(_state.Object, key));
         }
 
-        // J015-06: a cloud store configured from the discovery and roaming JSON and the IDP client config.
+        // J015-06: a cloud store configured from the discovery and roaming JSON and the IDP client config; its endpoints
+        // are read back from its key at the next start.
         [Fact]
         public void CloudStore_ConfiguredFromJson()
         {
@@ -146,6 +147,7 @@ namespace Tests.DeliveryServicesClient
             {
                 { Dazzle.Config.discoveryDocument, "https://cloud.example/discovery" },
                 { Dazzle.Config.tokenValidationService, "https://cloud.example/validate/{tokenValidationServiceId}" },
+                { Dazzle.Config.pushEvents, "https://cloud.example/push" },
             };
             var roaming = new Dictionary<string, string> { { "CUSTOMERID", "cust-1" } };
 
@@ -156,6 +158,25 @@ namespace Tests.DeliveryServicesClient
             Assert.Equal("https://cloud.example/validate/", provider.GetTokenValidationUrl(false));
             Assert.Equal("cust-1", provider.GetProperty("customerId"));
             Assert.Contains("IDP.EXAMPLE", provider.GetIdpDomains());
+            var reloaded = new ProviderRegistryConfig(LiveRegistry.Static, LiveRegistryKey.Wrap(_parent.OpenSubKey(provider.ID)));
+            Assert.Equal("https://cloud.example/push", reloaded.PushEventsEndpointsService);
+        }
+
+        // J015-17: once a store's key is deleted, its settings have no cached lease properties and a save writes nothing.
+        [Fact]
+        public void DeletedStoresSettings_HaveNoLeaseCache_AndSaveNothing()
+        {
+            Provider provider = AddStore();
+            var config = new ProviderRegistryConfig(LiveRegistry.Static, LiveRegistryKey.Wrap(_parent.OpenSubKey(provider.ID)));
+            config.Lease_CachedProperties = "cached";
+            Assert.Equal("cached", config.Lease_CachedProperties);
+
+            _parent.DeleteSubKeyTree(provider.ID);
+
+            Assert.Null(config.Lease_CachedProperties);
+            Assert.Equal(DateTime.MinValue, config.Lease_CachedPropertiesLastUpdated);
+            config.SaveAll();
+            Assert.Null(_parent.OpenSubKey(provider.ID));
         }
 
         // J015-07: the store's properties the receiver keeps in the registry are copied into the store's own settings.

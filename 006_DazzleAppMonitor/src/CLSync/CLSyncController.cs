@@ -89,12 +89,12 @@ namespace Dazzle.AppMonitor.CLSync
         private void DisableTimer()
         {
             // Detaches the handler on disable so the next EnableTimer can attach it again without
-            // doubling.
+            // doubling. A one-shot timer that has fired is already disabled but still holds it.
             if (clSyncTimer.Enabled)
             {
                 clSyncTimer.Enabled = false;
-                clSyncTimer.Elapsed -= OnClSyncTimerEvent;
             }
+            clSyncTimer.Elapsed -= OnClSyncTimerEvent;
         }
 
         /// <summary>

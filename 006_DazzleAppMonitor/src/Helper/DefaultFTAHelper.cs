@@ -154,7 +154,7 @@ namespace Dazzle.AppMonitor.Helper
           }
         }
 
-        foreach (var fta in defaultFTAsOnLocalMachine)
+        foreach (var fta in defaultFTAsOnLocalMachine.ToList())
         {
           var idx = FTAResourceList.IndexOf(fta);
           if (idx == -1)
@@ -165,6 +165,7 @@ namespace Dazzle.AppMonitor.Helper
             {
               Tracer.FTA.Trace("Remove default FTA for {0}", fta);
               InstallUtils.RemoveDefaultFileTypeAssociation(fta);
+              defaultFTAsOnLocalMachine.Remove(fta);
               dirty = true;
             }
           }

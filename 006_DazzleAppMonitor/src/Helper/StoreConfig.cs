@@ -272,8 +272,8 @@ namespace Dazzle.AppMonitor.Helper
                             var srStoreUrlNode = customPortalStore["Address"];
 
                             // Custom portal services are taken only when they carry an SRID
-                            // element.
-                            if (srIDNode != null)
+                            // element and an absolute Address.
+                            if (srIDNode != null && Uri.TryCreate(srStoreUrlNode?.InnerText, UriKind.Absolute, out _))
                             {
                                 var srID = "";
                                 if (srIDNode != null)
@@ -391,11 +391,9 @@ namespace Dazzle.AppMonitor.Helper
                         for (var i = 0; i < srStores.Count; i++)
                         {
                             var suppliedSRStore = srStores[i];
-                            if (suppliedSRStore.ServiceRecordID != null)
+                            if (!string.IsNullOrEmpty(suppliedSRStore.ServiceRecordID))
                                 //Find match by service record ID first.
                             {
-                                // An empty SRID still takes part here and compares equal to a
-                                // provider whose ServiceRecordId is also empty.
                                 var matchbySRID = preExistingStores.FirstOrDefault(store => store.ServiceRecordId == suppliedSRStore.ServiceRecordID);
                                 if (matchbySRID != null)
                                 {
@@ -415,10 +413,12 @@ namespace Dazzle.AppMonitor.Helper
 
                                     // Only providers whose attributes actually changed are
                                     // refreshed. UpdateStore returns null when nothing differed.
-                                    if (UpdateStore(suppliedSRStore, matchbySRID) != null)
+                                    var updatedStore = UpdateStore(suppliedSRStore, matchbySRID);
+                                    if (updatedStore != null)
                                     {
                                         Tracer.Receiver.Trace(" store was updated, add to refresh list");
-                                        storesToRefresh.Add(matchbySRID);
+                                        allStoresAfterUpdate[allStoresAfterUpdate.IndexOf(matchbySRID)] = updatedStore;
+                                        storesToRefresh.Add(updatedStore);
                                     }
                                 }
                             }
@@ -441,9 +441,11 @@ namespace Dazzle.AppMonitor.Helper
                                 srStores.RemoveAt(i);
                                 i--;
 
-                                if (UpdateStore(suppliedSRStore, matchbyURL) != null)
+                                var updatedStore = UpdateStore(suppliedSRStore, matchbyURL);
+                                if (updatedStore != null)
                                 {
-                                    storesToRefresh.Add(matchbyURL);
+                                    allStoresAfterUpdate[allStoresAfterUpdate.IndexOf(matchbyURL)] = updatedStore;
+                                    storesToRefresh.Add(updatedStore);
                                 }
                             }
                         }
@@ -472,10 +474,12 @@ namespace Dazzle.AppMonitor.Helper
                                 srStores.RemoveAt(i);
                                 i--;
 
-                                if (UpdateStore(suppliedSRStore, matchbyFTUURL) != null)
+                                var updatedStore = UpdateStore(suppliedSRStore, matchbyFTUURL);
+                                if (updatedStore != null)
                                 {
                                     Tracer.Receiver.Trace(" store was updated by matching complete FTU URL, add to refresh list");
-                                    storesToRefresh.Add(matchbyFTUURL);
+                                    allStoresAfterUpdate[allStoresAfterUpdate.IndexOf(matchbyFTUURL)] = updatedStore;
+                                    storesToRefresh.Add(updatedStore);
                                 }
                             }
                         }
@@ -503,10 +507,12 @@ namespace Dazzle.AppMonitor.Helper
                                 srStores.RemoveAt(i);
                                 i--;
 
-                                if (UpdateStore(suppliedSRStore, matchbyHostnameOfFTUURL) != null)
+                                var updatedStore = UpdateStore(suppliedSRStore, matchbyHostnameOfFTUURL);
+                                if (updatedStore != null)
                                 {
                                     Tracer.Receiver.Trace("Store was updated by matching FTUURL host name, add to refresh list");
-                                    storesToRefresh.Add(matchbyHostnameOfFTUURL);
+                                    allStoresAfterUpdate[allStoresAfterUpdate.IndexOf(matchbyHostnameOfFTUURL)] = updatedStore;
+                                    storesToRefresh.Add(updatedStore);
                                 }
                             }
                         }
@@ -1066,8 +1072,10 @@ namespace Dazzle.AppMonitor.Helper
                 }
 
                 storeToUpdate.IsSubProviderOf = updatedStoreInfo.IsSubStoreOf;
-                // URL and parent are always written, even on the branch that kept IDs.
-                storeToUpdate.ConfigURL = updatedStoreInfo.ConfigUrl;
+                // The parent is always written. The URL is written here only for an edit in the
+                // settings window: a service record's URL is kept out where the branch above does.
+                if (retainUserConfiguredInfo)
+                    storeToUpdate.ConfigURL = updatedStoreInfo.ConfigUrl;
 
                 return storeToUpdate; // refresh
             }

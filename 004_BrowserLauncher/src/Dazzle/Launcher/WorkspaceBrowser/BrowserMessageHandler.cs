@@ -115,10 +115,8 @@ namespace Dazzle.Launcher.WorkspaceBrowser
                     if (!workspaceBrowserCookie.IsSession)
                     {
                         DateTimeOffset expiryDate = DateTimeOffset.FromUnixTimeSeconds(workspaceBrowserCookie.ExpirationDate);
-                        // DateTimeOffset.DateTime returns the UTC clock time with an unspecified
-                        // Kind. GetIDPCookiesFromClient later calls ToUniversalTime on it, which
-                        // treats an unspecified Kind as local time.
-                        cookieToBeSaved.Expires = expiryDate.DateTime;
+                        // Kept as UTC, so GetIDPCookiesFromClient's ToUniversalTime leaves it as it is.
+                        cookieToBeSaved.Expires = expiryDate.UtcDateTime;
                     }
                     cookieToBeSaved.IsHttpOnly = workspaceBrowserCookie.HttpOnly;
                     cookieToBeSaved.Name = workspaceBrowserCookie.Name;
